@@ -1,0 +1,11 @@
+namespace Zenlelio.WELVIREL.NGPS.Element.Audit;
+
+using Zenlelio.WELVIREL.PiWeb.CodeStyleGuard;
+
+[ReviewTargetVersion("7.2.0.0")]
+public enum AuditBundleMode
+{
+	AutomaticBundles,
+	OneBundle,
+	UserdefinedBundles
+}

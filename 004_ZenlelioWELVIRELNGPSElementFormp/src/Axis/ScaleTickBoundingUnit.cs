@@ -1,0 +1,12 @@
+namespace Zenlelio.WELVIREL.NGPS.Element.Formplots.Axis
+{
+	/// <summary>
+	/// Unit that ScaleLabelProvider rounds the tick spacing to.
+	/// </summary>
+	public enum ScaleTickBoundingUnit
+	{
+		Integer,
+		Mm,
+		Inch
+	}
+}

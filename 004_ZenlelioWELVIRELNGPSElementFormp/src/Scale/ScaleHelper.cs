@@ -1,0 +1,42 @@
+using Zenlelio.WELVIREL.Globals;
+using Zenlelio.WELVIREL.PiWeb.Common.Util;
+
+namespace Zenlelio.WELVIREL.NGPS.Element.Formplots.Scale {
+    public static class ScaleHelper {
+        /// <summary>
+        /// Picks a bar length in plot units that is a rounded value, and returns it converted back
+        /// to millimetres on paper.
+        /// </summary>
+        public static double ComputeAutoScaleLengthInMm(ScaleRenderer scaleRenderer, double elementWidthInMm) {
+            double minimumScaleDistance;
+            double target, distance, subDistance, plotUnitLength;
+
+            if(scaleRenderer.PrintUnit == PageUnit.millimeter) {
+                minimumScaleDistance = elementWidthInMm;
+                target = 50;
+                distance = 5 /* mm */;
+                subDistance = 10 /* mm */;
+                plotUnitLength = scaleRenderer.OnePlotUnitOnPaperInMm;
+            } else {
+                // inch and standard/internal are using inch
+                minimumScaleDistance = new UnitValue(elementWidthInMm, PageUnit.millimeter).AsInch;
+                target = 2;
+                distance = 0.125 /* inch */;
+                subDistance = 0.5 /* inch */;
+                plotUnitLength = new UnitValue(scaleRenderer.OnePlotUnitOnPaperInMm, PageUnit.millimeter).AsInch;
+            }
+
+            // Wide elements get the longer sub-distance step; narrow ones the short step. Dividing
+            // by the paper length of one plot unit turns the paper step into plot units.
+            var tmpLength = (minimumScaleDistance.IsGreaterThan(target) ? subDistance : distance) / plotUnitLength;
+
+            var rounded = PlotBaseHelper.RoundValueToNearest(scaleRenderer.PrintUnit == PageUnit.millimeter ? tmpLength : tmpLength / 25.4);
+            // Standard units were rounded in inch, so the result is brought back to millimetres
+            // before scaling.
+            if(PageUnit.standard == scaleRenderer.PrintUnit) rounded *= 25.4;
+
+            return rounded * scaleRenderer.OnePlotUnitOnPaperInMm;
+        }
+
+    }
+}

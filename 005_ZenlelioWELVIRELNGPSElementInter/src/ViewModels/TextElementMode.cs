@@ -1,0 +1,13 @@
+namespace Zenlelio.WELVIREL.NGPS.Element.InteractiveElements.ViewModels
+{
+   /// <summary>
+   /// Kind of content the text element shows.
+   /// </summary>
+   public enum TextElementMode
+   {
+      Text,
+      Select,
+      Date,
+      CalendarWeek,
+   }
+}

@@ -1,0 +1,15 @@
+using Zenlelio.WELVIREL.NGPS.Data.DataBinding;
+using Zenlelio.WELVIREL.PiWeb.InspectionPlan;
+using Zenlelio.WELVIREL.PiWeb.Serialization.Html;
+
+namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.CadDataProvider {
+	/// <summary>
+	/// All three lookups take the same binding source, and the last one pairs locations with
+	/// entities.
+	/// </summary>
+	public interface ICadDataProvider {
+		CadLocation[] GetCadLocations(IDataBindingSource source);
+		CadLocation[] GetCadDrawingTargets(IDataBindingSource source);
+		(CadLocation, IInspectionPlanEntity)[] GetCadLocationEntities(IDataBindingSource source);
+	}
+}

@@ -1,0 +1,14 @@
+using System;
+using Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementSearchCriteria;
+using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
+using Zenlelio.WELVIREL.PiWeb.Backup;
+
+namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.Viewmodels {
+	public enum ConditionDefinitionType {
+		/// <summary>
+		/// Attribute is zero and is the default condition type.
+		/// </summary>
+		Attribute,
+		Field
+	}
+}

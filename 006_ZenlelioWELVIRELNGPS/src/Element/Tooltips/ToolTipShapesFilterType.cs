@@ -1,0 +1,11 @@
+namespace Zenlelio.WELVIREL.NGPS.Element.Tooltips
+{
+  /// <summary>
+  /// All is 0 and the default filter for tooltip shapes.
+  /// </summary>
+  public enum ToolTipShapesFilterType
+  {
+    All,
+    OnlyMeasurementID
+  }
+}

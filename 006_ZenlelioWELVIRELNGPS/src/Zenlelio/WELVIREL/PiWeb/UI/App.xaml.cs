@@ -1,0 +1,5 @@
+using System.Windows;
+
+namespace Zenlelio.WELVIREL.PiWeb.UI {
+	public partial class App : Application {}
+}
