@@ -40,7 +40,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Tooltips.Models
 		/// </summary>
 		/// <param name="key">Represents the key of a <see cref="ITooltipEntry"/>, defines the collection key of the <see cref="ITooltipEntry"/> within an hierarchy.</param>
 		/// <param name="children">The contained <see cref="TooltipLine"/> instances.</param>
-		public TooltipGroup(string key, IEnumerable<TooltipLine> children) : this(key, null, children)
+		public TooltipGroup(string key, IEnumerable<TooltipLine> children) : this(key, (ITooltipValue)null, children)
 		{
 		}
 

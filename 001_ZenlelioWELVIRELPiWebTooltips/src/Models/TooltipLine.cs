@@ -37,7 +37,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Tooltips.Models
 		/// </summary>
 		/// <param name="key">Represents the key of a <see cref="ITooltipEntry"/>, defines the collection key of the <see cref="ITooltipEntry"/> within an hierarchy.</param>
 		/// <param name="values">The contained <see cref="ITooltipValue"/> instances that define the <see cref="Content"/> of the <see cref="TooltipLine"/>.</param>
-		public TooltipLine(string key, IEnumerable<ITooltipValue> values) : this(key, null, values)
+		public TooltipLine(string key, IEnumerable<ITooltipValue> values) : this(key, (ITooltipValue)null, values)
 		{
 		}
 
