@@ -48,6 +48,15 @@ namespace Report.Tests.Tooltips
 		}
 
 		[Fact]
+		public void DateTimeIsShownInTheCultureUnlessEmpty()
+		{
+			var time = new System.DateTime(2024, 5, 6, 7, 8, 9);
+
+			Assert.Equal(time.ToString(Invariant), new DateTimeTooltipValue(time, new DateTimeTooltipValueFormatter(Invariant)).Content);
+			Assert.Equal("", new DateTimeTooltipValue(null).Content);
+		}
+
+		[Fact]
 		public void LiteralIsShownAsItIs()
 		{
 			Assert.Equal("abc", new LiteralTooltipValue("label", "abc").Content);
