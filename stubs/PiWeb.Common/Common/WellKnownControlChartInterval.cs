@@ -1,0 +1,9 @@
+// Stand-in for the outside enum Common.WellKnownControlChartInterval (added by inspection for the control chart coverage intervals; owner may extend): the coverage intervals of control charts with a fixed meaning.
+namespace Common
+{
+	public enum WellKnownControlChartInterval
+	{
+		/// <summary>Three standard deviations on each side of the average.</summary>
+		StandardInterval3Sigma
+	}
+}
