@@ -1,0 +1,128 @@
+// Stand-in for the outside class Zenlelio.WELVIREL.PiWeb.UI.Util.WpfTools: helpers for WPF drawing, colors and
+// the text form of points and vectors.
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Windows;
+using System.Windows.Media;
+using System.Windows.Media.Media3D;
+using DrawingColor = System.Drawing.Color;
+using DrawingDashStyle = System.Drawing.Drawing2D.DashStyle;
+using KnownColor = System.Drawing.KnownColor;
+
+namespace Zenlelio.WELVIREL.PiWeb.UI.Util
+{
+	public static class WpfTools
+	{
+		#region geometry
+
+		/// <summary>A filled figure through the points; <paramref name="isClosed"/> joins the last point to the first,
+		/// <paramref name="isStroked"/> lets a pen draw the outline.</summary>
+		public static Geometry CreatePolygonGeometry(bool isClosed, bool isStroked, params Point[] points)
+		{
+			return CreatePolygonGeometry(isClosed, isStroked, (IEnumerable<Point>)points);
+		}
+
+		public static Geometry CreatePolygonGeometry(bool isClosed, bool isStroked, IEnumerable<Point> points)
+		{
+			var list = points?.ToList() ?? new List<Point>();
+			var geometry = new StreamGeometry();
+			if (list.Count > 0)
+			{
+				using (var context = geometry.Open())
+				{
+					context.BeginFigure(list[0], true, isClosed);
+					context.PolyLineTo(list.Skip(1).ToList(), isStroked, true);
+				}
+			}
+
+			geometry.Freeze();
+			return geometry;
+		}
+
+		/// <summary>Draws a line from each point to the next one.</summary>
+		public static void DrawPolygonAsConnectedLines(DrawingContext dc, Pen pen, IList<Point> points)
+		{
+			for (var i = 1; i < points.Count; i++)
+				dc.DrawLine(pen, points[i - 1], points[i]);
+		}
+
+		#endregion
+
+		#region colors and pens
+
+		public static DrawingColor ConvertColor(Color color)
+		{
+			return DrawingColor.FromArgb(color.A, color.R, color.G, color.B);
+		}
+
+		public static Color ConvertColor(DrawingColor color)
+		{
+			return Color.FromArgb(color.A, color.R, color.G, color.B);
+		}
+
+		/// <summary>The named color with the same value, or the color itself when no color of that value has a name.</summary>
+		public static DrawingColor CreateNamedColor(DrawingColor color)
+		{
+			foreach (KnownColor known in System.Enum.GetValues(typeof(KnownColor)))
+			{
+				var candidate = DrawingColor.FromKnownColor(known);
+				if (!candidate.IsSystemColor && candidate.ToArgb() == color.ToArgb())
+					return candidate;
+			}
+
+			return color;
+		}
+
+		public static DashStyle ConvertDashStyle(DrawingDashStyle dashStyle)
+		{
+			switch (dashStyle)
+			{
+				case DrawingDashStyle.Dash:
+					return DashStyles.Dash;
+				case DrawingDashStyle.Dot:
+					return DashStyles.Dot;
+				case DrawingDashStyle.DashDot:
+					return DashStyles.DashDot;
+				case DrawingDashStyle.DashDotDot:
+					return DashStyles.DashDotDot;
+				default:
+					return DashStyles.Solid;
+			}
+		}
+
+		#endregion
+
+		#region parsing
+
+		/// <summary>Reads a point written in the invariant culture, e.g. "1.5,2".</summary>
+		public static Point ParsePoint(string text)
+		{
+			var values = ParseNumbers(text, 2);
+			return new Point(values[0], values[1]);
+		}
+
+		public static Point3D ParsePoint3D(string text)
+		{
+			var values = ParseNumbers(text, 3);
+			return new Point3D(values[0], values[1], values[2]);
+		}
+
+		public static Vector3D ParseVector3D(string text)
+		{
+			var values = ParseNumbers(text, 3);
+			return new Vector3D(values[0], values[1], values[2]);
+		}
+
+		private static double[] ParseNumbers(string text, int count)
+		{
+			var parts = (text ?? string.Empty).Split(new[] { ',', ';', ' ' }, System.StringSplitOptions.RemoveEmptyEntries);
+			if (parts.Length != count)
+				throw new System.FormatException($"\"{text}\" does not hold {count} numbers.");
+
+			return parts.Select(p => double.Parse(p, NumberStyles.Float, CultureInfo.InvariantCulture)).ToArray();
+		}
+
+		#endregion
+	}
+}
