@@ -190,19 +190,19 @@ namespace Zenlelio.WELVIREL.NGPS
 				case MeasuredDataPageSelector.PagesWithMeasData:
 					// Relies on PageStatusType ordering: a higher flag means a worse status, so >=
 					// includes every worse state.
-					show = basePage.PageStatus.Flag >= PageStatusType.GoodValues;
+					show = basePage.PageStatus.Flag >= Data.PageStatus.PageStatusFlag.Ok;
 					break;
 				case MeasuredDataPageSelector.PagesWithWarnings:
-					show = basePage.PageStatus.Flag >= PageStatusType.CheckedValues;
+					show = basePage.PageStatus.Flag >= Data.PageStatus.PageStatusFlag.Warning;
 					break;
 				case MeasuredDataPageSelector.PagesWithWarningsLastMeasurement:
-					show = basePage.LastMeasurementPageStatus.Flag >= PageStatusType.CheckedValues;
+					show = basePage.LastMeasurementPageStatus.Flag >= Data.PageStatus.PageStatusFlag.Warning;
 					break;
 				case MeasuredDataPageSelector.PagesWithErrors:
-					show = basePage.PageStatus.Flag >= PageStatusType.ErrorInPage;
+					show = basePage.PageStatus.Flag >= Data.PageStatus.PageStatusFlag.Error;
 					break;
 				case MeasuredDataPageSelector.PagesWithErrorsLastMeasurement:
-					show = basePage.LastMeasurementPageStatus.Flag >= PageStatusType.ErrorInPage;
+					show = basePage.LastMeasurementPageStatus.Flag >= Data.PageStatus.PageStatusFlag.Error;
 					break;
 			}
 

@@ -39,7 +39,7 @@ public class ReportAttributesSystemVars : SystemVarCollection
         // gives "A".
         Add(new ParameterSystemVar<string>(
             "ReportName",
-            (v, c) => Globals.SystemExpressions.Lib.PathLibrary.GetFileNameWithoutExtension(CallingContextHelper.ExtractReportAttributes(c)?.FileName),
+            (v, c) => Zenlelio.WELVIREL.Globals.SystemExpressions.Lib.PathLibrary.GetFileNameWithoutExtension(CallingContextHelper.ExtractReportAttributes(c)?.FileName),
             BasicSystemVarCategories.Global,
             ResourceHelper.Get(typeof(ReportSystemVars), "Var.ReportName"))
             {
@@ -70,7 +70,7 @@ public class ReportAttributesSystemVars : SystemVarCollection
         // Directory part of the same FileName that ReportPath returns unchanged.
         Add(new ParameterSystemVar<string>(
             "ReportDirectory",
-            (v, c) => Globals.SystemExpressions.Lib.PathLibrary.GetDirectoryName(CallingContextHelper.ExtractReportAttributes(c)?.FileName),
+            (v, c) => Zenlelio.WELVIREL.Globals.SystemExpressions.Lib.PathLibrary.GetDirectoryName(CallingContextHelper.ExtractReportAttributes(c)?.FileName),
             BasicSystemVarCategories.Global,
             ResourceHelper.Get(typeof(ReportSystemVars), "Var.ReportDirectory"))
             {
@@ -136,7 +136,7 @@ public class ReportAttributesSystemVars : SystemVarCollection
     /// Returns an empty string, never null, when the key is null or empty or no report attributes
     /// are present.
     /// </summary>
-    private static string GetLocalizableReportInformation(SystemVar variable, Globals.SystemExpressions.Semantics.Evaluation.CallingContext context, [PiWeb.Common.Attributes.I18NDescription("TR.ParameterName", typeof(ReportSystemVars))] string key)
+    private static string GetLocalizableReportInformation(SystemVar variable, Zenlelio.WELVIREL.Globals.SystemExpressions.Semantics.Evaluation.CallingContext context, [PiWeb.Common.Attributes.I18NDescription("TR.ParameterName", typeof(ReportSystemVars))] string key)
     {
         var reportAttributes = CallingContextHelper.ExtractReportAttributes(context);
         if (string.IsNullOrEmpty(key) || reportAttributes == null)
@@ -151,7 +151,7 @@ public class ReportAttributesSystemVars : SystemVarCollection
     /// Unlike the TR lookup, this passes the key on unchecked and yields null when no report
     /// attributes are present.
     /// </summary>
-    private static string? GetAdditionalReportInformation(SystemVar variable, Globals.SystemExpressions.Semantics.Evaluation.CallingContext context, [PiWeb.Common.Attributes.I18NDescription("AdditionalInformation.ParameterName", typeof(ReportSystemVars))] string key)
+    private static string? GetAdditionalReportInformation(SystemVar variable, Zenlelio.WELVIREL.Globals.SystemExpressions.Semantics.Evaluation.CallingContext context, [PiWeb.Common.Attributes.I18NDescription("AdditionalInformation.ParameterName", typeof(ReportSystemVars))] string key)
     {
         return CallingContextHelper.ExtractReportAttributes(context)?.GetAdditionalInformation(key);
     }

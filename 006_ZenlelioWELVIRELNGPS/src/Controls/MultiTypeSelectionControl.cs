@@ -113,7 +113,7 @@ namespace Zenlelio.WELVIREL.NGPS.Controls
             multiTypes.Add(new Tuple<int, MultiCharacteristicType>(2, MultiCharacteristicType.AllCharacteristicsAndSubCharacteristics));
             multiTypes.Add(new Tuple<int, MultiCharacteristicType>(4, MultiCharacteristicType.AllCharacteristicsButLeavesOnly));
             multiTypes.Add(new Tuple<int, MultiCharacteristicType>(3, MultiCharacteristicType.AllDirectSubCharacteristics));
-            if (!Globals.Features.PiWebFeatureSwitch.IsValidCmm())
+            if (!Zenlelio.WELVIREL.Globals.Features.PiWebFeatureSwitch.IsValidCmm())
             {
                 multiTypes.Add(new Tuple<int, MultiCharacteristicType>(6, MultiCharacteristicType.AllDependentCharacteristics));
             }

@@ -29,8 +29,8 @@ namespace Zenlelio.WELVIREL.NGPS.Controls
         private const double ScrollLineStep = 37.795275590551185;
         private const double ScrollWheelStep = 37.795275590551185;
 
-        public static readonly UnitSize DefaultPaperSizeMargin = new UnitSize(10.0, 10.0, PageUnit.Millimeter);
-        public static readonly UnitSize NonePaperSizeMargin = new UnitSize(0.0, 0.0, PageUnit.Millimeter);
+        public static readonly UnitSize DefaultPaperSizeMargin = new UnitSize(10.0, 10.0, PageUnit.Mm);
+        public static readonly UnitSize NonePaperSizeMargin = new UnitSize(0.0, 0.0, PageUnit.Mm);
         private static readonly ILog Log = LogManager.GetLogger("ReportPagePresenter");
 
         private readonly DrawingHost _ReportPageImage;
@@ -273,7 +273,7 @@ namespace Zenlelio.WELVIREL.NGPS.Controls
             }
 
             var transformed = invert.Transform(pt);
-            return new UnitPoint((Vector)transformed * MillimeterPerPixel, PageUnit.Millimeter);
+            return new UnitPoint((Vector)transformed * MillimeterPerPixel, PageUnit.Mm);
         }
 
         public Point PageToScreen(UnitPoint pt)
@@ -765,7 +765,7 @@ namespace Zenlelio.WELVIREL.NGPS.Controls
                 }
             }
 
-            return new Tuple<UnitPoint, UnitSize>(new UnitPoint(paper.Location, PageUnit.Millimeter), new UnitSize(paper.Size, PageUnit.Millimeter));
+            return new Tuple<UnitPoint, UnitSize>(new UnitPoint(paper.Location, PageUnit.Mm), new UnitSize(paper.Size, PageUnit.Mm));
         }
 
         public static Tuple<UnitPoint, UnitSize> CalculatePaperRect(Page? page, bool editorMode, double zoom, UnitSize paperSizeMargin)
@@ -783,7 +783,7 @@ namespace Zenlelio.WELVIREL.NGPS.Controls
             // 2 adds 2.5 mm per side, which becomes 5 mm on screen.
             finalRect.Inflate(paperSizeMargin.AsMm.Width / 2.0 / zoom, paperSizeMargin.AsMm.Height / 2.0 / zoom);
 
-            return new Tuple<UnitPoint, UnitSize>(new UnitPoint(finalRect.Location, PageUnit.Millimeter), new UnitSize(finalRect.Size, PageUnit.Millimeter));
+            return new Tuple<UnitPoint, UnitSize>(new UnitPoint(finalRect.Location, PageUnit.Mm), new UnitSize(finalRect.Size, PageUnit.Mm));
         }
 
         protected override Visual GetVisualChild(int index)

@@ -25,7 +25,7 @@ namespace Zenlelio.WELVIREL.NGPS.Controls
         private Rect? _DestinationRect;
 
         public TooltipImageElement()
-            : base(new UnitSize(30, 30, PageUnit.Millimeter),
+            : base(new UnitSize(30, 30, PageUnit.Mm),
             AllowedTransformation.NoItemAngle | AllowedTransformation.NoZoom | AllowedTransformation.NoItemHeight)
         {
         }

@@ -1399,7 +1399,7 @@ namespace Zenlelio.WELVIREL.NGPS.Controls
 			var innerCenter = this.ScreenToPage(new Point(this.ActualWidth / 2, this.ActualHeight / 2));
 			var reportRectangle = this.GetContentRectAsMm();
 			//shift coordinate system
-			pt -= new UnitPoint(reportRectangle.Location, PageUnit.Pixel);
+			pt -= new UnitPoint(reportRectangle.Location, PageUnit.Mm);
 
 			var oldZoom = this.Zoom;
 			//set zoom
@@ -1566,7 +1566,7 @@ namespace Zenlelio.WELVIREL.NGPS.Controls
 			}
 
 			var rect = hrefElem.GetBounds(BoundsReference.Local);
-			var position = this.PointToScreen(this.PageToScreen(hrefElem.Element2Global(new UnitPoint(rect.Left, rect.Bottom + 1.5 / this.Zoom, PageUnit.Pixel), false)));
+			var position = this.PointToScreen(this.PageToScreen(hrefElem.Element2Global(new UnitPoint(rect.Left, rect.Bottom + 1.5 / this.Zoom, PageUnit.Mm), false)));
 
 			var toolTip = new ToolTip
 			{

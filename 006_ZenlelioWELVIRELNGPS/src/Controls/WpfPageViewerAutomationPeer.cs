@@ -152,8 +152,8 @@ namespace Zenlelio.WELVIREL.NGPS.Controls
 				// centimetres, then to viewer coordinates, then to screen pixels, and the steps
 				// must run in this order. Only the two opposite corners are mapped, so the result
 				// assumes the chain keeps the rectangle axis-aligned.
-				var screenTopLeft = PageViewer.PointToScreen(PageViewer.PageToScreen(Element.Element2Global(new UnitPoint(elementBounds.TopLeft, PageUnit.Cm), false)));
-				var screenBottomRight = PageViewer.PointToScreen(PageViewer.PageToScreen(Element.Element2Global(new UnitPoint(elementBounds.BottomRight, PageUnit.Cm), false)));
+				var screenTopLeft = PageViewer.PointToScreen(PageViewer.PageToScreen(Element.Element2Global(new UnitPoint(elementBounds.TopLeft, PageUnit.Mm), false)));
+				var screenBottomRight = PageViewer.PointToScreen(PageViewer.PageToScreen(Element.Element2Global(new UnitPoint(elementBounds.BottomRight, PageUnit.Mm), false)));
 
 				// Width and height are the differences of the mapped corners. For example, a top
 				// left of (100, 50) and a bottom right of (300, 80) give a 200 by 30 rectangle at

@@ -93,7 +93,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data
          _SearchCriteriaManager = new MeasurementSearchCriteria.SearchCriteriaManager(store, strategyDependencies);
          var dataBindingServiceDependencies = new DataBindingService.RelayDataBindingServiceDependencies(
             selector => _SearchCriteriaManager.GetResultingSearchCriteria(selector).ShowDeviationsSettings,
-            (selector, filter) => _MeasurementService.GetFilteredMeasurements(selector, filter));
+            (selector, filter) => _MeasurementService.GetFilteredMeasurements(selector, filter, null));
          var relatedDataBindingProvider =
             new DataBindingService.ReportBasedRelatedDataBindingProvider(_Report);
          var dataBindingService =
@@ -180,7 +180,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data
       private void Report_UpdateDataStarted(object sender, UpdateDataEventArgs e)
       {
          _DataBindingService.ClearCache();
-         RemoveCachedPlotData(e.Pages.Select(page => MeasurementSearchCriteria.SearchCriteriaSelector.Create(page, default)).ToArray());
+         RemoveCachedPlotData(e.Pages.Select(page => MeasurementSearchCriteria.SearchCriteriaSelector.Create(page, default(MeasurementSearchCriteria.AmsID?))).ToArray());
       }
 
       /// <summary>

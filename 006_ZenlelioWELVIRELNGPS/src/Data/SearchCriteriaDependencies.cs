@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb;
+using MeasurementSearchCriteria = Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementSearchCriteria;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls;
 
 namespace Zenlelio.WELVIREL.NGPS.Data;

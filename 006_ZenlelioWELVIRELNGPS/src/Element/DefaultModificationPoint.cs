@@ -224,7 +224,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element
 			{
 				// A body drag is converted from element coordinates to global ones, while size
 				// changes keep the delta in element coordinates for the later resize calculation.
-				locationDelta = (Vector)this.Element.Element2Global(new UnitPoint(locationDelta, PageUnit.mm), true).AsMm;
+				locationDelta = (Vector)this.Element.Element2Global(new UnitPoint(locationDelta, PageUnit.Mm), true).AsMm;
 
 				return new DefaultModification(this, context, DefaultModificationType.Location, locationDelta);
 			}

@@ -309,7 +309,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element
                 // A negative width or height is clamped to 0, and the result is rebuilt in
                 // millimetres. For example, (-5, 10) becomes (0, 10) mm.
                 if (value.AsMm.Height < 0 || value.AsMm.Width < 0)
-                    value = new UnitSize(Math.Max(value.AsMm.Width, 0), Math.Max(value.AsMm.Height, 0), PageUnit.Millimeter);
+                    value = new UnitSize(Math.Max(value.AsMm.Width, 0), Math.Max(value.AsMm.Height, 0), PageUnit.Mm);
 
                 if (value.AsMm.Width.IsEqualTo(_Size.AsMm.Width, ValueChangeEpsilon) &&
                     value.AsMm.Height.IsEqualTo(_Size.AsMm.Height, ValueChangeEpsilon))

@@ -15,6 +15,16 @@ namespace Zenlelio.WELVIREL.NGPS.Element
 		ElementCadData CadData { get; }
 
 		/// <summary>
+		/// The name of the element shown to the user.
+		/// </summary>
+		string DisplayName { get; }
+
+		/// <summary>
+		/// The page the element is placed on, or null.
+		/// </summary>
+		Page Page { get; }
+
+		/// <summary>
 		/// Notifies the element to respect updated cad properties.
 		/// </summary>
 		void UpdateCadModelProperties(Dictionary<System.Guid, MeshModelProperties> properties);

@@ -83,7 +83,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element
         /// Creates a new ImageElement.
         /// </summary>
         public ImageElement(IRawDataService rawDataService, ICadDataProvider cadDataProvider )
-            : base(new UnitSize(30, 30, PageUnit.Millimeters), AllowedTransformation.Location | AllowedTransformation.Size | AllowedTransformation.Rotation | AllowedTransformation.Mirror)
+            : base(new UnitSize(30, 30, PageUnit.Mm), AllowedTransformation.Location | AllowedTransformation.Size | AllowedTransformation.Rotation | AllowedTransformation.Mirror)
         {
             this._RawDataService = rawDataService ?? throw new ArgumentNullException(nameof(rawDataService));
             this._CadDataProvider = cadDataProvider ?? throw new ArgumentNullException(nameof(cadDataProvider));
@@ -255,7 +255,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element
             {
                 // The untrimmed rectangle ignores mirroring, unlike ResetTrim.
                 var r = UntrimRectangle( new Rect( Transform.Location.AsMm, Transform.Size.AsMm), TrimmingRect, false, false);
-                return new UnitPoint( r.Location, PageUnit.Millimeters);
+                return new UnitPoint( r.Location, PageUnit.Mm);
             }
         }
 
@@ -265,7 +265,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element
             get
             {
                 var r = UntrimRectangle( new Rect( Transform.Location.AsMm, Transform.Size.AsMm), TrimmingRect, false, false);
-                return new UnitSize( r.Size, PageUnit.Millimeters);
+                return new UnitSize( r.Size, PageUnit.Mm);
             }
         }
 
@@ -282,7 +282,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element
                 // differs from the element when aspect ratio or rotation shrink it; with trimming
                 // it is the full untrimmed image.
                 return TrimmingRect == DefaultTrimmingRect ?
-                    new UnitPoint( DestinationRect.Left + Transform.Location.AsMm.X, DestinationRect.Top + Transform.Location.AsMm.Y, PageUnit.Millimeters) :
+                    new UnitPoint( DestinationRect.Left + Transform.Location.AsMm.X, DestinationRect.Top + Transform.Location.AsMm.Y, PageUnit.Mm) :
                     UntrimmedLocation;
             }
         }
@@ -296,7 +296,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element
         {
             get
             {
-                return TrimmingRect == DefaultTrimmingRect ? new UnitSize( DestinationRect.Size, PageUnit.Millimeters) :
+                return TrimmingRect == DefaultTrimmingRect ? new UnitSize( DestinationRect.Size, PageUnit.Mm) :
                     UntrimmedSize;
             }
         }
@@ -497,8 +497,8 @@ namespace Zenlelio.WELVIREL.NGPS.Element
             // correctly.
             var untrimmedRect = UntrimRectangle( new Rect( Transform.Location.AsMm, Transform.Size.AsMm), TrimmingRect, Transform.MirrorH, Transform.MirrorV);
             _TrimmingRect = DefaultTrimmingRect;
-            Transform.Size = new UnitSize( untrimmedRect.Size, PageUnit.Millimeters);
-            Transform.Location = new UnitPoint(untrimmedRect.Location, PageUnit.Millimeters);
+            Transform.Size = new UnitSize( untrimmedRect.Size, PageUnit.Mm);
+            Transform.Location = new UnitPoint(untrimmedRect.Location, PageUnit.Mm);
             // The field is set directly, bypassing validation and the notification of the
             // property, hence the explicit change event.
             OnChanged("TrimmingRect");
@@ -546,7 +546,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element
                     newWidth = newHeight * aspectRatio;
             }
 
-            return new UnitSize( newWidth, newHeight, PageUnit.Millimeters);
+            return new UnitSize( newWidth, newHeight, PageUnit.Mm);
         }
 
         /// <summary>
@@ -680,7 +680,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element
                 // outside the element.
                 if( ignoreVisibilityCheck || TrimmingRect.Contains( uvPosition))
                     imagePosition = new UnitPoint( uvPosition.X * selritraSize.Width + selritraLocation.X - transformLocation.X,
-                        uvPosition.Y * selritraSize.Height + selritraLocation.Y - transformLocation.Y, PageUnit.Millimeters);
+                        uvPosition.Y * selritraSize.Height + selritraLocation.Y - transformLocation.Y, PageUnit.Mm);
             }
 
             return new Tuple<UnitPoint?, Vector?>( imagePosition, imageDirection);
@@ -1346,8 +1346,8 @@ namespace Zenlelio.WELVIREL.NGPS.Element
                 // Example: location (10,10), size (100,50) with trim (0.1,0.2,0.5,0.5) yields
                 // location (20,20) and size (50,25).
                 var trimmedRect = TrimRectangle( new Rect( Transform.Location.AsMm, Transform.Size.AsMm), TrimmingRect);
-                Transform.Size = new UnitSize( trimmedRect.Size, PageUnit.Millimeters);
-                Transform.Location = new UnitPoint( trimmedRect.Location, PageUnit.Millimeters);
+                Transform.Size = new UnitSize( trimmedRect.Size, PageUnit.Mm);
+                Transform.Location = new UnitPoint( trimmedRect.Location, PageUnit.Mm);
             }
 
             // Size, trim and rotation may all have changed during load, so the cached rectangle is

@@ -269,11 +269,11 @@ namespace Zenlelio.WELVIREL.NGPS.Element
 					var result = new ElementTransform( Element.Transform );
 					if ( Element.Transform.IsTransformEnabled( AllowedTransformation.Size ) )
 					{
-						result.Size = new UnitSize( (Vector)result.Size.AsMm + mod.SizeDelta, PageUnit.Millimeter );
+						result.Size = new UnitSize( (Vector)result.Size.AsMm + mod.SizeDelta, PageUnit.Mm );
 					}
 					// A locked location leaves the position unchanged even when a top or left edge
 					// moves.
-					result.Location += Element.Transform.IsTransformEnabled( AllowedTransformation.Location ) ? new UnitPoint( mod.LocationDelta, PageUnit.Millimeter ) : UnitPoint.Zero;
+					result.Location += Element.Transform.IsTransformEnabled( AllowedTransformation.Location ) ? new UnitPoint( mod.LocationDelta, PageUnit.Mm ) : UnitPoint.Zero;
 					return result;
 				}
 			}
@@ -326,9 +326,9 @@ namespace Zenlelio.WELVIREL.NGPS.Element
 				ElementTransform trans = new ElementTransform( Element.Transform );
 				if ( Element.Transform.IsTransformEnabled( AllowedTransformation.Size ) )
 				{
-					trans.Size = new UnitSize( (Vector)trans.Size.AsMm + mod.SizeDelta, PageUnit.Millimeter );
+					trans.Size = new UnitSize( (Vector)trans.Size.AsMm + mod.SizeDelta, PageUnit.Mm );
 				}
-				trans.Location += Element.Transform.IsTransformEnabled( AllowedTransformation.Location ) ? new UnitPoint( mod.LocationDelta, PageUnit.Millimeter ) : UnitPoint.Zero;
+				trans.Location += Element.Transform.IsTransformEnabled( AllowedTransformation.Location ) ? new UnitPoint( mod.LocationDelta, PageUnit.Mm ) : UnitPoint.Zero;
 
 				var unRot = new TransformGroup();
 				// The preview is drawn with the same transform CalculateModifiedElementTransform
@@ -362,7 +362,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element
 					movedPoint.Y = Math.Min( Math.Max( movedPoint.Y, imageRect.Top ), imageRect.Bottom );
 
 					// Transform into global location
-					UnitPoint unitPointGlob = _ImageElement.Element2Global( new UnitPoint( movedPoint, PageUnit.Millimeter ), false );
+					UnitPoint unitPointGlob = _ImageElement.Element2Global( new UnitPoint( movedPoint, PageUnit.Mm ), false );
 					System.Windows.Point globalLocationInMm = unitPointGlob.AsMm;
 					// The grip size is halved because DrawEllipse expects radii, and divided by
 					// zoom so the marker keeps its size on screen.
@@ -500,8 +500,8 @@ namespace Zenlelio.WELVIREL.NGPS.Element
 			_ImageElement.TrimmingRect = newTrimmingRect;
 
 			// Resize the element
-			var size = new UnitSize( (Vector)Element.Transform.Size.AsMm + mod.SizeDelta, PageUnit.Millimeter );
-			var location = Element.Transform.Location + new UnitPoint( mod.LocationDelta, PageUnit.Millimeter );
+			var size = new UnitSize( (Vector)Element.Transform.Size.AsMm + mod.SizeDelta, PageUnit.Mm );
+			var location = Element.Transform.Location + new UnitPoint( mod.LocationDelta, PageUnit.Mm );
 
 			Element.Transform.Size = size;
 			Element.Transform.Location = location;

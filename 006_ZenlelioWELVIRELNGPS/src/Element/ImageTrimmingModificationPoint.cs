@@ -38,7 +38,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element
 			{
 				// The grip is 1.5 mm by 10 mm, a thin bar along a left or right edge. It is
 				// swapped to 10 mm by 1.5 mm for the top and bottom edges.
-				var size = new UnitSize( 1.5, 10, PageUnit.Millimeter );
+				var size = new UnitSize( 1.5, 10, PageUnit.Mm );
 
 				if ( Type == DefaultModificationPointType.Top || Type == DefaultModificationPointType.Bottom )
 				{
@@ -79,7 +79,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element
 
 				// Relative positions 0, 0.5 and 1 place each handle at the middle of its edge of
 				// the local bounds.
-				var position = new UnitPoint( elementBounds.Left + ( elementBounds.Width * relativePosition.X ), elementBounds.Top + ( elementBounds.Height * relativePosition.Y ), PageUnit.Millimeter );
+				var position = new UnitPoint( elementBounds.Left + ( elementBounds.Width * relativePosition.X ), elementBounds.Top + ( elementBounds.Height * relativePosition.Y ), PageUnit.Mm );
 				return position;
 			}
 		}

@@ -13,7 +13,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element
 		private bool _IsTabStop = true;
 		private bool _Enabled = true;
 
-		protected InteractiveElement( Globals.UnitSize initialSize, AllowedTransformation allowedTransformation = AllowedTransformation.Location | AllowedTransformation.Rotation | AllowedTransformation.Size ) : base( initialSize, allowedTransformation )
+		protected InteractiveElement( Zenlelio.WELVIREL.Globals.UnitSize initialSize, AllowedTransformation allowedTransformation = AllowedTransformation.Location | AllowedTransformation.Rotation | AllowedTransformation.Size ) : base( initialSize, allowedTransformation )
 		{
 
 		}

@@ -380,7 +380,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element
 		/// </summary>
 		/// <returns>An <see cref="ImageSource"/> object to be used by WPF.</returns>
 		[DebuggerNonUserCode]
-		public ImageSource GetImageSource( Globals.UnitSize targetSize, ReportRenderOptions renderOptions )
+		public ImageSource GetImageSource( Zenlelio.WELVIREL.Globals.UnitSize targetSize, ReportRenderOptions renderOptions )
 		{
 			// The cache is a weak reference, so the image may already have been collected and need
 			// decoding again.
@@ -408,7 +408,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element
 
 		#region Non puplic methods
 
-		private ImageSource DecodeImage( Globals.UnitSize targetSize, ReportRenderOptions renderOptions )
+		private ImageSource DecodeImage( Zenlelio.WELVIREL.Globals.UnitSize targetSize, ReportRenderOptions renderOptions )
 		{
 			try
 			{
@@ -523,7 +523,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element
 		/// <summary>
 		///Convert Metafile to PNGs
 		/// </summary>
-		private ImageSource ConvertMetafile( Globals.UnitSize targetSize )
+		private ImageSource ConvertMetafile( Zenlelio.WELVIREL.Globals.UnitSize targetSize )
 		{
 			using( var image = GetImage() )
 			{

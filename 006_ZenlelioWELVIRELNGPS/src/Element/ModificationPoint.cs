@@ -9,7 +9,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element
     public abstract class ModificationPoint
     {
         private static readonly SnapLine[] EmptySnapLines = new SnapLine[0];
-        public static readonly UnitSize DefaultModifyPointGripSize = new UnitSize(2, 2, PageUnit.Millimeter);
+        public static readonly UnitSize DefaultModifyPointGripSize = new UnitSize(2, 2, PageUnit.Mm);
         public static readonly Brush DefaultModificationPointBrush = (Brush)new SolidColorBrush(Color.FromArgb(255, 200, 200, 200)).GetAsFrozen();
         public static readonly Brush HighlightModificationPointBrush = (Brush)new SolidColorBrush(Color.FromArgb(255, 100, 138, 177)).GetAsFrozen();
 

@@ -15,7 +15,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element
         /// <summary>
         /// Distance of the rotation grip above the element's top edge, in millimeters at zoom 1.
         /// </summary>
-        public static UnitSize RotationPointDistance = new UnitSize(0, 5, PageUnit.Millimeter);
+        public static UnitSize RotationPointDistance = new UnitSize(0, 5, PageUnit.Mm);
 
         private static readonly Cursor RotateCursor = new Cursor(new System.IO.MemoryStream(Resources.RotateElement));
 
@@ -37,7 +37,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element
                 var bounds = Element.GetBounds(BoundsReference.Local);
                 // Top centre of the element's bounds in its local coordinates; the grip circle is
                 // drawn above this point.
-                return new UnitPoint(bounds.Left + (bounds.Size.Width * 0.5), bounds.Top, PageUnit.Millimeter);
+                return new UnitPoint(bounds.Left + (bounds.Size.Width * 0.5), bounds.Top, PageUnit.Mm);
             }
         }
 

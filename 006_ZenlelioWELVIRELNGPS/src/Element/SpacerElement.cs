@@ -146,7 +146,7 @@ public class SpacerElement : Element
                 // Adds up both width and height of every child that is not a same-direction
                 // expanding spacer, including fixed spacers and spacers of the other direction, so
                 // only the leftover room is shared.
-                allSpacersSize = new UnitSize((Vector)allSpacersSize.AsMm + (Vector)elementBounds.Size, Zenlelio.WELVIREL.Globals.PageUnit.MM);
+                allSpacersSize = new UnitSize((Vector)allSpacersSize.AsMm + (Vector)elementBounds.Size, Zenlelio.WELVIREL.Globals.PageUnit.Mm);
             }
         }
 
@@ -156,11 +156,11 @@ public class SpacerElement : Element
             var layoutRect = ParentContainer.Layout.LayoutRect.AsMm;
             // Clamped at zero so that overfull content gives a spacer no space instead of a
             // negative size.
-            parentSize = new UnitSize(Math.Max(0d, layoutRect.Width - allSpacersSize.AsMm.Width), Math.Max(0d, layoutRect.Height - allSpacersSize.AsMm.Height), Zenlelio.WELVIREL.Globals.PageUnit.MM);
+            parentSize = new UnitSize(Math.Max(0d, layoutRect.Width - allSpacersSize.AsMm.Width), Math.Max(0d, layoutRect.Height - allSpacersSize.AsMm.Height), Zenlelio.WELVIREL.Globals.PageUnit.Mm);
         }
         else
         {
-            parentSize = new UnitSize(Zenlelio.WELVIREL.NGPS.Layout.Layout.CalculateLayoutRect(ParentContainer).Size, Zenlelio.WELVIREL.Globals.PageUnit.MM);
+            parentSize = new UnitSize(Zenlelio.WELVIREL.NGPS.Layout.Layout.CalculateLayoutRect(ParentContainer).Size, Zenlelio.WELVIREL.Globals.PageUnit.Mm);
         }
 
         switch (Orientation)

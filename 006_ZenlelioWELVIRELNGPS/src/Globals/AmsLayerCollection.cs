@@ -2,6 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 
 using Zenlelio.WELVIREL.NGPS.Data.Qdb;
+using MeasurementSearchCriteria = Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementSearchCriteria;
 using Zenlelio.WELVIREL.PiWeb.Serialization.Xml;
 
 namespace Zenlelio.WELVIREL.NGPS.Globals

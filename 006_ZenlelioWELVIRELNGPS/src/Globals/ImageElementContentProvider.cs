@@ -45,7 +45,7 @@ public class ImageElementContentProvider
     {
         // The source is requested only to read its size. The 10 x 10 cm value is just a size hint
         // for the image source.
-        var source = img.GetImageSource(new UnitSize(10, 10, PageUnit.Centimeter), ReportRenderOptions.Display);
+        var source = img.GetImageSource(new UnitSize(10, 10, PageUnit.Mm), ReportRenderOptions.Display);
         var imgElem = elementResolver.Create<ImageElement>();
         imgElem.Image = img;
         // Dividing the source size (in 1/96 inch units) by 96 gives inches. For example, 480 x 288

@@ -88,7 +88,7 @@ public static class PrinterHelper
             return new UnitSize(
               Math.Round(paperSize.Width * 25.4 / 100, MidpointRounding.AwayFromZero),
               Math.Round(paperSize.Height * 25.4 / 100, MidpointRounding.AwayFromZero),
-              PageUnit.Millimeter);
+              PageUnit.Mm);
 
           // Every kind not listed, including custom sizes, stays in inches with two decimals, for
           // example 850 x 1100 becomes 8.5 x 11 inch.

@@ -56,21 +56,21 @@ namespace Zenlelio.WELVIREL.NGPS.Layout
         {
             // With no container, CalculateLayoutRect returns Rect.Empty, so these properties carry
             // the values of an empty rectangle rather than failing.
-            get { return new UnitPoint(CalculateLayoutRect(Container).Location, PageUnit.Document); }
+            get { return new UnitPoint(CalculateLayoutRect(Container).Location, PageUnit.Mm); }
         }
 
 		/// <inheritdoc />
         [Browsable(false)]
         public virtual UnitSize AvailableLayoutSize
         {
-            get { return new UnitSize(CalculateLayoutRect(Container).Size, PageUnit.Document); }
+            get { return new UnitSize(CalculateLayoutRect(Container).Size, PageUnit.Mm); }
         }
 
         /// <inheritdoc />
         [Browsable(false)]
         public virtual UnitRect LayoutRect
         {
-            get { return new UnitRect(CalculateLayoutRect(Container), PageUnit.Document); }
+            get { return new UnitRect(CalculateLayoutRect(Container), PageUnit.Mm); }
         }
         #endregion Public Properties
 

@@ -331,7 +331,7 @@ namespace Zenlelio.WELVIREL.NGPS.Controls.ViewModels
 				{
 					// Write and I/O errors are shown to the user instead of propagating out of the
 					// dialog callback.
-					var dialog = new DialogMessage(ResourceHelper.Format(typeof(QdbResources), nameof(QdbResources.ExportConnectionFailedText), file, e.GetBaseException().Message));
+					var dialog = new DialogMessage(ResourceHelper.Format(typeof(QdbResources), "ExportConnectionFailedText", file, e.GetBaseException().Message));
 					this.Messenger.Send(dialog);
 				}
 			})
@@ -389,7 +389,7 @@ namespace Zenlelio.WELVIREL.NGPS.Controls.ViewModels
 			}
 			catch (Exception e)
 			{
-				var dialog = new DialogMessage(ResourceHelper.Format(typeof(QdbResources), nameof(QdbResources.ImportConnectionFailedText), file, e.GetBaseException().Message));
+				var dialog = new DialogMessage(ResourceHelper.Format(typeof(QdbResources), "ImportConnectionFailedText", file, e.GetBaseException().Message));
 				this.Messenger.Send(dialog);
 			}
 		}

@@ -83,7 +83,7 @@ namespace Zenlelio.WELVIREL.NGPS.Controls.ViewModels
                 {
                     if (!Equals(page, Model) || page.IsDisposed) return;
                     IsRendering = true;
-                    page.ThumbnailHandler?.UpdateThumbnail(forceRedraw: true);
+                    page.ThumbnailHandler?.UpdateThumbnail(ignoreTimestamp: true, ignoreDirty: true);
                     IsRendering = false;
                 }));
             }
@@ -102,7 +102,7 @@ namespace Zenlelio.WELVIREL.NGPS.Controls.ViewModels
                 {
                     // Built on a worker thread and frozen so the UI thread can use the image.
                     Thumbnail = await Task.Run(() => (ImageSource) Model.ThumbnailHandler.GetThumbnail(true)
-                        .GetImageSource(Globals.UnitSize.Empty, ReportRenderOptions.Display)
+                        .GetImageSource(Zenlelio.WELVIREL.Globals.UnitSize.Empty, ReportRenderOptions.Display)
                         .GetAsFrozen());
                 }
             }

@@ -38,10 +38,10 @@ public static class DataBindingExtensions
                 return true;
 
             case RequestDataMode.Prepare:
-                return elem.RequestedMeasurementDataOnPrepare != RequestedMeasurementData.None;
+                return elem.RequestedMeasurementDataOnPrepare != MeasurementDataType.None;
 
             case RequestDataMode.Update:
-                return elem.RequestedMeasurementDataOnUpdate != RequestedMeasurementData.None;
+                return elem.RequestedMeasurementDataOnUpdate != MeasurementDataType.None;
 
             default:
                 return false;

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb;
+using MeasurementSearchCriteria = Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementSearchCriteria;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.InspectionPlanService;
 using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
 using Zenlelio.WELVIREL.PiWeb.InspectionPlan;

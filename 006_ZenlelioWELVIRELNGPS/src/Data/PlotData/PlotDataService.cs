@@ -201,7 +201,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.PlotData
 
             // With RequestedMeasurementDataOnUpdate.None the plot data carries only criteria and
             // characteristics; no bundle factory is attached, so no measurements are fetched.
-            if (consumer.RequestedMeasurementDataOnUpdate == RequestedMeasurementDataOnUpdate.None)
+            if (consumer.RequestedMeasurementDataOnUpdate == MeasurementDataType.None)
             {
                 return new PlotData(searchCriteria, groupingType, characteristics) { DataSourceType = dataSourceType };
             }

@@ -61,7 +61,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb
 		public Task<DatabaseConnection> CreateDfmFile(string dfmFile, string qdbFile)
 		{
 			var databaseConnection = new DatabaseConnection { Name = Path.GetFileNameWithoutExtension(dfmFile), DatabaseUrl = (new Uri(dfmFile)).AbsoluteUri };
-			string localizedInitQdb = ResourceHelper.Get<DynamicDatabaseCreator>(nameof(Report.QdbChartView.Resources.InitializeQdb));
+			string localizedInitQdb = ResourceHelper.Get<DynamicDatabaseCreator>("InitializeQdb");
 
 			return TaskRunner.Run(async (notifier, token) =>
 			{
@@ -75,7 +75,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb
 		public Task<DatabaseConnection> CreateDfsFile(string dfsFile, string qdbFile)
 		{
 			var databaseConnection = new DatabaseConnection { Name = Path.GetFileNameWithoutExtension(dfsFile), DatabaseUrl = (new Uri(dfsFile)).AbsoluteUri };
-			string localizedInitQdb = ResourceHelper.Get<DynamicDatabaseCreator>(nameof(Report.QdbChartView.Resources.InitializeQdb));
+			string localizedInitQdb = ResourceHelper.Get<DynamicDatabaseCreator>("InitializeQdb");
 
 			return TaskRunner.Run(async (notifier, token) =>
 			{
@@ -88,10 +88,10 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb
 		public Task<DatabaseConnection> CreateTemporaryDfmFile(string filename)
 		{
 			var displayName = GenerateUniqueFilename(filename, out var dfsFilename);
-			string localizedName = $"{displayName}.qdb ({ResourceHelper.Get<DynamicDatabaseCreator>(nameof(Report.QdbChartView.Resources.Readonly))})";
+			string localizedName = $"{displayName}.qdb ({ResourceHelper.Get<DynamicDatabaseCreator>("Readonly")})";
 
 			var databaseConnection = new DatabaseConnection { Name = localizedName, DatabaseUrl = (new Uri(dfsFilename)).AbsoluteUri, IsTemporary = true };
-			string localizedInitQdb = ResourceHelper.Get<DynamicDatabaseCreator>(nameof(Report.QdbChartView.Resources.InitializeQdb));
+			string localizedInitQdb = ResourceHelper.Get<DynamicDatabaseCreator>("InitializeQdb");
 
 			// The temporary file is deleted on application exit; errors are swallowed so that a
 			// locked or missing file can't break shutdown.

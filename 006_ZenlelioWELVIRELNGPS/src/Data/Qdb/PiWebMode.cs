@@ -10,6 +10,6 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb {
 		/// <summary>
 		/// Default is zero, and any other member selects a migration variant.
 		/// </summary>
-		Audi
+		Valvivia
 	}
 }

@@ -172,7 +172,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb
 			{
 				foreach (var sampleValueSortEntry in first)
 				{
-					if (sampleValueSortEntry.SortMode != SampleValuesSortMode.None)
+					if (sampleValueSortEntry.SortMode != SampleValuesSortMode.Unsorted)
 					{
 						hashSetFirst.Add(sampleValueSortEntry);
 					}
@@ -183,7 +183,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb
 			{
 				foreach (var sampleValueSortEntry in second)
 				{
-					if (sampleValueSortEntry.SortMode != SampleValuesSortMode.None)
+					if (sampleValueSortEntry.SortMode != SampleValuesSortMode.Unsorted)
 					{
 						hashSetSecond.Add(sampleValueSortEntry);
 					}

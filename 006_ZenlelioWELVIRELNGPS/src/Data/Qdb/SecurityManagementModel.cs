@@ -172,7 +172,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb
 			}
 			catch ( Exception ex )
 			{
-				var message = ResourceHelper.Format<SecurityResources>( nameof( SecurityResources.ChangeUserPasswordErrorText ), ex.GetBaseException().Message );
+				var message = ResourceHelper.Format<SecurityResources>( "ChangeUserPasswordErrorText", ex.GetBaseException().Message );
 				Log.Error( message, ex );
 				RaiseError( message );
 				return false;
@@ -198,7 +198,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb
 			}
 			catch ( Exception ex )
 			{
-				var message = ResourceHelper.Format<SecurityResources>( nameof( SecurityResources.CreateUserErrorText ), ex.GetBaseException().Message );
+				var message = ResourceHelper.Format<SecurityResources>( "CreateUserErrorText", ex.GetBaseException().Message );
 				Log.Error( message, ex );
 				RaiseError( message );
 				return false;
@@ -223,7 +223,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb
 			}
 			catch ( Exception ex )
 			{
-				var message = ResourceHelper.Format<SecurityResources>( nameof( SecurityResources.CreateGroupErrorText ), ex.GetBaseException().Message );
+				var message = ResourceHelper.Format<SecurityResources>( "CreateGroupErrorText", ex.GetBaseException().Message );
 				Log.Error( message, ex );
 				RaiseError( message );
 				return false;
@@ -263,7 +263,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb
 			}
 			catch ( Exception exception )
 			{
-				var message = ResourceHelper.Format<SecurityResources>( nameof( SecurityResources.UpdateUserError ), exception.GetBaseException().Message );
+				var message = ResourceHelper.Format<SecurityResources>( "UpdateUserError", exception.GetBaseException().Message );
 				Log.Error( message, exception );
 				RaiseError( message );
 				return false;
@@ -303,7 +303,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb
 			}
 			catch ( Exception exception )
 			{
-				var message = ResourceHelper.Format<SecurityResources>( nameof( SecurityResources.UpdateUserError ), exception.GetBaseException().Message );
+				var message = ResourceHelper.Format<SecurityResources>( "UpdateUserError", exception.GetBaseException().Message );
 				Log.Error( message, exception );
 				RaiseError( message );
 				return false;
@@ -362,11 +362,11 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb
 
 			if ( user.GrantedAuthorities != null && user.GrantedAuthorities.Any() )
 			{
-				builder.AppendLine( ResourceHelper.Get( typeof( SecurityResources ), nameof( SecurityResources.GroupsFromUser ) ) );
+				builder.AppendLine( ResourceHelper.Get( typeof( SecurityResources ), "GroupsFromUser" ) );
 				for ( var i = 0; i < 5 && i < user.GrantedAuthorities.Length; i++ )
 					builder.AppendLine( "• " + user.GrantedAuthorities[ i ].Name );
 				if ( user.GrantedAuthorities.Length > 5 )
-					builder.AppendLine( ResourceHelper.Format( typeof( SecurityResources ), nameof( SecurityResources.FurtherEntities ), user.GrantedAuthorities.Length - 5 ) );
+					builder.AppendLine( ResourceHelper.Format( typeof( SecurityResources ), "FurtherEntities", user.GrantedAuthorities.Length - 5 ) );
 			}
 			return builder.ToString();
 		}
@@ -391,7 +391,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb
 			}
 			catch ( Exception ex )
 			{
-				var message = ResourceHelper.Format<SecurityResources>( nameof( SecurityResources.ChangeUserNameErrorText ), ex.GetBaseException().Message );
+				var message = ResourceHelper.Format<SecurityResources>( "ChangeUserNameErrorText", ex.GetBaseException().Message );
 				Log.Error( message, ex );
 				RaiseError( message );
 				return false;
@@ -418,7 +418,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb
 			}
 			catch ( Exception ex )
 			{
-				var message = ResourceHelper.Format<SecurityResources>( nameof( SecurityResources.ChangeGroupNameErrorText ), ex.GetBaseException().Message );
+				var message = ResourceHelper.Format<SecurityResources>( "ChangeGroupNameErrorText", ex.GetBaseException().Message );
 				Log.Error( message, ex );
 				RaiseError( message );
 				return false;
@@ -443,7 +443,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb
 			}
 			catch ( Exception ex )
 			{
-				var message = ResourceHelper.Format<SecurityResources>( nameof( SecurityResources.DeleteUserErrorText ), ex.GetBaseException().Message );
+				var message = ResourceHelper.Format<SecurityResources>( "DeleteUserErrorText", ex.GetBaseException().Message );
 				Log.Error( message, ex );
 				RaiseError( message );
 				return false;
@@ -469,7 +469,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb
 			}
 			catch ( Exception ex )
 			{
-				var message = ResourceHelper.Format<SecurityResources>( nameof( SecurityResources.DeleteGroupErrorText ), ex.GetBaseException().Message );
+				var message = ResourceHelper.Format<SecurityResources>( "DeleteGroupErrorText", ex.GetBaseException().Message );
 				Log.Error( message, ex );
 				RaiseError( message );
 				return false;
@@ -511,24 +511,24 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb
 			if ( users.Length == 0 )
 			{
 				if ( authorities.Length == 1 )
-					text = ResourceHelper.Format<SecurityResources>( nameof( SecurityResources.DeleteQuestionTextGroup ), authorities[ 0 ].Name );
+					text = ResourceHelper.Format<SecurityResources>( "DeleteQuestionTextGroup", authorities[ 0 ].Name );
 				else if ( authorities.Length > 1 )
-					text = ResourceHelper.Format<SecurityResources>( nameof( SecurityResources.DeleteQuestionTextGroups ), authorities.Length );
+					text = ResourceHelper.Format<SecurityResources>( "DeleteQuestionTextGroups", authorities.Length );
 			}
 			else if ( authorities.Length == 0 )
 			{
 				if ( users.Length == 1 )
-					text = ResourceHelper.Format<SecurityResources>( nameof( SecurityResources.DeleteQuestionTextUser ), users[ 0 ].Name );
+					text = ResourceHelper.Format<SecurityResources>( "DeleteQuestionTextUser", users[ 0 ].Name );
 				else if ( users.Length > 1 )
-					text = ResourceHelper.Format<SecurityResources>( nameof( SecurityResources.DeleteQuestionTextUsers ), users.Length );
+					text = ResourceHelper.Format<SecurityResources>( "DeleteQuestionTextUsers", users.Length );
 			}
 			else
 			{
-				text = ResourceHelper.Format<SecurityResources>( nameof( SecurityResources.DeleteQuestionTextMixed ), users.Length, authorities.Length );
+				text = ResourceHelper.Format<SecurityResources>( "DeleteQuestionTextMixed", users.Length, authorities.Length );
 			}
 
 			if ( includesBuiltIns )
-				text = ResourceHelper.Get<SecurityResources>( nameof( SecurityResources.SkippedBuiltIns ) ) + "\n\n" + text;
+				text = ResourceHelper.Get<SecurityResources>( "SkippedBuiltIns" ) + "\n\n" + text;
 
 			return text;
 		}

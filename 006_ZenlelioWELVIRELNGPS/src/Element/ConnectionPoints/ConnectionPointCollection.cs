@@ -584,7 +584,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.ConnectionPoints
                 var size = modifiedMatrix.Item2;
                 var path = parent.CalculateElementPath(size);
                 var absolutePosition = GetLocation(path.Bounds);
-                absolutePosition = new UnitPoint(matrix.Transform(absolutePosition.AsMm), PageUnit.Millimeter);
+                absolutePosition = new UnitPoint(matrix.Transform(absolutePosition.AsMm), PageUnit.Mm);
 
                 return absolutePosition;
             }
@@ -604,28 +604,28 @@ namespace Zenlelio.WELVIREL.NGPS.Element.ConnectionPoints
             switch (Type)
             {
                 case DefaultConnectionPointType.Top:
-                    result = new UnitPoint(bounds.Left + bounds.Width / 2, bounds.Top, PageUnit.Millimeter);
+                    result = new UnitPoint(bounds.Left + bounds.Width / 2, bounds.Top, PageUnit.Mm);
                     break;
                 case DefaultConnectionPointType.Bottom:
-                    result = new UnitPoint(bounds.Left + bounds.Width / 2, bounds.Bottom, PageUnit.Millimeter);
+                    result = new UnitPoint(bounds.Left + bounds.Width / 2, bounds.Bottom, PageUnit.Mm);
                     break;
                 case DefaultConnectionPointType.Left:
-                    result = new UnitPoint(bounds.Left, bounds.Top + bounds.Height / 2, PageUnit.Millimeter);
+                    result = new UnitPoint(bounds.Left, bounds.Top + bounds.Height / 2, PageUnit.Mm);
                     break;
                 case DefaultConnectionPointType.Right:
-                    result = new UnitPoint(bounds.Right, bounds.Top + bounds.Height / 2, PageUnit.Millimeter);
+                    result = new UnitPoint(bounds.Right, bounds.Top + bounds.Height / 2, PageUnit.Mm);
                     break;
                 case DefaultConnectionPointType.TopLeft:
-                    result = new UnitPoint(bounds.TopLeft, PageUnit.Millimeter);
+                    result = new UnitPoint(bounds.TopLeft, PageUnit.Mm);
                     break;
                 case DefaultConnectionPointType.TopRight:
-                    result = new UnitPoint(bounds.TopRight, PageUnit.Millimeter);
+                    result = new UnitPoint(bounds.TopRight, PageUnit.Mm);
                     break;
                 case DefaultConnectionPointType.BottomRight:
-                    result = new UnitPoint(bounds.BottomRight, PageUnit.Millimeter);
+                    result = new UnitPoint(bounds.BottomRight, PageUnit.Mm);
                     break;
                 case DefaultConnectionPointType.BottomLeft:
-                    result = new UnitPoint(bounds.BottomLeft, PageUnit.Millimeter);
+                    result = new UnitPoint(bounds.BottomLeft, PageUnit.Mm);
                     break;
             }
             return result;
@@ -719,9 +719,9 @@ namespace Zenlelio.WELVIREL.NGPS.Element.ConnectionPoints
                     var widthScale = (alignedLocation.X.AsMm / parent.Transform.Size.Width.AsMm);
                     var heightScale = (alignedLocation.Y.AsMm / parent.Transform.Size.Height.AsMm);
                     alignedLocation = new UnitPoint(widthScale * pathBounds.Width,
-                        heightScale * pathBounds.Height, PageUnit.Millimeter);
+                        heightScale * pathBounds.Height, PageUnit.Mm);
                     resultLocation = new UnitPoint(matrix.Transform(alignedLocation.AsMm),
-                        PageUnit.Millimeter);
+                        PageUnit.Mm);
                 }
             }
             return resultLocation ?? base.GetGlobalPreviewLocation(parent, modification);
@@ -909,7 +909,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.ConnectionPoints
                         {
                             // This happens when the point lies outside the trimmed area.
                             resultLocation = new UnitPoint(relativMatrix.Transform(new Point(0, 0)),
-                                PageUnit.Millimeter);
+                                PageUnit.Mm);
                         }
                     }
 
@@ -930,7 +930,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.ConnectionPoints
                     if (absolutePosition != null)
                     {
                         resultLocation = new UnitPoint(matrix.Transform(absolutePosition.Value.AsMm),
-                            PageUnit.Millimeter);
+                            PageUnit.Mm);
                     }
                 }
             }
@@ -1071,9 +1071,9 @@ namespace Zenlelio.WELVIREL.NGPS.Element.ConnectionPoints
 				// Relative fractions are applied to the preview path bounds, so the anchor follows
 				// resizing. For example, 0.25 of 80 mm is 20 mm.
 				var alignedLocation = new UnitPoint(RelativeLocation.X * pathBounds.Width,
-					RelativeLocation.Y * pathBounds.Height, PageUnit.Millimeter);
+					RelativeLocation.Y * pathBounds.Height, PageUnit.Mm);
 				resultLocation = new UnitPoint(matrix.Transform(alignedLocation.AsMm),
-					PageUnit.Millimeter);
+					PageUnit.Mm);
 			}
             return resultLocation ?? base.GetGlobalPreviewLocation(parent, modification);
         }

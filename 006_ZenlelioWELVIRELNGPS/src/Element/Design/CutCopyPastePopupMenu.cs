@@ -51,10 +51,10 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Design
             CopyItem.IsEnabled = false;
             PasteItem.IsEnabled = false;
             DeleteItem.IsEnabled = false;
-            CutItem.InputGestureText = ResourceHelper.Get<QdbResources>(nameof(QdbResources.ShortCutCut));
-            CopyItem.InputGestureText = ResourceHelper.Get<QdbResources>(nameof(QdbResources.ShortCutCopy));
-            PasteItem.InputGestureText = ResourceHelper.Get<QdbResources>(nameof(QdbResources.ShortCutPaste));
-            DeleteItem.InputGestureText = ResourceHelper.Get<QdbResources>(nameof(QdbResources.ShortCutDelete));
+            CutItem.InputGestureText = ResourceHelper.Get<QdbResources>("ShortCutCut");
+            CopyItem.InputGestureText = ResourceHelper.Get<QdbResources>("ShortCutCopy");
+            PasteItem.InputGestureText = ResourceHelper.Get<QdbResources>("ShortCutPaste");
+            DeleteItem.InputGestureText = ResourceHelper.Get<QdbResources>("ShortCutDelete");
         }
 
         public MenuItem CutItem { get; private set; }

@@ -105,7 +105,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Design
         {
             Rect elementBounds = UnderlyingElement.GetBounds(BoundsReference.Local);
             Point center = elementBounds.TopLeft + new Vector(elementBounds.Width / 2.0, elementBounds.Height / 2.0);
-            center = UnderlyingElement.Element2Global(new UnitPoint(center, PageUnit.Pixels)).AsMm;
+            center = UnderlyingElement.Element2Global(new UnitPoint(center, PageUnit.Mm)).AsMm;
             return new Rect(((center.X - elementBounds.Width / 2.0) / UnitPoint.MmPerPixel), ((center.Y - elementBounds.Height / 2.0) / UnitPoint.MmPerPixel),
                 elementBounds.Width / UnitPoint.MmPerPixel, elementBounds.Height / UnitPoint.MmPerPixel);
         }

@@ -14,7 +14,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Label
         /// <param name="element"></param>
         /// <param name="colorScheme">Colors, that one or more connected element can have.</param>
         public ConnectedElementModificationHelper(IConnectedElementsProvider element, Color[] colorScheme = null)
-            : base((Globals.Element)element)
+            : base((Element)element)
         {
             this._ColorScheme = colorScheme;
         }

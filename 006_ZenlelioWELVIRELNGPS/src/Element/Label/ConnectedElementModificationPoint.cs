@@ -20,7 +20,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Label
         /// </summary>
         /// <param name="colorScheme">Colors, that one or more connected element can have.</param>
         public ConnectedElementModificationPoint(IConnectedElementsProvider element, ElementConnection[] elementConnections, Color[] colorScheme = null)
-            : base((Globals.Element)element)
+            : base((Element)element)
         {
             ElementConnections = elementConnections;
             // Without a colour scheme, a single green is used for every connection.
@@ -71,7 +71,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Label
                 brush.Freeze();
 
                 // Elements without a parent are skipped.
-                foreach (Globals.Element elem in connection.Elements.Where(elem => elem.Parent != null))
+                foreach (Element elem in connection.Elements.Where(elem => elem.Parent != null))
                 {
                     // The inverse of this element's transform is pushed first, so the connected
                     // element's global transform draws it in its own place. Singular transforms

@@ -114,7 +114,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Label
 		private bool _IsEvaluating;
 
 		public LabelElement(Data.Qdb.InspectionPlanService.IInspectionPlanService inspectionPlanService, IDataBindingService dataBindingService, IElementStyleProvider elementStyleProvider, ILabelDataConditionResolver labelDataConditionResolver)
-			: this(inspectionPlanService, dataBindingService, elementStyleProvider, labelDataConditionResolver, DefaultText, new UnitSize(15, 5, PageUnit.Millimeter))
+			: this(inspectionPlanService, dataBindingService, elementStyleProvider, labelDataConditionResolver, DefaultText, new UnitSize(15, 5, PageUnit.Mm))
 		{
 		}
 		protected LabelElement(Data.Qdb.InspectionPlanService.IInspectionPlanService inspectionPlanService, IDataBindingService dataBindingService, IElementStyleProvider elementStyleProvider, ILabelDataConditionResolver labelDataConditionResolver, string initialText, UnitSize initialSize, AllowedTransformation allowedTransform = AllowedTransformation.Size | AllowedTransformation.Location | AllowedTransformation.Rotation | AllowedTransformation.Shear)
@@ -539,7 +539,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Label
 					}
 
 					// Only the width is adjusted, capped at 200 mm; the height is kept.
-					Transform.Size = new UnitSize(Math.Min(preferedSize.Width.AsMm + borderPadding, 200), Transform.Size.Height.AsMm, PageUnit.Millimeter);
+					Transform.Size = new UnitSize(Math.Min(preferedSize.Width.AsMm + borderPadding, 200), Transform.Size.Height.AsMm, PageUnit.Mm);
 					break;
 				default:
 					// Sits before the None case, which still matches, because switch sections are
@@ -801,7 +801,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Label
 			var formattedText = font.CreateFormattedText(value);
 			formattedText.Trimming = TextTrimming.None;
 
-			return new UnitSize(formattedText.Width + 1, formattedText.Height + 1, PageUnit.Millimeter);
+			return new UnitSize(formattedText.Width + 1, formattedText.Height + 1, PageUnit.Mm);
 		}
 
 		/// <summary>

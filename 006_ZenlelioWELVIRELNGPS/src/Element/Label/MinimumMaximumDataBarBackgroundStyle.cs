@@ -147,12 +147,12 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Label
     public sealed class MinimumMaximumDataBarElementBackgroundStyle : DataBarElementBackgroundStyle<MinimumMaximumDataBarBackgroundStyle, MinimumMaximumDataBarElementBackgroundStyle>
     {
         /// <inheritdoc />
-        public override void Update(Globals.Element targetElement)
+        public override void Update(Element targetElement)
         {
         }
 
         /// <inheritdoc />
-        public override void Render(Globals.Element targetElement, DrawingContext dc, ReportRenderOptions renderOptions)
+        public override void Render(Element targetElement, DrawingContext dc, ReportRenderOptions renderOptions)
         {
             double? inspectionValue = GetValue(targetElement as ILabelElement);
             // A label without a value is drawn as if its value were 0. StartBarValue and

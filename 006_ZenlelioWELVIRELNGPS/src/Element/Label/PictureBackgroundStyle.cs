@@ -203,14 +203,14 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Label
         protected MemoryEfficientImage BackgroundImage;
 
         /// <inheritdoc />
-        public override void Update(Globals.Element targetElement)
+        public override void Update(Element targetElement)
         {
             // Takes the image from the definition at update time; Render uses only this copy.
             BackgroundImage = StyleDefinition.Image;
         }
 
         /// <inheritdoc />
-        public override void Render(Globals.Element parent, DrawingContext dc, ReportRenderOptions renderOptions)
+        public override void Render(Element parent, DrawingContext dc, ReportRenderOptions renderOptions)
         {
             if (BackgroundImage != null)
             {

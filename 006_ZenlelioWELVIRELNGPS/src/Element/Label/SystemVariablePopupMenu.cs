@@ -512,7 +512,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Label
                 var bounds = label.GetBounds(BoundsReference.Parent);
                 // The clone is shifted left by the source label's width, in hundredths of a
                 // millimetre, so it sits directly beside the source label.
-                clonedLabel.Transform.Location -= new UnitPoint(bounds.Width, 0, PageUnit.MillimeterX100);
+                clonedLabel.Transform.Location -= new UnitPoint(bounds.Width, 0, PageUnit.Mm);
                 label.ParentContainer.Children.Add(clonedLabel);
             }
 

@@ -15,10 +15,10 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Label
         /// <summary>
         /// Gets the tendency for the given target element.
         /// </summary>
-        protected abstract Double? GetDeviation(Globals.Element target);
+        protected abstract Double? GetDeviation(Element target);
 
         /// <inheritdoc />
-        public override void Render(Globals.Element targetElement, DrawingContext dc, ReportRenderOptions renderOptions)
+        public override void Render(Element targetElement, DrawingContext dc, ReportRenderOptions renderOptions)
         {
             Double? inspectionValue = GetDeviation(targetElement);
 

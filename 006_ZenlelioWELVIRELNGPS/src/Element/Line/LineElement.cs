@@ -69,7 +69,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Line
             IDataBindingService dataBindingService,
             IElementStyleProvider elementStyleProvider,
             ILabelDataConditionResolver labelDataConditionResolver)
-            : base(new UnitSize(25, 10, PageUnit.Millimeter), AllowedTransformation.Move)
+            : base(new UnitSize(25, 10, PageUnit.Mm), AllowedTransformation.Move)
         {
             _InspectionPlanService = inspectionPlanService ?? throw new ArgumentNullException(nameof(inspectionPlanService));
             _DataBindingService = dataBindingService ?? throw new ArgumentNullException(nameof(dataBindingService));
@@ -207,8 +207,8 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Line
                     // element size passed to the base constructor.
                     _Edges = new EdgeCollection(this)
                     {
-                        new(new UnitPoint(0, 0, PageUnit.Millimeter)),
-                        new(new UnitPoint(25, 10, PageUnit.Millimeter))
+                        new(new UnitPoint(0, 0, PageUnit.Mm)),
+                        new(new UnitPoint(25, 10, PageUnit.Mm))
                     };
                     // Every edge change refreshes notification and repositions the label, so this
                     // handler must stay attached to whichever collection is current.
@@ -681,12 +681,12 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Line
                     }
 
                     foreach (var edge in _Edges)
-                        edge.Location -= new UnitPoint(minX, minY, PageUnit.Millimeter);
+                        edge.Location -= new UnitPoint(minX, minY, PageUnit.Mm);
 
                     // Since v2.8 line is no longer about flipping horizontally or vertically.
                     // So we need to move the transformation to the min location.
                     if (node.Version >= Version28)
-                        Transform.Location += new UnitPoint(minX, minY, PageUnit.Millimeter);
+                        Transform.Location += new UnitPoint(minX, minY, PageUnit.Mm);
 
                     _Edges.Changed += OnEdgeChanged;
                     return true;

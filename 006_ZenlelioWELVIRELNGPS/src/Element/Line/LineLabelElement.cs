@@ -156,7 +156,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Line
 				this._UpdatingLocation = true;
 				// The label is centred on the anchor point by subtracting half its size; the guard
 				// flag stops the resulting OnChanged from re-entering this method.
-				this.Transform.Location = this.CalculateAnchorLocation( this.Anchor ) - new UnitPoint( (System.Windows.Vector)this.Transform.Size.AsMm / 2, PageUnit.Millimeter );
+				this.Transform.Location = this.CalculateAnchorLocation( this.Anchor ) - new UnitPoint( (System.Windows.Vector)this.Transform.Size.AsMm / 2, PageUnit.Mm );
 				this._UpdatingLocation = false;
 			}
 		}
@@ -198,7 +198,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Line
 				anchorPoint += direction * localPos * lineLength;
 			}
 
-			return new UnitPoint( anchorPoint, PageUnit.Millimeter );
+			return new UnitPoint( anchorPoint, PageUnit.Mm );
 		}
 
 		public override void AdjustProperties( DescriptorCollection<PropertyDescriptor> propertyDescriptors )

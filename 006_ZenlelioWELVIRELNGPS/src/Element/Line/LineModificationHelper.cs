@@ -306,7 +306,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Line
 
         private void PreviewLineModification(DefaultModification modification, DrawingContext dc, double zoom)
         {
-            if (modification.ModificationType == DefaultModificationType.Move)
+            if (modification.ModificationType == DefaultModificationType.Location)
             {
                 ElementTransform elementTransform = new ElementTransform(Element.Transform);
                 if (Element.Transform.IsTransformEnabled(AllowedTransformation.Location))
@@ -400,7 +400,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Line
                         // to the parent transform result, so the line moves along with it.
                         if (belowLine &&
                             dm != null &&
-                            dm.ModificationType == DefaultModificationType.Move &&
+                            dm.ModificationType == DefaultModificationType.Location &&
                             Element.Transform.IsTransformEnabled(AllowedTransformation.Location))
                         {
                             globalLocation += dm.Delta;
@@ -415,7 +415,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Line
                     DefaultModification dm = modification as DefaultModification;
                     if (belowLine &&
                         dm != null &&
-                        dm.ModificationType == DefaultModificationType.Move &&
+                        dm.ModificationType == DefaultModificationType.Location &&
                         Element.Transform.IsTransformEnabled(AllowedTransformation.Location))
                     {
                         globalLocation += dm.Delta;
@@ -741,7 +741,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Line
             {
                 DefaultModification dm = (DefaultModification) modification;
 
-                if (dm.ModificationType == DefaultModificationType.Move)
+                if (dm.ModificationType == DefaultModificationType.Location)
                 {
                     // A move shifts only the transform location, so the edges keep their
                     // element-space coordinates.

@@ -8,7 +8,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Line;
 /// </summary>
 public class LineTextModification : Modification
 {
-    public LineTextModification(LineTextModificationPoint pt, Elements.Element[] context, double anchorDelta) : base(pt, context)
+    public LineTextModification(LineTextModificationPoint pt, Element[] context, double anchorDelta) : base(pt, context)
     {
         AnchorDelta = anchorDelta;
     }

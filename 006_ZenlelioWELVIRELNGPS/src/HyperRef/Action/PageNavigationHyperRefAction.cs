@@ -5,7 +5,7 @@ using System.Linq;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
-using Zenlelio.WELVIREL.Globals.LocalizableStringExtensions;
+using static Zenlelio.WELVIREL.Globals.LocalizableStringExtensions;
 using Zenlelio.WELVIREL.NGPS.Attributes;
 using Zenlelio.WELVIREL.NGPS.Data;
 using Zenlelio.WELVIREL.NGPS.Data.DataBinding;

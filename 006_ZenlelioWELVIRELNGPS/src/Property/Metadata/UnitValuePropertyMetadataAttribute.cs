@@ -30,7 +30,7 @@ namespace Zenlelio.WELVIREL.NGPS.Property.Metadata
 			{
 				// The display unit can switch at runtime, so the cached formats are rebuilt lazily
 				// whenever the mm setting differs from the one they were built for.
-				if (_IsMm != Globals.UnitValue.PrintAsMm)
+				if (_IsMm != Zenlelio.WELVIREL.Globals.UnitValue.PrintAsMm)
 				{
 					UpdateFormats();
 				}
@@ -47,7 +47,7 @@ namespace Zenlelio.WELVIREL.NGPS.Property.Metadata
 		{
 			get
 			{
-				if (_IsMm != Globals.UnitValue.PrintAsMm)
+				if (_IsMm != Zenlelio.WELVIREL.Globals.UnitValue.PrintAsMm)
 				{
 					UpdateFormats();
 				}
@@ -87,35 +87,35 @@ namespace Zenlelio.WELVIREL.NGPS.Property.Metadata
 
 		private void UpdateFormats()
 		{
-			_IsMm = Globals.UnitValue.PrintAsMm;
+			_IsMm = Zenlelio.WELVIREL.Globals.UnitValue.PrintAsMm;
 
 			_Format = BuildFormat();
 			_EditFormat = BuildEditFormat();
 
 			// The spinner step is 1 in mm and 0.1 otherwise.
-			Step = Globals.UnitValue.PrintAsMm ? 1 : 0.1;
+			Step = Zenlelio.WELVIREL.Globals.UnitValue.PrintAsMm ? 1 : 0.1;
 		}
 
 		private string BuildFormat()
 		{
 			return BuildFormatFromPrecision(_UseSettingsPrecision
-				? Globals.UnitValue.DecimalPrecision
-				: Globals.UnitValue.DecimalPlaces);
+				? Zenlelio.WELVIREL.Globals.UnitValue.DecimalPrecision
+				: Zenlelio.WELVIREL.Globals.UnitValue.DecimalPlaces);
 		}
 
 		private string BuildEditFormat()
 		{
 			if (!_UseSettingsPrecision)
 			{
-				return BuildFormatFromPrecision(Globals.UnitValue.DecimalPlaces);
+				return BuildFormatFromPrecision(Zenlelio.WELVIREL.Globals.UnitValue.DecimalPlaces);
 			}
 
 			// Editing shows two more digits than the display precision; above 6 digits the
 			// precision is used as is, with a floor of 8. For example, 3 gives 5 and 7 gives 8.
-			var precision = Globals.UnitValue.DecimalPrecision + 2;
-			if (Globals.UnitValue.DecimalPrecision > 6)
+			var precision = Zenlelio.WELVIREL.Globals.UnitValue.DecimalPrecision + 2;
+			if (Zenlelio.WELVIREL.Globals.UnitValue.DecimalPrecision > 6)
 			{
-				precision = Math.Max(Globals.UnitValue.DecimalPrecision, 8);
+				precision = Math.Max(Zenlelio.WELVIREL.Globals.UnitValue.DecimalPrecision, 8);
 			}
 
 			return BuildFormatFromPrecision(precision);
@@ -125,7 +125,7 @@ namespace Zenlelio.WELVIREL.NGPS.Property.Metadata
 		{
 			// Optional digits only, so trailing zeros are dropped; for example, precision 2 gives
 			// "0.## " followed by the unit string.
-			return "0." + new string('#', precision) + " " + Globals.UnitValue.DisplayUnitString;
+			return "0." + new string('#', precision) + " " + Zenlelio.WELVIREL.Globals.UnitValue.DisplayUnitString;
 		}
 	}
 }

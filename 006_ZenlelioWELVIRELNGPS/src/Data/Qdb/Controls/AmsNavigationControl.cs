@@ -189,8 +189,8 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls {
 			}
 
 			_ToolTip.RemoveAll();
-			_ToolTip.SetToolTip(_PageCriteriaRadioButton, ResourceHelper.Get<QdbResources>(nameof(QdbResources.MeasurementSelection)));
-			_SearchCriteriaModeLabel.Text = Provider?.SearchCriteriaManager.SearchCriteriaMode == MeasurementSearchCriteria.SearchCriteriaMode.UseGlobalSearchCriteriaOnly ? ResourceHelper.Get<QdbResources>(nameof(QdbResources.SearchCriteriaMode_AllPages)) : ResourceHelper.Get<QdbResources>(nameof(QdbResources.SearchCriteriaMode_CurrentPage));
+			_ToolTip.SetToolTip(_PageCriteriaRadioButton, ResourceHelper.Get<QdbResources>("MeasurementSelection"));
+			_SearchCriteriaModeLabel.Text = Provider?.SearchCriteriaManager.SearchCriteriaMode == MeasurementSearchCriteria.SearchCriteriaMode.UseGlobalSearchCriteriaOnly ? ResourceHelper.Get<QdbResources>("SearchCriteriaMode_AllPages") : ResourceHelper.Get<QdbResources>("SearchCriteriaMode_CurrentPage");
 			if (Provider is null || _PageSelectionService is null || Provider.SearchCriteriaManager.GetAvailableAmsLayers(_PageSelectionService.SelectedPage).IsEmpty())
 				_ElementCriteriaFlowPanel.Visible = false;
 			else {
@@ -212,7 +212,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls {
 					radioButton.MouseDown += RadioButton_MouseDown;
 					radioButton.MouseMove += RadioButton_MouseMove;
 
-					_ToolTip.SetToolTip(radioButton, ResourceHelper.Format<QdbResources>(nameof(QdbResources.ActiveAms), layerConfig.Name));
+					_ToolTip.SetToolTip(radioButton, ResourceHelper.Format<QdbResources>("ActiveAms", layerConfig.Name));
 					_ElementCriteriaFlowPanel.Controls.Add(radioButton);
 
 					if (Equals(PageSelectionService.SelectedLayer, layerConfig))
@@ -275,7 +275,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls {
 			if (_Selected != null)
 				_SearchCriteriaModeLabel.Text = _ToolTip.GetToolTip(radioButton);
 			else {
-				_SearchCriteriaModeLabel.Text = Provider.SearchCriteriaManager.SearchCriteriaMode == MeasurementSearchCriteria.SearchCriteriaMode.UseGlobalSearchCriteriaOnly ? ResourceHelper.Get<QdbResources>(nameof(QdbResources.SearchCriteriaMode_AllPages)) : ResourceHelper.Get<QdbResources>(nameof(QdbResources.SearchCriteriaMode_CurrentPage));
+				_SearchCriteriaModeLabel.Text = Provider.SearchCriteriaManager.SearchCriteriaMode == MeasurementSearchCriteria.SearchCriteriaMode.UseGlobalSearchCriteriaOnly ? ResourceHelper.Get<QdbResources>("SearchCriteriaMode_AllPages") : ResourceHelper.Get<QdbResources>("SearchCriteriaMode_CurrentPage");
 			}
 
 

@@ -49,7 +49,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls
                     result = new ToleranceUsageMultiCharacteristicComparer()
                     {
                         SortOrder = _Ascending_RadioButton.Checked ? ListSortDirection.Ascending : ListSortDirection.Descending,
-                        DataSource = _LastMeasurementOnly_Checkbox.Checked ? DataSourceType.LastMeasurement : DataSourceType.AllMeasurements,
+                        DataSource = _LastMeasurementOnly_Checkbox.Checked ? DataSourceType.LastMeasurement : DataSourceType.AllFetchedMeasurements,
                     };
 
                 }

@@ -263,7 +263,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.DataBindingService
 		private DataBinding.DataBinding GetAnyGenericDataBinding()
 		{
 			// Generated and master pages are skipped. The first match in collection order wins.
-			var page = _Pages.FirstOrDefault(p => !(p is GeneratedPage || p is Qdb.MasterPage) && p.HasGenericElements());
+			var page = _Pages.FirstOrDefault(p => !(p is GeneratedPage || p is MasterPage) && p.HasGenericElements());
 
 			return page?.GetGenericDataBinding();
 		}

@@ -27,7 +27,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.DataBindingService
 
             // The query is lazy, so the page's elements are searched only when the result is
             // enumerated.
-            return ElementFinder.FindAll<Element.Element>(relatedPage, true).Where(e => e.RequestedMeasurementDataOnUpdate != DataLoadFlag.NONE);
+            return ElementFinder.FindAll<Element.Element>(relatedPage, true).Where(e => e.RequestedMeasurementDataOnUpdate != MeasurementDataType.None);
         }
     }
 }

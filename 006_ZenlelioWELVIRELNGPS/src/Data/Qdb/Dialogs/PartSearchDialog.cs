@@ -176,11 +176,11 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Dialogs
 
             if (this.IsDisposed || !this.IsHandleCreated)
             {
-                MessageBox.Show(message, ResourceHelper.Get<QdbResources>(nameof(QdbResources.SearchPartsCaption)), MessageBoxButtons.OK, MessageBoxIcon.Error);
+                MessageBox.Show(message, ResourceHelper.Get<QdbResources>("SearchPartsCaption"), MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
             else
             {
-                MessageBox.Show(this, message, ResourceHelper.Get<QdbResources>(nameof(QdbResources.SearchPartsCaption)), MessageBoxButtons.OK, MessageBoxIcon.Error);
+                MessageBox.Show(this, message, ResourceHelper.Get<QdbResources>("SearchPartsCaption"), MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
 

@@ -38,7 +38,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.InspectionPlanService
                 return;
             }
 
-            if (_Model.State == DataProvider.ConnectionState.Open)
+            if (_Model.State == DataProviderInspectionPlanModelState.Online)
             {
                 PiWebSettings.Refresh(_Model.Connection, _Model.QualityDatabaseFactory);
             }

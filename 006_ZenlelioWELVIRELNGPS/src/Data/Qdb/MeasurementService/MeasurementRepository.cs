@@ -274,8 +274,8 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementService
         private void CalculateMeasurementValues(MeasurementViewCollection measurements, SearchCriteriaDescription searchCriteria,
                                                 MultiDictionary<Guid, double?> calculatedReferenceMeasurementValues)
         {
-            var deviationFromReference = ((searchCriteria.ShowDeviationsSettings?.ShowDeviationsMode) ?? ShowDeviationsMode.None) == ShowDeviationsMode.DeviationFromReferenceMeasurement;
-            var deviationFromNominal = ((searchCriteria.ShowDeviationsSettings?.ShowDeviationsMode) ?? ShowDeviationsMode.None) == ShowDeviationsMode.DeviationFromNominalValue;
+            var deviationFromReference = searchCriteria.ShowDeviationsSettings?.ShowDeviationsMode == ShowDeviationsMode.DeviationFromReferenceMeasurement;
+            var deviationFromNominal = searchCriteria.ShowDeviationsSettings?.ShowDeviationsMode == ShowDeviationsMode.DeviationFromNominalValue;
 
             // A null selection type is passed when aggregation is not active.
             var aggregateMeasurement = searchCriteria.AggregationMeasurementsSettings.IsActive ? (AggregatedValueSelectionType?)searchCriteria.AggregationMeasurementsSettings.AggregatedValueSelectionType : null;

@@ -350,7 +350,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.SystemVars
 
             // The result is non-null only when the primary variable is a top-level system variable
             // call. Calls without arguments are skipped by the Length check.
-            if (Globals.SystemExpressions.SystemExpressionEngine.ThreadInstance.ExtractTopLevelSystemVariableWithArguments(
+            if (Zenlelio.WELVIREL.Globals.SystemExpressions.SystemExpressionEngine.ThreadInstance.ExtractTopLevelSystemVariableWithArguments(
                 descriptor.PrimaryVariable,
                 element.Page.Report.SystemInformation,
                 false,

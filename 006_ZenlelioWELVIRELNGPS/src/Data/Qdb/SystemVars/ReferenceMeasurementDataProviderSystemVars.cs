@@ -4,8 +4,8 @@ using System;
 using System.Linq;
 using DataBindingService;
 using Element;
-using Globals.SystemExpressions.Semantics.Evaluation;
-using Globals.SystemExpressions.Semantics.SystemVariables;
+using Zenlelio.WELVIREL.Globals.SystemExpressions.Semantics.Evaluation;
+using Zenlelio.WELVIREL.Globals.SystemExpressions.Semantics.SystemVariables;
 using MeasurementSearchCriteria;
 using MeasurementService;
 using NGPS.Data.DataBinding;
@@ -16,7 +16,7 @@ using DataService;
 using DataService.Rest.Attributes;
 using DataService.Rest.Attributes.DataTypes;
 using PiWeb.Api.Common.DataRetrieval;
-using Globals.SystemExpressions.Semantics.SystemVariables.Attributes;
+using Zenlelio.WELVIREL.Globals.SystemExpressions.Semantics.SystemVariables.Attributes;
 using PiWeb.Common;
 using PiWeb.Common.Attributes;
 using PiWeb.Common.Localization;
@@ -25,10 +25,10 @@ using NGPS;
 using NGPS.Data.Qdb.SystemVars.Implementation;
 using NGPS.SystemVariables;
 using PiWeb.InspectionPlan.Tolerance;
-using Globals.SystemExpressions.Semantics.Dependencies.Coordinate.Systems;
-using Globals.SystemExpressions.Semantics.Dependencies.Measurements;
-using Globals.SystemExpressions.Semantics.Sensors;
-using Globals.SystemExpressions.Syntax.Visitors;
+using Zenlelio.WELVIREL.Globals.SystemExpressions.Semantics.Dependencies.Coordinate.Systems;
+using Zenlelio.WELVIREL.Globals.SystemExpressions.Semantics.Dependencies.Measurements;
+using Zenlelio.WELVIREL.Globals.SystemExpressions.Semantics.Sensors;
+using Zenlelio.WELVIREL.Globals.SystemExpressions.Syntax.Visitors;
 /// <summary>
 /// System variables that represent current provider measurement.
 /// </summary>

@@ -67,7 +67,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.SystemVars
 				systemVars.Add(
 					ParameterSystemVarBuilder.Build(new Zenlelio.WELVIREL.NGPS.SystemVariables.DataProviderSystemVar("Deprecated.Qdb.CharacteristicCount",
 						ReportingSystemVarCategories.DataProvider,
-						ResourceHelper.Get(typeof(DataProvider), nameof(DataProvider.CharacteristicCount)),
+						ResourceHelper.Get(typeof(DataProvider), "CharacteristicCount"),
 						SystemVarMeasurementDataType.None)
 					{
 						// Marks the variable as legacy, unlike the newer variables, which get a
@@ -80,7 +80,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.SystemVars
 				systemVars.Add(
 					ParameterSystemVarBuilder.Build(new Zenlelio.WELVIREL.NGPS.SystemVariables.DataProviderSystemVar("Deprecated.Qdb.CharacteristicButLeavesOnlyCount",
 						ReportingSystemVarCategories.DataProvider,
-						ResourceHelper.Get(typeof(DataProvider), nameof(DataProvider.CharacteristicButLeavesOnlyCount)),
+						ResourceHelper.Get(typeof(DataProvider), "CharacteristicButLeavesOnlyCount"),
 						SystemVarMeasurementDataType.None)
 					{
 						IsLegacySystemVar = true

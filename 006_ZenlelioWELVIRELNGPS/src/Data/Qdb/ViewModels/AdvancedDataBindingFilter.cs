@@ -201,7 +201,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.ViewModels
       {
          // One data source setting is shared by every characteristic filter that takes one.
          // Statistical and system variable comparisons are not given a data source here.
-         var dataSource = LastMeasurementOnly ? DataSourceType.LastMeasurement : DataSourceType.AllMeasurements;
+         var dataSource = LastMeasurementOnly ? DataSourceType.LastMeasurement : DataSourceType.AllFetchedMeasurements;
          if (CharacteristicsWithMeasuredValuesOnly)
          {
             filters.Add(new CharacteristicsWithMeasDataMultiCharacteristicFilterEntry { DataSource = dataSource });

@@ -558,7 +558,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.ViewModels
         /// lists from the editors. These lists are refilled even when the matching
         /// Is...ConditionsEnabled flag is false.
         /// </summary>
-        private void FilterConditionsOnChanged(object sender, Globals.ChangeRaisedEventArgs e)
+        private void FilterConditionsOnChanged(object sender, Zenlelio.WELVIREL.Globals.ChangeRaisedEventArgs e)
         {
             Model.MeasurementConditions.Clear();
             MeasurementConditions.Conditions.OfType<AttributeConditionDescription>().ForEach(condition => Model.MeasurementConditions.Add(condition));

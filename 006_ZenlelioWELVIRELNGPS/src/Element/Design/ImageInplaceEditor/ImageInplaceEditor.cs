@@ -132,7 +132,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Design.ImageInplaceEditor
             Point position = localBounds.TopLeft + new Vector(localBounds.Width / 2, localBounds.Height / 2);
 
             // Convert to global mm
-            position = imageElement.Element2Global(new UnitPoint(position, PageUnit.MM), false).AsMm;
+            position = imageElement.Element2Global(new UnitPoint(position, PageUnit.Mm), false).AsMm;
             Size size = imageElement.CalcSizeForOriginalAspectRatio().AsMm;
 
             // The box is centred on the element's global centre and turned from mm into pixels; a

@@ -47,6 +47,16 @@ namespace Zenlelio.WELVIREL.Globals
 
         private const double InchToMmFactor = 25.4;
 
+        /// <summary>
+        /// WPF device independent pixels (1/96 inch) per millimetre.
+        /// </summary>
+        public const double MmToWpf = 96.0 / InchToMmFactor;
+
+        /// <summary>
+        /// Millimetres per WPF device independent pixel.
+        /// </summary>
+        public const double WpfToMm = InchToMmFactor / 96.0;
+
         private static readonly HashSet<string> MetricLengthUnits =
             new HashSet<string>(new[] { "mm" },
                 StringComparer.OrdinalIgnoreCase);

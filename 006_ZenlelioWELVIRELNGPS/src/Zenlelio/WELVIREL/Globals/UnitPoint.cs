@@ -26,6 +26,11 @@ namespace Zenlelio.WELVIREL.Globals
 		private const Double FactorInchInMm = 25.4;
 
 		/// <summary>
+		/// Millimetres per WPF device independent pixel (1/96 inch).
+		/// </summary>
+		public const Double MmPerPixel = FactorInchInMm / 96.0;
+
+		/// <summary>
 		/// Empty and Zero hold the same value, so no comparison can tell them apart.
 		/// </summary>
 		public static readonly UnitPoint Empty = new UnitPoint(0, 0, PageUnit.Mm);

@@ -104,7 +104,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.PlotData.Filter.Value
 					{
 						foreach( CatalogEntry entry in catalog.CatalogEntries )
 						{
-							Globals.Interval interval = entry.GetClassLimit();
+							Zenlelio.WELVIREL.Globals.Interval interval = entry.GetClassLimit();
 							if( interval != null && interval.Contains( value.Value.Value ) )
 							{
 								// The first entry whose interval contains the value decides the

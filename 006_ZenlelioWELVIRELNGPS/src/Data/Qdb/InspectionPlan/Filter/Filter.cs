@@ -294,7 +294,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.InspectionPlan.Filter
 				}
 			}
 
-			if (FilterMode == FilterMode.UseVisiblePathsSelectively || FilterMode == FilterMode.UseVisiblePathsExclusively)
+			if (FilterMode == FilterMode.UseVisiblePaths || FilterMode == FilterMode.UseVisiblePathsExclusively)
 			{
 				if (this.VisiblePaths.Count > 0)
 				{
@@ -495,7 +495,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.InspectionPlan.Filter
 
 			switch (FilterMode)
 			{
-				case FilterMode.UseVisiblePathsSelectively:
+				case FilterMode.UseVisiblePaths:
 					return _FilterChain != null && VisiblePaths.Contains(entity.Path) && _FilterChain.IsValid(entity);
 				case FilterMode.UseVisiblePathsExclusively:
 					// In exclusive mode the criteria are ignored entirely; only membership in

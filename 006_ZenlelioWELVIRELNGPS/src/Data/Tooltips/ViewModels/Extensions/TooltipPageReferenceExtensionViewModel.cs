@@ -145,7 +145,7 @@ public class TooltipPageReferenceExtensionViewModel : ViewModelBase, ITooltipExt
         foreach (var element in Globals.ElementFinder.FindAll<Element.Element>(page))
         {
             // Only elements that request measurement data count as references.
-            if (element.RequestedMeasurementDataOnUpdate != RequestDataMode.None &&
+            if (element.RequestedMeasurementDataOnUpdate != MeasurementDataType.None &&
                 dataBindingService.GetEntities(element, false).ToHashSet().Overlaps(matchEntity))
             {
                 return true;

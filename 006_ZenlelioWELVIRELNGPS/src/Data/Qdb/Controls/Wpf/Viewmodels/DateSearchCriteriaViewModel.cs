@@ -392,7 +392,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.Viewmodels
             Model.Changed -= ModelOnChanged;
         }
 
-        private void MeasurementsOnChanged(object sender, Globals.ChangeRaisedEventArgs e)
+        private void MeasurementsOnChanged(object sender, Zenlelio.WELVIREL.Globals.ChangeRaisedEventArgs e)
 
         {
             // The latest measurement may have moved, which shifts a last-N range based on it.
@@ -456,7 +456,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.Viewmodels
             _TempLastPeriodDateSearchCriteriaDescription = lastNDateRange ?? new LastPeriodDateSearchCriteriaDescription();
         }
 
-        private void ModelOnChanged(object sender, Globals.ChangeRaisedEventArgs changeRaisedEventArgs)
+        private void ModelOnChanged(object sender, Zenlelio.WELVIREL.Globals.ChangeRaisedEventArgs changeRaisedEventArgs)
         {
             // Skips changes this view model raised itself, which would otherwise reload and
             // overwrite the temporaries.

@@ -221,7 +221,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.Viewmodels
 			private set { Set( ref _CanUseHistory, value ); }
 		}
 
-		public bool IsHistoryAvailable => !Globals.Features.PiWebFeatureSwitch.IsValidCmm();
+		public bool IsHistoryAvailable => !Zenlelio.WELVIREL.Globals.Features.PiWebFeatureSwitch.IsValidCmm();
 
 		public string Error
 		{
@@ -1026,8 +1026,8 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.Viewmodels
 
 		private async void ExecuteApplyChanges()
 		{
-			var message = ResourceHelper.Get( typeof( QdbResources ), nameof( QdbResources.AskCommitMeasurementChanges ) );
-			var title = ResourceHelper.Get( typeof( QdbResources ), nameof( QdbResources.AreYouSure ) );
+			var message = ResourceHelper.Get( typeof( QdbResources ), "AskCommitMeasurementChanges" );
+			var title = ResourceHelper.Get( typeof( QdbResources ), "AreYouSure" );
 			var result = Messenger.ShowDialog( title, message, MessageBoxButton.YesNo, image: MessageBoxImage.Question, defaultResult: MessageBoxResult.No );
 			if( result != MessageBoxResult.Yes )
 				return;

@@ -497,7 +497,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.Viewmodels
             Model.RaiseChanged(this);
         }
 
-        private void ModelOnChanged(object sender, Globals.ChangeRaisedEventArgs eventArgs)
+        private void ModelOnChanged(object sender, Zenlelio.WELVIREL.Globals.ChangeRaisedEventArgs eventArgs)
         {
             // Changes raised by this view model or its grouping view model are skipped, which
             // prevents the grouping from being rebuilt in response to its own edits.

@@ -159,7 +159,7 @@ namespace Zenlelio.WELVIREL.Globals.Statistics.GageRR
 			result.ReferenceLength = type2Configuration.GetReferenceLength( entity );
 			result.Normalization = type2Configuration.ReferenceFigure == ReferenceFigure.TotalVariation
 				? Type2GageStudyResult.NormalizationMode.TotalVariation
-				: Type2GageStudyResult.NormalizationMode.ProcessVariation;
+				: Type2GageStudyResult.NormalizationMode.ReferenceLength;
 			// The K factors are the significance factor divided by the table correction values, so
 			// EV, AV and PV are scaled spreads rather than standard deviations.
 			result.K1 = significanceFactor / GageRRARMFactorTable.GetCorrectionValueK1( numberOfParts.Value, numberOfAppraisers, numberOfTrials.Value );
@@ -313,7 +313,7 @@ namespace Zenlelio.WELVIREL.Globals.Statistics.GageRR
 			result.ReferenceLength = configuration.Type2StudyConfiguration.GetReferenceLength( entity );
 			result.Normalization = configuration.Type2StudyConfiguration.ReferenceFigure == ReferenceFigure.TotalVariation
 				? Type2GageStudyResult.NormalizationMode.TotalVariation
-				: Type2GageStudyResult.NormalizationMode.ProcessVariation;
+				: Type2GageStudyResult.NormalizationMode.ReferenceLength;
 			if( effect )
 			{
 				result.EV = significanceFactor * Math.Sqrt( repeatability );
