@@ -40,7 +40,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Defect
             // extension all describe that one characteristic of the matched measurement.
             var measurementValue = measurement[ characteristicUuid ];
 
-            var tooltipCreator = new DefectCadElementTooltipCreator( TooltipElement, defect, measurementValue, measurement, InspectionPlanService, DataBindingService );
+            var tooltipCreator = new DefectTooltipCreator<DefectCadElement>( TooltipElement, defect, measurementValue, measurement, InspectionPlanService, DataBindingService );
 
             var tooltipCollection = tooltipCreator.CreateTooltipCollection();
             var tooltipTitle = tooltipCreator.CreateTitle();

@@ -8,13 +8,12 @@ using System.Windows;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Media.Media3D;
+using Point = System.Windows.Point;
 using Zenlelio.WELVIREL.Globals;
 using Zenlelio.WELVIREL.Globals.SystemExpressions;
-using Zenlelio.WELVIREL.Globals.SystemExpressions.Semantics.Formula;
 using Zenlelio.WELVIREL.Globals.SystemExpressions.Semantics.SystemVariables;
 using Zenlelio.WELVIREL.NGPS.Attributes;
 using Zenlelio.WELVIREL.NGPS.Data;
-using Zenlelio.WELVIREL.NGPS.Data.Qdb.ApiService.Exceptions;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.CadDataProvider;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.InspectionPlanService;
 using Zenlelio.WELVIREL.NGPS.Data.RawData;
@@ -22,7 +21,6 @@ using Zenlelio.WELVIREL.NGPS.Element.Defect.ColorProvider;
 using Zenlelio.WELVIREL.NGPS.Element.Defect.Property.ViewModels;
 using Zenlelio.WELVIREL.NGPS.Element.Design;
 using Zenlelio.WELVIREL.NGPS.Element.RawData;
-using Zenlelio.WELVIREL.NGPS.Element.Templating;
 using Zenlelio.WELVIREL.NGPS.Element.Types;
 using Zenlelio.WELVIREL.NGPS.Globals;
 using Zenlelio.WELVIREL.NGPS.Property.Metadata;
@@ -31,17 +29,13 @@ using Zenlelio.WELVIREL.PiWeb.Common;
 using Zenlelio.WELVIREL.PiWeb.Common.Attributes;
 using Zenlelio.WELVIREL.PiWeb.Common.IO;
 using Zenlelio.WELVIREL.PiWeb.Common.Localization;
-using Zenlelio.WELVIREL.PiWeb.Common.Properties;
 using Zenlelio.WELVIREL.PiWeb.Common.Strings;
-using Zenlelio.WELVIREL.PiWeb.Formplot.API;
 using Zenlelio.WELVIREL.PiWeb.Formplot.FileFormat;
 using Zenlelio.WELVIREL.PiWeb.PropertyGrid;
 using Zenlelio.WELVIREL.PiWeb.PropertyGrid.Metadata;
 using Zenlelio.WELVIREL.PiWeb.PropertyGrid.ViewModels;
 using Zenlelio.WELVIREL.PiWeb.Serialization.Xml;
 using Zenlelio.WELVIREL.PiWeb.Volume;
-using Zenlelio.WELVIREL.PiWeb.Volume.Reading;
-using Zenlelio.WELVIREL.PiWeb.Volume.Types;
 using PropertyDescriptor = Zenlelio.WELVIREL.PiWeb.PropertyGrid.PropertyDescriptor;
 
 namespace Zenlelio.WELVIREL.NGPS.Element.Defect
@@ -92,7 +86,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Defect
 		private string _SourceImageRawDataName = DefaultSourceImageRawDataName;
 		private DefectImageDetailScaling _ImageDetailScaling = DefectImageDetailScaling.Fixed;
 		private PenStyle _DefectPointPen = new PenStyle(Brushes.Black, 0.1);
-		private Peak _DefectPointPeak = new Peak(PeakType.Circle, new UnitValue(2, PageUnit.Millimeter));
+		private Peak _DefectPointPeak = new Peak(PeakType.Circle, new UnitValue(2, PageUnit.Mm));
 		private DefectColorProviderBase _DefectColorProvider = new DefaultDefectColorProvider();
 		private bool _ShowDefectLabels;
 		private string _DefectLabelValue;
@@ -112,7 +106,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Defect
 		protected override bool ImageSerializationEnabled => false;
 
 		[Browsable(false)]
-		public override MeasurementDataType RequestedMeasurementDataOnUpdate => MeasurementDataType.Parsed;
+		public override MeasurementDataType RequestedMeasurementDataOnUpdate => MeasurementDataType.MeasurementValues;
 
 		[EditorProperty]
 		[NumericPropertyMetadata(
@@ -286,7 +280,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Defect
 				}
 
 				// Set new provider
-				_DefectColorProvider = value.Clone();
+				_DefectColorProvider = InMemorySnapshot.Clone<DefectColorProviderBase>(value, null);
 
 				// Subscribe to new provider
 				_DefectColorProvider.Changed += DefectColorProviderChanged;
@@ -540,7 +534,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Defect
 			{
 				if (DesignMode)
 				{
-					RenderIcon(dc, typeof(DefectImageElement).GetIconFor().IconWpf32);
+					RenderIcon(dc, IconAttribute.GetIconFor(typeof(DefectImageElement)).IconWpf32);
 				}
 				return;
 			}
@@ -756,7 +750,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Defect
 			defectLabelRectangle = new Rect(globalPosition, new Size(DefectPointPeak.Size.AsMm, DefectPointPeak.Size.AsMm));
 			// Tooltip points are recorded while drawing, so they are only valid after a render in
 			// Total mode. UpdateImage clears them.
-			_Tooltips.Add((Element2Global(new Zenlelio.WELVIREL.Globals.UnitPoint(globalPosition, PageUnit.Millimeter), false), defectItem));
+			_Tooltips.Add((Element2Global(new Zenlelio.WELVIREL.Globals.UnitPoint(globalPosition, PageUnit.Mm), false), defectItem));
 
 			if (!ShowDefectLabels || string.IsNullOrWhiteSpace(DefectLabelValue))
 			{
@@ -980,7 +974,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Defect
 				{
 					image = MemoryEfficientImage.Create(new ChunkedMemoryBuffer(imageRawData.Data), imageRawData.Name);
 
-					return image.GetImageSource(Transform.Size);
+					return image.GetImageSource(Transform.Size, ReportRenderOptions.Display);
 				}
 				catch
 				{

@@ -8,7 +8,6 @@ using Zenlelio.WELVIREL.NGPS.Data.Qdb.InspectionPlanService;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementService;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementSearchCriteria;
 using Zenlelio.WELVIREL.NGPS.SystemVariables;
-using Zenlelio.WELVIREL.NGPS.SystemVariables.DefaultProvider;
 using Zenlelio.WELVIREL.PiWeb.InspectionPlan;
 
 namespace Zenlelio.WELVIREL.NGPS.Element.Defect {

@@ -19,13 +19,12 @@ using Zenlelio.WELVIREL.NGPS.Layout;
 using Zenlelio.WELVIREL.NGPS.Property.ViewModels;
 using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
 using Zenlelio.WELVIREL.PiWeb.Common.Attributes;
-using Zenlelio.WELVIREL.PiWeb.Common.Extensions;
 using Zenlelio.WELVIREL.PiWeb.Common.Localization;
 using Zenlelio.WELVIREL.PiWeb.InspectionPlan;
 using Zenlelio.WELVIREL.PiWeb.PropertyGrid;
 using Zenlelio.WELVIREL.PiWeb.PropertyGrid.Metadata;
 using Zenlelio.WELVIREL.PiWeb.Serialization.Xml;
-using SystemVariables = Zenlelio.WELVIREL.NGPS.Data.SystemVariables;
+using PropertyDescriptor = Zenlelio.WELVIREL.PiWeb.PropertyGrid.PropertyDescriptor;
 
 namespace Zenlelio.WELVIREL.NGPS.Element.Defect
 {
@@ -63,10 +62,10 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Defect
         }
 
         [Browsable(false)]
-        public override MeasurementDataType RequestedMeasurementDataOnUpdate => MeasurementDataType.Property;
+        public override MeasurementDataType RequestedMeasurementDataOnUpdate => MeasurementDataType.Measurements;
 
         [Browsable(false)]
-        public override MeasurementDataType RequestedMeasurementDataOnPrepare => MeasurementDataType.Property;
+        public override MeasurementDataType RequestedMeasurementDataOnPrepare => MeasurementDataType.Measurements;
 
         #region Properties
 
@@ -517,7 +516,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Defect
             // call time decide the result.
             return new DefectConsumerOptions()
             {
-                RequestMode = Data.Qdb.RequestDataMode.PreliminaryAndCurrent,
+                RequestMode = Data.Qdb.RequestDataMode.Prepare | Data.Qdb.RequestDataMode.Update,
                 Filter = FilterDefect,
                 Sorting = GetDefectSortKey,
                 SortDirection = DefectSortDirection

@@ -104,7 +104,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Defect
 		/// Only double, long, string, DateTime and TimeSpan values are handled. Any other value
 		/// type, including null, throws NotSupportedException and fails the whole property group.
 		/// </summary>
-		private static TooltipLine CreatePropertyLine( Property property )
+		private static TooltipLine CreatePropertyLine( PiWeb.Formplot.FileFormat.Property property )
 		{
 			switch ( property.Value )
 			{

@@ -26,10 +26,10 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Defect
 
 			// Set to None because the tooltip points come from the defect positions in
 			// GetTooltipShapes rather than being worked out from the element.
-			TooltipPointDetermination = TooltipPointDetermination.None;
+			TooltipPointDetermination = TooltipPointDetermination.ShapeCenter;
 		}
 
-		public override System.Collections.Generic.IEnumerable<TooltipShape> GetTooltipShapes( ToolTipShapesFilterType toolTipShapesFilter = ToolTipShapesFilterType.None )
+		public override System.Collections.Generic.IEnumerable<TooltipShape> GetTooltipShapes( ToolTipShapesFilterType toolTipShapesFilter = ToolTipShapesFilterType.All )
 		{
 			// Define TooltipPoints for all defects
 			return TooltipElement.GetTooltips().Select( geo => new TooltipPointShape<DefectItem>( geo.Item1, geo.Item2, GetTooltip ) ).ToArray();

@@ -39,7 +39,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Defect
             var collection = new SystemVarCollection();
 
             var category = new SystemVarCategory(
-                nameof(Element.Defect),
+                nameof(Defect),
                 ResourceHelper.Get<DefectVariables>("Var.DefectCategory"),
                 0);
 

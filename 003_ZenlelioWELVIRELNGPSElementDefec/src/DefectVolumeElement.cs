@@ -18,12 +18,7 @@ using Zenlelio.WELVIREL.NGPS.Element.Defect.ViewModels;
 using Zenlelio.WELVIREL.NGPS.Element.Design;
 using Zenlelio.WELVIREL.NGPS.Element.MultiCharacteristic;
 using Zenlelio.WELVIREL.NGPS.Element.RawData;
-using Zenlelio.WELVIREL.NGPS.ReportElementViewModel;
 using Zenlelio.WELVIREL.PiWeb.Common.Attributes;
-using Zenlelio.WELVIREL.PiWeb.Common.ExtensionMethods;
-using Zenlelio.WELVIREL.PiWeb.Common.Metadata;
-using Zenlelio.WELVIREL.PiWeb.Common.Metadata.Defect;
-using Zenlelio.WELVIREL.PiWeb.Common.Metadata.Exceptions;
 using Zenlelio.WELVIREL.PiWeb.Common.Strings;
 using Zenlelio.WELVIREL.PiWeb.PropertyGrid;
 using Zenlelio.WELVIREL.PiWeb.PropertyGrid.Metadata;
@@ -81,7 +76,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Defect
         /// Both providers are required; a null one throws at once rather than failing later during
         /// a data update.
         /// </summary>
-        public DefectVolumeElement(IRawDataAssetProvider<DefectItem> defectProvider, IRawDataAssetProvider<VolumeItem> volumeProvider) : base(new UnitSize(80.0, 80.0), AllowedTransformation.AllDefaults)
+        public DefectVolumeElement(IRawDataAssetProvider<DefectItem> defectProvider, IRawDataAssetProvider<VolumeItem> volumeProvider) : base(new UnitSize(80.0, 80.0, PageUnit.Mm), AllowedTransformation.Default)
         {
             _DefectProvider = defectProvider ?? throw new ArgumentNullException(nameof(defectProvider));
             _VolumeProvider = volumeProvider ?? throw new ArgumentNullException(nameof(volumeProvider));
@@ -101,7 +96,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Defect
         public override bool TabStopEnabled { get; } = false;
 
         /// <inheritdoc />
-        public override MeasurementDataType RequestedMeasurementDataOnUpdate => MeasurementDataType.DefectList;
+        public override MeasurementDataType RequestedMeasurementDataOnUpdate => MeasurementDataType.Measurements;
 
         /// <summary>
         /// DefectColorProvider

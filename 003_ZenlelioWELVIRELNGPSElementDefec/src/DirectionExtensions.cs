@@ -22,9 +22,9 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Defect
             {
                 case Direction.y:
                     // For y, the slice axes are z and x, with the y axis across the slice plane.
-                    return new Permutation(CoordIdx.z, CoordIdx.orthogonalToSlicePlane, CoordIdx.x);
+                    return new Permutation(CoordIdx.X, CoordIdx.Z, CoordIdx.Y);
                 case Direction.x:
-                    return new Permutation(CoordIdx.x, CoordIdx.orthogonalToSlicePlane, CoordIdx.z);
+                    return new Permutation(CoordIdx.Y, CoordIdx.Z, CoordIdx.X);
                 case Direction.z:
                     return Permutation.Identity;
                 default:
@@ -43,11 +43,11 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Defect
             switch (direction)
             {
                 case Direction.y:
-                    return ProjectionPlane.Y;
+                    return ProjectionPlane.XZ;
                 case Direction.z:
-                    return ProjectionPlane.Z;
+                    return ProjectionPlane.XY;
                 case Direction.x:
-                    return ProjectionPlane.X;
+                    return ProjectionPlane.YZ;
                 default:
                     throw new ArgumentOutOfRangeException();
             }

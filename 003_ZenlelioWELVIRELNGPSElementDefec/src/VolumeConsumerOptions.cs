@@ -22,7 +22,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Defect
         {
             RawDataCondition = PlotCondition;
             // Defaults to preview data; callers can change Source after construction.
-            Source = RawDataSourceType.Preview;
+            Source = RawDataSourceType.Measurement;
         }
         
         /// <summary>

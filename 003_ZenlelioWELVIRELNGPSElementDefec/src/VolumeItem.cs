@@ -45,7 +45,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Defect
             // LoadError, so the item still exists with metadata but no volume.
             _CompressedVolume = HandleVolumeError(() => { return PiWeb.Volume.Volume.Load(new MemoryStream(data.Data)); });
 
-            var uuids = RawDataAssetProviderHelper.GetUuids(data.Target);
+            (Guid? inspectionUuid, Guid? measurementUuid) uuids = RawDataAssetProviderHelper.GetUuids(data.Target);
             InspectionUuid = uuids.inspectionUuid;
             MeasurementUuid = uuids.measurementUuid;
             Entity = data.Target.Entity;

@@ -226,7 +226,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
                     tableData[heightColumn, rowIndex] = new MiniTableDataItem(FormatUnitOfLengthPlotValue(minimumPoint.Height * actualHeight), rowStyle);
                     // The angle is normalized first and then converted from radians to degrees for
                     // the angle unit.
-                    tableData[angleColumn, rowIndex] = new MiniTableDataItem(FormatPlotValueWithUnitConverter(minimumPoint.Angle.AdjustAngleRadiant().Rad2Deg(), TypeOfMeasureUnit.Angle),
+                    tableData[angleColumn, rowIndex] = new MiniTableDataItem(FormatPlotValueWithUnitConverter(minimumPoint.Angle.AdjustAngleRadiant().Rad2Deg(), TypeOfMeasureUnit.AngleAsDecimalDegree),
                                                                              rowStyle);
                 }
 
@@ -236,7 +236,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
                     tableData[descriptionColumn, rowIndex] = new MiniTableDataItem(ResourceHelper.Get(typeof(AxialityplotElement), "Maximum"), rowStyle);
                     tableData[deviationColumn, rowIndex] = new MiniTableDataItem(FormatUnitOfLengthPlotValue(maximumPoint.Deviation), rowStyle);
                     tableData[heightColumn, rowIndex] = new MiniTableDataItem(FormatUnitOfLengthPlotValue(maximumPoint.Height * actualHeight), rowStyle);
-                    tableData[angleColumn, rowIndex] = new MiniTableDataItem(FormatPlotValueWithUnitConverter(maximumPoint.Angle.AdjustAngleRadiant().Rad2Deg(), TypeOfMeasureUnit.Angle),
+                    tableData[angleColumn, rowIndex] = new MiniTableDataItem(FormatPlotValueWithUnitConverter(maximumPoint.Angle.AdjustAngleRadiant().Rad2Deg(), TypeOfMeasureUnit.AngleAsDecimalDegree),
                                                                              rowStyle);
                 }
             }

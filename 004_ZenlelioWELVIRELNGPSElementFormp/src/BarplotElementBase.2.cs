@@ -3,7 +3,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
 	/// <summary>
 	/// Exists only as the type that the resource and name lookups above refer to.
 	/// </summary>
-	class BarplotElementBase
+	partial class BarplotElementBase
 	{
 	}
 }

@@ -36,7 +36,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
 	/// tolerance, warning limit and suppression level, with tolerance lines in a selectable style.
 	/// </summary>
 	[ToolboxVisible(false)]
-	public abstract class BarplotElementBase<TPlot, TPoint, TGeometry> : GenericFormplotBase<TPlot, TPoint, TGeometry>
+	public abstract partial class BarplotElementBase<TPlot, TPoint, TGeometry> : GenericFormplotBase<TPlot, TPoint, TGeometry>
 		where TPlot : global::Zenlelio.WELVIREL.PiWeb.Formplot.FileFormat.Formplot<TPoint, TGeometry>, new()
 		where TPoint : Point<TPoint, TGeometry>, new()
 		where TGeometry : Geometry, new()
@@ -59,7 +59,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
 		protected readonly Vector3D HalfWidth = new Vector3D( 0.5, 0, 0 );
 		private double _SuppressionLevel = 0.001;
 		private bool _BarsFilled = true;
-		private UnitValue _BarsBorder = new UnitValue( 0.3, PageUnit.Millimeter, false );
+		private UnitValue _BarsBorder = new UnitValue( 0.3, PageUnit.Mm, false );
 
 		#endregion
 

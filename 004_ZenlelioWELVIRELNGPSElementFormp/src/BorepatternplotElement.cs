@@ -26,6 +26,7 @@ using System.Windows.Media.Media3D;
 using static Zenlelio.WELVIREL.NGPS.Globals.VectorTools;
 using Point = System.Windows.Point;
 using PropertyDescriptor = Zenlelio.WELVIREL.PiWeb.PropertyGrid.PropertyDescriptor;
+using ToleranceType = Zenlelio.WELVIREL.PiWeb.Formplot.FileFormat.ToleranceType;
 
 namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
 {
@@ -331,19 +332,19 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
         {
             base.InitializePenMagazine();
             PenMagazine.CreatePeak(NominalPeak,
-                new Peak(PeakType.Minus, new UnitValue(1.0, PageUnit.mm), false),
+                new Peak(PeakType.Minus, new UnitValue(1.0, PageUnit.Mm), false),
                 PenMagazine.GetPenStyle(NominalValuePen),
                 typeof(BorepatternplotElement), WellKnownCategories.General,
                 false, true, PenLegendCategory.Nominal);
 
             PenMagazine.CreatePeak(PositiveValuePeak,
-                new Peak(PeakType.Plus, new UnitValue(1.0, PageUnit.mm), false),
+                new Peak(PeakType.Plus, new UnitValue(1.0, PageUnit.Mm), false),
                 PenMagazine.GetPenStyle(PositivePeakPen),
                 typeof(BorepatternplotElement), WellKnownCategories.General,
                 false, true, PenLegendCategory.Nominal);
 
             PenMagazine.CreatePeak(NegativeValuePeak,
-                new Peak(PeakType.Plus, new UnitValue(1.0, PageUnit.mm), false),
+                new Peak(PeakType.Plus, new UnitValue(1.0, PageUnit.Mm), false),
                 PenMagazine.GetPenStyle(NegativePeakPen),
                 typeof(BorepatternplotElement), WellKnownCategories.General,
                 false, true, PenLegendCategory.Nominal);

@@ -33,6 +33,7 @@ using Zenlelio.WELVIREL.PiWeb.Utilities;
 using ContentAlignment = System.Drawing.ContentAlignment;
 using DashStyle = System.Drawing.Drawing2D.DashStyle;
 using PropertyDescriptor = Zenlelio.WELVIREL.PiWeb.PropertyGrid.PropertyDescriptor;
+using Point = System.Windows.Point;
 
 namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
 {

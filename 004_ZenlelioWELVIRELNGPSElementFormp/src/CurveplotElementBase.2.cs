@@ -1,6 +1,6 @@
 namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
 {
-	internal class CurveplotElementBase
+	internal partial class CurveplotElementBase
 	{
 		/// <summary>
 		/// Holds no state; the constructor does nothing.

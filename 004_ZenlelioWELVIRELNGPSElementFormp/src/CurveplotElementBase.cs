@@ -34,7 +34,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots;
 ///   The base class for the profile and roundness plot elements.
 /// </summary>
 [ToolboxVisible(false)]
-public abstract class CurveplotElementBase<TPlot, TPoint, TGeometry> : GenericFormplotBase<TPlot, TPoint, TGeometry> where TPlot : Formplot<TPoint, TGeometry>, new() where TPoint : CurvePointBase<TPoint, TGeometry>, new() where TGeometry : CurveGeometry, new()
+public abstract partial class CurveplotElementBase<TPlot, TPoint, TGeometry> : GenericFormplotBase<TPlot, TPoint, TGeometry> where TPlot : Formplot<TPoint, TGeometry>, new() where TPoint : CurvePointBase<TPoint, TGeometry>, new() where TGeometry : CurveGeometry, new()
 {
     private const string PolarPlotLinesPen = "PolarPlotLinesPen";
     private const int ProjectionRectDimensionCorrectionFactor = 20;
@@ -50,13 +50,13 @@ public abstract class CurveplotElementBase<TPlot, TPoint, TGeometry> : GenericFo
     private bool _ShowPolarPlot;
 
     private Rect _ProjectionRect = Rect.Empty;
-    private ProjectionPlane _ProjectionPlane = ProjectionPlane.AutomaticCorrectBrowserPosition;
+    private ProjectionPlane _ProjectionPlane = ProjectionPlane.Auto;
     private string _XText = string.Empty;
     private string _YText = string.Empty;
     private double _XAxisScaling = 1.0;
     private double _YAxisScaling = 1.0;
     private double _ZAxisScaling = 1.0;
-    protected ProjectionPlane CalculatedProjectionPlane = ProjectionPlane.AutomaticCorrectBrowserPosition;
+    protected ProjectionPlane CalculatedProjectionPlane = ProjectionPlane.Auto;
     private double _HelperGridlineDistance = 0.5;
     private int _RadialHelperLinesCount = 12;
     private int _CircularHelperLinesCount = 10;
@@ -83,7 +83,7 @@ public abstract class CurveplotElementBase<TPlot, TPoint, TGeometry> : GenericFo
     [I18NDescription("ProjectionPlane", typeof(CurveplotElementBase))]
     [I18NCategory("Axis", typeof(WellKnownCategories))]
     [EditorProperty]
-    [EnumPropertyMetadata(ResourceType = typeof(ProjectionPlane), Default = ProjectionPlane.AutomaticCorrectBrowserPosition)]
+    [EnumPropertyMetadata(ResourceType = typeof(ProjectionPlane), Default = ProjectionPlane.Auto)]
     public ProjectionPlane ProjectionPlane
     {
         get => _ProjectionPlane;
@@ -811,8 +811,8 @@ public abstract class CurveplotElementBase<TPlot, TPoint, TGeometry> : GenericFo
                 CalculatedProjectionPlane = ProjectionPlane.ZY;
                 break;
 
-            case ProjectionPlane.AutomaticCorrectBrowserPosition:
-            case ProjectionPlane.AutomaticWrongBrowserPosition:
+            case ProjectionPlane.Auto:
+            case ProjectionPlane.AutoMirror:
                 SetCalculatedProjectionPlaneWithAutoProjectionPlane();
                 break;
         }
@@ -846,7 +846,7 @@ public abstract class CurveplotElementBase<TPlot, TPoint, TGeometry> : GenericFo
 
         // The wrong browser position uses the same choice with its two axes swapped, for example
         // XZ becomes ZX.
-        if (ProjectionPlane == ProjectionPlane.AutomaticWrongBrowserPosition)
+        if (ProjectionPlane == ProjectionPlane.AutoMirror)
         {
             MirrorCalculatedProjectionPlane();
         }
@@ -880,8 +880,8 @@ public abstract class CurveplotElementBase<TPlot, TPoint, TGeometry> : GenericFo
                 CalculatedProjectionPlane = ProjectionPlane.YZ;
                 break;
 
-            case ProjectionPlane.AutomaticCorrectBrowserPosition:
-            case ProjectionPlane.AutomaticWrongBrowserPosition:
+            case ProjectionPlane.Auto:
+            case ProjectionPlane.AutoMirror:
                 break;
 
             default:
@@ -898,7 +898,7 @@ public abstract class CurveplotElementBase<TPlot, TPoint, TGeometry> : GenericFo
         double zDeviationDelta, double xPosDelta, double yPosDelta, double zPosDelta)
     {
         // This preset is replaced by every branch below, so it has no effect on the result.
-        CalculatedProjectionPlane = ProjectionPlane == ProjectionPlane.AutomaticCorrectBrowserPosition
+        CalculatedProjectionPlane = ProjectionPlane == ProjectionPlane.Auto
             ? ProjectionPlane.XY
             : ProjectionPlane.YX;
 
@@ -1079,8 +1079,8 @@ public abstract class CurveplotElementBase<TPlot, TPoint, TGeometry> : GenericFo
                 _YText = "Y";
                 break;
 
-            case ProjectionPlane.AutomaticCorrectBrowserPosition:
-            case ProjectionPlane.AutomaticWrongBrowserPosition:
+            case ProjectionPlane.Auto:
+            case ProjectionPlane.AutoMirror:
                 _XText = "X";
                 _YText = "Y";
                 break;
@@ -1615,7 +1615,7 @@ public abstract class CurveplotElementBase<TPlot, TPoint, TGeometry> : GenericFo
 
         // In inch mode the step is rounded in inches and then converted back to millimetres. That
         // way the tick labels land on round inch values, with 25.4 millimetres to the inch.
-        if (Settings.UnitOfLengths == TypeOfMeasureUnit.Inch)
+        if (Settings.UnitOfLengths == TypeOfMeasureUnit.LengthAsInch)
         {
             ideaUnitValue =
                 PlotBaseHelper.RoundValueToNearest(ideaUnitValue / 25.4,
@@ -1684,7 +1684,7 @@ public abstract class CurveplotElementBase<TPlot, TPoint, TGeometry> : GenericFo
         var ideaUnitValue =
             PlotBaseHelper.RoundValueToNearest(Math.Abs(ProjectionRect.Width) / xScaling * ProjectionRectDimensionCorrectionFactor / distanceInScreenPixel, out precision);
 
-        if (Settings.UnitOfLengths == TypeOfMeasureUnit.Inch)
+        if (Settings.UnitOfLengths == TypeOfMeasureUnit.LengthAsInch)
         {
             ideaUnitValue =
                 PlotBaseHelper.RoundValueToNearest(ideaUnitValue / 25.4,

@@ -10,6 +10,8 @@ using Zenlelio.WELVIREL.PiWeb.Common.Collections;
 using Zenlelio.WELVIREL.PiWeb.Common.Util;
 using Zenlelio.WELVIREL.PiWeb.Formplot.FileFormat;
 using Zenlelio.WELVIREL.PiWeb.UI.Util;
+using Point = System.Windows.Point;
+using Vector = System.Windows.Vector;
 
 namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
 {
@@ -128,7 +130,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
 			Point begin = g3.TransformToPaper(_BeginAxis);
 			Point end = g3.TransformToPaper(_EndAxis);
 
-			string labelText = new StringBuilder(@"[").Append(GlobalSettings.Settings.UnitOfLengths == Zenlelio.WELVIREL.Globals.TypeOfMeasureUnit.Mm ? Zenlelio.WELVIREL.Globals.UnitValue.MmString : Zenlelio.WELVIREL.Globals.UnitValue.InchString).Append(@"]").ToString().ToLower();
+			string labelText = new StringBuilder(@"[").Append(GlobalSettings.Settings.UnitOfLengths == Zenlelio.WELVIREL.Globals.TypeOfMeasureUnit.LengthAsMm ? Zenlelio.WELVIREL.Globals.UnitValue.MmString : Zenlelio.WELVIREL.Globals.UnitValue.InchString).Append(@"]").ToString().ToLower();
 
 			FormattedText text = _AxisTicksFontStyle.CreateFormattedText(labelText, Size.Empty, false);
 			text.TextAlignment = TextAlignment.Center;

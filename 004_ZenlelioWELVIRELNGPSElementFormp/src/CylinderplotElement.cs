@@ -1075,7 +1075,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
 						if (!segment.Points.IsEmpty())
 						{
 							double circPos = Angle.Rad2Deg(Angle.AdjustAngleRadiant(segment.Points[0].Angle));
-							_SegmentSectionNames[circleValueIndex] = ResourceHelper.Format<CylinderplotElement>("CylinderLineColorSchemeSectionName", FormatPlotValueWithUnitConverter(circPos, TypeOfMeasureUnit.AngleDeg));
+							_SegmentSectionNames[circleValueIndex] = ResourceHelper.Format<CylinderplotElement>("CylinderLineColorSchemeSectionName", FormatPlotValueWithUnitConverter(circPos, TypeOfMeasureUnit.AngleAsDecimalDegree));
 							visible = true;
 						}
 
@@ -1145,7 +1145,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
 							type = ResourceHelper.Get(typeof(SurfaceLineplotElement), "DataTable_SegmentType_CylinderLine");
 							if (!segment.Points.IsEmpty())
 							{
-								heightOrAngle = FormatPlotValueWithUnitConverter(Angle.Rad2Deg(Angle.AdjustAngleRadiant(segment.Points[0].Angle)), TypeOfMeasureUnit.AngleDeg);
+								heightOrAngle = FormatPlotValueWithUnitConverter(Angle.Rad2Deg(Angle.AdjustAngleRadiant(segment.Points[0].Angle)), TypeOfMeasureUnit.AngleAsDecimalDegree);
 							}
 
 							break;

@@ -31,6 +31,7 @@ using PageUnit = Zenlelio.WELVIREL.Globals.PageUnit;
 using PropertyDescriptor = Zenlelio.WELVIREL.PiWeb.PropertyGrid.PropertyDescriptor;
 using UnitValue = Zenlelio.WELVIREL.Globals.UnitValue;
 using Vector = Zenlelio.WELVIREL.PiWeb.Formplot.FileFormat.Vector;
+using Point = System.Windows.Point;
 
 namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
 {

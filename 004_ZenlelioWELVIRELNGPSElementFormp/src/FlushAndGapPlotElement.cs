@@ -48,25 +48,25 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
 		private const string FlushPointPeakPen = "FlushPoint";
 		private const string FlushPointPeak = "FlushPointPeak";
 
-		private static readonly Peak DefaultFlushPointPeak = new Peak(PeakType.Sphere, new UnitValue(1.5, PageUnit.Millimeter, false), false);
+		private static readonly Peak DefaultFlushPointPeak = new Peak(PeakType.Sphere, new UnitValue(1.5, PageUnit.Mm, false), false);
 		private static readonly PenStyle DefaultFlushPointPeakPen = new PenStyle(Brushes.Green, 0.3);
 
 		private const string GapPointPeakPen = "GapPoint";
 		private const string GapPointPeak = "GapPointPeak";
 
-		private static readonly Peak DefaultGapPointPeak = new Peak(PeakType.Sphere, new UnitValue(1.5, PageUnit.Millimeter, false), false);
+		private static readonly Peak DefaultGapPointPeak = new Peak(PeakType.Sphere, new UnitValue(1.5, PageUnit.Mm, false), false);
 		private static readonly PenStyle DefaultGapPointPeakPen = new PenStyle(Brushes.DarkBlue, 0.3);
 
 		private const string RadiusInletPointPeakPen = "RadiusInletPoint";
 		private const string RadiusInletPointPeak = "RadiusInletPointPeak";
 
-		private static readonly Peak DefaultRadiusInletPointPeak = new Peak(PeakType.Sphere, new UnitValue(1.5, PageUnit.Millimeter, false), false);
+		private static readonly Peak DefaultRadiusInletPointPeak = new Peak(PeakType.Sphere, new UnitValue(1.5, PageUnit.Mm, false), false);
 		private static readonly PenStyle DefaultRadiusInletPointPeakPen = new PenStyle(Brushes.Purple, 0.3);
 
 		private const string RadiusOutletPointPeakPen = "RadiusOutletPoint";
 		private const string RadiusOutletPointPeak = "RadiusOutletPointPeak";
 
-		private static readonly Peak DefaultRadiusOutletPointPeak = new Peak(PeakType.Sphere, new UnitValue(1.5, PageUnit.Millimeter, false), false);
+		private static readonly Peak DefaultRadiusOutletPointPeak = new Peak(PeakType.Sphere, new UnitValue(1.5, PageUnit.Mm, false), false);
 		private static readonly PenStyle DefaultRadiusOutletPointPeakPen = new PenStyle(Brushes.Orange, 0.3);
 
 		private const string FlushPointConnectionPen = "FlushPointConnectionPen";

@@ -33,7 +33,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
 		/// <summary>
 		/// The default size of an peak graphic.
 		/// </summary>
-		protected static readonly Peak DefaultExtremePointPeak = new Peak( PeakType.Simple, new UnitValue( 2, PageUnit.Millimeter ), false );
+		protected static readonly Peak DefaultExtremePointPeak = new Peak( PeakType.Simple, new UnitValue( 2, PageUnit.Mm ), false );
 
 		/// <summary>
 		/// The default pen of an peak graphic.
@@ -69,7 +69,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
 		/// <summary>
 		/// Initializes a new instance of the FormplotBase class.
 		/// </summary>
-		protected FormplotBase() : base( new UnitSize( 180, 144, PageUnit.Millimeter ), AllowedTransformation.Move | AllowedTransformation.Resize )
+		protected FormplotBase() : base( new UnitSize( 180, 144, PageUnit.Mm ), AllowedTransformation.Move | AllowedTransformation.Resize )
 		{
 			// Edits made inside the AutoValue raise Changed on it, not on this element; this
 			// subscription forwards them as an ErrorScaling change.
@@ -276,10 +276,10 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
 			// Metric settings give decimal millimetres; other settings give a sequential-fraction
 			// unit with the micrometre prefix.
 			DeviationValueFormatter.DestinationMeasuringUnit =
-				GlobalSettings.Settings.UnitOfLengths == TypeOfMeasureUnit.Metric ? MeasuringUnit.Decimal : MeasuringUnit.SequentialFraction;
+				GlobalSettings.Settings.UnitOfLengths == TypeOfMeasureUnit.LengthAsMm ? MeasuringUnit.Meter : MeasuringUnit.Inch;
 
 			DeviationValueFormatter.DestinationPrefix =
-				GlobalSettings.Settings.UnitOfLengths == TypeOfMeasureUnit.Metric ? UnitPrefix.Millimeter : UnitPrefix.Micrometer;
+				GlobalSettings.Settings.UnitOfLengths == TypeOfMeasureUnit.LengthAsMm ? UnitPrefix.Milli : UnitPrefix.Micro;
 		}
 
 		/// <summary>

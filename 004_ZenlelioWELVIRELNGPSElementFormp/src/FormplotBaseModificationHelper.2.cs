@@ -5,6 +5,8 @@ using System.Windows.Media;
 using Zenlelio.WELVIREL.NGPS.Element.Formplots.Data;
 using Zenlelio.WELVIREL.PiWeb.Formplot.FileFormat;
 using Zenlelio.WELVIREL.PiWeb.UI.Util;
+using Point = System.Windows.Point;
+using Vector = System.Windows.Vector;
 
 namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
 {
@@ -14,7 +16,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
 	/// <typeparam name="TPlot">Formplot</typeparam>
 	/// <typeparam name="TPoint">Formplotpoint</typeparam>
 	/// <typeparam name="TGeometry">Formplotgeometry</typeparam>
-	public class FormplotBaseModificationHelper<TPlot, TPoint, TGeometry> : ModificationHelper
+	public partial class FormplotBaseModificationHelper<TPlot, TPoint, TGeometry> : ModificationHelper
 		where TPlot : Formplot<TPoint, TGeometry>, new()
 		where TPoint : Point<TPoint, TGeometry>, new()
 		where TGeometry : Zenlelio.WELVIREL.PiWeb.Formplot.FileFormat.Geometry, new()

@@ -4,6 +4,8 @@ using System.Windows.Media;
 using Zenlelio.WELVIREL.Globals;
 using Zenlelio.WELVIREL.PiWeb.Formplot.FileFormat;
 using Zenlelio.WELVIREL.PiWeb.UI.Util;
+using Point = System.Windows.Point;
+using Vector = System.Windows.Vector;
 
 namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
 {

@@ -1,5 +1,6 @@
 using System.Windows;
 using Zenlelio.WELVIREL.PiWeb.Formplot.FileFormat;
+using Point = System.Windows.Point;
 
 namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
 {

@@ -3,6 +3,7 @@ using System.Windows.Media;
 using Zenlelio.WELVIREL.Globals;
 using Zenlelio.WELVIREL.PiWeb.Common.Util;
 using Zenlelio.WELVIREL.PiWeb.Formplot.FileFormat;
+using Vector = System.Windows.Vector;
 
 namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
 {

@@ -2,6 +2,7 @@ using System.Windows;
 using System.Windows.Media;
 using Zenlelio.WELVIREL.Globals;
 using Zenlelio.WELVIREL.PiWeb.Formplot.FileFormat;
+using Point = System.Windows.Point;
 
 namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
 {

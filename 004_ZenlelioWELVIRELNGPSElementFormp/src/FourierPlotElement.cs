@@ -25,6 +25,7 @@ using Zenlelio.WELVIREL.PiWeb.Formplot.FileFormat;
 using Zenlelio.WELVIREL.PiWeb.PropertyGrid;
 using Zenlelio.WELVIREL.PiWeb.Serialization.Xml;
 using Point = System.Windows.Point;
+using Vector = System.Windows.Vector;
 
 [ToolboxVisible(true)]
 [Icon(typeof(FourierplotElement))]
@@ -325,7 +326,7 @@ public class FourierplotElement : BarplotElementBase<FourierPlot, FourierPoint, 
             Point endPaperPoint = g3.TransformToPaper(endPoint);
             // The 2 mm overshoot lets the axis line extend past the last bar.
             endPaperPoint = new Point(endPaperPoint.X + 2.0, endPaperPoint.Y);
-            Pen ePen = this.PenMagazine.GetPen(this.AxisPen);
+            Pen ePen = this.PenMagazine.GetPen(AxisPen);
             dc.DrawLine(ePen, point, endPaperPoint);
             Point calc = !this.YAxisLogarithmic 
                 ? g3.TransformToPaper(FormplotHelper.PerformErrorScaling(new DirPoint<FourierPoint, EmptyGeometry>(new Point3D(endYPoint.X, startY, 0.0), new Vector3D(0.0, endY - startY, 0.0)), this.Scaling)) 
@@ -337,7 +338,7 @@ public class FourierplotElement : BarplotElementBase<FourierPlot, FourierPoint, 
 
         if (this.Data?.CurrentData == null || !this.AxisTextVisible)
             return;
-        Pen pen = this.PenMagazine.GetPen(this.AxisPen);
+        Pen pen = this.PenMagazine.GetPen(AxisPen);
 
         this.LabelingXAxis(g3, dc, startPoint, endPoint, endX, startX, startY, pen);
         this.LabelingYAxis(g3, dc, endY, startY, startPoint, endYPoint, startX, pen);
@@ -345,7 +346,7 @@ public class FourierplotElement : BarplotElementBase<FourierPlot, FourierPoint, 
 
     private void LabelingYAxis(ThreeDGraphics g3, DrawingContext dc, double endY, double startY, Point3D origin, Point3D yAxisEnd, double startX, Pen pen)
     {
-        string nameOfUnitString = GlobalSettings.Settings.UnitOfLengths == TypeOfMeasureUnit.Metric
+        string nameOfUnitString = GlobalSettings.Settings.UnitOfLengths == TypeOfMeasureUnit.LengthAsMm
             ? UnitValue.MmString
             : UnitValue.InchString;
         double unitFactor = 1.0;
@@ -354,7 +355,7 @@ public class FourierplotElement : BarplotElementBase<FourierPlot, FourierPoint, 
         if ((endY - startY).IsLessThan(0.1))
         {
             unitFactor = 1000.0;
-            if (GlobalSettings.Settings.UnitOfLengths == TypeOfMeasureUnit.Metric)
+            if (GlobalSettings.Settings.UnitOfLengths == TypeOfMeasureUnit.LengthAsMm)
                 nameOfUnitString = "µm";
             else
                 nameOfUnitString = $"1/1000 {UnitValue.InchString}";
@@ -496,10 +497,10 @@ public class FourierplotElement : BarplotElementBase<FourierPlot, FourierPoint, 
         }
 
         if (!criticalLines.IsEmpty())
-            DrawToleranceLines(criticalLines, dc, this.PenMagazine.GetPen(this.WarnLevelPen));
+            DrawToleranceLines(criticalLines, dc, this.PenMagazine.GetPen(WarnLevelPen));
 
         if (!normalLines.IsEmpty())
-            DrawToleranceLines(normalLines, dc, this.PenMagazine.GetPen(this.TolerancesPen));
+            DrawToleranceLines(normalLines, dc, this.PenMagazine.GetPen(TolerancesPen));
 
         // Draw additional lines for suppression level
         this.DrawSuppressionLevel(g3, dc, logPositionOffset, up);
@@ -533,7 +534,7 @@ public class FourierplotElement : BarplotElementBase<FourierPlot, FourierPoint, 
 
         Point result1 = g3.TransformToPaper(FormplotHelper.PerformErrorScaling(firstPoint, this.Scaling));
         Point result2 = g3.TransformToPaper(FormplotHelper.PerformErrorScaling(secondPoint, this.Scaling));
-        dc.DrawLine(this.PenMagazine.GetPen(this.SuppressionLevelPen), result1, result2);
+        dc.DrawLine(this.PenMagazine.GetPen(SuppressionLevelPen), result1, result2);
     }
 
     protected override void DrawPeaks(ThreeDGraphics g3, DrawingContext dc, IEnumerable<DirPoint<FourierPoint, EmptyGeometry>> plotPoints, bool markExtremePoints = true)
@@ -564,22 +565,22 @@ public class FourierplotElement : BarplotElementBase<FourierPlot, FourierPoint, 
                 // The order sets the priority of the colours: out of tolerance, then out of
                 // warning, then above suppression, then the plain bar colour.
                 if (amplitude.IsGreaterThan(tol))
-                    figurBrush = this.PenMagazine.GetBrush(this.OutOfToleranceBrush);
+                    figurBrush = this.PenMagazine.GetBrush(OutOfToleranceBrush);
                 else if (amplitude.IsGreaterThan((this.Data.CurrentData.Formplot.Data.Tolerance.WarningLevel ?? 0.75) * tol))
-                    figurBrush = this.PenMagazine.GetBrush(this.OutOfWarnBrush);
+                    figurBrush = this.PenMagazine.GetBrush(OutOfWarnBrush);
                 else if (amplitude.IsGreaterThan(this.SuppressionLevel))
-                    figurBrush = this.PenMagazine.GetBrush(this.OutOfSupressionBrush);
+                    figurBrush = this.PenMagazine.GetBrush(OutOfSupressionBrush);
                 else
-                    figurBrush = this.PenMagazine.GetBrush(this.BarBrush);
+                    figurBrush = this.PenMagazine.GetBrush(BarBrush);
             }
             else if (amplitude.IsLessThan(tol))
-                figurBrush = this.PenMagazine.GetBrush(this.OutOfToleranceBrush);
+                figurBrush = this.PenMagazine.GetBrush(OutOfToleranceBrush);
             else if (amplitude.IsLessThan((this.Data.CurrentData.Formplot.Data.Tolerance.WarningLevel ?? 0.75) * tol))
-                figurBrush = this.PenMagazine.GetBrush(this.OutOfWarnBrush);
+                figurBrush = this.PenMagazine.GetBrush(OutOfWarnBrush);
             else if (amplitude.IsLessThan(-this.SuppressionLevel))
-                figurBrush = this.PenMagazine.GetBrush(this.OutOfSupressionBrush);
+                figurBrush = this.PenMagazine.GetBrush(OutOfSupressionBrush);
             else
-                figurBrush = this.PenMagazine.GetBrush(this.BarBrush);
+                figurBrush = this.PenMagazine.GetBrush(BarBrush);
 
             // The bar is drawn as one thick line whose width is the paper width of a bar.
             Pen figurPen = new(figurBrush, Math.Abs(point2.X - point1.X));
@@ -698,9 +699,9 @@ public class FourierplotElement : BarplotElementBase<FourierPlot, FourierPoint, 
         base.InitializePenMagazine();
         // Fourier bars have no base plane or unevaluated line, so these pens are hidden, and the
         // unevaluated line is also hidden from the legend.
-        this.PenMagazine.SetVisibility(this.BasePlanePen, false);
-        this.PenMagazine.SetVisibility(this.NotEvaluatedLinePen, false);
-        this.PenMagazine.SetLegendVisibility(this.NotEvaluatedLinePen, false);
+        this.PenMagazine.SetVisibility(BasePlanePen, false);
+        this.PenMagazine.SetVisibility(NotEvaluatedLinePen, false);
+        this.PenMagazine.SetLegendVisibility(NotEvaluatedLinePen, false);
     }
     #endregion
 
@@ -731,7 +732,7 @@ public class FourierplotElement : BarplotElementBase<FourierPlot, FourierPoint, 
     {
         base.AdjustProperties(propertyDescriptors);
         // The log option is placed right after the axis pen in the editor.
-        propertyDescriptors[nameof(this.YAxisLogarithmic)].EditorProperties.Position = propertyDescriptors[this.AxisPen].EditorProperties.Position + 1;
+        propertyDescriptors[nameof(this.YAxisLogarithmic)].EditorProperties.Position = propertyDescriptors[AxisPen].EditorProperties.Position + 1;
         if (this.YAxisLogarithmic)
         {
             // On a log axis, error scaling is not offered and is forced to automatic, because the

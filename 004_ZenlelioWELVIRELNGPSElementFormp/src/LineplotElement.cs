@@ -32,6 +32,9 @@ using Zenlelio.WELVIREL.PiWeb.Serialization.Xml;
 using Zenlelio.WELVIREL.PiWeb.UI.Util;
 using DashStyle = System.Drawing.Drawing2D.DashStyle;
 using PropertyDescriptor = Zenlelio.WELVIREL.PiWeb.PropertyGrid.PropertyDescriptor;
+using Point = System.Windows.Point;
+using Vector = System.Windows.Vector;
+using LineGeometry = Zenlelio.WELVIREL.PiWeb.Formplot.FileFormat.LineGeometry;
 
 namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
 {
@@ -299,7 +302,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
                     return ScaleTickBoundingUnit.Integer;
                 }
 
-                if (GlobalSettings.Settings.UnitOfLengths != TypeOfMeasureUnit.Metric)
+                if (GlobalSettings.Settings.UnitOfLengths != TypeOfMeasureUnit.LengthAsMm)
                 {
                     return ScaleTickBoundingUnit.Inch;
                 }
@@ -316,7 +319,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
         {
             get
             {
-                if (GlobalSettings.Settings.UnitOfLengths != TypeOfMeasureUnit.Metric)
+                if (GlobalSettings.Settings.UnitOfLengths != TypeOfMeasureUnit.LengthAsMm)
                 {
                     return ScaleTickBoundingUnit.Inch;
                 }
@@ -687,7 +690,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
             {
                 Position = new Point(Transform.Size.Width.AsMm * FormplotScale.ScaleLocation.X, Transform.Size.Height.AsMm * FormplotScale.ScaleLocation.Y),
                 OnePlotUnitOnPaperInMm = ErrorScaling.Factor,
-                PrintUnit = GlobalSettings.Settings.UnitOfLengths == TypeOfMeasureUnit.Metric ? PageUnit.Mm : PageUnit.Inch,
+                PrintUnit = GlobalSettings.Settings.UnitOfLengths == TypeOfMeasureUnit.LengthAsMm ? PageUnit.Mm : PageUnit.Inch,
                 RotationAngleOfScale = FormplotScale.RotationAngle,
                 ShowScalingFactor = FormplotScale.ShowActualScalingFactor,
                 ShowScalingLength = FormplotScale.ShowActualScaleLength,
@@ -1971,7 +1974,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
                 Name = ResourceHelper.Get<LineplotElement>("Prop.ExtremLines_Group"),
                 Description = ResourceHelper.Get<LineplotElement>(nameof(ShowExtremeLines)),
                 Category = WellKnownCategories.General,
-                EditorProperties = new CompositeEditorPropertyAttribute(nameof(ShowExtremeLines), $"{nameof(Zenlelio.WELVIREL.NGPS.Element.Formplots.PenMagazine)}.{ExtremeLinePen}")
+                EditorProperties = new CompositeEditorPropertyAttribute(nameof(ShowExtremeLines), $"{nameof(PenMagazine)}.{ExtremeLinePen}")
                 {
                     Position = 41,
                     GroupProperty = nameof(ShowExtremeLines),
@@ -2005,7 +2008,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
                 Name = ResourceHelper.Get<LineplotElement>("Prop.HelperLines_Group"),
                 Description = ResourceHelper.Get<LineplotElement>("HelperLines_Group"),
                 Category = WellKnownCategories.Axis,
-                EditorProperties = new CompositeEditorPropertyAttribute(nameof(ShowXAxisHelperLines), nameof(ShowYAxisHelperLines), $"{nameof(Zenlelio.WELVIREL.NGPS.Element.Formplots.PenMagazine)}.{AuxiliaryLinesPen}")
+                EditorProperties = new CompositeEditorPropertyAttribute(nameof(ShowXAxisHelperLines), nameof(ShowYAxisHelperLines), $"{nameof(PenMagazine)}.{AuxiliaryLinesPen}")
                 {
                     Position = pos++,
                     GroupProperty = AuxiliaryLinesPen,
@@ -2024,7 +2027,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
                 Name = ResourceHelper.Get<LineplotElement>("Prop.EvaluationLimitLines_Group"),
                 Description = ResourceHelper.Get<LineplotElement>(nameof(ShowEvaluationLimits)),
                 Category = WellKnownCategories.Appearance,
-                EditorProperties = new CompositeEditorPropertyAttribute(nameof(ShowEvaluationLimits), $"{nameof(Zenlelio.WELVIREL.NGPS.Element.Formplots.PenMagazine)}.{EvaluationLimitLinePen}", nameof(ShowEvaluationLimitsText))
+                EditorProperties = new CompositeEditorPropertyAttribute(nameof(ShowEvaluationLimits), $"{nameof(PenMagazine)}.{EvaluationLimitLinePen}", nameof(ShowEvaluationLimitsText))
                 {
                     Position = pos++,
                     GroupProperty = nameof(ShowEvaluationLimits),

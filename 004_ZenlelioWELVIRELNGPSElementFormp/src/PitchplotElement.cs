@@ -24,6 +24,7 @@ using Zenlelio.WELVIREL.PiWeb.PropertyGrid;
 using Zenlelio.WELVIREL.PiWeb.PropertyGrid.Metadata;
 using Zenlelio.WELVIREL.PiWeb.Serialization.Xml;
 using Style = Zenlelio.WELVIREL.PiWeb.PropertyGrid.StyleAttribute;
+using Point = System.Windows.Point;
 
 namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
 {
@@ -108,7 +109,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
             _MaxY = DefaultProjectionRect.Top;
 
             _ExtremePointsFilled = true;
-            _ExtremePointsSize = new UnitValue(2, PageUnit.MilliMeter);
+            _ExtremePointsSize = new UnitValue(2, PageUnit.Mm);
             // The property grid hides ToleranceStyle, so step style is the only value this element
             // uses.
             ToleranceStyle = BarplotToleranceStyle.Step;
@@ -506,7 +507,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
                         }
 
                         stringBuilder.Append(
-                            UnitConverter.TypeOfDestinationUnit != TypeOfMeasureUnit.DMS
+                            UnitConverter.TypeOfDestinationUnit != TypeOfMeasureUnit.AngleAsDegreeMinuteSecond
                                 ? FormatPlotValueWithUnitConverter(System.Math.Abs(i), UnitConverter.TypeOfSourceUnit,
                                     false, -1, false)
                                 : FormatPlotValueWithUnitConverter(System.Math.Abs(i), UnitConverter.TypeOfSourceUnit,

@@ -939,12 +939,12 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
             this.PenMagazine.CreatePen(BaseLinePen, new PenStyle(Brushes.LightGray, 0.1), typeof(PlaneplotElement), WellKnownCategories.Appearance, false, PenLegendCategory.NotAssigned);
             // Tolerance, nominal and axis pens start hidden, both in the plot and in the legend;
             // the tolerance properties are also removed from the grid in AdjustProperties.
-            this.PenMagazine.SetVisibility(PlotBase.TolerancesPen, false);
-            this.PenMagazine.SetVisibility(PlotBase.NominalValuePen, false);
-            this.PenMagazine.SetVisibility(PlotBase.AxisPen, false);
-            this.PenMagazine.SetLegendVisibility(PlotBase.TolerancesPen, false);
-            this.PenMagazine.SetLegendVisibility(PlotBase.NominalValuePen, false);
-            this.PenMagazine.SetLegendVisibility(PlotBase.AxisPen, false);
+            this.PenMagazine.SetVisibility(TolerancesPen, false);
+            this.PenMagazine.SetVisibility(NominalValuePen, false);
+            this.PenMagazine.SetVisibility(AxisPen, false);
+            this.PenMagazine.SetLegendVisibility(TolerancesPen, false);
+            this.PenMagazine.SetLegendVisibility(NominalValuePen, false);
+            this.PenMagazine.SetLegendVisibility(AxisPen, false);
         }
 
         /// <inheritdoc/>
@@ -970,7 +970,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
             var yColumn = tableData.CreateColumn(MiniTableColumnSizeBehavior.Auto, "y", null, true, null, null, false);
             var zColumn = tableData.CreateColumn(MiniTableColumnSizeBehavior.Auto, "z", null, true, null, null, false);
 
-            tableData[leftColumn, 0] = new MiniTableDataItem(TypeOfMeasureUnit.Millimeter == GlobalSettings.Settings.UnitOfLengths ? UnitValue.MmString : UnitValue.InchString, boldCellStyle);
+            tableData[leftColumn, 0] = new MiniTableDataItem(TypeOfMeasureUnit.LengthAsMm == GlobalSettings.Settings.UnitOfLengths ? UnitValue.MmString : UnitValue.InchString, boldCellStyle);
             tableData[xColumn, 0] = new MiniTableDataItem("X", boldCellStyle);
             tableData[yColumn, 0] = new MiniTableDataItem("Y", boldCellStyle);
             tableData[zColumn, 0] = new MiniTableDataItem("Z", boldCellStyle);

@@ -74,7 +74,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
         protected override ScaleTickBoundingUnit BoundingUnitXAxis =>
             IsAbbottCurve || SpreadPointsEvenly
                 ? ScaleTickBoundingUnit.Integer
-                : GlobalSettings.Settings.UnitOfLengths == TypeOfMeasureUnit.Mm ? ScaleTickBoundingUnit.Mm : ScaleTickBoundingUnit.Inch;
+                : GlobalSettings.Settings.UnitOfLengths == TypeOfMeasureUnit.LengthAsMm ? ScaleTickBoundingUnit.Mm : ScaleTickBoundingUnit.Inch;
         #endregion
 
         #region public properties...
@@ -186,12 +186,12 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
             this.PositionFormatter = ValueRepresentationFormatter.CreateConverterForMillimeterValues(true);
             this.PositionFormatter.DestinationMeasuringUnit = this.IsAbbottCurve
                 ? MeasuringUnit.Percent
-                : GlobalSettings.Settings.UnitOfLengths == TypeOfMeasureUnit.Mm
-                    ? MeasuringUnit.Millimeter
+                : GlobalSettings.Settings.UnitOfLengths == TypeOfMeasureUnit.LengthAsMm
+                    ? MeasuringUnit.Meter
                     : MeasuringUnit.Inch;
             this.PositionFormatter.DestinationPrefix = this.IsAbbottCurve
-                ? UnitPrefix.One
-                : GlobalSettings.Settings.UnitOfLengths == TypeOfMeasureUnit.Mm ? UnitPrefix.Milli : UnitPrefix.One;
+                ? UnitPrefix.None
+                : GlobalSettings.Settings.UnitOfLengths == TypeOfMeasureUnit.LengthAsMm ? UnitPrefix.Milli : UnitPrefix.None;
             // Deviation values are shown in nanometres.
             this.DeviationValueFormatter.DestinationPrefix = UnitPrefix.Nano;
         }

@@ -30,6 +30,7 @@ using Zenlelio.WELVIREL.PiWeb.PropertyGrid;
 using Zenlelio.WELVIREL.PiWeb.PropertyGrid.Metadata;
 using Zenlelio.WELVIREL.PiWeb.Serialization.Xml;
 using Zenlelio.WELVIREL.PiWeb.UI.Util;
+using Point = System.Windows.Point;
 
 namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
 {
@@ -326,7 +327,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
                     {
                         // Cylinder lines show the angle of their first point, normalised and then
                         // converted to degrees.
-                        val = FormatPlotValueWithUnitConverter(Angle.Rad2Deg(Angle.AdjustAngleRadiant(segment.Points[0].Angle)), TypeOfMeasureUnit.Angle, true);
+                        val = FormatPlotValueWithUnitConverter(Angle.Rad2Deg(Angle.AdjustAngleRadiant(segment.Points[0].Angle)), TypeOfMeasureUnit.AngleAsDecimalDegree, true);
                     }
                     else if (!segment.Points.IsEmpty() && segment.SegmentType == SegmentTypes.Circle)
                     {
@@ -672,7 +673,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
             // mm gives 10 before rounding.
             var distance = PlotBaseHelper.RoundValue(rangeLength * 20 / paperLength);
             // In inch mode the step is rounded in inches, so the ticks fall on round inch values.
-            if (GlobalSettings.Settings.UnitOfLengths == TypeOfMeasureUnit.LengthInch) distance = PlotBaseHelper.RoundValue(distance / UnitValue.MmPerInch) * UnitValue.MmPerInch;
+            if (GlobalSettings.Settings.UnitOfLengths == TypeOfMeasureUnit.LengthAsInch) distance = PlotBaseHelper.RoundValue(distance / UnitValue.MmPerInch) * UnitValue.MmPerInch;
 
             // Ticks start and stop at whole multiples of the step inside the range.
             var start = Math.Ceiling(_MinY / distance) * distance;
@@ -691,7 +692,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
             }
 
             var labelPositionPaper = g3.TransformToPaper(new Point3D(0, _MaxY, 0));
-            var ordinateText = GlobalSettings.Settings.UnitOfLengths == TypeOfMeasureUnit.LengthMillimeter ? UnitValue.MmString : UnitValue.InchString;
+            var ordinateText = GlobalSettings.Settings.UnitOfLengths == TypeOfMeasureUnit.LengthAsMm ? UnitValue.MmString : UnitValue.InchString;
             if (!string.IsNullOrEmpty(Ordinate))
             {
                 ordinateText = ResolveSystemVariable(Ordinate);
@@ -716,7 +717,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
             var rangeLength = actualMaxHeight - actualMinHeight;
             if (rangeLength.IsLessThanOrEqualTo(0)) return;
             var distance = PlotBaseHelper.RoundValue(rangeLength * 20 / paperLength);
-            if (GlobalSettings.Settings.UnitOfLengths == TypeOfMeasureUnit.LengthInch) distance = PlotBaseHelper.RoundValue(distance / UnitValue.MmPerInch) * UnitValue.MmPerInch;
+            if (GlobalSettings.Settings.UnitOfLengths == TypeOfMeasureUnit.LengthAsInch) distance = PlotBaseHelper.RoundValue(distance / UnitValue.MmPerInch) * UnitValue.MmPerInch;
 
             var start = Math.Ceiling(actualMinHeight / distance) * distance;
             var stop = Math.Floor(actualMaxHeight / distance) * distance;
@@ -736,7 +737,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
 
             var labelPositionPaper = g3.TransformToPaper(new Point3D(_MaxX, 0, 0));
 
-            var abscissaText = GlobalSettings.Settings.UnitOfLengths == TypeOfMeasureUnit.LengthMillimeter ? UnitValue.MmString : UnitValue.InchString;
+            var abscissaText = GlobalSettings.Settings.UnitOfLengths == TypeOfMeasureUnit.LengthAsMm ? UnitValue.MmString : UnitValue.InchString;
             if (!string.IsNullOrEmpty(Abscissa))
             {
                 abscissaText = ResolveSystemVariable(Abscissa);
@@ -893,7 +894,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
                         _SegmentSections[segment] = index;
                         var segmentAngle = Angle.AdjustAngleRadiant(segment.Points[0].Angle);
                         var segmentAngleDeg = Angle.Rad2Deg(segmentAngle);
-                        _SegmentSectionNames[index] = ResourceHelper.Format<SurfaceLineplotElement>("ColorSchemeSectionName", FormatPlotValueWithUnitConverter(segmentAngleDeg, TypeOfMeasureUnit.Angle, true));
+                        _SegmentSectionNames[index] = ResourceHelper.Format<SurfaceLineplotElement>("ColorSchemeSectionName", FormatPlotValueWithUnitConverter(segmentAngleDeg, TypeOfMeasureUnit.AngleAsDecimalDegree, true));
 
                         // Despite the name, this is half a degree, so a match must lie within
                         // ±0.5° of the opposite angle.
@@ -932,7 +933,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
                                     // adjust legend text
                                     if (matchDeg.IsLessThan(segmentAngleDeg))
                                     {
-                                        _SegmentSectionNames[index] = ResourceHelper.Format<SurfaceLineplotElement>("ColorSchemeSectionName", FormatPlotValueWithUnitConverter(matchDeg, TypeOfMeasureUnit.Angle, true));
+                                        _SegmentSectionNames[index] = ResourceHelper.Format<SurfaceLineplotElement>("ColorSchemeSectionName", FormatPlotValueWithUnitConverter(matchDeg, TypeOfMeasureUnit.AngleAsDecimalDegree, true));
                                     }
 
                                     found = true;

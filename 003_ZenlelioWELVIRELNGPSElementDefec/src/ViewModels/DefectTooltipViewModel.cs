@@ -13,6 +13,7 @@ using Zenlelio.DortaRa.SimpleX;
 using Color = System.Windows.Media.Color;
 using ICommand = Zenlelio.WELVIREL.PiWeb.UI.Commanding.ICommand;
 using Property = Zenlelio.WELVIREL.PiWeb.Formplot.FileFormat.Property;
+using Math = System.Math;
 
 
 namespace Zenlelio.WELVIREL.NGPS.Element.Defect.ViewModels

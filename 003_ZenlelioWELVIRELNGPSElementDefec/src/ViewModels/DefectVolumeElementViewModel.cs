@@ -15,6 +15,7 @@ using Zenlelio.WELVIREL.PiWeb.Volume;
 using Brushes = System.Windows.Media.Brushes;
 using Point = System.Windows.Point;
 using Media3D = System.Windows.Media.Media3D;
+using ICommand = Zenlelio.WELVIREL.PiWeb.UI.Commanding.ICommand;
 
 namespace Zenlelio.WELVIREL.NGPS.Element.Defect.ViewModels
 {

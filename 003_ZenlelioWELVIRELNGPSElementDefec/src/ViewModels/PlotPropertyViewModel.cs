@@ -5,9 +5,9 @@ using Zenlelio.WELVIREL.PiWeb.UI.Mvvm;
 
 namespace Zenlelio.WELVIREL.NGPS.Element.Defect.ViewModels
 {
-   public class PlotPropertyViewModel : ViewModelBase<Property>
+   public class PlotPropertyViewModel : ViewModelBase<PiWeb.Formplot.FileFormat.Property>
    {
-      public PlotPropertyViewModel(Property model) : base(model)
+      public PlotPropertyViewModel(PiWeb.Formplot.FileFormat.Property model) : base(model)
       {
          // The value is formatted once for display: doubles get three decimals with group
          // separators, and dates and time spans use the general short format of the current

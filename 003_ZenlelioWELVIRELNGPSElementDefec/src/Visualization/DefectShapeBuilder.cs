@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Media;
-using Zenlelio.WELVIREL.NGPS.Element.Defect.Tooltip;
 using Zenlelio.WELVIREL.PiWeb.Formplot.FileFormat;
 using Zenlelio.DortaRa.SimpleX;
 using Zenlelio.DortaRa.SimpleX.Extensions;

@@ -30,7 +30,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots.Scale {
             // Values below 0.1 switch to a smaller prefix so the label does not show a long run of
             // leading zeros.
             if(value.IsLessThan(0.1 /* mm */)) {
-                valueRepresentation.DestinationPrefix = PrintUnit == PageUnit.standard ? UnitPrefix.µ : UnitPrefix.milli;
+                valueRepresentation.DestinationPrefix = PrintUnit == PageUnit.Inch ? UnitPrefix.Micro : UnitPrefix.Milli;
             }
 
             var cultInfo = System.Globalization.CultureInfo.CurrentCulture;

@@ -28,7 +28,7 @@ public abstract class FormPlotBaseTooltipProvider<T, TPlot, TPoint, TGeometry> :
 
         // Each mapped element position becomes one shape in global coordinates, and ToArray builds
         // all shapes at once so later changes to the map do not affect the result.
-        return TooltipElement.PositionToValueMap.Keys.Select(point => new TooltipPointShape<DirPoint<TPoint,TGeometry>>(TooltipElement.Element2Global(new UnitPoint(point, PageUnit.Page)), TooltipElement.PositionToValueMap[point], GetTooltip)).ToArray();
+        return TooltipElement.PositionToValueMap.Keys.Select(point => new TooltipPointShape<DirPoint<TPoint,TGeometry>>(TooltipElement.Element2Global(new UnitPoint(point, PageUnit.Mm)), TooltipElement.PositionToValueMap[point], GetTooltip)).ToArray();
     }
 
     /// <summary>

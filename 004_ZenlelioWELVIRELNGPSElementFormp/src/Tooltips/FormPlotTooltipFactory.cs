@@ -40,7 +40,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots.Tooltips
         /// </summary>
         public static UnitConverterTooltipValueFormatter CreateFormatterForLengthValue(bool appendUnit = true, bool correctPrecision = false)
         {
-            return new UnitConverterTooltipValueFormatter(TypeOfMeasureUnit.Millimeter, UnitValue.DecimalPrecision)
+            return new UnitConverterTooltipValueFormatter(TypeOfMeasureUnit.LengthAsMm, UnitValue.DecimalPrecision)
             {
                 AppendUnit = appendUnit,
                 CorrectPrecision = correctPrecision,
@@ -60,7 +60,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots.Tooltips
 
             // With no formatter given, the value is already in degrees after conversion, so the
             // default formatter takes Degree as its source unit.
-            return CreateAngleLine<T>(new NumericTooltipValue(Angle.AdjustAngle(Angle.Rad2Deg(angle.Value)), decimalPrecision, valueFormatter ?? CreateFormatterForAngleValue(TypeOfMeasureUnit.Degree)));
+            return CreateAngleLine<T>(new NumericTooltipValue(Angle.AdjustAngle(Angle.Rad2Deg(angle.Value)), decimalPrecision, valueFormatter ?? CreateFormatterForAngleValue(TypeOfMeasureUnit.AngleAsDecimalDegree)));
         }
 
         public static TooltipLine CreateAngleLine<T>(this NumericTooltipValue tooltipValue)

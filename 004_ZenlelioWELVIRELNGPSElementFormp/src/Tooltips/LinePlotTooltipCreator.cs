@@ -60,7 +60,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots.Tooltips
                                                });
             }
 
-            return new NumericTooltipValue(Angle.AdjustAngle(value), FormPlotTooltipFactory.CreateFormatterForAngleValue(TypeOfMeasureUnit.Degree));
+            return new NumericTooltipValue(Angle.AdjustAngle(value), FormPlotTooltipFactory.CreateFormatterForAngleValue(TypeOfMeasureUnit.AngleAsDecimalDegree));
         }
     }
 }

@@ -6,7 +6,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots.RuntimeModifiers.Models
 	/// Copies display settings from a typed source plot onto the detail view's target plot of the
 	/// same type.
 	/// </summary>
-	public class FormplotDetailModel<TPlot, TPoint, TGeometry> : FormplotDetailModel
+	public partial class FormplotDetailModel<TPlot, TPoint, TGeometry> : FormplotDetailModel
 		where TPlot : Formplot<TPoint, TGeometry>, new()
 		where TPoint : Point<TPoint, TGeometry>, new()
 		where TGeometry : Geometry, new()

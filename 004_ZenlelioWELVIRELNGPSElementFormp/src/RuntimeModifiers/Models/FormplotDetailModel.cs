@@ -11,7 +11,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots.RuntimeModifiers.Models
 	/// Holds the zoom and the available page size of a detail view; derived types decide in
 	/// RecomputeSizes how these size the target report.
 	/// </summary>
-	public class FormplotDetailModel
+	public partial class FormplotDetailModel
 	{
 		private UnitValue _AvailableReportPageWidth;
 

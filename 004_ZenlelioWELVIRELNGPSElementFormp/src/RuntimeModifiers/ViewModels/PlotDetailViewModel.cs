@@ -443,9 +443,9 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots.RuntimeModifiers.ViewModels
             // pixel. A 17 px scroll bar gives (900 - 17) * 0.26458 ≈ 233.6 mm.
             const double allowedMargin = 900;
             AvailableReportPageWidth = new UnitValue(
-                (allowedMargin - SystemParameters.VerticalScrollBarWidth) * 0.26458333333333334, PageUnit.Millimeter);
+                (allowedMargin - SystemParameters.VerticalScrollBarWidth) * 0.26458333333333334, PageUnit.Mm);
 
-            AvailableReportPageHeight = new UnitValue((628 - SystemParameters.HorizontalScrollBarHeight) * 0.26458333333333334, PageUnit.Millimeter);
+            AvailableReportPageHeight = new UnitValue((628 - SystemParameters.HorizontalScrollBarHeight) * 0.26458333333333334, PageUnit.Mm);
 
             // The detail report is found by the source plot's type name. For example, a type named
             // CircleFormplot gives DetailFormplots\CircleFormplot.ptx in the global settings

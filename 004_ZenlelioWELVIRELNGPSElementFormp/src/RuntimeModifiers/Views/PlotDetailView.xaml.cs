@@ -41,8 +41,8 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots.RuntimeModifiers.Views {
 
             // 0.26458333 converts 96-dpi device-independent pixels to millimetres; scrollbar space
             // is removed first.
-            model.AvailableReportPageWidth = new UnitValue((this.WpfPageViewer.RenderSize.Width - SystemParameters.VerticalScrollBarWidth) * 0.26458333333333334, PageUnit.millimeter);
-            model.AvailableReportPageHeight = new UnitValue((this.WpfPageViewer.RenderSize.Height - SystemParameters.HorizontalScrollBarHeight) * 0.26458333333333334, PageUnit.millimeter);
+            model.AvailableReportPageWidth = new UnitValue((this.WpfPageViewer.RenderSize.Width - SystemParameters.VerticalScrollBarWidth) * 0.26458333333333334, PageUnit.Mm);
+            model.AvailableReportPageHeight = new UnitValue((this.WpfPageViewer.RenderSize.Height - SystemParameters.HorizontalScrollBarHeight) * 0.26458333333333334, PageUnit.Mm);
             model.TooltipService = this.WpfPageViewer?.TooltipManager;
         }
 
