@@ -34,11 +34,45 @@ namespace Zenlelio.WELVIREL.PiWeb.Common.Collections
 		}
 
 		/// <summary>
+		/// The position of the first item for which <paramref name="predicate"/> holds, or -1.
+		/// </summary>
+		public static int IndexOf<T>(this IEnumerable<T> items, Func<T, bool> predicate)
+		{
+			var index = 0;
+			foreach (var item in items)
+			{
+				if (predicate(item))
+					return index;
+				index++;
+			}
+
+			return -1;
+		}
+
+		/// <summary>
 		/// An empty sequence in place of <see langword="null"/>.
 		/// </summary>
 		public static IEnumerable<T> AllowNull<T>(this IEnumerable<T> items)
 		{
 			return items ?? Enumerable.Empty<T>();
+		}
+
+		/// <summary>
+		/// True when both sequences hold the same number of items and <paramref name="equals"/> holds for each pair.
+		/// </summary>
+		public static bool SequenceEqual<T>(this IEnumerable<T> first, IEnumerable<T> second, Func<T, T, bool> equals)
+		{
+			using (var left = first.GetEnumerator())
+			using (var right = second.GetEnumerator())
+			{
+				while (left.MoveNext())
+				{
+					if (!right.MoveNext() || !equals(left.Current, right.Current))
+						return false;
+				}
+
+				return !right.MoveNext();
+			}
 		}
 
 		public static bool IsNullOrEmpty<T>(this IEnumerable<T> items)

@@ -12,7 +12,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Serialization.Xml
 		/// Returns a new object of the runtime type of <paramref name="source"/> holding its serialized state. The copy and
 		/// the objects inside it are created through <paramref name="instanceResolver"/>, where given.
 		/// </summary>
-		public static T Clone<T>(T source, IInstanceResolver instanceResolver = null) where T : ISerializable
+		public static T Clone<T>(this T source, IInstanceResolver instanceResolver = null) where T : ISerializable
 		{
 			if (source == null)
 				return default(T);

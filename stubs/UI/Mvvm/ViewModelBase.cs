@@ -44,6 +44,12 @@ namespace Zenlelio.WELVIREL.PiWeb.UI.Mvvm
 
 		protected virtual void RaisePropertyChanged([CallerMemberName] string propertyName = null)
 		{
+			OnPropertyChanged(propertyName);
+		}
+
+		/// <summary>Raises PropertyChanged; derived view models override it to react to their own changes.</summary>
+		protected virtual void OnPropertyChanged(string propertyName)
+		{
 			PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
 		}
 

@@ -38,9 +38,17 @@ namespace Zenlelio.WELVIREL.PiWeb.UI.Util
 		}
 
 		/// <summary>Shows the window as a dialog owned by the window that shows the visual.</summary>
-		public static bool? ShowDialogInterop(Window window, Visual visual)
+		public static bool? ShowDialogInterop(this Window window, Visual visual)
 		{
 			FindAndSetOwnerWindow(window, visual);
+			return window.ShowDialog();
+		}
+
+		/// <summary>Shows the window as a dialog owned by a Windows Forms window.</summary>
+		public static bool? ShowDialogInterop(this Window window, System.Windows.Forms.IWin32Window owner)
+		{
+			if (owner != null)
+				new WindowInteropHelper(window).Owner = owner.Handle;
 			return window.ShowDialog();
 		}
 	}

@@ -5,6 +5,7 @@ using System.Globalization;
 using System.Linq;
 using System.Windows;
 using System.Windows.Media;
+using System.Windows.Media.Imaging;
 using System.Windows.Media.Media3D;
 using DrawingColor = System.Drawing.Color;
 using DrawingDashStyle = System.Drawing.Drawing2D.DashStyle;
@@ -51,12 +52,12 @@ namespace Zenlelio.WELVIREL.PiWeb.UI.Util
 
 		#region colors and pens
 
-		public static DrawingColor ConvertColor(Color color)
+		public static DrawingColor ConvertColor(this Color color)
 		{
 			return DrawingColor.FromArgb(color.A, color.R, color.G, color.B);
 		}
 
-		public static Color ConvertColor(DrawingColor color)
+		public static Color ConvertColor(this DrawingColor color)
 		{
 			return Color.FromArgb(color.A, color.R, color.G, color.B);
 		}
@@ -114,6 +115,13 @@ namespace Zenlelio.WELVIREL.PiWeb.UI.Util
 			return new Vector3D(values[0], values[1], values[2]);
 		}
 
+		/// <summary>The rectangle from its invariant text form ("x, y, width, height").</summary>
+		public static Rect ParseRect(this string text)
+		{
+			var values = ParseNumbers(text, 4);
+			return new Rect(values[0], values[1], values[2], values[3]);
+		}
+
 		private static double[] ParseNumbers(string text, int count)
 		{
 			var parts = (text ?? string.Empty).Split(new[] { ',', ';', ' ' }, System.StringSplitOptions.RemoveEmptyEntries);
@@ -121,6 +129,56 @@ namespace Zenlelio.WELVIREL.PiWeb.UI.Util
 				throw new System.FormatException($"\"{text}\" does not hold {count} numbers.");
 
 			return parts.Select(p => double.Parse(p, NumberStyles.Float, CultureInfo.InvariantCulture)).ToArray();
+		}
+
+		#endregion
+
+		#region rectangles, bitmaps and the visual tree
+
+		public static System.Drawing.RectangleF ConvertRect(this Rect rect)
+		{
+			return new System.Drawing.RectangleF((float)rect.X, (float)rect.Y, (float)rect.Width, (float)rect.Height);
+		}
+
+		/// <summary>Renders the drawing, scaled to fill <paramref name="width"/> x <paramref name="height"/> pixels, into a bitmap.</summary>
+		public static BitmapSource ToBitmap(this Drawing drawing, int width, int height, double dpiX, double dpiY)
+		{
+			var visual = new DrawingVisual();
+			using (var dc = visual.RenderOpen())
+			{
+				var bounds = drawing.Bounds;
+				if (!bounds.IsEmpty && bounds.Width > 0 && bounds.Height > 0)
+				{
+					dc.PushTransform(new ScaleTransform(width * 96.0 / dpiX / bounds.Width, height * 96.0 / dpiY / bounds.Height));
+					dc.PushTransform(new TranslateTransform(-bounds.X, -bounds.Y));
+				}
+				dc.DrawDrawing(drawing);
+			}
+
+			var bitmap = new RenderTargetBitmap(System.Math.Max(width, 1), System.Math.Max(height, 1), dpiX, dpiY, PixelFormats.Pbgra32);
+			bitmap.Render(visual);
+			bitmap.Freeze();
+			return bitmap;
+		}
+
+		/// <summary>The bitmap in the file format of the encoder.</summary>
+		public static Zenlelio.WELVIREL.PiWeb.Common.IO.ChunkedMemoryBuffer EncodeBitmap(this BitmapSource bitmap, BitmapEncoder encoder)
+		{
+			encoder.Frames.Add(BitmapFrame.Create(bitmap));
+			using (var stream = new System.IO.MemoryStream())
+			{
+				encoder.Save(stream);
+				return new Zenlelio.WELVIREL.PiWeb.Common.IO.ChunkedMemoryBuffer(stream.ToArray());
+			}
+		}
+
+		/// <summary>The nearest ancestor of type <typeparamref name="T"/> in the visual tree, or null.</summary>
+		public static T GetVisualParent<T>(this DependencyObject element) where T : DependencyObject
+		{
+			var parent = element == null ? null : VisualTreeHelper.GetParent(element);
+			while (parent != null && !(parent is T))
+				parent = VisualTreeHelper.GetParent(parent);
+			return parent as T;
 		}
 
 		#endregion

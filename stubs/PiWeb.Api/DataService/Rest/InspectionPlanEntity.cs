@@ -4,6 +4,10 @@ namespace Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest
 	public enum InspectionPlanEntity
 	{
 		Part,
-		Characteristic
+		Characteristic,
+
+		/// <summary>Older names of characteristic path elements: a feature holds measurement points, which are characteristics too.</summary>
+		MeasurementPoint = Characteristic,
+		Feature = Characteristic
 	}
 }

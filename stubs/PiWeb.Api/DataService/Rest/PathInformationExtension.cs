@@ -38,6 +38,12 @@ namespace Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest
 			return path.Type == InspectionPlanEntity.Part ? path : path.ParentPartPath;
 		}
 
+		/// <summary>The distinct parts the paths lie in: a part path itself, else the part above it.</summary>
+		public static IEnumerable<PathInformation> FindParentParts( this IEnumerable<PathInformation> paths )
+		{
+			return ( paths ?? Enumerable.Empty<PathInformation>() ).Select( FindCommonParentPart ).Where( p => p != null ).Distinct();
+		}
+
 		/// <summary>The path below <paramref name="parent"/> as text ("a/b"), or the whole path if it does not lie below it.</summary>
 		public static string AsRelativePathStringTo( this PathInformation path, PathInformation parent )
 		{

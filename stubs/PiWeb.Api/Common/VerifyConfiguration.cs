@@ -1,0 +1,30 @@
+// Stand-in for the data-service client library: checks of what a database configuration supports.
+using Zenlelio.WELVIREL.PiWeb.Api.Common.Data;
+using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
+
+namespace Common
+{
+	public static class VerifyConfiguration
+	{
+		/// <summary>The measurement attribute that holds the measurement status (a catalog attribute).</summary>
+		private const ushort MeasurementStatusKey = 96;
+
+		/// <summary>
+		/// True when the configuration has the measurement status attribute as a catalog attribute and its catalog
+		/// holds the approved and the blocked entry.
+		/// </summary>
+		public static bool IsMeasurementStatusSupported( Configuration configuration, CatalogCollection catalogs )
+		{
+			if( configuration == null || catalogs == null )
+				return false;
+
+			if( !( configuration.GetDefinition( Entity.Measurement, MeasurementStatusKey ) is CatalogAttributeDefinition ) )
+				return false;
+
+			var catalog = catalogs.GetCatalogue( MeasurementStatusKey, configuration );
+			return catalog != null
+				&& catalog[ (short)WellKnownCatalogEntries.Measurement.Status.Approved ] != null
+				&& catalog[ (short)WellKnownCatalogEntries.Measurement.Status.Blocked ] != null;
+		}
+	}
+}

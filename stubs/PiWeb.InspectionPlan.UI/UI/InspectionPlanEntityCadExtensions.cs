@@ -1,0 +1,53 @@
+// Stand-in for the outside inspection plan UI library: the position and direction of a characteristic on the CAD model, read from its attributes, and the interfaces of objects with such positions.
+using System.Globalization;
+using System.Linq;
+using System.Windows.Media.Media3D;
+
+namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan
+{
+	/// <summary>An object with a position on the CAD model.</summary>
+	public interface IReadOnlyCadLocation
+	{
+		Point3D? GetCadLocation();
+
+		Vector3D? GetCadDirection();
+	}
+
+	/// <summary>An object with a position on a drawing.</summary>
+	public interface IReadOnlyDrawingTarget
+	{
+		System.Windows.Point? GetDrawingTarget();
+	}
+
+	public static class InspectionPlanEntityCadExtensions
+	{
+		/// <summary>The position on the part (the part coordinate), three numbers.</summary>
+		private const ushort PartCoordinateKey = 2543;
+
+		/// <summary>The normal of the surface at the position, three numbers.</summary>
+		private const ushort SurfaceVectorKey = 2544;
+
+		public static Point3D? GetCadLocation( this IInspectionPlanEntity entity )
+		{
+			var values = GetTriple( entity, PartCoordinateKey );
+			return values == null ? (Point3D?)null : new Point3D( values[ 0 ], values[ 1 ], values[ 2 ] );
+		}
+
+		public static Vector3D? GetCadDirection( this IInspectionPlanEntity entity )
+		{
+			var values = GetTriple( entity, SurfaceVectorKey );
+			return values == null ? (Vector3D?)null : new Vector3D( values[ 0 ], values[ 1 ], values[ 2 ] );
+		}
+
+		/// <summary>The three numbers of the attribute, written in the invariant form and separated by blanks or semicolons; null where there are not three.</summary>
+		private static double[] GetTriple( IInspectionPlanEntity entity, ushort key )
+		{
+			var text = entity?.GetString( key );
+			if( string.IsNullOrWhiteSpace( text ) )
+				return null;
+			var parts = text.Split( new[] { ' ', ';', '\t' }, System.StringSplitOptions.RemoveEmptyEntries );
+			var values = parts.Select( p => double.TryParse( p, NumberStyles.Float, CultureInfo.InvariantCulture, out var v ) ? v : double.NaN ).ToArray();
+			return values.Length == 3 && !values.Any( double.IsNaN ) ? values : null;
+		}
+	}
+}
