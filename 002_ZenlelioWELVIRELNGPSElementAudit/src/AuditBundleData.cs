@@ -220,7 +220,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Audit
 			// The collection is labelled with the average sign above the bundle name and is dated
 			// at the adjusted end time.
 			string name = $"Ø{Environment.NewLine}{Name}";
-			return new AuditValueCollection(auditValues.ToArray(), name, Bundle.AdjustedEndTime);
+			return new AuditValueCollection(auditValues.ToArray(), name, Bundle.AdjustedEndTime, null);
 		}
 		#endregion
 

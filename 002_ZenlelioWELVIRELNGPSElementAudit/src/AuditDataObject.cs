@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Text;
-using Zenlelio.WELVIREL.NGPS.Core.Data;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.InspectionPlanService;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementService;
 using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
@@ -14,6 +13,9 @@ using Zenlelio.WELVIREL.PiWeb.Formplot.FileFormat;
 
 namespace Zenlelio.WELVIREL.NGPS.Element.Audit
 {
+    using Property = Zenlelio.WELVIREL.PiWeb.Formplot.FileFormat.Property;
+    using RawData = Zenlelio.WELVIREL.PiWeb.Api.RawDataService.Rest.RawData;
+
     public class AuditDataObject
     {
         public AuditDataObject()
@@ -127,10 +129,10 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Audit
             }
             // Single measurement bundling only applies in automatic mode; a manual phase always
             // uses its own bundles, whatever range is requested.
-            var useSingleMeasurementBundle = phase.AuditBundleMode == AuditBundleMode.Automatic && autoBundleRange == AuditBundleMeasurementRange.SingleMeasurement;
+            var useSingleMeasurementBundle = phase.AuditBundleMode == AuditBundleMode.AutomaticBundles && autoBundleRange == AuditBundleMeasurementRange.SingleMeasurement;
             // Monthly averages are only added for automatic single measurement or day bundling,
             // because coarser bundles would already span a month.
-            includeMonthlyAverages &= phase.AuditBundleMode == AuditBundleMode.Automatic && (autoBundleRange == AuditBundleMeasurementRange.SingleMeasurement || autoBundleRange == AuditBundleMeasurementRange.Day);
+            includeMonthlyAverages &= phase.AuditBundleMode == AuditBundleMode.AutomaticBundles && (autoBundleRange == AuditBundleMeasurementRange.SingleMeasurement || autoBundleRange == AuditBundleMeasurementRange.Day);
             // The previous month's average is only used with single measurement bundles; other
             // bundle types ask for the current month.
             var allAuditsInReach = GetAuditValuesByBuildPhase(phase, includeMonthlyAverages, usePrevMonth && useSingleMeasurementBundle);
@@ -232,7 +234,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Audit
             List<AuditBundleData> bundles = GetBundledAuditValuesByBuildPhase(buildPhase, autoBundleRange, showMonthlyAverage, usePrevMonthlyAverage);
 
             //special case: automatic bundling and single measurement per bundle
-            if (buildPhase.AuditBundleMode == AuditBundleMode.Automatic && autoBundleRange == AuditBundleMeasurementRange.SingleMeasurement)
+            if (buildPhase.AuditBundleMode == AuditBundleMode.AutomaticBundles && autoBundleRange == AuditBundleMeasurementRange.SingleMeasurement)
             {
                 return new AuditBuildPhaseData(buildPhase, bundles, AuditParts);
             }
@@ -389,10 +391,10 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Audit
             var auditPartsUuids = AuditParts.Select(p => RawDataTargetEntity.CreateForPart(inspectionPlanLookupService.GetEntity(p).Uuid)).ToArray();
             // Only attached files named properties.prpx are used, compared without regard to case.
             // Result blocks until the asynchronous call completes.
-            var applicablePropertyInfos = rawDataService.GetRawDataInfo(auditPartsUuids)
+            var applicablePropertyInfos = rawDataService.GetRawDataInfo(auditPartsUuids, default)
                 .Result.Where(info => string.Equals(info.FileName, "properties.prpx", StringComparison.OrdinalIgnoreCase))
                 .ToArray();
-            foreach (RawData properties in rawDataService.GetRawData(applicablePropertyInfos).Result)
+            foreach (RawData properties in rawDataService.GetRawData(applicablePropertyInfos, default).Result)
             {
                 PathInformation path = inspectionPlanLookupService.GetEntity(new Guid(properties.Target.Uuid)).Path;
                 Formplot formplot = Formplot.ReadFrom(new System.IO.MemoryStream(properties.Data));

@@ -384,7 +384,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Audit
                     return string.Compare(x.Group, y.Group, StringComparison.OrdinalIgnoreCase);
                 }
             }
-            if (_SortMode == AuditFunctionSortType.Index)
+            if (_SortMode == AuditFunctionSortType.Custom)
             {
                 // Functions not found in the list, or with no list given, get index -1 and sort
                 // before listed ones.

@@ -1,5 +1,4 @@
-using Common.Collections;
-using Common.ProgressNotification;
+using Zenlelio.WELVIREL.PiWeb.Common.Collections;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -8,18 +7,16 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Media;
 using Zenlelio.WELVIREL.NGPS;
+using Zenlelio.WELVIREL.NGPS.Data.DataBinding;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.InspectionPlanService;
 using Zenlelio.WELVIREL.NGPS.Globals;
-using Zenlelio.WELVIREL.NGPS.Model;
 using Zenlelio.WELVIREL.PiWeb.Api.Common.Data;
 using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
 using Zenlelio.WELVIREL.PiWeb.Api.RawDataService.Rest;
 using Zenlelio.WELVIREL.PiWeb.Common.ProgressNotification;
 using Zenlelio.WELVIREL.PiWeb.Serialization.Xml;
 using Audit;
-using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest.Grouping;
-using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest.MeasurementSearching;
 using Zenlelio.WELVIREL.PiWeb.UI.Util;
 
 namespace Zenlelio.WELVIREL.NGPS.Element.Audit
@@ -119,13 +116,13 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Audit
                     // lists, so plots only show the data behind the outliers.
                     var srcMeasurementSearchCriteria = new Data.Qdb.MeasurementSearchCriteria.SearchCriteriaDescription
                     {
-                        SearchStrategy = Data.Qdb.MeasurementSearchCriteria.MeasurementSearchStrategy.SpecificSelection,
+                        SearchStrategy = Data.Qdb.MeasurementSearchCriteria.MeasurementSearchStrategy.Specific,
                         SpecificSelection = new Data.Qdb.MeasurementSearchCriteria.SpecificSelectionCriteria(measurementsOutliers.SelectMany(list => list.Item2.SrcMeasurements))
                     };
                     report.DataProvider.SearchCriteriaManager.SetGlobalSearchCriteria(srcMeasurementSearchCriteria);
                     // Send a reconnect request to load the in-memory part information of the target report
                     _InspectionPlanService.Connection.RootPart = null;
-                    report.InspectionPlanService.InspectionPlanModel.Connect(_InspectionPlanService.Connection);
+                    report.InspectionPlanService.InspectionPlanModel.Connect(_InspectionPlanService.Connection, null);
 
                     _Notifier.SetProgress(40);
                     // Paths from all measurements are merged with the case-insensitive comparer,

@@ -40,7 +40,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Audit
                 return false;
 
             // Otherwise check whether one or more audit plots are used on the page
-            var auditPlotElement = page.FindAll().FirstOrDefault(e => e is AuditPatchWorkElement || e is AuditTableElement || e is AuditTrendElement);
+            var auditPlotElement = page.FindAll(true).FirstOrDefault(e => e is AuditPatchWorkElement || e is AuditTableElement || e is AuditTrendElement);
             return auditPlotElement != null;
         }
 

@@ -95,7 +95,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Audit {
 			characteristicComparer?.Initialize(measurementViewCollection, inspectionPlanService, settingsService);
 			// A comparer from the data binding wins; otherwise the service default, then the plain
 			// entity comparer.
-			var comparer = characteristicComparer ?? inspectionPlanService.DefaultInspectionPlanComparer ?? InspectionPlanEntityComparer.Default;
+			var comparer = (IComparer<IInspectionPlanEntity>)characteristicComparer ?? inspectionPlanService.DefaultInspectionPlanComparer ?? InspectionPlanEntityComparer.Default;
 
 			return consumer.GetPartPathsFromDataBinding()
 				.Select(inspectionPlanService.GetEntity)

@@ -21,7 +21,6 @@ using Zenlelio.WELVIREL.NGPS.Element.Table;
 using Zenlelio.WELVIREL.NGPS.Element.Audit.Tooltips;
 using Zenlelio.WELVIREL.NGPS.Property.Metadata;
 using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
-using Zenlelio.WELVIREL.PiWeb.Base;
 using Zenlelio.WELVIREL.PiWeb.Common.Attributes;
 using Zenlelio.WELVIREL.PiWeb.Common.Collections;
 using Zenlelio.WELVIREL.PiWeb.Common.Components;
@@ -40,13 +39,13 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Audit
 	///    Represents an element that display audit data as table.  This element has been updated for use with supplier audits.
 	/// </summary>
 	[ToolboxVisible(true)]
-	[License(LicensingOption.Free)]
+	[License(Zenlelio.WELVIREL.Globals.Features.LicensingOption.WELVIREL_PiWeb_EvlelixAuditnoten)]
 	[Icon(typeof(AuditPatchWorkElement))]
 	[I18NTooltip("Tooltip", typeof(AuditPatchWorkElement))]
 	[I18NCategory("Audit", typeof(KnownElementCategories))]
 	[I18NDescription("Description", typeof(AuditPatchWorkElement))]
 	[TooltipHandler(typeof(AuditPatchWorkElementTooltipProvider))]
-	[DataBindingCondition(MultiCharacteristicType.ROLE_CHARACTERISTIC, true)]
+	[DataBindingCondition(MultiCharacteristicType.AllCharacteristicsAndSubCharacteristics, true)]
 	public class AuditPatchWorkElement : Element
 	{
 		#region BuildPhaseDataIndex internal class
@@ -457,7 +456,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Audit
 			_ElementResolver = elementResolver ?? throw new ArgumentNullException(nameof(elementResolver));
 			// The table is created before the fonts are set, because every default font below is
 			// copied from the table's font.
-			_Table = new MiniTable(this) { Location = new Point(), Visible = true, Padding = new UnitSize(2d, 1d) };
+			_Table = new MiniTable(this) { Location = new Point(), Visible = true, Padding = new UnitSize(2d, 1d, PageUnit.Mm) };
 
 			// apply defaults
 			_FontFootnotes = _FontTotalAuditGrade = _FontGroupValues = _FontTotalGroupAuditGrade = _FontManufacturingNumber = _FontHeaderCaption = _FontValuesHeaderCaption = _FontValues = Font;
@@ -2238,7 +2237,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Audit
 		{
 			// Custom means the default for the mode: a single month for suppliers and three months
 			// otherwise. Any other setting is used as is.
-			var internalBundleMeasurementRange = supplierMode ? AuditBundleMeasurementRange.SingleMonth : AuditBundleMeasurementRange.ThreeMonths;
+			var internalBundleMeasurementRange = AuditBundleMeasurementRange.Month;
 			if (bundleMeasurementRange != AuditBundleMeasurementRange.Custom)
 			{
 				internalBundleMeasurementRange = bundleMeasurementRange;
@@ -2549,7 +2548,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Audit
 			// Files older than 3.8 get the characteristic role as their binding type.
 			if (version < new Version(3, 8))
 			{
-				DataBinding.MultiType = MultiCharacteristicType.ROLE_CHARACTERISTIC;
+				DataBinding.MultiType = MultiCharacteristicType.AllCharacteristicsAndSubCharacteristics;
 			}
 
 			// Upgrade of old layout to seperate value and title fonts

@@ -36,13 +36,13 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Audit
 	/// Element to display the audit table for a measured part
 	/// </summary>
 	[ToolboxVisible( true )]
-	[LicenseAttribute( Globals.Features.LicensingOption.UX )]
+	[LicenseAttribute( Zenlelio.WELVIREL.Globals.Features.LicensingOption.WELVIREL_PiWeb_EvlelixAuditnoten )]
 	[Icon( typeof( AuditTableElement ) )]
 	[I18NTooltip( "Tooltip", typeof( AuditTableElement ) )]
 	[I18NCategory( "Audit", typeof( KnownElementCategories ) )]
 	[I18NDescription( "Description", typeof( AuditTableElement ) )]
 	[TooltipHandler( typeof( AuditTableElementTooltipProvider ) )]
-	[DataBindingCondition( MultiCharacteristicType.Batch, true )]
+	[DataBindingCondition( MultiCharacteristicType.AllCharacteristicsAndSubCharacteristics, true )]
 	public class AuditTableElement : Element
 	{
 		private const string FunctionColumnKey = "Function";
@@ -118,7 +118,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Audit
 					 {
 						 Location = new Point( 0, 0 ),
 						 Visible = true,
-						 Padding = new Globals.UnitSize( 2, 1, Globals.PageUnit.Pixel )
+						 Padding = new WELVIREL.Globals.UnitSize( 2, 1, WELVIREL.Globals.PageUnit.Mm )
 					 };
 			// The size is set to 12 before the fonts below copy it, so the header and total fonts
 			// start equal to the table font.
@@ -137,14 +137,14 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Audit
 		/// when preparing
 		/// </summary>
 		[Browsable( false )]
-		public override MeasurementDataType RequestedMeasurementDataOnPrepare { get { return MeasurementDataType.RawData; } }
+		public override MeasurementDataType RequestedMeasurementDataOnPrepare { get { return MeasurementDataType.MeasurementValues; } }
 
 		/// <summary>
 		/// Returns the measurement data which needs to be requested from qdb
 		/// while updating the data
 		/// </summary>
 		[Browsable( false )]
-		public override MeasurementDataType RequestedMeasurementDataOnUpdate { get { return MeasurementDataType.RawData; } }
+		public override MeasurementDataType RequestedMeasurementDataOnUpdate { get { return MeasurementDataType.MeasurementValues; } }
 
 		/// <summary>
 		/// Gets or sets the number of decimal places
@@ -323,7 +323,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Audit
 		[I18NDescription( "Padding", typeof( AuditTableElement ) )]
 		[I18NCategory( "Appearance", typeof( WellKnownCategories ) )]
 		[EditorProperty]
-		public Globals.UnitSize Padding
+		public WELVIREL.Globals.UnitSize Padding
 		{
 			get { return _Table.Padding; }
 			set
@@ -957,7 +957,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Audit
 			base.OnChanged( propertyName );
 
 			// Keeps the table size bound to the element size after a resize.
-			if ( propertyName == nameof( Size ) )
+			if ( propertyName == nameof( System.Windows.Size ) )
 			{
 				_Table.MaximumTableSize = Transform.Size;
 			}
@@ -1058,7 +1058,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Audit
 						Font = FontStyle.Deserialize( node );
 						return true;
 					case "Padding":
-						Padding = node.ReadSerializableElement<Globals.UnitSize>();
+						Padding = node.ReadSerializableElement<WELVIREL.Globals.UnitSize>();
 						return true;
 					case "DecimalPlacesCount":
 						_DecimalPlacesCount = node.ReadIntegerElement();
@@ -1116,7 +1116,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Audit
 			// Elements saved before 3.8 are switched to batch data binding.
 			if ( version < new Version( 3, 8 ) )
 			{
-				DataBinding.MultiType = MultiCharacteristicType.Batch;
+				DataBinding.MultiType = MultiCharacteristicType.AllCharacteristicsAndSubCharacteristics;
 			}
 
 			// Grouped elements saved before 6.4 get Custom sort mode.

@@ -33,13 +33,13 @@ using PropertyDescriptor = Zenlelio.WELVIREL.PiWeb.PropertyGrid.PropertyDescript
 namespace Zenlelio.WELVIREL.NGPS.Element.Audit
 {
 	[ToolboxVisible(true)]
-	[License(NGPS.Globals.Features.LicensingOption.Professional)]
+	[License(Zenlelio.WELVIREL.Globals.Features.LicensingOption.WELVIREL_PiWeb_EvlelixAuditnoten)]
 	[Icon(typeof(AuditTrendElement))]
 	[I18NTooltip("Tooltip", typeof(AuditTrendElement))]
 	[I18NCategory("Audit", typeof(KnownElementCategories))]
 	[I18NDescription("Description", typeof(AuditTrendElement))]
 	[TooltipHandler(typeof(AuditTrendElementTooltipProvider))]
-	[DataBindingCondition(MultiCharacteristicType.Static, isProperty: true)]
+	[DataBindingCondition(MultiCharacteristicType.AllCharacteristicsAndSubCharacteristics, true)]
 	public class AuditTrendElement : NGPS.Element.Element
 	{
 		#region constants
@@ -114,12 +114,12 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Audit
 		private Color _GreenTextColor = Colors.Black;
 		private Color _YellowTextColor = Colors.Black;
 
-		private UnitSize _TableCellPadding = new(1, 1, PageUnit.Millimeter);
+		private UnitSize _TableCellPadding = new(1, 1, PageUnit.Mm);
 		private bool _AutoWidthTitleColumn = true;
 		private UnitValue _TitleColumnWidth;
 
 		private HeightCalculationMode _AuditBuildPhaseArrowHeightMode = HeightCalculationMode.ScaleDistanceDependent;
-		private UnitValue _AuditBuildPhaseArrowHeight = new(5, PageUnit.Millimeter);
+		private UnitValue _AuditBuildPhaseArrowHeight = new(5, PageUnit.Mm);
 
 		// Misc
 		private AuditBundleMeasurementRange _BundleMeasurementRange;
@@ -142,7 +142,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Audit
 								IRawDataService rawDataService,
 								IMeasurementService measurementService,
 								ISettingsService settingsService)
-			: base(new UnitSize(60, 40, PageUnit.Millimeter), AllowedTransformation.AllActions)
+			: base(new UnitSize(60, 40, PageUnit.Mm), AllowedTransformation.All)
 		{
 			_InspectionPlanService = inspectionPlanService ?? throw new ArgumentNullException(nameof(inspectionPlanService));
 			_SearchCriteriaManager = searchCriteriaManager ?? throw new ArgumentNullException(nameof(searchCriteriaManager));
@@ -154,7 +154,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Audit
 			{
 				Location = new Point(),
 				Visible = true,
-				Padding = new UnitSize(1, 1, PageUnit.Millimeter),
+				Padding = new UnitSize(1, 1, PageUnit.Mm),
 			};
 		}
 
@@ -171,7 +171,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Audit
 		internal Point CoordinateSystemOrigin { get; private set; }
 
 		[Browsable(false)]
-		public override MeasurementDataType RequestedMeasurementDataOnUpdate => MeasurementDataType.PreviewMeasurement;
+		public override MeasurementDataType RequestedMeasurementDataOnUpdate => MeasurementDataType.MeasurementValues;
 
 		public override bool NeedBorder
 		{
@@ -1005,7 +1005,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Audit
 			// labels: the width of a "0.0" label plus 3 mm, so that the plot keeps its left
 			// margin.
 			UnitValue? minWidthTitleColumn =
-				new UnitValue(AxisTextFont.CreateFormattedText("0.0").Width + 3, PageUnit.Millimeter);
+				new UnitValue(AxisTextFont.CreateFormattedText("0.0").Width + 3, PageUnit.Mm);
 
 			if (ShowValueTable)
 			{
@@ -1053,7 +1053,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Audit
 					// Separator columns have a fixed width of SeparatorWidth mm and no content.
 					// They must be created here in the same order as in TrendColumns, because the
 					// plot looks up columns by index.
-					table.CreateColumn(MiniTableColumnSizeBehavior.Fixed, "", null, true, null, MiniTableDivider.Default, true, new UnitValue(SeparatorWidth, PageUnit.Millimeter));
+					table.CreateColumn(MiniTableColumnSizeBehavior.Fixed, "", null, true, null, MiniTableDivider.Default, true, new UnitValue(SeparatorWidth, PageUnit.Mm));
 					continue;
 				}
 
@@ -1396,10 +1396,10 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Audit
 					// This writes the public property on every draw, so in the automatic modes the
 					// stored height always reflects the last render. Only the Userdefined mode
 					// keeps the value the user entered.
-					AuditBuildPhaseArrowHeight = new UnitValue(scaleHeight - 2, PageUnit.Millimeter);
+					AuditBuildPhaseArrowHeight = new UnitValue(scaleHeight - 2, PageUnit.Mm);
 					break;
 				case HeightCalculationMode.TextHeightDependent:
-					AuditBuildPhaseArrowHeight = new UnitValue(text.Height + 2, PageUnit.Millimeter);
+					AuditBuildPhaseArrowHeight = new UnitValue(text.Height + 2, PageUnit.Mm);
 					break;
 			}
 
@@ -1771,7 +1771,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Audit
 			// element renders with no columns rather than stale ones.
 			TrendColumns = new();
 
-			_Data = AuditHelper.GetAuditDataObject(this, _InspectionPlanService, _SearchCriteriaManager, _RawDataService, _MeasurementService, _SettingsService, withUnitedWeightedValues: true);
+			_Data = AuditHelper.GetAuditDataObject(this, _InspectionPlanService, _SearchCriteriaManager, _RawDataService, _MeasurementService, _SettingsService);
 			if (_Data == null)
 			{
 				return;
@@ -2167,7 +2167,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Audit
 			// they were saved with is kept.
 			if (version < new Version(3, 8))
 			{
-				DataBinding.MultiType = MultiCharacteristicType.Static;
+				DataBinding.MultiType = MultiCharacteristicType.AllCharacteristicsAndSubCharacteristics;
 			}
 
 			// This assignment is overridden by the block below for reports older than 5.8, because
@@ -2188,7 +2188,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Audit
 				// cell padding on both sides.
 				double textWidth = SmallTableFont.CreateFormattedText("Audits/Monat").Width + 2 * TableCellPadding.Width.AsMm;
 
-				TitleColumnWidth = new UnitValue(textWidth, PageUnit.Millimeter);
+				TitleColumnWidth = new UnitValue(textWidth, PageUnit.Mm);
 				AutoWidthTitleColumn = false;
 			}
 

@@ -23,6 +23,15 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Audit
         {
         }
 
+        /// <summary>
+        /// The audit values of one measurement, dated at its time (the minimum date when it has
+        /// none), with the version of the outlier list they were counted from.
+        /// </summary>
+        public AuditValueCollection(AuditValue[] auditValues, string name, GroupedMeasurement measurement, PathInformation part, Version outlierVersion) : this(auditValues, name, measurement, measurement?.Time ?? DateTime.MinValue, part, false)
+        {
+            this.OutlierVersion = outlierVersion;
+        }
+
         private AuditValueCollection(AuditValue[] auditValues,
                                     string name,
                                     GroupedMeasurement measurement,

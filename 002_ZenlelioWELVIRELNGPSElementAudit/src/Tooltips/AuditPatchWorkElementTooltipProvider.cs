@@ -17,6 +17,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Audit.Tooltips
 	using Zenlelio.WELVIREL.PiWeb.Formplot.FileFormat;
 	using Zenlelio.WELVIREL.PiWeb.Tooltips.Models;
 	using Zenlelio.WELVIREL.NGPS.Element.Audit.ViewModels;
+	using Zenlelio.WELVIREL.NGPS.Element.Audit.ViewModels.Controls;
 	using Zenlelio.WELVIREL.NGPS.Element.Audit.Views;
 	using Zenlelio.WELVIREL.NGPS.Element.Tooltips;
 	using Zenlelio.WELVIREL.PiWeb.InspectionPlan;
@@ -57,7 +58,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Audit.Tooltips
 			this._RawDataService = rawDataService ?? throw new ArgumentNullException( nameof( rawDataService ) );
 
 			// Tooltips are given by the shapes from GetTooltipShapes instead of by a single point.
-			this.TooltipPointDetermination = TooltipPointDetermination.ProvideTooltipShapes;
+			this.TooltipPointDetermination = TooltipPointDetermination.ClosestDistanceOnShapeOutline;
 		}
 
 		#endregion
@@ -243,7 +244,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Audit.Tooltips
 			}
 
 			var vm = new AuditPatchWorkDetailsViewModel( this._InspectionPlanService, this._RawDataService );
-			vm.Initialize( hyperlinkData.Functions, hyperlinkData.AuditBundles, detachable: true, hyperlinkData.Part, settings );
+			vm.Initialize( hyperlinkData.Functions, hyperlinkData.AuditBundles, groupFunctions: true, hyperlinkData.Part, settings );
 
 			var view = new AuditPatchWorkDetailsWindow { DataContext = vm };
 			// Without a running WPF application, the dialog is shown with no owner.
@@ -445,7 +446,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Audit.Tooltips
 								 ResourceHelper.Format<AuditResources>( "AuditValuesForBundle", bundleName.Replace( Environment.NewLine, " " ) ),
 							 };
 
-			if ( bundleData.Bundle.MeasurementRange == AuditBundleMeasurementRange.TimeRange )
+			if ( bundleData.Bundle.MeasurementRange == AuditBundleMeasurementRange.Custom )
 			{
 				titleLines.Add( "(" + bundleData.Bundle.StartTime.ToShortDateString() + " - " + bundleData.Bundle.EndTime.ToShortDateString() + ")" );
 			}
@@ -481,23 +482,23 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Audit.Tooltips
 			var row = new TooltipTableRow( rowKey, "" )
 					  {
 						  { "Name", new LiteralTooltipValue( name ) },
-						  { "AuditValue", new NumericTooltipValue( value?.DisplayValue, decimalPlaces, formatter: new AuditNumericTooltipValueFormatter() ) },
-						  { "Outlier", new IntegerTooltipValue( value?.Outlier, formatter: new AuditIntegerTooltipValueFormatter() ) },
-						  { "MpCount", new IntegerTooltipValue( nominalMeasPointsCount, formatter: new AuditIntegerTooltipValueFormatter() ) },
-						  { "MeasuredMP", new IntegerTooltipValue( value?.ActualMeasPoints, formatter: new AuditIntegerTooltipValueFormatter() ) },
+						  { "AuditValue", new NumericTooltipValue( value?.DisplayValue, decimalPlaces, valueFormatter: new AuditNumericTooltipValueFormatter() ) },
+						  { "Outlier", new IntegerTooltipValue( value?.Outlier, valueFormatter: new AuditIntegerTooltipValueFormatter() ) },
+						  { "MpCount", new IntegerTooltipValue( nominalMeasPointsCount, valueFormatter: new AuditIntegerTooltipValueFormatter() ) },
+						  { "MeasuredMP", new IntegerTooltipValue( value?.ActualMeasPoints, valueFormatter: new AuditIntegerTooltipValueFormatter() ) },
 					  };
 
 			if ( auditDataObject.Configuration.AuditGradeType == AuditGradeType.Qualitative )
 			{
 				var outOfTolValues = new List<ITooltipValue>();
-				outOfTolValues.Add( new NumericTooltipValue( value?.OutOfTolerance, decimalPlaces, formatter: new AuditNumericTooltipValueFormatter() ) );
+				outOfTolValues.Add( new NumericTooltipValue( value?.OutOfTolerance, decimalPlaces, valueFormatter: new AuditNumericTooltipValueFormatter() ) );
 				if ( value != null && value.OutOfTolerance > 0 )
 				{
 					outOfTolValues.Add( new LiteralTooltipValue( " (" ) );
 					// The relative outlier factor is shown as a percentage of the out-of-tolerance
 					// count. For example, a factor of 1.5 with 3 out of tolerance shows 50%. The
 					// check above keeps this from dividing by zero.
-					outOfTolValues.Add( new NumericTooltipValue( value.RelativeOutlierFactor * 100 / value.OutOfTolerance, decimalPlaces, "%", formatter: new AuditNumericTooltipValueFormatter() ) );
+					outOfTolValues.Add( new NumericTooltipValue( value.RelativeOutlierFactor * 100 / value.OutOfTolerance, decimalPlaces, "%", valueFormatter: new AuditNumericTooltipValueFormatter() ) );
 					outOfTolValues.Add( new LiteralTooltipValue( ")" ) );
 				}
 

@@ -12,7 +12,7 @@ public class AuditTableElementTooltipProvider : GenericElementTooltipProvider<Au
 {
 	public AuditTableElementTooltipProvider()
 	{
-		this.TooltipPointDetermination = TooltipPointDetermination.Parent;
+		this.TooltipPointDetermination = TooltipPointDetermination.ClosestDistanceOnShapeOutline;
 	}
 
 	/// <summary>
@@ -40,11 +40,11 @@ public class AuditTableElementTooltipProvider : GenericElementTooltipProvider<Au
 		return new ElementTooltip(tooltipEntries, tooltipTitle);
 	}
 
-	public override IEnumerable<TooltipShape> GetTooltipShapes(ToolTipShapesFilterType toolTipShapesFilterType = ToolTipShapesFilterType.Default)
+	public override IEnumerable<TooltipShape> GetTooltipShapes(ToolTipShapesFilterType toolTipShapesFilterType = ToolTipShapesFilterType.All)
 	{
 		// A negative data index, missing data or any filter other than Default yields no shapes at
 		// all, not even the warning shape.
-		if (this.TooltipElement.Data == null || this.TooltipElement.AuditDataIndex <= -1 || toolTipShapesFilterType != ToolTipShapesFilterType.Default)
+		if (this.TooltipElement.Data == null || this.TooltipElement.AuditDataIndex <= -1 || toolTipShapesFilterType != ToolTipShapesFilterType.All)
 		{
 			return new TooltipShape[0];
 		}

@@ -15,7 +15,7 @@ public class AuditTrendElementTooltipProvider : GenericElementTooltipProvider<Au
 {
 	public AuditTrendElementTooltipProvider()
 	{
-		this.TooltipPointDetermination = TooltipPointDetermination.Parent;
+		this.TooltipPointDetermination = TooltipPointDetermination.ClosestDistanceOnShapeOutline;
 	}
 
 	private ElementTooltip GetTooltip(AuditTrendElement.TrendColumnData trendColumnData)
@@ -27,11 +27,11 @@ public class AuditTrendElementTooltipProvider : GenericElementTooltipProvider<Au
 		return new ElementTooltip(tooltipEntries, tooltipTitle);
 	}
 
-	public override IEnumerable<TooltipShape> GetTooltipShapes(ToolTipShapesFilterType toolTipShapesFilterType = ToolTipShapesFilterType.Default)
+	public override IEnumerable<TooltipShape> GetTooltipShapes(ToolTipShapesFilterType toolTipShapesFilterType = ToolTipShapesFilterType.All)
 	{
 		// No trend columns, or a non-default filter, means no shapes at all, not even the warning
 		// shape.
-		if (this.TooltipElement.TrendColumns.IsEmpty() || toolTipShapesFilterType != ToolTipShapesFilterType.Default)
+		if (this.TooltipElement.TrendColumns.IsEmpty() || toolTipShapesFilterType != ToolTipShapesFilterType.All)
 		{
 			return Enumerable.Empty<TooltipShape>();
 		}

@@ -136,7 +136,7 @@ internal class AuditTrendTooltipCreator : ITooltipCreator
 			// Custom sort order is used here because only the weights matter for the average, not
 			// the display order. Function groups are not merged, so each vehicle is averaged over
 			// its individual functions.
-			var weightedAuditFunctions = this._ColumnData.BuildPhase.GetWeightedAuditFunctions(AuditFunctionSortType.Custom, useFunctionGroupAsAuditFunction: false);
+			var weightedAuditFunctions = this._ColumnData.BuildPhase.GetWeightedAuditFunctions(AuditFunctionSortType.Custom, useGroup: false);
 
 			foreach (AuditValueCollection auditValueCollection in this._ColumnData.BundleData.Values)
 			{

@@ -15,6 +15,7 @@ using Zenlelio.WELVIREL.PiWeb.UI.Mvvm;
 using Zenlelio.WELVIREL.PiWeb.Common.Util;
 using QdbInterfaces;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.InspectionPlanService;
+using ICommand = System.Windows.Input.ICommand;
 
 namespace Zenlelio.WELVIREL.NGPS.Element.Audit.ViewModels
 {

@@ -11,15 +11,12 @@ using Zenlelio.WELVIREL.NGPS.Properties.AuditGrade;
 using Zenlelio.WELVIREL.PiWeb.Common.Collections;
 using Zenlelio.WELVIREL.PiWeb.Common.IO;
 using Zenlelio.WELVIREL.PiWeb.Common.Localization;
-using Zenlelio.WELVIREL.PiWeb.Common.Mvvm;
 using Zenlelio.WELVIREL.PiWeb.Common.Util;
 using Zenlelio.WELVIREL.PiWeb.Serialization.Xml;
 using Zenlelio.WELVIREL.PiWeb.UI.Controls.NotificationArea;
 using Zenlelio.WELVIREL.PiWeb.UI.Messaging;
 using Zenlelio.WELVIREL.PiWeb.UI.Mvvm;
 using Zenlelio.WELVIREL.PiWeb.InspectionPlan;
-using Zenlelio.WELVIREL.PiWeb.UI.Security;
-using Zenlelio.WELVIREL.PiWeb.UI.Security.AccessControl;
 using Zenlelio.WELVIREL.PiWeb.Common;
 using Zenlelio.WELVIREL.PiWeb.Api.Common.Data;
 using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
@@ -270,7 +267,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Audit.ViewModels
 		{
 			if (phase != null && _InspectionPlanModel.IsConnected)
 			{
-				var functionCatalog = DataService.Rest.CatalogCollectionExtensions.GetCatalogue(_InspectionPlanModel.Catalogs, 2805, _InspectionPlanModel.Configuration);
+				var functionCatalog = CatalogCollectionExtensions.GetCatalogue(_InspectionPlanModel.Catalogs, 2805, _InspectionPlanModel.Configuration);
 
 				if (functionCatalog != null)
 				{

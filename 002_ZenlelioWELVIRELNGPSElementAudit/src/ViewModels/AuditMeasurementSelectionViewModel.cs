@@ -146,7 +146,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Audit.ViewModels
 
 				// Sorts by attribute 4 descending, which is also the narrow column shown above,
 				// giving the newest-first list.
-				criteria.OrderBy = new Order[] { new Order(4, OrderDirection.Desc, Entity.Measurement) };
+				criteria.OrderBy = new Order[] { new Order(4, OrderDirection.Descending, Entity.Measurement) };
 
 				SimpleMeasurement[] simpleMeasurements = await this._TaskRunner.RunWithoutCancellation(
 					notifier =>

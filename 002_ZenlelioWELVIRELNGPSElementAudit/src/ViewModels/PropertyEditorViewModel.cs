@@ -7,6 +7,8 @@ using Zenlelio.WELVIREL.PiWeb.Formplot.FileFormat;
 
 namespace Zenlelio.WELVIREL.NGPS.Element.Audit.ViewModels
 {
+	using Property = Zenlelio.WELVIREL.PiWeb.Formplot.FileFormat.Property;
+
 	public class PropertyEditorViewModel : ViewModelBase
 	{
 		private string _Value;

@@ -75,7 +75,7 @@ namespace Zenlelio.WELVIREL.NGPS.Property.ViewModels {
             Boolean clipBoardHasAnyValue = SerializableClipboardHelper.HasEnumerationDataFor<Element.Audit.AdditionalAuditPatchWorkProperty>();
 
             if (clipBoardHasAnyValue && performExecute) {
-                IEnumerable<Element.Audit.AdditionalAuditPatchWorkProperty> values = SerializableClipboardHelper.GetEnumeration<Element.Audit.AdditionalAuditPatchWorkProperty>(resolver: null);
+                IEnumerable<Element.Audit.AdditionalAuditPatchWorkProperty> values = SerializableClipboardHelper.GetEnumeration<Element.Audit.AdditionalAuditPatchWorkProperty>(instanceResolver: null);
                 // If the clipboard content cannot be read back, the current value stays unchanged,
                 // yet true is still returned.
                 if (values != null) {
