@@ -19,6 +19,7 @@ using Zenlelio.WELVIREL.PiWeb.Common.Attributes;
 using Zenlelio.WELVIREL.PiWeb.PropertyGrid;
 using Zenlelio.WELVIREL.PiWeb.PropertyGrid.Metadata;
 using Zenlelio.WELVIREL.PiWeb.Serialization.Xml;
+using PropertyDescriptor = Zenlelio.WELVIREL.PiWeb.PropertyGrid.PropertyDescriptor;
 
 namespace Zenlelio.WELVIREL.NGPS.Element.InteractiveElements
 {
@@ -52,7 +53,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.InteractiveElements
 		#region ctor
 
 		public InteractiveButtonElement() 
-			: base(new UnitSize(25, 6, PageUnit.Millimeter), AllowedTransformation.All)
+			: base(new UnitSize(25, 6, PageUnit.Mm), AllowedTransformation.All)
 		{
 			Text = DisplayName;
 		}
@@ -260,7 +261,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.InteractiveElements
             set { }
         }
 
-        public LabelSizeMode AutoSizeMode => LabelSizeMode.Fixed;
+        public LabelSizeMode AutoSizeMode => LabelSizeMode.None;
 
         [I18NName("Prop.Text", typeof (LabelElement))]
         [I18NDescription("Text", typeof (LabelElement))]

@@ -22,6 +22,7 @@ using Zenlelio.WELVIREL.NGPS.SystemVariables;
 using Zenlelio.WELVIREL.PiWeb.Common.Attributes;
 using Zenlelio.WELVIREL.PiWeb.PropertyGrid;
 using Zenlelio.WELVIREL.PiWeb.Serialization.Xml;
+using PropertyDescriptor = Zenlelio.WELVIREL.PiWeb.PropertyGrid.PropertyDescriptor;
 
 namespace Zenlelio.WELVIREL.NGPS.Element.InteractiveElements
 {
@@ -77,7 +78,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.InteractiveElements
         /// Creates a <see cref="InteractiveCheckBoxElement"/> instance.
         /// </summary>
         public InteractiveCheckBoxElement()
-            : base(new UnitSize(25, 6, Globals.PageUnit.mm), AllowedTransformation.Ratio_Size_Padding)
+            : base(new UnitSize(25, 6, PageUnit.Mm), AllowedTransformation.Size)
         {
             // Text starts as the display name, so a new check box shows a caption before any
             // expression is entered.
@@ -488,7 +489,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.InteractiveElements
         }
 
         /// <inheritdoc />
-        public LabelSizeMode AutoSizeMode => LabelSizeMode.NoAutoSize;
+        public LabelSizeMode AutoSizeMode => LabelSizeMode.None;
 
         /// <summary>
         /// Gets or sets the text.

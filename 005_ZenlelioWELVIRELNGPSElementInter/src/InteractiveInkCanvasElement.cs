@@ -10,6 +10,7 @@ using Zenlelio.WELVIREL.PiWeb.Common.IO;
 using Zenlelio.WELVIREL.PiWeb.Common.Util;
 using Zenlelio.WELVIREL.PiWeb.PropertyGrid;
 using Zenlelio.WELVIREL.PiWeb.Serialization.Xml;
+using PropertyDescriptor = Zenlelio.WELVIREL.PiWeb.PropertyGrid.PropertyDescriptor;
 
 namespace Zenlelio.WELVIREL.NGPS.Element.InteractiveElements
 {
@@ -68,7 +69,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.InteractiveElements
         /// Creates a new instance.
         /// </summary>
         public InteractiveInkCanvasElement()
-            : base(new UnitSize(45, 25, PageUnit.mm), AllowedTransformation.Ratio_Size)
+            : base(new UnitSize(45, 25, PageUnit.Mm), AllowedTransformation.Size)
         {
             SupportsHyperRefs = false;
 

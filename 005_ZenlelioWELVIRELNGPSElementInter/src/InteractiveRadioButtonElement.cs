@@ -57,7 +57,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.InteractiveElements
         /// <summary>
         /// Constructor
         /// </summary>
-        public InteractiveRadioButtonElement() : base(new Globals.UnitSize(25, 6, Globals.PageUnit.mm), AllowedTransformation.NoTransformation)
+        public InteractiveRadioButtonElement() : base(new WELVIREL.Globals.UnitSize(25, 6, WELVIREL.Globals.PageUnit.Mm), AllowedTransformation.None)
         {
             Text = DisplayName;
             SupportsHyperRefs = false;
@@ -76,7 +76,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.InteractiveElements
         /// <summary>
         /// Updates request only master data.
         /// </summary>
-        public override Data.MeasurementDataType RequestedMeasurementDataOnUpdate => Data.MeasurementDataType.Master;
+        public override Data.MeasurementDataType RequestedMeasurementDataOnUpdate => Data.MeasurementDataType.None;
 
         /// <summary>
         /// Checked state of checkbox
@@ -479,7 +479,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.InteractiveElements
                     _RefreshTextOnUpdate = detectedSystemVar != null;
                     HasInvalidExpression = false;
                 }
-                catch (Globals.SystemExpressions.Exceptions.LanguageException)
+                catch (WELVIREL.Globals.SystemExpressions.Exceptions.LanguageException)
                 {
                     HasInvalidExpression = true;
                     // An invalid expression keeps refresh enabled so it is retried on each update,

@@ -28,6 +28,7 @@ using Zenlelio.WELVIREL.PiWeb.Common.Util;
 using Zenlelio.WELVIREL.PiWeb.InspectionPlan;
 using Zenlelio.WELVIREL.PiWeb.PropertyGrid;
 using Zenlelio.WELVIREL.PiWeb.Serialization.Xml;
+using PropertyDescriptor = Zenlelio.WELVIREL.PiWeb.PropertyGrid.PropertyDescriptor;
 using CatalogEntry = Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest.CatalogEntry;
 
 namespace Zenlelio.WELVIREL.NGPS.Element.InteractiveElements {
@@ -41,7 +42,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.InteractiveElements {
 	[Floaty( typeof( Label.LabelElementFloatyView ), typeof( Label.LabelElementFloatyViewModel ) )]
 	[InteractivePresentation( typeof( InteractiveTextElementViewModel ) )]
 	public sealed class InteractiveTextElement : InteractiveElement, ILabelElement, IWritableSystemVarConnectedElement {
-		private static readonly BorderStyle DefaultBorder = new BorderStyle( BorderType.LeftBorder | BorderType.TopBorder | BorderType.RightBorder | BorderType.BottomBorder, new PenStyle( System.Windows.Media.Brushes.Black, 0.1 ) );
+		private static readonly BorderStyle DefaultBorder = new BorderStyle( BorderType.Left | BorderType.Top | BorderType.Right | BorderType.Bottom, new PenStyle( System.Windows.Media.Brushes.Black, 0.1 ) );
 		private readonly IInspectionPlanLookupService _InspectionPlanLookupService;
 		private readonly IElementStyleProvider _ElementStyleProvider;
 		private readonly ILabelDataConditionResolver _LabelDataConditionResolver;
@@ -61,10 +62,10 @@ namespace Zenlelio.WELVIREL.NGPS.Element.InteractiveElements {
 		private string _Value = "";
 		private ContentAlignment _TextAlignment = ContentAlignment.MiddleLeft;
 		private FontStyle _Font = FontStyle.DefaultFontStyle;
-		private Padding _Padding = new Padding( new UnitValue( 0.7, PageUnit.Millimeters ) );
+		private Padding _Padding = new Padding( new UnitValue( 0.7, PageUnit.Mm ) );
 
 		public InteractiveTextElement( IInspectionPlanLookupService inspectionPlanLookupService, IGaugeService gaugeService, IElementStyleProvider elementStyleProvider, ILabelDataConditionResolver labelDataConditionResolver )
-			: base( new UnitSize(35, 6, PageUnit.Millimeters), AllowedTransformation.Move | AllowedTransformation.HorizontalResize ) {
+			: base( new UnitSize(35, 6, PageUnit.Mm), AllowedTransformation.Location | AllowedTransformation.Size ) {
 			if( gaugeService == null ) {
 				throw new ArgumentNullException( nameof( gaugeService ) );
 			}
@@ -252,7 +253,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.InteractiveElements {
                 // through the formatter's parser. An empty entry clears the variable by writing
                 // null.
                 if( Formatter != null && curVal is not CatalogEntryDescription ) {
-					object? newValue = string.IsNullOrEmpty( value ) ? null : Formatter.ParseValue( value, CultureInfo.CurrentCulture );
+					object? newValue = string.IsNullOrEmpty( value ) ? null : Formatter.ParseValue( value, CultureInfo.CurrentCulture, null );
 					systemVar.SetRawValue( this, newValue );
 				}
 				else {
@@ -453,7 +454,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.InteractiveElements {
 				double borderWidthMm = ( ( Border.Pen.Width.IsEqualTo( 1.0, 0.0001 ) ) ? // legacy border width of exactly 1 is interpreted as hairline
 					0.1 : Border.Pen.Width * ( 25.4 / 96.0 ) );
 				Border = new BorderStyle( Border.Type, new PenStyle( Border.Pen.Color, borderWidthMm, Border.Pen.DashStyle ) );
-				UnitValue legacyPad = new UnitValue( legacyPadWidth, PageUnit.Millimeters );
+				UnitValue legacyPad = new UnitValue( legacyPadWidth, PageUnit.Mm );
 				// Older files kept padding on top of a fixed 0.7 mm label padding, so 0.7 mm is
 				// added on every side to keep the same layout. A stored left padding of 0
 				// therefore loads as 0.7 mm.
@@ -598,7 +599,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.InteractiveElements {
 		}
 
 		/// <inheritdoc />
-		public LabelSizeMode AutoSizeMode => LabelSizeMode.FixedSize;
+		public LabelSizeMode AutoSizeMode => LabelSizeMode.None;
 
 		/// <summary>
 		/// The label text
@@ -710,7 +711,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.InteractiveElements {
 			// CalculatedValue gives an empty string.
 			_Value = null;
 			if( Formatter != null ) {
-                _Value = CalculatedValue != null ? Formatter.TryFormat( CalculatedValue, CultureInfo.CurrentCulture ) : null;
+                _Value = CalculatedValue != null ? Formatter.TryFormat( CalculatedValue, CultureInfo.CurrentCulture, null ) : null;
                 if( Formatter.AppliesStyle ) {
 					// Conditional formatting can change the background, so the cached element
 					// background is dropped and rebuilt from the new result format.

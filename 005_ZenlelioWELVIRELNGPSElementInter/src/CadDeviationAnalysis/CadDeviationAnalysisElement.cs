@@ -42,7 +42,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.InteractiveElements.CadDeviationAnalysi
 	[Icon(typeof(CadDeviationAnalysisElement))]
 	[I18NTooltip("Tooltip", typeof(CadDeviationAnalysisElement))]
 	[I18NDescription("Description", typeof(CadDeviationAnalysisElement))]
-	[DataBindingCondition(MultiCharacteristicType.SurfaceFunction, true)]
+	[DataBindingCondition(MultiCharacteristicType.SelectedOnly, true)]
 	[PopupMenu(typeof(PopupMenu))]
 	[InteractivePresentation(typeof(CadDeviationAnalysisElementViewModel))]
 	public class CadDeviationAnalysisElement : InteractiveElement, IRawDataAssetConsumer<RawDataItem>, IColorScaleProvider, INameProvider
@@ -97,7 +97,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.InteractiveElements.CadDeviationAnalysi
 
 		[SuppressMessage("Microsoft.Usage", "CA2214:DoNotCallOverridableMethodsInConstructors")]
 		public CadDeviationAnalysisElement(IInspectionPlanLookupService inspectionPlanLookupService, IDataBindingService dataBindingService, IMeasurementService measurementService, IRawDataAssetProvider<RawDataItem> rawDataAssetProvider, IRawDataService rawDataService)
-			: base(new UnitSize(80, 80, PageUnit.Millimeter), AllowedTransformation.All)
+			: base(new UnitSize(80, 80, PageUnit.Mm), AllowedTransformation.All)
 		{
 			_InspectionPlanLookupService = inspectionPlanLookupService ?? throw new ArgumentNullException(nameof(inspectionPlanLookupService));
 			_DataBindingService = dataBindingService ?? throw new ArgumentNullException(nameof(dataBindingService));
@@ -114,7 +114,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.InteractiveElements.CadDeviationAnalysi
 			DisplayValueUnitConverter = CreateDisplayValueUnitInfo();
 		}
 
-		public override MeasurementDataType RequestedMeasurementDataOnUpdate => MeasurementDataType.DemandedAndMandatory;
+		public override MeasurementDataType RequestedMeasurementDataOnUpdate => MeasurementDataType.Measurements;
 
 		public override bool NeedBorder => base.NeedBorder && CadModel is null;
 
@@ -413,9 +413,9 @@ namespace Zenlelio.WELVIREL.NGPS.Element.InteractiveElements.CadDeviationAnalysi
 			switch (dataBindingEntityType)
 			{
 				case InspectionPlanEntity.Characteristic:
-					return RawDataSourceType.TmaDirectory;
+					return RawDataSourceType.Value;
 				case InspectionPlanEntity.Part:
-					return RawDataSourceType.FmaDirectory;
+					return RawDataSourceType.Measurement;
 				default:
 					throw new InvalidOperationException($"Unknown inspection plan entity: {dataBindingEntityType}");
 			}
@@ -718,13 +718,13 @@ namespace Zenlelio.WELVIREL.NGPS.Element.InteractiveElements.CadDeviationAnalysi
 			var targetDisplayUnits = new List<IUnit>();
 			switch (GlobalSettings.Settings.UnitOfLengths)
 			{
-				case TypeOfMeasureUnit.Metric:
+				case TypeOfMeasureUnit.LengthAsMm:
 					if (unitParser.TryParseUnit(MmUnitTag, out var mmUnit))
 						targetDisplayUnits.Add(mmUnit);
 					if (unitParser.TryParseUnit(MmVarianceUnitTag, out var mmVarianceUnit))
 						targetDisplayUnits.Add(mmVarianceUnit);
 					break;
-				case TypeOfMeasureUnit.English:
+				case TypeOfMeasureUnit.LengthAsInch:
 					if (unitParser.TryParseUnit(InchUnitTag, out var inchUnit))
 						targetDisplayUnits.Add(inchUnit);
 					if (unitParser.TryParseUnit(InchVarianceUnitTag, out var inchVarianceUnit))

@@ -2,6 +2,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.InteractiveElements.CadDeviationAnalysi
   using System;
   using Zenlelio.WELVIREL.PiWeb.MeshModel;
   using Zenlelio.WELVIREL.PiWeb.Meshmodels;
+  using Color = System.Windows.Media.Color;
   /// <summary>
   /// Builds colour scales whose stops sit at whole multiples of sigma, from +5 sigma down to -5
   /// sigma, so one table serves any spread value.
@@ -39,7 +40,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.InteractiveElements.CadDeviationAnalysi
       switch (distribution) {
         // Each stop has one colour, which suggests blending between neighbouring stops. The three
         // green stops keep everything within one sigma the same green.
-        case ColorDistribution.Linear:
+        case ColorDistribution.Continuous:
           return new[] {
             new ColorScaleEntry(5 * sigma, Color.FromRgb(191, 0, 0)),
             new ColorScaleEntry(4 * sigma, Color.FromRgb(238, 5, 1)),
@@ -82,7 +83,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.InteractiveElements.CadDeviationAnalysi
     /// </summary>
     private static ColorScaleEntry[] GetRedGreenRedColorStops(float sigma, ColorDistribution distribution) {
       switch (distribution) {
-        case ColorDistribution.Linear:
+        case ColorDistribution.Continuous:
           return new[] {
             new ColorScaleEntry(5 * sigma, Color.FromRgb(191, 0, 0)),
             new ColorScaleEntry(4 * sigma, Color.FromRgb(238, 5, 1)),

@@ -34,7 +34,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.InteractiveElements.CadDeviationAnalysi
             return this._MergeStrategy.CanMerge(this._Metadata);
         }
 
-        public MergeResult Merge(IProgress<double> progress, CancellationToken cancellationToken)
+        public MergeResult Merge(IProgress<double> progress = null, CancellationToken cancellationToken = default)
         {
             return this._MergeStrategy.Merge(this._MeshModels, this._Metadata, progress, cancellationToken);
         }

@@ -170,7 +170,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.InteractiveElements.InteractiveCadEleme
         private bool _ShowLabelIndicator = true;
 
         protected InteractiveCadElementBase(IRawDataAssetProvider<RawDataItem> rawDataProvider, IRawDataService rawDataService)
-        : base(new UnitSize(80, 80, PageUnit.Millimeter), AllowedTransformation.Scaling | AllowedTransformation.Rotation | AllowedTransformation.Persistent)
+        : base(new UnitSize(80, 80, PageUnit.Mm), AllowedTransformation.Size | AllowedTransformation.Rotation | AllowedTransformation.Location)
         {
             _RawDataProvider = rawDataProvider ?? throw new ArgumentNullException(nameof(rawDataProvider));
             _RawDataService = rawDataService ?? throw new ArgumentNullException(nameof(rawDataService));

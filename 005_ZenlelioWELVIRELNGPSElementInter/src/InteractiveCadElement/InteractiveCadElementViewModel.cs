@@ -210,7 +210,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.InteractiveElements.InteractiveCadEleme
 			var renderService = RenderServiceProvider.Provider.RenderService;
 
 			// Editing is off in design mode.
-			CadEditorViewModel = new CadEditorViewModel(new InteractiveCadEditorAdapter(Model), renderService, new MeshModelRepository(renderService, true), Model.CreateMeshModelProvider(), Messenger, enableEditing: !Model.DesignMode);
+			CadEditorViewModel = new CadEditorViewModel(new InteractiveCadEditorAdapter(Model), renderService, new MeshModelRepository(renderService, true), Model.CreateMeshModelProvider(), Messenger, viewerMode: !Model.DesignMode);
 			CadEditorViewModel.SceneViewPropertyChanged += OnSceneViewModelPropertyChanged;
 		}
 

@@ -20,6 +20,7 @@ using Zenlelio.DortaRa.SimpleX;
 using Zenlelio.DortaRa.SimpleX.Extensions;
 using MathHelper = Zenlelio.WELVIREL.NGPS.Globals.MathHelper;
 using CommonColors = Zenlelio.WELVIREL.PiWeb.UI.Colors.CommonColors;
+using Math = System.Math;
 using PageStatus = Zenlelio.WELVIREL.NGPS.Data.PageStatus;
 
 #endregion
@@ -130,11 +131,11 @@ namespace Zenlelio.WELVIREL.NGPS.Element.InteractiveElements.InteractiveSelritra
 					// takes precedence.
 					if (_Visualization.ShowRedRangeLimit)
 					{
-						if (dataItem.PageStatus == PageStatus.PageStatusFlag.Red)
+						if (dataItem.PageStatus == PageStatus.PageStatusFlag.Error)
 						{
 							appearance = redRangeAppearance;
 						}
-						else if (_Visualization.ShowYellowRangeLimit && dataItem.PageStatus == PageStatus.PageStatusFlag.Yellow)
+						else if (_Visualization.ShowYellowRangeLimit && dataItem.PageStatus == PageStatus.PageStatusFlag.Warning)
 						{
 							appearance = yellowRangeAppearance;
 						}
@@ -202,15 +203,15 @@ namespace Zenlelio.WELVIREL.NGPS.Element.InteractiveElements.InteractiveSelritra
                     {
                         // The min/max peak takes the worse status of the two extremes: red if
                         // either is red, else yellow if either is yellow.
-                        if( point.RangeData.Maximum.DataItem.PageStatus == PageStatus.PageStatusFlag.Red ||
-                            point.RangeData.Minimum.DataItem.PageStatus == PageStatus.PageStatusFlag.Red )
+                        if( point.RangeData.Maximum.DataItem.PageStatus == PageStatus.PageStatusFlag.Error ||
+                            point.RangeData.Minimum.DataItem.PageStatus == PageStatus.PageStatusFlag.Error )
                         {
                             appearance = redRangeAppearance;
                         }
                         else if( _Visualization.ShowYellowRangeLimit )
                         {
-                            if( point.RangeData.Maximum.DataItem.PageStatus == PageStatus.PageStatusFlag.Yellow ||
-                                point.RangeData.Minimum.DataItem.PageStatus == PageStatus.PageStatusFlag.Yellow )
+                            if( point.RangeData.Maximum.DataItem.PageStatus == PageStatus.PageStatusFlag.Warning ||
+                                point.RangeData.Minimum.DataItem.PageStatus == PageStatus.PageStatusFlag.Warning )
                             {
                                 appearance = yellowRangeAppearance;
                             }
@@ -275,7 +276,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.InteractiveElements.InteractiveSelritra
 
                 // In traffic light mode the nominal corners are green; otherwise they get the
                 // colour scale value for usage 0, matching GetColor for a missing point.
-                var colorActual = (_Visualization.ColorMode == InteractiveSelritraImageColorMode.TrafficLight ? PageStatus.PageStatusFlag.Green.GetColor() : _Visualization.ColorScale.GetWpfColor(0f)).Convert();
+                var colorActual = (_Visualization.ColorMode == InteractiveSelritraImageColorMode.TrafficLight ? PageStatus.PageStatusFlag.Ok.GetColor() : _Visualization.ColorScale.GetWpfColor(0f)).Convert();
 
 		        foreach (var tuple in CreateDataItemGroups(segment))
 		        {
@@ -585,7 +586,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.InteractiveElements.InteractiveSelritra
 			{
 				// A null point falls back to green in traffic light mode and to usage 0 on the
 				// colour scale.
-				return point?.Status.GetColor() ?? PageStatus.PageStatusFlag.Green.GetColor();
+				return point?.Status.GetColor() ?? PageStatus.PageStatusFlag.Ok.GetColor();
 			}
 
 			return _Visualization.ColorScale.GetWpfColor((float)(point?.TolUsage ?? 0));

@@ -103,7 +103,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.InteractiveElements.InteractiveSelritra
 
       _CylinderTubeRimPrototype =
         InstancingShapePrototype.Create<LineResource>(_RenderDevice, true)
-          .PushApplyTransform(MathTools.Translation(0, 0, _Visualization.GlassTubeHeight + Delta))
+          .PushApplyTransform(Zenlelio.DortaRa.SimpleX.Math.Translation(0, 0, _Visualization.GlassTubeHeight + Delta))
           .Add(GeometryResourceBuilder.CreateCircle(_Visualization.Radius, FacetHigh))
           .PopTransform()
         .ToPrototype();
@@ -176,11 +176,11 @@ namespace Zenlelio.WELVIREL.NGPS.Element.InteractiveElements.InteractiveSelritra
         var rootPosition = cadPoint.Position.Convert();
         // With auto flip, negative deviations point against the surface normal so the cylinder
         // shows the side of the error.
-        var rootOrientation = Orientation3.FromNormal(MathTools.Normalize(tolUsg.HasValue && tolUsg.Value < 0 && _Visualization.AutoFlipCylinders
+        var rootOrientation = Orientation3.FromNormal(Zenlelio.DortaRa.SimpleX.Math.Normalize(tolUsg.HasValue && tolUsg.Value < 0 && _Visualization.AutoFlipCylinders
           ? InvertDirection(cadPoint.Direction.Value.Convert())
           : cadPoint.Direction.Value.Convert()));
 
-        var transformation = MathTools.AffineTransform(rootOrientation, rootPosition);
+        var transformation = Zenlelio.DortaRa.SimpleX.Math.AffineTransform(rootOrientation, rootPosition);
         var transformer = new StandardTransformer(rootPosition, rootOrientation);
 
         // Height is the absolute usage as a fraction of the tube height: 50 % with a tube of 20
@@ -206,7 +206,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.InteractiveElements.InteractiveSelritra
           .NewShape(appearanceTolInfoMetal)
           .PushTransform(transformation)
           .Add(GeometryResourceBuilder.CreateCone(radiusOffset, radiusOffset, virtualCylinderHeight, FacetLow, FacetHigh))
-          .PushApplyTransform(MathTools.Translation(0, 0, virtualCylinderHeight))
+          .PushApplyTransform(Zenlelio.DortaRa.SimpleX.Math.Translation(0, 0, virtualCylinderHeight))
           .Add(GeometryResourceBuilder.CreateCone(radiusOffset, 0.0f, FacetHigh))
           .PopTransform()
           .PopTransform();
@@ -257,7 +257,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.InteractiveElements.InteractiveSelritra
       // The side wall is open, so bottom and top caps are added as flat cones.
       builder.Add(GeometryResourceBuilder.CreateCone(radius, radius, height, m, n));
       builder.Add(GeometryResourceBuilder.CreateCone(radius, 0, n));
-      builder.PushApplyTransform(MathTools.Translation(0, 0, height));
+      builder.PushApplyTransform(Zenlelio.DortaRa.SimpleX.Math.Translation(0, 0, height));
       builder.Add(GeometryResourceBuilder.CreateCone(radius, 0, n));
       builder.PopTransform();
     }

@@ -4,7 +4,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.InteractiveElements.InteractiveSelritra
    using System.Collections.Generic;
    using System.Windows.Media;
 
-   using Zenlelio.WELVIREL.NGPS.Element.CadPlotDataHelper;
+   using static Zenlelio.WELVIREL.NGPS.Element.CadPlotDataHelper;
    using Zenlelio.DortaRa.SimpleX;
    using Zenlelio.DortaRa.SimpleX.Extensions;
 

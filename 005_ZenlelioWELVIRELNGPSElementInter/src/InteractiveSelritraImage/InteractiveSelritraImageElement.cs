@@ -6,6 +6,7 @@ using System.Reactive.Linq;
 using System.Windows;
 using System.Windows.Media;
 using System.Windows.Media.Media3D;
+using JetBrains.Annotations;
 using Zenlelio.WELVIREL.Globals;
 using Zenlelio.WELVIREL.NGPS.Attributes;
 using Zenlelio.WELVIREL.NGPS.Data;
@@ -32,6 +33,7 @@ using Zenlelio.WELVIREL.PiWeb.MeshModel;
 using Zenlelio.WELVIREL.PiWeb.PropertyGrid;
 using Zenlelio.WELVIREL.PiWeb.PropertyGrid.Metadata;
 using Zenlelio.WELVIREL.PiWeb.Serialization.Xml;
+using PropertyDescriptor = Zenlelio.WELVIREL.PiWeb.PropertyGrid.PropertyDescriptor;
 
 namespace Zenlelio.WELVIREL.NGPS.Element.InteractiveElements.InteractiveSelritraImage
 {
@@ -80,7 +82,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.InteractiveElements.InteractiveSelritra
     [I18NTooltipAttribute( "Tooltip", typeof(InteractiveSelritraImageElement) )]
     [I18NDescriptionAttribute( "Description", typeof(InteractiveSelritraImageElement) )]
     [TooltipHandlerAttribute( typeof(InteractiveSelritraImageElementTooltipProvider) )]
-	[DataBindingCondition( MultiCharacteristicType.SameMeasurement, true )]
+	[DataBindingCondition( MultiCharacteristicType.AllCharacteristicsWithCommonMeasurementSelection, true )]
     [InteractivePresentation(typeof(InteractiveSelritraImageViewModel))]
     [RuntimeModifier(typeof(PlotDataViewModel))]
     public class InteractiveSelritraImageElement : InteractiveCadElementBase, IPenMagazine
@@ -438,7 +440,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.InteractiveElements.InteractiveSelritra
             PenMagazine.CreatePen(DefaultPeakPen, new PenStyle(Brushes.Green, 2), typeof(InteractiveSelritraImageElement), WellKnownCategories.Appearance, true, PenLegendCategory.Peak, 0);
             PenMagazine.CreatePen(RedRangePeakPen, new PenStyle(Brushes.Red, 2), typeof(InteractiveSelritraImageElement), WellKnownCategories.Appearance, true, PenLegendCategory.Peak, 0);
             PenMagazine.CreatePen(YellowRangePeakPen, new PenStyle(Brushes.Orange, 2), typeof(InteractiveSelritraImageElement), WellKnownCategories.Appearance, true, PenLegendCategory.Peak, 0);
-            PenMagazine.CreatePen(NominalValuePen, new PenStyle(Brushes.Black, 2), typeof(YValuePlotElementBase), WellKnownCategories.Appearance, true, PenLegendCategory.Line, 0);
+            PenMagazine.CreatePen(NominalValuePen, new PenStyle(Brushes.Black, 2), typeof(InteractiveSelritraImageElement), WellKnownCategories.Appearance, true, PenLegendCategory.Line, 0);
             PenMagazine.CreatePen(ConnectionLinePen, new PenStyle(Brushes.Black, 3), typeof(InteractiveSelritraImageElement), WellKnownCategories.Appearance, true, PenLegendCategory.Peak, 0);
             PenMagazine.CreatePen(MeanValuePen, new PenStyle(Brushes.Black, 2), typeof(InteractiveSelritraImageElement), WellKnownCategories.Appearance, true, PenLegendCategory.None, 0);
             PenMagazine.CreateBrush(ValuesBrush, new BrushStyle(Colors.Black, 0.2), typeof(InteractiveSelritraImageElement), WellKnownCategories.Appearance, true, PenLegendCategory.None, 0);
@@ -828,7 +830,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.InteractiveElements.InteractiveSelritra
                 propertyDescriptors.Remove("RawDataName");
                 propertyDescriptors.Remove("FetchMultipleCadFiles");
             }
-            else if (DynamicType == DynamicImageKind.CadFile)
+            else if (DynamicType == DynamicImageKind.FromCadModel)
             {
                 propertyDescriptors.Remove("RawDataName");
                 propertyDescriptors.Remove("FetchMultipleCadFiles");
@@ -914,7 +916,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.InteractiveElements.InteractiveSelritra
                     {
                         // xNorm * width gives pixels, and dividing by 96 gives inches at 96 dpi.
                         // The point is then mapped from element to global coordinates.
-                        var absPoint = Element2Global(new UnitPoint(xNorm * width / 96.0, yNorm * height / 96.0, PageUnit.Px));
+                        var absPoint = Element2Global(new UnitPoint(xNorm * width / 96.0, yNorm * height / 96.0, PageUnit.Inch));
                         yield return (absPoint, x.Value);
                     }
                 }

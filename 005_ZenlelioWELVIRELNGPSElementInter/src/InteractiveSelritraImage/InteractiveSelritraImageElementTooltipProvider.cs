@@ -39,7 +39,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.InteractiveElements.InteractiveSelritra
 
             // Tooltips are matched to exact tooltip points only, so a tooltip opens when the
             // pointer hits a registered point and not the nearest one.
-            TooltipPointDetermination = TooltipPointDetermination.ExactlyTooltipPoints;
+            TooltipPointDetermination = TooltipPointDetermination.ShapeCenter;
         }
 
         /// <summary>

@@ -232,10 +232,10 @@ namespace Zenlelio.WELVIREL.NGPS.Element.InteractiveElements.ViewModels
 			{
 				// Only these property names trigger a refresh; a new displayed property must be
 				// added here too or it will go stale.
-				case nameof(Element.Font):
+				case nameof(InteractiveButtonElement.Font):
 				case nameof(InteractiveButtonElement.WordWrap):
 				case nameof(InteractiveButtonElement.TextAlignment):
-				case nameof(Element.Text):
+				case nameof(InteractiveButtonElement.Text):
 				case nameof(InteractiveButtonElement.Enabled):
 				case nameof(InteractiveButtonElement.HyperRef):
 					RefreshProperties();

@@ -114,11 +114,11 @@ namespace Zenlelio.WELVIREL.NGPS.Element.InteractiveElements.ViewModels
 		{
 			switch (e.PropertyName)
 			{
-				case nameof(Element.Font):
+				case nameof(InteractiveCheckBoxElement.Font):
 				// IsChecked is listed so changes made on the model side reach the view.
 				case nameof(InteractiveCheckBoxElement.IsChecked):
 				case nameof(InteractiveCheckBoxElement.TextAlignment):
-				case nameof(Element.Text):
+				case nameof(InteractiveCheckBoxElement.Text):
 				case nameof(InteractiveCheckBoxElement.Enabled):
 					RefreshProperties();
 					break;

@@ -94,7 +94,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.InteractiveElements.ViewModels
 				case nameof(InteractiveInkCanvasElement.Strokes):
 				case nameof(InteractiveInkCanvasElement.InkColor):
 				case nameof(InteractiveInkCanvasElement.PenWidth):
-				case nameof(Element.Tooltip):
+				case nameof(InteractiveInkCanvasElement.Tooltip):
 				case nameof(InteractiveInkCanvasElement.Enabled):
 					RefreshProperties();
 					break;

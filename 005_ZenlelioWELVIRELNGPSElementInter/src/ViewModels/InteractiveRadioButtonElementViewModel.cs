@@ -121,10 +121,10 @@ namespace Zenlelio.WELVIREL.NGPS.Element.InteractiveElements.ViewModels
 		{
 			switch (e.PropertyName)
 			{
-				case nameof(Element.Font):
+				case nameof(InteractiveRadioButtonElement.Font):
 				case nameof(InteractiveRadioButtonElement.IsChecked):
 				case nameof(InteractiveRadioButtonElement.TextAlignment):
-				case nameof(Element.Text):
+				case nameof(InteractiveRadioButtonElement.Text):
 				case nameof(InteractiveRadioButtonElement.Enabled):
 					RefreshProperties();
 					break;

@@ -561,7 +561,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.InteractiveElements.ViewModels
                     // The date format "CW" gets its own DateSelect mode; every other date uses
                     // plain date entry.
                     Mode = (LabelDataFormatter as DateLabelDataFormatter)?.DateFormat == "CW"
-                               ? TextElementMode.DateSelect
+                               ? TextElementMode.CalendarWeek
                                : TextElementMode.Date;
                 }
                 else
@@ -570,13 +570,12 @@ namespace Zenlelio.WELVIREL.NGPS.Element.InteractiveElements.ViewModels
 
                     switch (systemVar.ValueListType)
                     {
-                        case SystemVariables.ValueListType.String:
+                        case SystemVariables.ValueListType.NoValueList: case SystemVariables.ValueListType.ExtensibleValueList:
                             // A string list works as free text with suggestions; an empty list
                             // falls back to plain text.
                             Mode = _Items.IsNullOrEmpty() ? TextElementMode.Text : TextElementMode.EditSelect;
                             break;
-                        case SystemVariables.ValueListType.ValueSet:
-                        case SystemVariables.ValueListType.NumberRanges:
+                        case SystemVariables.ValueListType.ExclusiveValueList:
                             Mode = TextElementMode.Select;
                             break;
                         default:

@@ -9,5 +9,6 @@ namespace Zenlelio.WELVIREL.NGPS.Element.InteractiveElements.ViewModels
       Select,
       Date,
       CalendarWeek,
+      EditSelect,
    }
 }

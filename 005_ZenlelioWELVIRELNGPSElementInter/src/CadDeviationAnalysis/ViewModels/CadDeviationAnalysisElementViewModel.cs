@@ -21,10 +21,11 @@ namespace Zenlelio.WELVIREL.NGPS.Element.InteractiveElements.CadDeviationAnalysi
    using Zenlelio.WELVIREL.PiWeb.UI.Controls.ProgressOverlay;
    using Zenlelio.WELVIREL.PiWeb.UI.Messaging;
    using Zenlelio.WELVIREL.PiWeb.UI.Mvvm;
-   using Zenlelio.WELVIREL.PiWeb.UI.Util.ReactiveExtensions;
+   using static Zenlelio.WELVIREL.PiWeb.UI.Util.ReactiveExtensions;
 
    using Zenlelio.DortaRa.SimpleX.Extensions;
 
+   using CadDeviationAnalysisElementModel = CadDeviationAnalysisElement;
    using ColorScale = Zenlelio.WELVIREL.PiWeb.MeshModel.ColorScale;
    using ImageSource = System.Windows.Media.ImageSource;
 
