@@ -1,6 +1,3 @@
-using Zenlelio.WELVIREL.Externals;
-using Zenlelio.WELVIREL.PiWeb.Common.Registration;
-using Zenlelio.WELVIREL.PiWeb.Registration.Configuration;
 
 namespace Zenlelio.WELVIREL.NGPS {
 	public enum DatabaseFileType {

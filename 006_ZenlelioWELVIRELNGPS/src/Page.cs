@@ -19,7 +19,7 @@ using Zenlelio.WELVIREL.PiWeb.InspectionPlan;
 using Zenlelio.WELVIREL.PiWeb.PropertyGrid;
 using Zenlelio.WELVIREL.PiWeb.Serialization.Xml;
 using PropertyDescriptor = Zenlelio.WELVIREL.PiWeb.PropertyGrid.PropertyDescriptor;
-using WellKnownCategories = Zenlelio.WELVIREL.PiWeb.Common.Attributes.WellKnownCategories;
+using WellKnownCategories = Zenlelio.WELVIREL.PiWeb.PropertyGrid.WellKnownCategories;
 
 namespace Zenlelio.WELVIREL.NGPS
 {

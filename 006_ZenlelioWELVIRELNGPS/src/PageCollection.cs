@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Threading;
-using Zenlelio.WELVIREL.NGPS.Extensions;
 using Zenlelio.WELVIREL.PiWeb.Common.Collections;
 using Zenlelio.WELVIREL.PiWeb.Common.Components;
 using Zenlelio.WELVIREL.PiWeb.Common.Localization;

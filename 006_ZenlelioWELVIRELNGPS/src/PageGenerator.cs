@@ -9,7 +9,6 @@ using Zenlelio.WELVIREL.NGPS.Element;
 using Zenlelio.WELVIREL.NGPS.Layout;
 using Zenlelio.WELVIREL.NGPS.SystemVariables;
 using Zenlelio.WELVIREL.PiWeb.Common.Collections;
-using Zenlelio.WELVIREL.PiWeb.Common.Commands;
 using Zenlelio.WELVIREL.PiWeb.Common.Components;
 
 namespace Zenlelio.WELVIREL.NGPS

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using Zenlelio.WELVIREL.Globals.SystemExpressions.Semantics.SystemVariables;
-using Zenlelio.WELVIREL.NGPS.Data.SystemVars.Implementation;
 
 namespace Zenlelio.WELVIREL.NGPS;
 

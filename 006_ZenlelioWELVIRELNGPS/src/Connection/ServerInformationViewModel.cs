@@ -1,5 +1,6 @@
 using System;
 using Zenlelio.WELVIREL.PiWeb.UI.Mvvm;
+using Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.Viewmodels;
 
 namespace Zenlelio.WELVIREL.NGPS.Connection
 {

@@ -453,7 +453,7 @@ namespace Zenlelio.WELVIREL.NGPS.Controls
 
             foreach (DataName path in status.CheckedDataNames)
             {
-                if (path.IsMatchingDataDisplayName(SearchPhrase))
+                if (QdbDataProviderHelper.IsMatchingDataDisplayName(path, SearchPhrase))
                 {
                     matchIndexes.Add(index);
                 }
@@ -472,7 +472,7 @@ namespace Zenlelio.WELVIREL.NGPS.Controls
                         // matches are only shown as ", ...". For indexes 2 and 5 the text is the
                         // name at index 2 followed by ", ...".
                         DataName pathEntry = status.CheckedDataNames.ToArray()[(int)values[0]];
-                        text = pathEntry.Path.GetDataDisplayName(true);
+                        text = QdbDataProviderHelper.GetDataDisplayName(pathEntry.Path, true);
                         if (values.Length > 1)
                         {
                             text += ", ...";

@@ -13,7 +13,6 @@ using Zenlelio.WELVIREL.NGPS.Globals;
 using Zenlelio.WELVIREL.PiWeb.Common.Collections;
 using Zenlelio.WELVIREL.PiWeb.Common.Localization;
 using Zenlelio.WELVIREL.PiWeb.Common.Strings;
-using Zenlelio.WELVIREL.PiWeb.Desktop.UI;
 
 namespace Zenlelio.WELVIREL.NGPS.Controls
 {

@@ -82,7 +82,7 @@ namespace Zenlelio.WELVIREL.NGPS.Controls
         /// Raised before an action so listeners can prepare undo or redo using the given hint;
         /// nothing happens when nobody has subscribed.
         /// </summary>
-        protected void NotifyPreAction(string text, UndoRedoHint hint, ElementID[] selectedElements = null)
+        protected void NotifyPreAction(string text, UndoRedoHint hint = UndoRedoHint.None, ElementID[] selectedElements = null)
         {
             if (PreAction != null)
             {
@@ -93,7 +93,7 @@ namespace Zenlelio.WELVIREL.NGPS.Controls
         /// <summary>
         /// Raised after an action; commit tells listeners whether to keep the change.
         /// </summary>
-        protected void NotifyPostAction(string text, bool commit, ElementID[] selectedElements = null)
+        protected void NotifyPostAction(string text, bool commit = true, ElementID[] selectedElements = null)
         {
             if (PostAction != null)
             {

@@ -10,7 +10,6 @@ using Zenlelio.WELVIREL.NGPS.Element;
 using Zenlelio.WELVIREL.PiWeb.Serialization.Xml;
 using Zenlelio.WELVIREL.PiWeb.PropertyGrid;
 using Zenlelio.WELVIREL.PiWeb.Common.Attributes;
-using Bindable = Zenlelio.WELVIREL.PiWeb.PropertyGrid.BindableAttribute;
 using PropertyDescriptor = Zenlelio.WELVIREL.PiWeb.PropertyGrid.PropertyDescriptor;
 
 namespace Zenlelio.WELVIREL.NGPS.Controls
@@ -26,7 +25,7 @@ namespace Zenlelio.WELVIREL.NGPS.Controls
 
         public TooltipImageElement()
             : base(new UnitSize(30, 30, PageUnit.Mm),
-            AllowedTransformation.NoItemAngle | AllowedTransformation.NoZoom | AllowedTransformation.NoItemHeight)
+            AllowedTransformation.None)
         {
         }
 

@@ -199,7 +199,7 @@ namespace Zenlelio.WELVIREL.NGPS.Controls
 
             var elementTooltip = tooltip.CreateElement();
 
-            var tooltipTitle = string.Join("", tooltip.TooltipViewModel.Title?.Content.Select((ITooltipValueViewModel valueModel) => valueModel.Content) ?? new List<string>());
+            var tooltipTitle = string.Join("", tooltip.TooltipViewModel.Title?.Values.Select((ITooltipValueViewModel valueModel) => valueModel.Content) ?? new List<string>());
             var pinnedTooltip = new PinnedTooltip(tooltip.TooltipPoint, tooltip.TooltipAnchor, tooltip.TooltipShape, elementTooltip, tooltipTitle);
 
             // An equal pin is removed before adding, so the new one replaces it and moves to the

@@ -31,7 +31,6 @@ using Zenlelio.WELVIREL.NGPS.Element.Tooltips;
 using Zenlelio.WELVIREL.NGPS.Globals;
 using Zenlelio.WELVIREL.NGPS.HyperRef.Action;
 using Zenlelio.WELVIREL.NGPS.HyperRef.Messages;
-using Zenlelio.WELVIREL.NGPS.Report.Framework.Zenlelio.WELVIREL.NGPS.Persistence;
 using Zenlelio.WELVIREL.NGPS.RuntimeModifier;
 using Zenlelio.WELVIREL.NGPS.TooltipHighlightingService;
 using Zenlelio.WELVIREL.PiWeb.Common.Collections;
@@ -43,7 +42,6 @@ using Zenlelio.WELVIREL.PiWeb.UI.Controls.Overlay;
 using Zenlelio.WELVIREL.PiWeb.UI.Cursors;
 using Zenlelio.WELVIREL.PiWeb.UI.Messaging;
 using Zenlelio.WELVIREL.PiWeb.UI.Util;
-using Zenlelio.WELVIREL.Report.Framework.Zenlelio.WELVIREL.NGPS.UndoRedo.Command;
 using WOControls = Xceed.Wpf.Toolkit.Core.Utilities;
 
 namespace Zenlelio.WELVIREL.NGPS.Controls
@@ -1342,7 +1340,7 @@ namespace Zenlelio.WELVIREL.NGPS.Controls
 			var caption = element.DisplayName;
 			// When tooltip link data is given, only the entity at its characteristic path is
 			// included in the caption.
-			var entities = this._DataBindingService.GetEntities(element).Where(entity => data == null || entity.Path.Equals(data.CharacteristicPath)).ToList();
+			var entities = this._DataBindingService.GetEntities(element, false).Where(entity => data == null || entity.Path.Equals(data.CharacteristicPath)).ToList();
 			// One entity adds its name to the caption; several add their count.
 			if (entities.IsSingle())
 			{
@@ -1684,7 +1682,7 @@ namespace Zenlelio.WELVIREL.NGPS.Controls
 			this.ClearTooltips();
 			// A tooltip name change only closes and unpins tooltips; other changes repaint the
 			// page.
-			if (e.PropertyName == nameof(PageEditorViewModelElementBase.CadTooltipName))
+			if (e.PropertyName == "CadTooltipName")
 			{
 				this.TooltipManager.HideTooltip();
 				this.TooltipManager.RemovePinnedTooltips(((Element.Element)sender).Page);

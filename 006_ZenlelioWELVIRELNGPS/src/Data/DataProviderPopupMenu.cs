@@ -1,7 +1,6 @@
 using System.ComponentModel;
 using System.Windows.Forms;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb;
-using Zenlelio.WELVIREL.PiWeb.Common.UI.Wpf;
 using UserControl = System.Windows.Forms.UserControl;
 
 // ReSharper disable once CheckNamespace

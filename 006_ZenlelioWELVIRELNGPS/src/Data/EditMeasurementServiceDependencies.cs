@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementSearchCriteria;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementService;
-using Zenlelio.WELVIREL.NGPS.Data.Qdb.PageService;
 
 namespace Zenlelio.WELVIREL.NGPS.Data
 {

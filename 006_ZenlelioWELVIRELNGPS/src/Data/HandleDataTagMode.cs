@@ -5,6 +5,8 @@ namespace Zenlelio.WELVIREL.NGPS.Data {
 	public enum HandleDataTagMode : byte {
 		CreateElementsOnly,
 		PreferCreateElements,
-		PreferChangeDataBinding
+		PreferChangeDataBinding,
+		/// <summary>The element takes no data tags: its data binding can't be changed by dropping data on it.</summary>
+		Disabled
 	}
 }

@@ -1,13 +1,12 @@
 using System;
 using System.Collections.Generic;
+using Common;
 using Zenlelio.WELVIREL.NGPS.Data;
 using Zenlelio.WELVIREL.PiWeb.Api.Common;
 using Zenlelio.WELVIREL.PiWeb.Common;
 using Zenlelio.WELVIREL.PiWeb.Common.Attributes;
-using Zenlelio.WELVIREL.PiWeb.Common.Interfaces;
 using Zenlelio.WELVIREL.PiWeb.Common.Localization;
 using Zenlelio.WELVIREL.PiWeb.Common.Util;
-using Zenlelio.WELVIREL.PiWeb.Connection.Authorization;
 using Zenlelio.WELVIREL.PiWeb.Metrology.Configuration;
 using Zenlelio.WELVIREL.PiWeb.PropertyGrid;
 using Zenlelio.WELVIREL.PiWeb.PropertyGrid.Metadata;
@@ -863,7 +862,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data
 
             // Light thresholds only matter for PercentOOT, matching what Equals and Serialize
             // consider.
-            if ( this.TrafficLightSwitchingBehaviour == QualityTrafficLightSwitchingBehaviour.AbsoluteOOT )
+            if ( this.TrafficLightSwitchingBehaviour == QualityTrafficLightSwitchingBehaviour.Classic )
             {
                 propertyDescriptors.Remove( nameof( this.YellowLightThreshold ) );
                 propertyDescriptors.Remove( nameof( this.RedLightThreshold ) );

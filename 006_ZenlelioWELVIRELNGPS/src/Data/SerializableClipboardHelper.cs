@@ -11,6 +11,7 @@ using Zenlelio.WELVIREL.NGPS.Element;
 using Zenlelio.WELVIREL.PiWeb.Common.Components;
 using Zenlelio.WELVIREL.PiWeb.Serialization.Xml;
 using Zenlelio.WELVIREL.PiWeb.UI.Util;
+using FontStyle = Zenlelio.WELVIREL.NGPS.Element.FontStyle;
 
 namespace Zenlelio.WELVIREL.NGPS.Data;
 

@@ -41,5 +41,9 @@ namespace Zenlelio.WELVIREL.NGPS.Element
 		/// Any transformation is allowed.
 		/// </summary>
 		All = 0x1f,
+		/// <summary>
+		/// Sizing that changes the aspect ratio is allowed.
+		/// </summary>
+		NonProportionalSizeChange = 0x20,
 	}
 }

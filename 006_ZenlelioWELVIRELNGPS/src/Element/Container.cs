@@ -11,12 +11,12 @@ using Zenlelio.WELVIREL.NGPS.Attributes;
 using Zenlelio.WELVIREL.NGPS.Data;
 using Zenlelio.WELVIREL.NGPS.Element.Design;
 using Zenlelio.WELVIREL.NGPS.Element.MultiCharacteristic;
-using Zenlelio.WELVIREL.NGPS.Element.Properties;
 using Zenlelio.WELVIREL.NGPS.Layout;
 using Zenlelio.WELVIREL.NGPS.SystemVariables;
 using Zenlelio.WELVIREL.PiWeb.Common.Attributes;
 using Zenlelio.WELVIREL.PiWeb.Common.Localization;
 using Zenlelio.WELVIREL.PiWeb.PropertyGrid;
+using PropertyDescriptor = Zenlelio.WELVIREL.PiWeb.PropertyGrid.PropertyDescriptor;
 using Zenlelio.WELVIREL.PiWeb.Serialization.Xml;
 
 
@@ -57,7 +57,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element
         /// Containers made through this constructor clip their children to their own outline; the
         /// three-argument constructor leaves clipping off.
         /// </summary>
-        protected Container(ILayoutProvider layoutProvider, UnitSize initialSize) : this(layoutProvider, initialSize, AllowedTransformation.Position | AllowedTransformation.Size)
+        protected Container(ILayoutProvider layoutProvider, UnitSize initialSize) : this(layoutProvider, initialSize, AllowedTransformation.Location | AllowedTransformation.Size)
         {
             ClipChildren = true;
         }

@@ -7,7 +7,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element
 	using System.Windows.Input;
 	using System.Windows.Media;
 
-	using Globals;
+	using Zenlelio.WELVIREL.Globals;
 	using PiWeb.Common.Math;
 
 	#endregion

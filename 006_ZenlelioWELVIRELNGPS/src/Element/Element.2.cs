@@ -5,12 +5,12 @@ using System.Globalization;
 using System.Windows;
 using System.Windows.Media;
 using Zenlelio.WELVIREL.Globals;
-using Zenlelio.WELVIREL.NGPS.DataModel.Services.Interfaces;
 using Zenlelio.WELVIREL.PiWeb.Common.Attributes;
 using Zenlelio.WELVIREL.PiWeb.Common.Localization;
 using Zenlelio.WELVIREL.PiWeb.Common.Math;
 using Zenlelio.WELVIREL.PiWeb.Common.Util;
 using Zenlelio.WELVIREL.PiWeb.PropertyGrid;
+using PropertyDescriptor = Zenlelio.WELVIREL.PiWeb.PropertyGrid.PropertyDescriptor;
 using Zenlelio.WELVIREL.PiWeb.PropertyGrid.Metadata;
 using Zenlelio.WELVIREL.PiWeb.PropertyGrid.ViewModels;
 using Zenlelio.WELVIREL.PiWeb.Serialization.Xml;
@@ -18,7 +18,7 @@ using Zenlelio.WELVIREL.PiWeb.Serialization.Xml;
 namespace Zenlelio.WELVIREL.NGPS.Element
 {
     [EditorProperty(EntryType = EditorPropertyEntryType.Group)]
-    public sealed class ElementTransform : IPropertyAdjust
+    public sealed partial class ElementTransform : IPropertyAdjust
     {
         #region Private helper classes
 

@@ -43,6 +43,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element
     using Zenlelio.WELVIREL.PiWeb.Common.Attributes;
     using Zenlelio.WELVIREL.PiWeb.PropertyGrid.Metadata;
     using Attributes = Zenlelio.WELVIREL.PiWeb.PropertyGrid;
+    using IPropertyAdjust = Zenlelio.WELVIREL.PiWeb.PropertyGrid.IPropertyAdjust;
     using WellKnownCategories = Zenlelio.WELVIREL.PiWeb.PropertyGrid.WellKnownCategories;
 
     /// <summary>
@@ -56,8 +57,8 @@ namespace Zenlelio.WELVIREL.NGPS.Element
     [Zenlelio.WELVIREL.NGPS.Attributes.PopupMenu(typeof(Design.ElementAppearancePopupMenu), TopMostPopup = true, Position = 300)]
     [Zenlelio.WELVIREL.NGPS.Attributes.PopupMenu(typeof(Design.GroupPopupMenu), Position = 400)]
     [Zenlelio.WELVIREL.NGPS.Attributes.PopupMenu(typeof(Design.CutCopyPastePopupMenu), TopMostPopup = true, Position = 600)]
-    [Zenlelio.WELVIREL.NGPS.Attributes.Deletable]
-    public abstract class Element : IExtendedSerializable, IPropertyAdjust, ISystemVarCollectionProvider, ISystemVarConnectedElement, IDataBindingSource
+    [Zenlelio.WELVIREL.NGPS.Attributes.Deletable(true)]
+    public abstract partial class Element : IExtendedSerializable, IPropertyAdjust, ISystemVarCollectionProvider, ISystemVarConnectedElement, IDataBindingSource
     {
         [Flags]
         private enum ElementFlags

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using Zenlelio.WELVIREL.NGPS.Data.Assets;
 using Zenlelio.WELVIREL.PiWeb.Meshmodels;
 using Zenlelio.WELVIREL.PiWeb.Serialization.Xml;
-using Zenlelio.WELVIREL.PiWeb.Visualization.CadData;
 
 using ISerializable = Zenlelio.WELVIREL.PiWeb.Serialization.Xml.ISerializable;
 
@@ -130,14 +129,14 @@ namespace Zenlelio.WELVIREL.NGPS.Element
             if ( _CadModelProperties != null )
             {
                 node.PushNode( "CadModelProperties" );
-                _CadModelProperties.Serialize( node );
+                node.Serialize( _CadModelProperties );
                 node.PopNode();
             }
 
             if ( _UpdateSettings != null )
             {
                 node.PushNode("UpdateSettings");
-                _UpdateSettings.Serialize( node );
+                node.Serialize( _UpdateSettings );
                 node.PopNode();
             }
         }

@@ -1,5 +1,6 @@
 using Zenlelio.WELVIREL.NGPS.Attributes;
 using Zenlelio.WELVIREL.NGPS.Data.DataBinding;
+using Zenlelio.WELVIREL.NGPS.Data;
 
 namespace Zenlelio.WELVIREL.NGPS.Element
 {
@@ -20,7 +21,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element
 
             // Page parts are never rebindable. Otherwise the type must allow multi-type changes
             // and its data tag mode must not be Disabled.
-            var canChange = !(element is PagePart) && element.GetType().IsMultiTypeChangeAllowed() &&
+            var canChange = !(element is PagePart) && DataBindingExtensions.IsMultiTypeChangeAllowed(element.GetType()) &&
                             HandleDataTagAttribute.GetHandleDataTagMode(element.GetType()) != HandleDataTagMode.Disabled;
             if (canChange && element is Group group)
             {

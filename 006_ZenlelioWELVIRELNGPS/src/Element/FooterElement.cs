@@ -3,10 +3,10 @@ using System.ComponentModel;
 using System.Windows;
 using Zenlelio.WELVIREL.Globals;
 using Zenlelio.WELVIREL.NGPS.Attributes;
-using Zenlelio.WELVIREL.NGPS.DataBinding;
 using Zenlelio.WELVIREL.NGPS.Layout;
 using Zenlelio.WELVIREL.PiWeb.Common.Attributes;
 using Zenlelio.WELVIREL.PiWeb.PropertyGrid;
+using PropertyDescriptor = Zenlelio.WELVIREL.PiWeb.PropertyGrid.PropertyDescriptor;
 
 namespace Zenlelio.WELVIREL.NGPS.Element
 {

@@ -13,7 +13,6 @@ using Zenlelio.WELVIREL.NGPS.Element.Design;
 using Zenlelio.WELVIREL.NGPS.Element.MultiCharacteristic;
 using Zenlelio.WELVIREL.NGPS.Element.Tooltips;
 using Zenlelio.WELVIREL.NGPS.Globals;
-using Zenlelio.WELVIREL.NGPS.Localization;
 using Zenlelio.WELVIREL.NGPS.Property.Metadata;
 using Zenlelio.WELVIREL.NGPS.Property.ViewModels;
 using Zenlelio.WELVIREL.NGPS.SystemVariables;
@@ -24,8 +23,6 @@ using Zenlelio.WELVIREL.PiWeb.Common.Localization;
 using Zenlelio.WELVIREL.PiWeb.Common.Util;
 using Zenlelio.WELVIREL.PiWeb.PropertyGrid;
 using Zenlelio.WELVIREL.PiWeb.Serialization.Xml;
-using Zenlelio.WELVIREL.PiWeb.Tools.Common.Collections;
-using Zenlelio.WELVIREL.PiWeb.Tools.Common.Util;
 using BrowsableAttribute = System.ComponentModel.BrowsableAttribute;
 
 namespace Zenlelio.WELVIREL.NGPS.Element

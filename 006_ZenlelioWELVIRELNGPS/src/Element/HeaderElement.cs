@@ -2,13 +2,8 @@ using System;
 using System.Drawing.Design;
 using System.Windows.Media;
 using Zenlelio.WELVIREL.Globals;
-using Zenlelio.WELVIREL.NGPS.Adapter;
 using Zenlelio.WELVIREL.NGPS.Attributes;
-using Zenlelio.WELVIREL.NGPS.Design;
-using Zenlelio.WELVIREL.NGPS.Entity;
 using Zenlelio.WELVIREL.NGPS.Layout;
-using Zenlelio.WELVIREL.NGPS.Resources;
-using Zenlelio.WELVIREL.NGPS.UI.Util;
 using Zenlelio.WELVIREL.PiWeb.Common.Attributes;
 using Zenlelio.WELVIREL.PiWeb.PropertyGrid;
 

@@ -36,6 +36,7 @@ using ModelLoader = Zenlelio.WELVIREL.PiWeb.Meshmodels.ModelLoader;
 using DrawingImage = System.Windows.Media.DrawingImage;
 using Image = System.Windows.Controls.Image;
 using Media3D = System.Windows.Media.Media3D;
+using Math = System.Math;
 using XmlTextReader = System.Xml.XmlTextReader;
 
 namespace Zenlelio.WELVIREL.NGPS.Element

@@ -6,7 +6,6 @@ using Zenlelio.WELVIREL.NGPS.Data.Qdb.InspectionPlanService;
 using Zenlelio.WELVIREL.NGPS.Element.ConnectionPoints;
 using Zenlelio.WELVIREL.NGPS.Element.Tooltips;
 using Zenlelio.WELVIREL.NGPS.Globals;
-using Zenlelio.WELVIREL.NGPS.Report.Infrastructure.Properties;
 using Zenlelio.WELVIREL.PiWeb.Tooltips.Models;
 using Zenlelio.WELVIREL.PiWeb.Tooltips.ViewModels;
 

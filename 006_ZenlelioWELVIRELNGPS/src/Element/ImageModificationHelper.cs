@@ -12,6 +12,7 @@ using Zenlelio.WELVIREL.NGPS.Element.Design;
 using Zenlelio.WELVIREL.NGPS.Element.Design.ImageInplaceEditor;
 using Zenlelio.WELVIREL.NGPS.Globals;
 using Zenlelio.WELVIREL.PiWeb.Common.Util;
+using Zenlelio.WELVIREL.PiWeb.InspectionPlan;
 using Zenlelio.WELVIREL.PiWeb.Meshmodels;
 using Zenlelio.WELVIREL.PiWeb.Meshmodels.ViewModels;
 
@@ -423,7 +424,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element
 			movedPoint.Y = Math.Min( Math.Max( movedPoint.Y, imageRect.Top ), imageRect.Bottom );
 
 			// Substract connection point offset
-			movedPoint -= ( _ImageElement.SelritraLocation - _ImageElement.Transform.Location ).AsMm;
+			movedPoint -= (Vector)( _ImageElement.SelritraLocation - _ImageElement.Transform.Location ).AsMm;
 
 			// Transform into image coordinates
 			movedPoint = new Point( movedPoint.X / _ImageElement.SelritraSize.Width.AsMm, movedPoint.Y / _ImageElement.SelritraSize.Height.AsMm );

@@ -7,6 +7,7 @@ using Zenlelio.WELVIREL.NGPS.Element.ConnectionPoints;
 using Zenlelio.WELVIREL.NGPS.Layout;
 using Zenlelio.WELVIREL.Globals;
 using Zenlelio.WELVIREL.PiWeb.PropertyGrid;
+using PropertyDescriptor = Zenlelio.WELVIREL.PiWeb.PropertyGrid.PropertyDescriptor;
 
 namespace Zenlelio.WELVIREL.NGPS.Element
 {

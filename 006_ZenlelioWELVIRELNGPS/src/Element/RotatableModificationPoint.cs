@@ -17,7 +17,12 @@ namespace Zenlelio.WELVIREL.NGPS.Element
         /// </summary>
         public static UnitSize RotationPointDistance = new UnitSize(0, 5, PageUnit.Mm);
 
-        private static readonly Cursor RotateCursor = new Cursor(new System.IO.MemoryStream(Resources.RotateElement));
+        /// <summary>
+        /// Width of the grip's connecting line in millimeters at zoom 1: one pixel at 96 dpi.
+        /// </summary>
+        private const double LineThickness = 0.26458333333333334;
+
+        private static readonly Cursor RotateCursor = new Cursor(new System.IO.MemoryStream(Properties.Resources.RotateElement));
 
         public RotatableModificationPoint(Element element)
             : base(element)

@@ -2,7 +2,6 @@ using System;
 using System.Windows.Media.Media3D;
 using System.Globalization;
 using System.Xml.Serialization;
-using Zenlelio.WELVIREL.NGPS.ElementFramework.Framework;
 
 namespace Zenlelio.WELVIREL.NGPS.Element
 {

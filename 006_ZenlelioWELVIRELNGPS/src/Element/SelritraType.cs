@@ -13,6 +13,8 @@ namespace Zenlelio.WELVIREL.NGPS.Element
 	public enum SelritraType
 	{
 		CadModel,
-		Drawing
+		Drawing,
+		Screenshot,
+		RasterImage
 	}
 }

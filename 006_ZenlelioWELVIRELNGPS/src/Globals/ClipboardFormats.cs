@@ -1,10 +1,8 @@
 using System.Windows;
 
-using Zenlelio.WELVIREL.NGPS.Report.ReportContainer;
 using Zenlelio.WELVIREL.PiWeb.Serialization.Xml;
 using Zenlelio.WELVIREL.PiWeb.Common.Util;
 using Zenlelio.WELVIREL.PiWeb.Common.Collections;
-using Zenlelio.WELVIREL.NGPS.Report;
 
 namespace Zenlelio.WELVIREL.NGPS.Globals
 {

@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using Zenlelio.WELVIREL.NGPS.Attributes;
 using Zenlelio.WELVIREL.NGPS.Element;
-using Zenlelio.WELVIREL.NGPS.FileHandling;
 using Zenlelio.WELVIREL.PiWeb.Common.Components;
 using Zenlelio.WELVIREL.PiWeb.Common.Attributes;
 using Zenlelio.WELVIREL.PiWeb.Common.Environment;

@@ -25,7 +25,7 @@ namespace Zenlelio.WELVIREL.NGPS.Globals
     /// <param name="page">The page to search on</param>
     /// <param name="searchInGroups">Indicates whether the search should go also through groups</param>
     /// <returns>All elements of the page in a standard c# list</returns>
-    public static IList<Element.Element> FindAll(this Page page, bool searchInGroups)
+    public static IList<Element.Element> FindAll(this Page page, bool searchInGroups = false)
     {
       List<Element.Element> list = new List<Element.Element>();
 
@@ -62,7 +62,7 @@ namespace Zenlelio.WELVIREL.NGPS.Globals
     /// <param name="searchInContainers">Indicates whether the search should go also through containers</param>
     /// <param name="explorableOnly">Indicates whether only explorable items shall be considered</param>
     /// <returns>The given element and all child elements in the given element.</returns>
-    public static IList<Element.Element> FindAll(this Element.Element parent, bool searchInGroups, bool searchInContainers = true, bool explorableOnly = false)
+    public static IList<Element.Element> FindAll(this Element.Element parent, bool searchInGroups = false, bool searchInContainers = true, bool explorableOnly = false)
     {
       return parent.FindAll<Element.Element>(searchInGroups, searchInContainers, explorableOnly);
     }

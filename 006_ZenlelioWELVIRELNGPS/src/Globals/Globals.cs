@@ -1,6 +1,5 @@
 using Zenlelio.WELVIREL.NGPS.Data.Qdb;
 using Zenlelio.WELVIREL.NGPS.Element;
-using Zenlelio.WELVIREL.NGPS.Properties;
 
 namespace Zenlelio.WELVIREL.NGPS.Globals;
 
@@ -109,7 +108,7 @@ public static class Globals
     /// Applies the common font for the user interface.
     /// </summary>
     /// <param name="form">The form.</param>
-    public static void ApplyDefaultControlFont(Form form)
+    public static void ApplyDefaultControlFont(this Form form)
     {
         // The design baseline is 96 DPI, so with Dpi scaling a form is scaled by the ratio of the
         // real DPI to 96.
@@ -270,7 +269,7 @@ public static class Globals
 
                 foreach (var currentDataName in names.DataNames)
                 {
-                    var name = currentDataName.Path.GetDataDisplayName(true);
+                    var name = QdbDataProviderHelper.GetDataDisplayName(currentDataName.Path, true);
 
                     // The Contains check keeps each display name once per page. The same name can
                     // still appear again on another page.

@@ -1,8 +1,6 @@
 using log4net;
 using System;
 using System.Reactive.Subjects;
-using Zenlelio.WELVIREL.NGPS.Element.Page;
-using Zenlelio.WELVIREL.NGPS.UI.Main;
 using Zenlelio.WELVIREL.PiWeb.Common.Components;
 using Zenlelio.WELVIREL.PiWeb.Serialization.Xml;
 

@@ -36,6 +36,11 @@ namespace Zenlelio.WELVIREL.NGPS.Globals
     /// </summary>
     ParentContainer,
     /// <summary>
+    /// A list of the selected objects has been provided, and the action also changes objects outside of them.
+    /// The UndoRedoController has to monitor these elements and the global state.
+    /// </summary>
+    SingleElementsAndGlobal = 3,
+    /// <summary>
     /// A list of all loaded pages has been provided. The UndoRedoController only has to monitor these pages.
     /// </summary>
     WholePage = 4

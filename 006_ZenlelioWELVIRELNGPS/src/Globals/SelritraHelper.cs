@@ -7,15 +7,10 @@ using System.Windows.Media.Media3D;
 using Zenlelio.WELVIREL.NGPS.Data;
 using Zenlelio.WELVIREL.NGPS.Data.DataBinding;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.CadDataProvider;
-using Zenlelio.WELVIREL.NGPS.Data.RowData;
 using Zenlelio.WELVIREL.NGPS.Element;
-using Zenlelio.WELVIREL.NGPS.Element.Barcode;
 using Zenlelio.WELVIREL.NGPS.Element.ConnectionPoints;
 using Zenlelio.WELVIREL.NGPS.Element.Line;
 using Zenlelio.WELVIREL.NGPS.Element.Table;
-using Zenlelio.WELVIREL.NGPS.Element.Table.Cell;
-using Zenlelio.WELVIREL.NGPS.Main;
-using Zenlelio.WELVIREL.NGPS.UI;
 using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
 using Zenlelio.WELVIREL.PiWeb.Common.Collections;
 using Zenlelio.WELVIREL.PiWeb.Common.Localization;
@@ -89,7 +84,7 @@ namespace Zenlelio.WELVIREL.NGPS.Globals
         /// Does nothing unless the provider is an Element placed on a page, because lines are
         /// searched on that page.
         /// </summary>
-        public static void UpdateSelritraLines(ISelritraInfoProvider selritraProvider, ICadDataProvider cadDataProvider)
+        public static void UpdateSelritraLines(this ISelritraInfoProvider selritraProvider, ICadDataProvider cadDataProvider)
         {
             var selritraElem = selritraProvider as Element.Element;
 
@@ -409,7 +404,7 @@ namespace Zenlelio.WELVIREL.NGPS.Globals
         /// Data names of connected lines are remapped by path; lines whose path is not in the map
         /// keep their name.
         /// </summary>
-        public static void ChangeDataNames(Element.Element elem, IDictionary<PathInformation, DataName> newDataNameMap)
+        public static void ChangeDataNames(this Element.Element elem, IDictionary<PathInformation, DataName> newDataNameMap)
         {
             elem.DataBinding.SetCheckedDataNames(newDataNameMap.Values.ToList(), false);
 

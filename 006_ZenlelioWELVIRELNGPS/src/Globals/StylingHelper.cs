@@ -3,7 +3,6 @@ using System.Linq;
 using Zenlelio.WELVIREL.PiWeb.Common.Collections;
 using Zenlelio.WELVIREL.PiWeb.PropertyGrid;
 using Zenlelio.WELVIREL.PiWeb.PropertyGrid.Connector;
-using Zenlelio.WELVIREL.PiWeb.PropertyGrid.Resources;
 using Zenlelio.WELVIREL.PiWeb.Serialization.Xml;
 
 namespace Zenlelio.WELVIREL.NGPS.Globals;

@@ -15,7 +15,7 @@ namespace Zenlelio.WELVIREL.NGPS.Layout
 	/// </summary>
 	[Icon(typeof(LayoutDefinition))]
 	[EditorProperty(PresenterType = typeof(LayoutDefinitionPropertyViewModel), EntryType = EditorPropertyEntryType.Multiline, RefreshEditorOnChange = true)]
-	public abstract class LayoutDefinition : ISerializable, IPropertyAdjust, ILayoutDefinition
+	public abstract partial class LayoutDefinition : ISerializable, IPropertyAdjust, ILayoutDefinition
 	{
 		/// <summary>
 		/// Initializes a new instance of the <see cref="LayoutDefinition"/> class.

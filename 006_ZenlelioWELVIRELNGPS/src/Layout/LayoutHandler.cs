@@ -30,4 +30,32 @@ namespace Zenlelio.WELVIREL.NGPS.Layout
             base.OnInitialize(layoutDefinition);
         }
     }
+
+    /// <summary>
+    /// Base class of the layouts that a <see cref="LayoutProvider"/> creates from a layout definition;
+    /// it holds the container and the definition it was initialized with.
+    /// </summary>
+    public abstract class LayoutHandler : Layout
+    {
+        private ILayoutContainer _Container;
+
+        /// <inheritdoc />
+        protected override ILayoutContainer Container => _Container;
+
+        /// <summary>Gets the layout definition this handler was initialized with.</summary>
+        protected ILayoutDefinition LayoutDefinition { get; private set; }
+
+        /// <summary>Connects the handler to its container and definition.</summary>
+        public void Initialize(ILayoutContainer container, ILayoutDefinition layoutDefinition)
+        {
+            _Container = container;
+            OnInitialize(layoutDefinition);
+        }
+
+        /// <summary>Will be invoked when the handler is initialized with a layout definition.</summary>
+        protected virtual void OnInitialize(ILayoutDefinition layoutDefinition)
+        {
+            LayoutDefinition = layoutDefinition;
+        }
+    }
 }

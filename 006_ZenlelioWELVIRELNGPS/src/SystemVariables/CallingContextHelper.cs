@@ -1,6 +1,5 @@
 using Zenlelio.WELVIREL.Globals.SystemExpressions.Semantics.Evaluation;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.SystemVars;
-using Zenlelio.WELVIREL.NGPS.Data.Qdb.SystemVars.Extensions;
 using Zenlelio.WELVIREL.NGPS.Element;
 using Zenlelio.WELVIREL.PiWeb.Common.Components;
 
@@ -24,13 +23,13 @@ namespace Zenlelio.WELVIREL.NGPS.SystemVariables
 			return definition?.GetProvider(instanceResolver);
 		}
 
-		public static Element.Element ExtractElement(CallingContext context)
+		public static Element.Element ExtractElement(this CallingContext context)
 		{
 			var userData = context?.UserData as PiWebSystemVarUserData;
 			return userData?.Element;
 		}
 
-		public static Page ExtractPage(CallingContext context)
+		public static Page ExtractPage(this CallingContext context)
 		{
 			var userData = context?.UserData as PiWebSystemVarUserData;
 			return userData?.Page;
@@ -48,7 +47,7 @@ namespace Zenlelio.WELVIREL.NGPS.SystemVariables
 			return userData?.ReportAttributes;
 		}
 
-		public static AdditionalPageInformation ExtractAdditionalPageInformation(CallingContext context)
+		public static AdditionalPageInformation ExtractAdditionalPageInformation(this CallingContext context)
 		{
 			var userData = context?.UserData as PiWebSystemVarUserData;
 			return userData?.AdditionalPageInformation;

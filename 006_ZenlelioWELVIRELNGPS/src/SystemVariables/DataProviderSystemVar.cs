@@ -25,6 +25,24 @@ namespace Zenlelio.WELVIREL.NGPS.SystemVariables
 			_CreateDescription = createDescription;
 		}
 
+		/// <summary>
+		/// A variable that needs no measurement data.
+		/// </summary>
+		public DataProviderSystemVar(string name, SystemVarCategory category, string title)
+			: this(name, category, title, SystemVarMeasurementDataType.None)
+		{
+		}
+
+		/// <summary>
+		/// The form that callers use with named arguments; a given priority becomes the variable's category group.
+		/// </summary>
+		public DataProviderSystemVar(string name, SystemVarCategory category, string description, SystemVarMeasurementDataType measurementDataType, Func<SystemVar, object[], string> descriptionFunction, Func<SystemVar, Element.Element, int, SystemVarSampleValue[]> samplesFunction, Func<SystemVar, Element.Element, bool> testerFunction, SystemVarOrderAttribute priority, RawDataOptions rawDataOptions = null)
+			: this(name, category, description, measurementDataType, rawDataOptions, descriptionFunction, samplesFunction, testerFunction)
+		{
+			if (priority != null)
+				CategoryGroup = priority;
+		}
+
 		public SystemVarMeasurementDataType RequestMeasurementDataType { get; }
 		public RawDataOptions RawDataOptions { get; }
 

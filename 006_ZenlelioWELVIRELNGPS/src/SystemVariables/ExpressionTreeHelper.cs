@@ -344,6 +344,34 @@ namespace Zenlelio.WELVIREL.NGPS.SystemVariables
 		}
 
 		/// <summary>
+		/// Returns the first node of type <typeparamref name="T"/> in the tree, searching depth first in
+		/// child order, or null.
+		/// </summary>
+		public static T FindNode<T>(CommonAcceptingNode tree) where T : CommonAcceptingNode
+		{
+			if(tree == null)
+			{
+				return null;
+			}
+
+			if(tree is T result)
+			{
+				return result;
+			}
+
+			for(var i = 0; i < tree.ChildCount; i++)
+			{
+				var child = FindNode<T>(tree.Children[i] as CommonAcceptingNode);
+				if(child != null)
+				{
+					return child;
+				}
+			}
+
+			return null;
+		}
+
+		/// <summary>
 		/// Tries to convert a node into a range
 		/// </summary>
 		/// <param name="node">The node to convert.</param>
@@ -382,7 +410,7 @@ namespace Zenlelio.WELVIREL.NGPS.SystemVariables
 
 			// decrement stop index if last one is end of expression
 			if(node.TokenStopIndex != -1 &&
-				node.TokenList[node.TokenStopIndex].Type == TokenTypes.EOF)
+				node.TokenList[node.TokenStopIndex].Type == TokenTypes.EndOfFile)
 			{
 				stop--;
 			}

@@ -16,7 +16,7 @@ namespace Zenlelio.WELVIREL.NGPS.SystemVariables
     /// </summary>
     /// <param name="measurementIndex">Measurement index of interest. If value is provided then only measurements having
     /// this measurement index are returned. Otherwise all measurements are returned.</param>
-    IMeasurementViewCollection GetMeasurements(int? measurementIndex);
+    IMeasurementViewCollection GetMeasurements(int? measurementIndex = null);
 
     /// <summary>
     /// Provides <see cref="InspectionPlanEntity"/>s based upon characteristics present on page after applying SortOrder.
@@ -25,6 +25,6 @@ namespace Zenlelio.WELVIREL.NGPS.SystemVariables
     /// but highlighting <see cref="InspectionPlanEntity"/> will not work.</param>
     /// <param name="sort">Determines whether <see cref="InspectionPlanEntity"/>s will be sorted.</param>
     /// <returns><see cref="IList{InspectionPlanEntity}"/> object.</returns>
-    IList<IInspectionPlanEntity> GetEntities(bool fallbackToPageEntities, bool sort = false);
+    IList<IInspectionPlanEntity> GetEntities(bool fallbackToPageEntities = true, bool sort = false);
   }
 }

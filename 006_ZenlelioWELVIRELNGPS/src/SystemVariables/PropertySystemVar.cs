@@ -1,11 +1,11 @@
 using System;
 using System.Reflection;
 using System.Web.UI;
+using System.Web;
 using Zenlelio.WELVIREL.Globals.SystemExpressions.Exceptions;
 using Zenlelio.WELVIREL.Globals.SystemExpressions.Semantics.Evaluation;
 using Zenlelio.WELVIREL.Globals.SystemExpressions.Semantics.SystemVariables;
 using Zenlelio.WELVIREL.NGPS.Element;
-using Zenlelio.WELVIREL.NGPS.Gui.Wpf.Components.DocumentExplorers;
 using Zenlelio.WELVIREL.PiWeb.Common.Localization;
 
 namespace Zenlelio.WELVIREL.NGPS.SystemVariables

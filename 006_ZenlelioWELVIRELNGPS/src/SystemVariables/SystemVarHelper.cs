@@ -7,10 +7,8 @@ namespace Zenlelio.WELVIREL.NGPS.SystemVariables
 
     using Zenlelio.WELVIREL.Globals.SystemExpressions;
     using Zenlelio.WELVIREL.Globals.SystemExpressions.Semantics.SystemVariables;
-    using Zenlelio.WELVIREL.Globals.SystemExpressions.Semantics.ValueTypes;
     using Zenlelio.WELVIREL.PiWeb.Common.Collections;
 
-    using VariableValue = Zenlelio.WELVIREL.PiWeb.Api.DataService.VariableValue;
     using Element = Zenlelio.WELVIREL.NGPS.Element.Element;
     using ISystemVarConnectedElement = Zenlelio.WELVIREL.NGPS.Element.ISystemVarConnectedElement;
     using IWritableSystemVarConnectedElement = Zenlelio.WELVIREL.NGPS.Element.IWritableSystemVarConnectedElement;

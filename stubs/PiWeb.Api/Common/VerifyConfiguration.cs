@@ -6,6 +6,15 @@ namespace Common
 {
 	public static class VerifyConfiguration
 	{
+		/// <summary>
+		/// True when the attribute is meant to be shown to users: it is defined and has a description
+		/// (attributes without a name are kept for internal use). (added by data6 for the attribute tooltips)
+		/// </summary>
+		public static bool IsVisible( this AbstractAttributeDefinition definition )
+		{
+			return definition != null && !string.IsNullOrEmpty( definition.Description );
+		}
+
 		/// <summary>The measurement attribute that holds the measurement status (a catalog attribute).</summary>
 		private const ushort MeasurementStatusKey = 96;
 

@@ -210,6 +210,9 @@ namespace Zenlelio.WELVIREL.PiWeb.Api
 				case AttributeType.Integer:
 				case AttributeType.Float:
 					return double.TryParse( value, NumberStyles.Float, CultureInfo.InvariantCulture, out var d ) ? d : (IComparable)value.ToLowerInvariant();
+				case AttributeType.DateTime when Zenlelio.WELVIREL.PiWeb.Common.DateTime.DateTimeRelative.TryParse( value, out var relative ):
+					// A relative date ("-2d") is counted from the time of the query.
+					return relative.ToDateTime( DateTime.UtcNow );
 				case AttributeType.DateTime:
 					return DateTime.TryParse( value, CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal | DateTimeStyles.AssumeUniversal, out var t ) ? t : (IComparable)value.ToLowerInvariant();
 				default:

@@ -122,6 +122,20 @@ namespace Zenlelio.WELVIREL.PiWeb.Common.Collections
 			return items.Take(2).Count() == 2;
 		}
 
+		/// <summary>
+		/// The items with distinct keys: the first item of each key, in the order of the sequence (added by interactive
+		/// for the mesh model merge; parts 002, 004 and 006 call it too).
+		/// </summary>
+		public static IEnumerable<T> Distinct<T, TKey>(this IEnumerable<T> items, Func<T, TKey> keySelector)
+		{
+			var keys = new HashSet<TKey>();
+			foreach (var item in items)
+			{
+				if (keys.Add(keySelector(item)))
+					yield return item;
+			}
+		}
+
 		public static bool HasAtLeast<T>(this IEnumerable<T> items, int count)
 		{
 			return count <= 0 || items.Take(count).Count() == count;

@@ -11,7 +11,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Common.Collections
 		/// </summary>
 		int Count { get; }
 
-		IEnumerable<TKey> Keys { get; }
+		ICollection<TKey> Keys { get; }
 
 		/// <summary>
 		/// All values of all keys.

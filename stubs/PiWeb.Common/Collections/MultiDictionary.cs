@@ -36,7 +36,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Common.Collections
 
 		public bool IsReadOnly => false;
 
-		public IEnumerable<TKey> Keys => _Dictionary.Keys;
+		public ICollection<TKey> Keys => _Dictionary.Keys;
 
 		public IEnumerable<TValue> Values => _Dictionary.Values.SelectMany(list => list);
 

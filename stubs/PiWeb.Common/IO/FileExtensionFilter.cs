@@ -43,14 +43,14 @@ namespace Zenlelio.WELVIREL.PiWeb.Common.IO
 		public FileExtensionFilter(string description, string extensions, bool showExtensions)
 		{
 			Description = description;
-			Extensions = extensions;
+			Extensions = (extensions ?? string.Empty).Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
 			ShowExtensions = showExtensions;
 		}
 
 		public string Description { get; }
 
-		/// <summary>The file patterns, separated by ';' (e.g. "*.png;*.jpg").</summary>
-		public string Extensions { get; }
+		/// <summary>The file patterns (e.g. "*.png", "*.jpg"), given to the constructor separated by ';'.</summary>
+		public IReadOnlyList<string> Extensions { get; }
 
 		/// <summary>True when the patterns are shown after the description.</summary>
 		public bool ShowExtensions { get; }

@@ -12,6 +12,11 @@ namespace Zenlelio.WELVIREL.PiWeb.Common.Strings
 			return text != null && value != null && text.IndexOf(value, StringComparison.CurrentCultureIgnoreCase) >= 0;
 		}
 
+		public static bool IsNullOrWhiteSpace(this string text)
+		{
+			return string.IsNullOrWhiteSpace(text);
+		}
+
 		public static string StripControlCharacters(this string text)
 		{
 			return text == null ? null : new string(text.Where(c => !char.IsControl(c)).ToArray());

@@ -64,5 +64,10 @@ namespace Zenlelio.WELVIREL.PiWeb.Common.Util
 		{
 			return value.HasValue && other.HasValue && value.Value.IsLessThanOrEqualTo(other.Value, epsilon);
 		}
+
+		public static bool IsNaN(this double value)
+		{
+			return double.IsNaN(value);
+		}
 	}
 }

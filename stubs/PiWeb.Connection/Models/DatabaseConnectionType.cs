@@ -10,6 +10,15 @@ namespace Zenlelio.WELVIREL.PiWeb.Connection.Models
 		Remote,
 		/// <summary>A database file on a network share (a UNC path).</summary>
 		RemoteWithUnc,
-		Cloud
+		Cloud,
+		/// <summary>A database on an SQL server; the stand-in never classifies a URL as such.</summary>
+		SqlServer,
+		/// <summary>A server reached through its web API; the stand-in never classifies a URL as such.</summary>
+		HelmholtzWebApi,
+		/// <summary>Another name for <see cref="Local"/>.</summary>
+		File = Local,
+		/// <summary>Other names for <see cref="Remote"/>: a server reached through its web service.</summary>
+		Wcf = Remote,
+		QDB4 = Remote
 	}
 }

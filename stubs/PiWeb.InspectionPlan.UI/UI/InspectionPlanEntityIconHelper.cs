@@ -35,7 +35,7 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan.UI
 	public static class InspectionPlanEntityIconHelper
 	{
 		/// <summary>The icon of the entity in the size; a blank placeholder of that size.</summary>
-		public static CharacteristicImageDescription GetCharacteristicIcon( this IInspectionPlanEntity entity, IconSize size )
+		public static CharacteristicImageDescription GetCharacteristicIcon( this IInspectionPlanEntity entity, IconSize size = IconSize.Small16x16 )
 		{
 			if( entity == null )
 				return null;

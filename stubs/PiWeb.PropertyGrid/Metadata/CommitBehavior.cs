@@ -6,6 +6,7 @@ namespace Zenlelio.WELVIREL.PiWeb.PropertyGrid.Metadata
 	{
 		OnLostFocus,
 		OnEachModification,
-		OnFocusLost = OnLostFocus
+		OnFocusLost = OnLostFocus,
+		OnEveryInput = OnEachModification
 	}
 }

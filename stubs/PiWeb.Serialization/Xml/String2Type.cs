@@ -2,6 +2,7 @@
 // ("AssemblyName:Full.Type.Name") and back.
 using System;
 using System.Collections.Concurrent;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 
@@ -60,9 +61,10 @@ namespace Zenlelio.WELVIREL.PiWeb.Serialization.Xml
 			var assemblies = AppDomain.CurrentDomain.GetAssemblies();
 			if (assemblyName != null)
 			{
-				// The named assembly first, then those whose name ends with it, then all others.
+				// The named assembly first, then those that hold it as a dotted part of their name (the hint "Elements"
+				// stands for "Report.Elements" and the element assemblies "Report.Elements.Audit" ...), then all others.
 				assemblies = assemblies
-					.OrderBy(a => a.GetName().Name == assemblyName ? 0 : a.GetName().Name.EndsWith("." + assemblyName) ? 1 : 2)
+					.OrderBy(a => a.GetName().Name == assemblyName ? 0 : HasNamePart(a.GetName().Name, assemblyName) ? 1 : 2)
 					.ToArray();
 			}
 
@@ -81,7 +83,48 @@ namespace Zenlelio.WELVIREL.PiWeb.Serialization.Xml
 				}
 				catch (Exception)
 				{
-					// The assembly is not there; the type stays unknown.
+					// The assembly is not there; try those beside the program whose name holds the hint.
+				}
+
+				return FindInApplicationFolder(assemblyName, typeName);
+			}
+
+			return null;
+		}
+
+		private static bool HasNamePart(string name, string part)
+		{
+			return name.EndsWith("." + part, StringComparison.Ordinal) || name.IndexOf("." + part + ".", StringComparison.Ordinal) >= 0;
+		}
+
+		/// <summary>
+		/// Loads, by name, the not yet loaded assemblies of the application folder whose name holds
+		/// <paramref name="assemblyName"/> as a dotted part, and looks for the type in them.
+		/// </summary>
+		private static Type FindInApplicationFolder(string assemblyName, string typeName)
+		{
+			string[] files;
+			try
+			{
+				files = Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory, "*.dll");
+			}
+			catch (Exception)
+			{
+				return null;
+			}
+
+			var loaded = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetName().Name).ToList();
+			foreach (var name in files.Select(Path.GetFileNameWithoutExtension).Where(n => HasNamePart(n, assemblyName) && !loaded.Contains(n)))
+			{
+				try
+				{
+					var type = Assembly.Load(name).GetType(typeName, false);
+					if (type != null)
+						return type;
+				}
+				catch (Exception)
+				{
+					// Not a loadable assembly; go on with the next one.
 				}
 			}
 

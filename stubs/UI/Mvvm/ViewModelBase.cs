@@ -68,6 +68,18 @@ namespace Zenlelio.WELVIREL.PiWeb.UI.Mvvm
 			return true;
 		}
 
+		/// <summary>Sets the field and raises PropertyChanged for the property that the expression names (e.g.
+		/// <c>() => Name</c>), when the value differs.</summary>
+		protected bool Set<T>(Expression<Func<T>> propertyExpression, ref T field, T newValue)
+		{
+			if (EqualityComparer<T>.Default.Equals(field, newValue))
+				return false;
+
+			field = newValue;
+			RaisePropertyChanged(GetPropertyName(propertyExpression));
+			return true;
+		}
+
 		/// <summary>Writes the value to the property that the expression names (e.g. <c>() => Model.Name</c>) and raises
 		/// PropertyChanged for the calling property, when the value differs.</summary>
 		protected bool Set<T>(Expression<Func<T>> propertyExpression, T newValue, [CallerMemberName] string propertyName = null)

@@ -172,6 +172,12 @@ namespace Zenlelio.WELVIREL.PiWeb.UI.Util
 			}
 		}
 
+		/// <summary>The point, given in the visual's coordinates, in screen coordinates.</summary>
+		public static Point TransformToScreen(this Visual visual, Point point)
+		{
+			return visual.PointToScreen(point);
+		}
+
 		/// <summary>The nearest ancestor of type <typeparamref name="T"/> in the visual tree, or null.</summary>
 		public static T GetVisualParent<T>(this DependencyObject element) where T : DependencyObject
 		{
@@ -179,6 +185,43 @@ namespace Zenlelio.WELVIREL.PiWeb.UI.Util
 			while (parent != null && !(parent is T))
 				parent = VisualTreeHelper.GetParent(parent);
 			return parent as T;
+		}
+
+		/// <summary>The first element of the visual tree below <paramref name="root"/> (depth first, the root itself first) that
+		/// <paramref name="match"/> accepts, or null.</summary>
+		public static DependencyObject FindMatchInVisualTree(this DependencyObject root, System.Func<DependencyObject, bool> match)
+		{
+			if (root == null)
+				return null;
+			if (match(root))
+				return root;
+
+			for (var i = 0; i < VisualTreeHelper.GetChildrenCount(root); i++)
+			{
+				var found = FindMatchInVisualTree(VisualTreeHelper.GetChild(root, i), match);
+				if (found != null)
+					return found;
+			}
+
+			return null;
+		}
+
+		/// <summary>Raises the routed event on the element, when it is one that routed events reach (UIElement, ContentElement,
+		/// UIElement3D).</summary>
+		public static void RaiseEvent(this DependencyObject element, RoutedEventArgs e)
+		{
+			switch (element)
+			{
+				case UIElement uiElement:
+					uiElement.RaiseEvent(e);
+					break;
+				case ContentElement contentElement:
+					contentElement.RaiseEvent(e);
+					break;
+				case UIElement3D uiElement3D:
+					uiElement3D.RaiseEvent(e);
+					break;
+			}
 		}
 
 		#endregion

@@ -10,6 +10,21 @@ namespace Zenlelio.WELVIREL.NGPS.Controls.ViewModels {
 		None = 0,
 		Auto = 1,
 		Default = 2,
-		UserDefined = 3
+		UserDefined = 3,
+		/// <summary>
+		/// A configuration whose limits are known: it is used as it is, no chart is calculated.
+		/// </summary>
+		Known = 4,
+		/// <summary>
+		/// The shared configurations of the statistics settings: a default one and a custom one.
+		/// </summary>
+		GlobalDefault = 5,
+		Custom = 6,
+		/// <summary>
+		/// The automatic 3-sigma configuration, when no shared one matches, and the same when some
+		/// do.
+		/// </summary>
+		Default3Sigma = 7,
+		Network = 8
 	}
 }

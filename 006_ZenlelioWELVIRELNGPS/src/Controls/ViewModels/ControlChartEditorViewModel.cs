@@ -11,40 +11,26 @@ using System.Windows.Input;
 using System.Windows.Threading;
 using GalaSoft.MvvmLight.CommandWpf;
 using GongSolutions.Wpf.DragDrop;
-using Zenlelio.WELVIREL.NGPS.Common.Data.Feature;
-using Zenlelio.WELVIREL.NGPS.Controls.Reports.SlideShowHost;
-using Zenlelio.WELVIREL.NGPS.Controls.ViewModels.GageTypeDefinition;
-using Zenlelio.WELVIREL.NGPS.Controls.ViewModels.Modifiers;
-using Zenlelio.WELVIREL.NGPS.Controls.Views.Statistics;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.Table;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.InspectionPlan;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.InspectionPlanService;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementService;
-using Zenlelio.WELVIREL.PiWeb.Actions.ActionService.Rest;
 using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
-using Zenlelio.WELVIREL.PiWeb.Api.PropertyGrid;
 using Zenlelio.WELVIREL.PiWeb.Common;
 using Zenlelio.WELVIREL.PiWeb.Common.Collections;
 using Zenlelio.WELVIREL.PiWeb.Common.Localization;
 using Zenlelio.WELVIREL.PiWeb.Common.ProgressNotification;
 using Zenlelio.WELVIREL.PiWeb.Common.Util;
-using Zenlelio.WELVIREL.PiWeb.Framework.Configuration;
-using Zenlelio.WELVIREL.PiWeb.Framework.Ribbon.Zenlelio.WELVIREL.PiWeb.Controls.Ribbon;
 using Zenlelio.WELVIREL.PiWeb.InspectionPlan;
 using Zenlelio.WELVIREL.PiWeb.Statistics;
 using Zenlelio.WELVIREL.PiWeb.Statistics.Integration;
-using Zenlelio.WELVIREL.PiWeb.UI.Commands;
 using Zenlelio.WELVIREL.PiWeb.UI.Controls;
 using Zenlelio.WELVIREL.PiWeb.UI.Controls.DataGrid;
 using Zenlelio.WELVIREL.PiWeb.UI.Controls.NotificationArea;
 using Zenlelio.WELVIREL.PiWeb.UI.Controls.ProgressOverlay;
-using Zenlelio.WELVIREL.PiWeb.UI.Converter;
-using Zenlelio.WELVIREL.PiWeb.UI.Dialogs;
 using Zenlelio.WELVIREL.PiWeb.UI.Messaging;
 using Zenlelio.WELVIREL.PiWeb.UI.Mvvm;
-using Zenlelio.IZfM.Statistics.ControlChart.Configuration;
-using Common = Zenlelio.WELVIREL.PiWeb.Statistics.Common;
 
 namespace Zenlelio.WELVIREL.NGPS.Controls.ViewModels;
 
@@ -474,7 +460,7 @@ public class ControlChartEditorViewModel : ViewModelBase
 				{
 					Comment = VersionInfoCommentGenerator.GetVersionInfoComment(_InspectionPlan)
 				};
-				ChangeLogViewModel changeLogViewModel = new ChangeLogViewModel(versionInfo);
+				ChangeLogViewModel changeLogViewModel = new ChangeLogViewModel(versionInfo, false);
 				// Anything but an explicit confirmation, including a closed dialog, abandons the
 				// save before anything is committed.
 				if (Messenger.RequestView(changeLogViewModel, modal: true) != true)

@@ -1,5 +1,4 @@
 using System;
-using Zenlelio.WELVIREL.PiWeb.Common.Translation.Interfaces;
 using Zenlelio.WELVIREL.PiWeb.Statistics;
 using Zenlelio.WELVIREL.PiWeb.UI.Mvvm;
 

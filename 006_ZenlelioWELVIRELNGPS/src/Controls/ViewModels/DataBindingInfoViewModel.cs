@@ -3,7 +3,6 @@ using System.Text;
 using Zenlelio.WELVIREL.NGPS.Data.DataBinding;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb;
 using Zenlelio.WELVIREL.NGPS.Element;
-using Zenlelio.WELVIREL.NGPS.Localization;
 using Zenlelio.WELVIREL.PiWeb.UI.Mvvm;
 
 namespace Zenlelio.WELVIREL.NGPS.Controls.ViewModels

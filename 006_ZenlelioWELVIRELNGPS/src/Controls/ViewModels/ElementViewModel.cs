@@ -4,10 +4,8 @@ using System.Windows;
 using System.Windows.Media;
 using Zenlelio.WELVIREL.NGPS.Attributes;
 using Zenlelio.WELVIREL.NGPS.Element;
-using Zenlelio.WELVIREL.NGPS.Misc;
 using Zenlelio.WELVIREL.PiWeb.Common.Collections;
 using Zenlelio.WELVIREL.PiWeb.UI.Mvvm;
-using Zenlelio.WELVIREL.PiWeb.UI.Platform.Dispatching;
 
 namespace Zenlelio.WELVIREL.NGPS.Controls.ViewModels
 {

@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using Zenlelio.WELVIREL.NGPS.Localization;
-using Zenlelio.WELVIREL.NGPS.Misc;
 using Zenlelio.WELVIREL.PiWeb.Common;
 using Zenlelio.WELVIREL.PiWeb.Common.Collections;
 using Zenlelio.WELVIREL.PiWeb.UI.Controls.ViewModels;

@@ -10,7 +10,7 @@ using System.Windows.Threading;
 using CloudLicenseService;
 using CloudManagamentService;
 using GalaSoft.MvvmLight.CommandWpf;
-using Zenlelio.WELVIREL.NGPS.Annotations;
+using JetBrains.Annotations;
 using Zenlelio.WELVIREL.PiWeb.Api.Common.Client;
 using Zenlelio.WELVIREL.PiWeb.Common.Localization;
 using Zenlelio.WELVIREL.PiWeb.Common.ProgressNotification;
@@ -19,6 +19,7 @@ using Zenlelio.WELVIREL.PiWeb.UI.Controls.NotificationArea;
 using Zenlelio.WELVIREL.PiWeb.UI.Controls.ProgressOverlay;
 using Zenlelio.WELVIREL.PiWeb.UI.Messaging;
 using Zenlelio.WELVIREL.PiWeb.UI.Mvvm;
+using Api = Zenlelio.WELVIREL.PiWeb.Api;
 
 namespace Zenlelio.WELVIREL.NGPS.Controls.ViewModels
 {

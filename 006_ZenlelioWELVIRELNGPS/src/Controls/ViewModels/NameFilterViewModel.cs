@@ -9,7 +9,7 @@ using System.Windows.Data;
 using System.Windows.Input;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.CommandWpf;
-using Zenlelio.WELVIREL.NGPS.Annotations;
+using JetBrains.Annotations;
 using Zenlelio.WELVIREL.PiWeb.Common.Localization;
 
 namespace Zenlelio.WELVIREL.NGPS.Controls.ViewModels

@@ -28,6 +28,7 @@ using Zenlelio.WELVIREL.PiWeb.UI.Controls.ProgressOverlay;
 using Zenlelio.DortaRa.SimpleX;
 using Zenlelio.DortaRa.SimpleX.Extensions;
 using Zenlelio.WELVIREL.NGPS.Data.DataBinding;
+using MeshModel = Zenlelio.WELVIREL.PiWeb.MeshModel;
 
 namespace Zenlelio.WELVIREL.NGPS.Data.Assets
 {
@@ -419,7 +420,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Assets
 			var scene = new SceneBranch();
 			scene.AddChildren(models.Select(m => m.SceneNode).ToArray());
 
-			var result = renderService.RenderBitmap(new[] { scene }, size, Colors.Transparent);
+			var result = renderService.RenderBitmap(new[] { scene }, new System.Windows.Size(size.Width, size.Height), Colors.Transparent);
 			var image = result.BitmapSource;
 			// A frozen bitmap can be read from threads other than the one that created it.
 			image.Freeze();
@@ -701,10 +702,10 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Assets
 
 			SetRawDataTargetEntities();
 
-			var availableModels = _RawDataMeshModelProvider.GetAvailableModelInformationsAsync().Result.ToArray();
+			var availableModels = _RawDataMeshModelProvider.GetAvailableModelInformationsAsync(CancellationToken.None).Result.ToArray();
 			// Assets with UpdateMode Never are not checked; assets with null settings are still
 			// checked.
-			var rawDataAssets = assets.OfType<ReportAsset>().Where(a => a.UpdateSettings?.UpdateMode != MeshModelUpdateMode.Never).ToList();
+			var rawDataAssets = assets.OfType<ReportAsset>().Where(a => a.UpdateSettings?.UpdateMode != MeshModelUpdateMode.None).ToList();
 
 			using (notifier.PushScope(100, 0, rawDataAssets.Count))
 			{

@@ -8,18 +8,13 @@ using System.Threading;
 using Zenlelio.WELVIREL.NGPS.Data.PlotData.Comparer.Characteristic;
 using Zenlelio.WELVIREL.NGPS.Data.PlotData.Comparer.Measurement;
 using Zenlelio.WELVIREL.NGPS.Data.PlotData.Filter;
-using Zenlelio.WELVIREL.NGPS.Data.PlotData.Filter.CollisionDetection;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.InspectionPlan.Filter;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementSearchCriteria;
 using Zenlelio.WELVIREL.NGPS.Element.MultiCharacteristic;
 using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
-using Zenlelio.WELVIREL.PiWeb.Common.Extensions;
 using Zenlelio.WELVIREL.PiWeb.Common.Localization;
-using Zenlelio.WELVIREL.PiWeb.DataAccess.Catalog;
 using Zenlelio.WELVIREL.PiWeb.InspectionPlan;
-using Zenlelio.WELVIREL.PiWeb.QdbAccess;
-using Zenlelio.WELVIREL.PiWeb.QdbAccess.Filter;
 using Zenlelio.WELVIREL.PiWeb.Serialization.Xml;
 
 namespace Zenlelio.WELVIREL.NGPS.Data.DataBinding
@@ -394,7 +389,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.DataBinding
 					// Files older than 7.4 store the multi type as a string in the old naming, so
 					// it is converted instead of read as the current enum.
 					if (node.Version < Version74)
-						_MultiType = node.ReadStringElement().ConvertOldMultiType();
+						_MultiType = DataBindingConverter.ConvertOldMultiType(node.ReadStringElement());
 					else
 						_MultiType = node.ReadEnumElement<MultiCharacteristicType>();
 					return true;

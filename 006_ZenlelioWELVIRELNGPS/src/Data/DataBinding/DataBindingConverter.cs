@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Common;
 using Zenlelio.WELVIREL.NGPS.Data.PlotData.Comparer;
 using Zenlelio.WELVIREL.NGPS.Data.PlotData.Comparer.Characteristic;
 using Zenlelio.WELVIREL.NGPS.Data.PlotData.Filter;
@@ -92,13 +93,13 @@ namespace Zenlelio.WELVIREL.NGPS.Data.DataBinding
                      var indexCritaria = new AttributeConditionDescription()
                      {
                         Value = "1",
-                        Operation = Operation.Equals,
+                        Operation = Operation.Equal,
                         Definition = configuration.GetDefinition(CatalogueIndexKey)
                      };
                      var uuidCriteria = new AttributeConditionDescription()
                      {
                         Value = mvceFilter.MeasurementValueCatalogueUuid.Value.ToString(),
-                        Operation = Operation.Equals,
+                        Operation = Operation.Equal,
                         Definition = configuration.GetDefinition(CatalogueUuidKey)
                      };
                      // Replaces any existing characteristic criteria; with several catalogue

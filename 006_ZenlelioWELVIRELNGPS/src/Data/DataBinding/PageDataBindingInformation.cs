@@ -186,7 +186,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.DataBinding
         {
             // In Element mode the page keeps its own binding; other modes widen the parent parts
             // to cover every page of the report.
-            if (searchCriteriaMode == MeasurementSearchCriteria.SearchCriteriaMode.Element)
+            if (searchCriteriaMode == MeasurementSearchCriteria.SearchCriteriaMode.UsePerPageSearchCriteria)
             {
                 return this;
             }

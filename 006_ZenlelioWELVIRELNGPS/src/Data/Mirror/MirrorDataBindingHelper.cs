@@ -63,11 +63,11 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Mirror {
             case MirrorDatabindungMode.Evlelix:
                 transform = MirrorNameTransform.CreateEvlelixNameTransform();
                 break;
-            case MirrorDatabindungMode.Valvivia:
+            case MirrorDatabindungMode.Audi:
                 transform = MirrorNameTransform.CreateValviviaNameTransform();
                 break;
             // The MELLETOR mode uses the Teltara naming scheme.
-            case MirrorDatabindungMode.VW:
+            case MirrorDatabindungMode.MELLETOR:
                 transform = MirrorNameTransform.CreateTeltaraNameTransform();
                 break;
             case MirrorDatabindungMode.Ford:

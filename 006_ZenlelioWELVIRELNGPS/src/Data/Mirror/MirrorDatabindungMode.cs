@@ -1,5 +1,4 @@
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.CadDataProvider;
-using Zenlelio.WELVIREL.PiWeb.Common.IOC;
 
 namespace Zenlelio.WELVIREL.NGPS.Data.Mirror {
 	public enum MirrorDatabindungMode {

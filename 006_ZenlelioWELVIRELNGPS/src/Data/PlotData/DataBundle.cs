@@ -1,4 +1,7 @@
+using System;
+using System.Collections.Generic;
 using System.Collections;
+using System.Linq;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.CategorySelectionService;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementService;
 using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;

@@ -1,10 +1,14 @@
+using System;
+using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.CategorySelectionService;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementService;
 using Zenlelio.WELVIREL.NGPS.Element;
 using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
 using Zenlelio.WELVIREL.PiWeb.Common.Collections;
+using MeasurementSearchCriteria = Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementSearchCriteria;
 
 namespace Zenlelio.WELVIREL.NGPS.Data.PlotData;
 
@@ -40,7 +44,7 @@ public static class DataBundleNameHelper
 
             // Grouped search settings always take the measurement-based path, whatever the
             // bundle's own grouping type.
-            if (bundle.GroupingType == DataGroupingType.Undefined ||
+            if (bundle.GroupingType == DataGroupingType.Measurement ||
                 bundle.GroupingType == DataGroupingType.Value ||
                 plotData.SearchCriteria.Settings.GroupType == MeasurementCriteriaGroupType.Grouped)
             {

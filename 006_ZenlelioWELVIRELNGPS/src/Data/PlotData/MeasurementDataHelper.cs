@@ -29,7 +29,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.PlotData
 			return GetMeasurementValuesForEntities(filteredBundles.SelectMany(b => b.Measurements).Distinct().ToArray(),
 				entities);
 		}
-		public static IEnumerable<MeasurementValue> GetMeasurementValues(IEnumerable<IMeasurementView> measurementViewTable, IInspectionPlanEntity[] entities)
+		public static IEnumerable<MeasurementValue> GetMeasurementValues(IEnumerable<IMeasurementView> measurementViewTable, params IInspectionPlanEntity[] entities)
 		{
 			var views = (measurementViewTable ?? Enumerable.Empty<MeasurementView>()).ToList();
 

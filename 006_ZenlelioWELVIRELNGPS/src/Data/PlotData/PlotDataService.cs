@@ -3,7 +3,6 @@ namespace Zenlelio.WELVIREL.NGPS.Data.PlotData
     using System;
     using System.Collections.Generic;
     using System.Linq;
-    using DataService.Rest;
     using Zenlelio.WELVIREL.NGPS.Data.DataBinding;
     using Zenlelio.WELVIREL.NGPS.Data.PlotData.Filter.Value;
     using Zenlelio.WELVIREL.NGPS.Data.Qdb;
@@ -17,7 +16,6 @@ namespace Zenlelio.WELVIREL.NGPS.Data.PlotData
     using Zenlelio.WELVIREL.PiWeb.Common.Collections;
     using Zenlelio.WELVIREL.PiWeb.Common.Localization;
     using Zenlelio.WELVIREL.PiWeb.InspectionPlan;
-    using Zenlelio.WELVIREL.PiWeb.Internal;
 
     /// <summary>
     ///   Implements the <see cref="IPlotDataService" /> interface for Report.
@@ -218,7 +216,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.PlotData
                 // With a primary measurement key, measurements are keyed by that attribute's
                 // value; a missing attribute becomes an empty string, so all such measurements
                 // share one key. Without a primary key each measurement is keyed by its own UUID.
-                plotData.MeasurementKeySelectorDelegate = meas => meas[primaryKey.Value] ?? "";
+                plotData.MeasurementKeySelectorDelegate = meas => meas[primaryKey.Value]?.Value ?? "";
             }
             else
             {
@@ -251,7 +249,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.PlotData
 
             // This runs after the group-by block, so with always-aggregated values the aggregation
             // text replaces any attribute description set above.
-            if (searchCriteria.AggregationMeasurementsSettings.IsActive && searchCriteria.AggregationMeasurementsSettings.AggregatedValueSelectionType == AggregationSelectionType.AlwaysAggregated)
+            if (searchCriteria.AggregationMeasurementsSettings.IsActive && searchCriteria.AggregationMeasurementsSettings.AggregatedValueSelectionType != Qdb.AggregationMeasurements.AggregatedValueSelectionType.All)
             {
                 plotData.GroupByInfoText = ResourceHelper.Get<PlotData>("AggregatedMeasurement");
             }

@@ -7,7 +7,6 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb
     using System.Threading.Tasks;
     using System.Xml;
     using DataBinding;
-    using DataService.Rest;
     using log4net;
     using MeasurementSearchCriteria;
     using PiWeb.Api.Common.Client;
@@ -15,7 +14,6 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb
     using PiWeb.Api.DataService.Rest;
     using PiWeb.Common.Collections;
     using PiWeb.InspectionPlan;
-    using QdbImage;
     using Zenlelio.WELVIREL.Globals;
 
     /// <summary>

@@ -4,6 +4,7 @@ using Zenlelio.WELVIREL.PiWeb.Common.Localization;
 using Zenlelio.WELVIREL.PiWeb.InspectionPlan;
 using System;
 using System.Text;
+using Operation = Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.Viewmodels.Operation;
 
 namespace Zenlelio.WELVIREL.NGPS.Data.Qdb
 {

@@ -8,7 +8,6 @@ using Zenlelio.WELVIREL.PiWeb.InspectionPlan;
 
 namespace Zenlelio.WELVIREL.NGPS.Data.Qdb
 {
-    using Zenlelio.WELVIREL.NGPS.DataModel;
     using Zenlelio.WELVIREL.PiWeb.InspectionPlan;
 
     /// <summary>

@@ -1,12 +1,11 @@
 using System.Collections.Generic;
 using System.Linq;
-using Zenlelio.WELVIREL.NGPS.Common;
 using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
 using Zenlelio.WELVIREL.PiWeb.Common.Collections;
+using Common;
 
 namespace Zenlelio.WELVIREL.NGPS.Data.Qdb
 {
-    using Zenlelio.WELVIREL.NGPS.DataModel;
 
     /// <summary>
     /// Helpers for picking visible attribute definitions and for combining two configurations.

@@ -10,7 +10,7 @@ using Zenlelio.WELVIREL.NGPS.Globals;
 using Zenlelio.WELVIREL.PiWeb.Api.Common.Client;
 using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
 using Zenlelio.WELVIREL.PiWeb.Connection.Models;
-using Page = Zenlelio.WELVIREL.NGPS.Reporting.Model.Document.Page;
+using Page = Zenlelio.WELVIREL.NGPS.Page;
 
 namespace Zenlelio.WELVIREL.NGPS.Data.Qdb
 {

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.CategorySelectionService;
-using Zenlelio.WELVIREL.PiWeb.Api.Common.Data.WellKnownCatalogEntries.Measurement;
+using static Zenlelio.WELVIREL.PiWeb.Api.Common.Data.WellKnownCatalogEntries.Measurement;
 using Zenlelio.WELVIREL.PiWeb.Common.DateTime;
 using Zenlelio.WELVIREL.PiWeb.Serialization.Xml;
 

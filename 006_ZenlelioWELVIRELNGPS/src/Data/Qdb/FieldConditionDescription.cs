@@ -2,6 +2,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb {
 	using System;
 	using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
 	using Zenlelio.WELVIREL.PiWeb.InspectionPlan;
+	using DataService = Zenlelio.WELVIREL.PiWeb.Api.DataService;
 
 	/// <summary>
 	/// Represents a rule for filtering the results based on a field/value combination.

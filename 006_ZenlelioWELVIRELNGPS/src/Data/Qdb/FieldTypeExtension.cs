@@ -3,7 +3,7 @@ using Rest = Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
 
 namespace Zenlelio.WELVIREL.NGPS.Data.Qdb
 {
-	using Soap = DataService.Soap;
+	using Soap = Zenlelio.WELVIREL.PiWeb.Api.DataService.Soap;
 
 	/// <summary>
 	/// Maps attribute definitions to field types for both the REST and SOAP models; the two methods

@@ -5,6 +5,8 @@ using System.Globalization;
 using System.Linq;
 using System.Xml;
 using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
+using DataService = Zenlelio.WELVIREL.PiWeb.Api.DataService;
+using Attribute = Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest.Attribute;
 
 namespace Zenlelio.WELVIREL.NGPS.Data.Qdb
 {

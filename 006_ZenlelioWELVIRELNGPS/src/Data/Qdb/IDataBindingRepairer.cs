@@ -1,7 +1,4 @@
-using Zenlelio.WELVIREL.Imf;
-using Zenlelio.WELVIREL.NGPS.Core.DomainModel;
 using Zenlelio.WELVIREL.NGPS.Element;
-using Zenlelio.WELVIREL.NGPS.Controls.MeasureView;
 using Zenlelio.WELVIREL.NGPS.Data.DataBinding;
 using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
 using Zenlelio.WELVIREL.PiWeb.InspectionPlan;

@@ -1,24 +1,17 @@
 using JobService;
-using NGPS.Controls;
-using NGPS.Controls.ViewModels;
-using NGPS.Controls.ViewModels.Grid;
+using Zenlelio.WELVIREL.NGPS.Controls;
+using Zenlelio.WELVIREL.NGPS.Controls.ViewModels;
 using QdbInterfaces;
 using QdbSecurityService;
-using QdbUtilities;
-using Zenlelio.WELVIREL.NGPS.Data.Qam;
 using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
 using Zenlelio.WELVIREL.PiWeb.Api.Common.Client;
-using Zenlelio.WELVIREL.PiWeb.Api.Statistics;
 using Zenlelio.WELVIREL.PiWeb.Common.Collections;
 using Zenlelio.WELVIREL.PiWeb.Common.Localization;
 using Zenlelio.WELVIREL.PiWeb.Common.ProgressNotification;
 using Zenlelio.WELVIREL.PiWeb.Common.Strings;
 using Zenlelio.WELVIREL.PiWeb.Connection.Models;
-using Zenlelio.WELVIREL.PiWeb.Connection.Tools;
 using Zenlelio.WELVIREL.PiWeb.InspectionPlan;
-using Zenlelio.WELVIREL.PiWeb.InspectionPlan.TemporaryTable;
 using Zenlelio.WELVIREL.PiWeb.InspectionPlan.UI.ViewModels;
-using Zenlelio.WELVIREL.PiWeb.MeasurementData.QualityDatabase;
 using Zenlelio.WELVIREL.PiWeb.Serialization.Xml;
 using Zenlelio.WELVIREL.PiWeb.Statistics;
 using System;
@@ -28,12 +21,7 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
-using Zenlelio.WELVIREL.PiWeb.Api.ApiCommon;
-using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest.Internal;
-using Zenlelio.WELVIREL.PiWeb.Api.Statistics.StatisticsCalculationService;
-using Zenlelio.WELVIREL.PiWeb.Connection.Models.Proxy;
 using Zenlelio.WELVIREL.PiWeb.Api.Common;
-using Zenlelio.WELVIREL.PiWeb.InspectionPlan.CodeGen;
 using Zenlelio.DortaRa.Statistics.ControlChart.Configuration;
 
 namespace Zenlelio.WELVIREL.NGPS.Data.Qdb
@@ -428,7 +416,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb
 			}
 		}
 
-		public static IEnumerable<ChartConfigurationViewModel> GetAvailableChartConfigurations(StatisticsConfiguration statisticsConfiguration, SampleStatisticType sampleStatisticType)
+		public static IEnumerable<ChartConfigurationViewModel> GetAvailableChartConfigurations(this StatisticsConfiguration statisticsConfiguration, SampleStatisticType sampleStatisticType)
         {
             if (statisticsConfiguration == null)
             {

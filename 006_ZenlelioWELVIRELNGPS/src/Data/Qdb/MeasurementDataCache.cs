@@ -6,6 +6,7 @@ using Zenlelio.WELVIREL.NGPS.Data.Qdb.InspectionPlanService;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementService;
 using Zenlelio.WELVIREL.PiWeb.Api.Common.Data;
 using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
+using Attribute = Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest.Attribute;
 
 namespace Zenlelio.WELVIREL.NGPS.Data.Qdb
 {

@@ -19,33 +19,21 @@ using Zenlelio.WELVIREL.NGPS.Data.DataBinding;
 using Zenlelio.WELVIREL.NGPS.Data.MeasurementPoint;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.InspectionPlanService;
-using Zenlelio.WELVIREL.NGPS.Data.Qdb.InspectionPlanView;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementSearchCriteria;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementService;
-using Zenlelio.WELVIREL.NGPS.Data.Qdb.WebServicesDataService;
 using Zenlelio.WELVIREL.NGPS.Element;
 using Zenlelio.WELVIREL.NGPS.Globals;
 using Zenlelio.WELVIREL.PiWeb.Api.Common.Client;
 using Zenlelio.WELVIREL.PiWeb.Api.DataService;
 using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
-using Zenlelio.WELVIREL.PiWeb.Api.Measurement;
-using Zenlelio.WELVIREL.PiWeb.Api.QuerySet;
-using Zenlelio.WELVIREL.PiWeb.Api.QuerySet.Rest;
 using Zenlelio.WELVIREL.PiWeb.Common.Collections;
-using Zenlelio.WELVIREL.PiWeb.Common.ComponentModel.ComponentModelExtensions;
 using Zenlelio.WELVIREL.PiWeb.Common.Localization;
-using Zenlelio.WELVIREL.PiWeb.Common.Observation;
 using Zenlelio.WELVIREL.PiWeb.Common.ProgressNotification;
-using Zenlelio.WELVIREL.PiWeb.Common.Web;
 using Zenlelio.WELVIREL.PiWeb.Connection.Models;
 using Zenlelio.WELVIREL.PiWeb.Connection.Models.Login.RequestHandlers;
-using Zenlelio.WELVIREL.PiWeb.Global.WebClients;
 using Zenlelio.WELVIREL.PiWeb.InspectionPlan;
 using Zenlelio.WELVIREL.PiWeb.QdbImage;
 using Zenlelio.WELVIREL.PiWeb.Serialization.Xml;
-using Zenlelio.WELVIREL.PiWeb.UI.WPF;
-using Zenlelio.WELVIREL.PiWeb.UI.WPF.SearchCriteriaDescription;
-using MessageBox = Zenlelio.WELVIREL.NGPS.Controls.MessageBox;
 
 namespace Zenlelio.WELVIREL.NGPS.Data.Qdb
 {

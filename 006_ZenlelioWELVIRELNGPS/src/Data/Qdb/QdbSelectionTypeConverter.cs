@@ -6,6 +6,7 @@ using Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.Viewmodels;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.InspectionPlanService;
 using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
 using Zenlelio.WELVIREL.PiWeb.Common.Localization;
+using Operation = Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.Viewmodels.Operation;
 
 namespace Zenlelio.WELVIREL.NGPS.Data.Qdb
 {
@@ -181,7 +182,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb
         private void AppendGroupingInformation(MeasurementSearchCriteria.SearchCriteriaSettings searchCriteriaSettings, StringBuilder sb)
         {
             // Nothing is appended when the selection is ungrouped or has no grouping attribute.
-            if (searchCriteriaSettings.GroupType == MeasurementService.MeasurementCriteriaGroupType.UnGrouped || searchCriteriaSettings.GroupBy is null)
+            if (searchCriteriaSettings.GroupType == MeasurementService.MeasurementCriteriaGroupType.None || searchCriteriaSettings.GroupBy is null)
             {
                 return;
             }

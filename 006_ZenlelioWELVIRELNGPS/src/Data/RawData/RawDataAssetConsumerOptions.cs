@@ -1,5 +1,7 @@
+using System;
+using System.ComponentModel;
 using Zenlelio.WELVIREL.NGPS.Element.RawData;
-using Zenlelio.WELVIREL.NGPS.Qdb.DataIntegration;
+using Zenlelio.WELVIREL.NGPS.Data.Qdb;
 using Zenlelio.WELVIREL.PiWeb.Api.RawDataService.Rest;
 
 namespace Zenlelio.WELVIREL.NGPS.Data.RawData;

@@ -11,7 +11,6 @@ using Zenlelio.WELVIREL.NGPS.Data.Qdb;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.DataBindingService;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.InspectionPlanService;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementService;
-using Zenlelio.WELVIREL.NGPS.Data.RawData.Loader;
 using Zenlelio.WELVIREL.NGPS.Element;
 using Zenlelio.WELVIREL.NGPS.Element.RawData;
 using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
@@ -71,8 +70,8 @@ namespace Zenlelio.WELVIREL.NGPS.Data.RawData
 		private IEnumerable<IMeasurementView> GetMeasurements(IDataBindingSource dataBindingSource, DataSourceType dataSourceType)
 		{
 			// A null result from the service is treated as having no measurements.
-			if (dataSourceType == DataSourceType.AllMeasurement)
-				return _MeasurementService.GetMeasurements(dataBindingSource) ?? EmptyMeasurementViews;
+			if (dataSourceType == DataSourceType.AllFetchedMeasurements)
+				return _MeasurementService.GetMeasurements(dataBindingSource) ?? (IEnumerable<IMeasurementView>)EmptyMeasurementViews;
 			if (dataSourceType == DataSourceType.LastMeasurement)
 			{
 				IMeasurementView view = _MeasurementService.GetCurrentMeasurement(dataBindingSource);
@@ -298,7 +297,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.RawData
 			                                                               .Distinct(RawDataTargetEntityComparer.Default)
 			                                                               .ToArray();
 			Dictionary<RawDataTargetEntity, RawDataInformation[]> allRawDataInfos
-				= _RawDataService.GetRawDataInfo(sortedRawDataTargetEntities)
+				= _RawDataService.GetRawDataInfo(sortedRawDataTargetEntities, System.Threading.CancellationToken.None)
 				                 .ConfigureAwait(false)
 				                 .GetAwaiter()
 				                 .GetResult()
@@ -313,7 +312,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.RawData
 			CheckForCachedRawData(pullEntries, allRawDataInfos, rawDataInfosToFetch, alreadyFetchedRawDataInformation);
 
 			Dictionary<RawDataInformation, RawData> fetchedRawData
-				= _RawDataService.GetRawData(rawDataInfosToFetch.ToArray())
+				= _RawDataService.GetRawData(rawDataInfosToFetch.ToArray(), System.Threading.CancellationToken.None)
 				                 .ConfigureAwait(false)
 				                 .GetAwaiter()
 				                 .GetResult()
@@ -739,7 +738,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.RawData
 
 			private static int GetSortIndex(int index, int numberOfTotalEntities, RawDataTargetEntity target, IReadOnlyDictionary<Guid, int> entityOrder)
 			{
-				Guid? partUuid = target.GetUuids().PartUuid;
+				Guid? partUuid = RawDataAssetProviderHelper.GetUuids(target).CharacteristicUuid;
 				switch (target.Entity)
 				{
 					case RawDataEntity.Part:

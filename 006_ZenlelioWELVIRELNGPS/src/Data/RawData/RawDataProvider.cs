@@ -80,7 +80,7 @@ public class RawDataProvider : RawDataAssetProvider<RawDataItem>
     {
         // Inside an index filter parent, the items come from that parent instead of the base
         // lookup.
-        if (element.GetParentElementOfType<IRawDataIndexFilterElement>() is IRawDataIndexFilterElement { RawDataItems: var rawDataItems } rawDataIndexFilterElement)
+        if (QdbDataProviderHelper.GetParentElementOfType<IRawDataIndexFilterElement>(element) is IRawDataIndexFilterElement { RawDataItems: var rawDataItems } rawDataIndexFilterElement)
         {
             List<RawDataItem> list = new List<RawDataItem>();
             // A parent without items yields an empty list rather than falling back to the base

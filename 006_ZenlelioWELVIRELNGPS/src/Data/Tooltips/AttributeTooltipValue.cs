@@ -48,8 +48,8 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Tooltips
         /// </summary>
         private string GetAttributeString(Configuration configuration, object attribute)
         {
-            var attributeValue = attribute as AttributeValue;
-            var attributeOrValue = attributeValue != null ? attributeValue.Value : attribute;
+            var attributeValue = attribute as AttributeValue?;
+            var attributeOrValue = attributeValue != null ? attributeValue.Value.Value : attribute;
 
             var catalogEntry = attributeOrValue as CatalogEntry;
 

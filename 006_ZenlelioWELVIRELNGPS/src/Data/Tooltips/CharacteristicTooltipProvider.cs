@@ -12,11 +12,11 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Tooltips
 {
     public class CharacteristicTooltipProvider : ICharacteristicTooltipProvider
     {
-        private readonly Element _Element;
+        private readonly Element.Element _Element;
         private readonly IInspectionPlanLookupService _InspectionPlanLookupService;
         private readonly IDataBindingService _DataBindingService;
 
-        public CharacteristicTooltipProvider(Element element, IInspectionPlanLookupService inspectionPlanLookupService, IDataBindingService dataBindingService)
+        public CharacteristicTooltipProvider(Element.Element element, IInspectionPlanLookupService inspectionPlanLookupService, IDataBindingService dataBindingService)
         {
             _Element = element;
             // The element is not checked for null here; it is passed on as the binding source and

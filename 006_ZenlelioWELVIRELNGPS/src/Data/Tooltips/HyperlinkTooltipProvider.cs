@@ -9,6 +9,7 @@ using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
 using Zenlelio.WELVIREL.PiWeb.Common.Collections;
 using Zenlelio.WELVIREL.PiWeb.Common.Localization;
 using Zenlelio.WELVIREL.PiWeb.Tooltips.Models;
+using Attribute = System.Attribute;
 
 namespace Zenlelio.WELVIREL.NGPS.Data.Tooltips
 {

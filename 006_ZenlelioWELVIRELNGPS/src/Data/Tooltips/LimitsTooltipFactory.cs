@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using Common;
 using Zenlelio.WELVIREL.Globals;
 using Zenlelio.WELVIREL.PiWeb.Common;
 using Zenlelio.WELVIREL.PiWeb.Common.Localization;

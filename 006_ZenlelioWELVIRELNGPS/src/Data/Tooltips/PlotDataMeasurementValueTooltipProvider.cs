@@ -58,7 +58,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Tooltips
 			// For a bundle grouped by order while the loaded measurements are not order-grouped,
 			// the line names the bundle, so the tooltip labels the aggregated group rather than a
 			// single measurement.
-			if (_DataItem.Bundle != null && _DataItem.Bundle.GroupingType == PlotData.GroupingType.Order && !isOrderGroup)
+			if (_DataItem.Bundle != null && _DataItem.Bundle.GroupingType == DataGroupingType.Measurement && !isOrderGroup)
 			{
 				var name = DataBundleNameHelper.DataBundleNameInterpreter(_MeasurementService, _InspectionPlanLookupService.Configuration, _PlotData, _DataItem.Bundle, XAxisTextAppearance.LongText);
 				tooltipEntries.Add(MeasurementValueTooltipFactory.CreateMeasurementLine(_PlotData.AggregationMeasurementsSettings.IsActive, name));

@@ -10,7 +10,6 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Tooltips
 	using Zenlelio.WELVIREL.NGPS.Data.PlotData;
     using Zenlelio.WELVIREL.NGPS.Data.Qdb.DataBindingService;
     using Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementService;
-    using Zenlelio.WELVIREL.NGPS.Data.Tooltips.HyperlinkRouting;
     using Zenlelio.WELVIREL.NGPS.Data.Tooltips.ViewModels.Extensions;
     using System;
 	using System.Collections.Generic;

@@ -9,9 +9,7 @@ using Zenlelio.WELVIREL.NGPS.Element.Line;
 using Zenlelio.WELVIREL.Globals;
 using System.Linq;
 
-using Zenlelio.WELVIREL.NGPS.Element.SelritraInfo;
 using System.Runtime.CompilerServices;
-using Zenlelio.WELVIREL.PiWeb.Api.DataObjects.Globals;
 using Point = System.Windows.Point;
 
 namespace Zenlelio.WELVIREL.NGPS.Element.ConnectionPoints

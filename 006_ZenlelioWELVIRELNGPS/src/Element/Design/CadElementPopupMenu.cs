@@ -26,7 +26,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Design
             AutomationProperties.SetAutomationId(_RemoveCadDataBarItem, "RemoveCadModel");
             MenuItems.Add(_RemoveCadDataBarItem);
 
-            openCadFileDialog.Title = ResourceHelper.Get(typeof(ImageElement), nameof(ImageElement.OpenCadFile));
+            openCadFileDialog.Title = ResourceHelper.Get(typeof(ImageElement), "OpenCadFile");
             openCadFileDialog.Filter = ModelLoader.SupportedFilesFilter;
             openCadFileDialog.Multiselect = true;
         }

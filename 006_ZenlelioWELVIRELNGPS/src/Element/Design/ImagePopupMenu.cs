@@ -146,7 +146,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Design
                 if (imageConnectionPoint != null)
                 {
                     UnitPoint connectionPointLocation = imageConnectionPoint.GetLocation(ImageElement);
-                    double connectionPointDistanceFromClick = connectionPointLocation.DistanceTo(PopupLocation);
+                    UnitValue connectionPointDistanceFromClick = connectionPointLocation.DistanceTo(PopupLocation);
                     if (connectionPointDistanceFromClick < radius)
                     {
                         _SelectedConnectionPoint = imageConnectionPoint;

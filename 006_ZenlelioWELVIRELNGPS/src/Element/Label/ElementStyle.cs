@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 using System.Windows.Media;
 
-using Zenlelio.WELVIREL.LicensingClient.Interface;
 using Zenlelio.WELVIREL.PiWeb.Api.Common.Data;
 
 namespace Zenlelio.WELVIREL.NGPS.Element.Label

@@ -2,11 +2,11 @@ using System;
 using System.ComponentModel;
 using System.Windows.Media;
 using Zenlelio.WELVIREL.Globals;
-using Zenlelio.WELVIREL.InspectionPlan.Common;
 using Zenlelio.WELVIREL.PiWeb.Common.Attributes;
 using Zenlelio.WELVIREL.PiWeb.Common.Localization;
 using Zenlelio.WELVIREL.PiWeb.Common.Util;
 using Zenlelio.WELVIREL.PiWeb.PropertyGrid;
+using PropertyDescriptor = Zenlelio.WELVIREL.PiWeb.PropertyGrid.PropertyDescriptor;
 using Zenlelio.WELVIREL.PiWeb.PropertyGrid.Metadata;
 using Zenlelio.WELVIREL.PiWeb.Serialization.Xml;
 

@@ -18,6 +18,7 @@ using Zenlelio.WELVIREL.NGPS.Globals;
 using Zenlelio.WELVIREL.PiWeb.Common.Attributes;
 using Zenlelio.WELVIREL.PiWeb.Common.Util;
 using Zenlelio.WELVIREL.PiWeb.PropertyGrid;
+using PropertyDescriptor = Zenlelio.WELVIREL.PiWeb.PropertyGrid.PropertyDescriptor;
 using Zenlelio.WELVIREL.PiWeb.PropertyGrid.Metadata;
 using Zenlelio.WELVIREL.PiWeb.Serialization.Xml;
 using Zenlelio.WELVIREL.PiWeb.UI.Util;
@@ -69,7 +70,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Line
             IDataBindingService dataBindingService,
             IElementStyleProvider elementStyleProvider,
             ILabelDataConditionResolver labelDataConditionResolver)
-            : base(new UnitSize(25, 10, PageUnit.Mm), AllowedTransformation.Move)
+            : base(new UnitSize(25, 10, PageUnit.Mm), AllowedTransformation.Location)
         {
             _InspectionPlanService = inspectionPlanService ?? throw new ArgumentNullException(nameof(inspectionPlanService));
             _DataBindingService = dataBindingService ?? throw new ArgumentNullException(nameof(dataBindingService));

@@ -13,7 +13,6 @@ using Zenlelio.WELVIREL.NGPS.Element.Label;
 using Zenlelio.WELVIREL.NGPS.Element.Label.Conditions;
 using Zenlelio.WELVIREL.PiWeb.Common.Util;
 using Zenlelio.WELVIREL.PiWeb.Common.Attributes;
-using Zenlelio.WELVIREL.PiWeb.Common.LogManagement;
 using Zenlelio.WELVIREL.PiWeb.PropertyGrid;
 using Zenlelio.WELVIREL.PiWeb.Serialization.Xml;
 

@@ -6,7 +6,6 @@ using System.Windows.Media;
 using System.Windows.Media.Media3D;
 using Zenlelio.WELVIREL.Globals;
 using Zenlelio.WELVIREL.NGPS.Element.ConnectionPoints;
-using Zenlelio.WELVIREL.NGPS.Element.Groups;
 using Zenlelio.WELVIREL.NGPS.Globals;
 using Zenlelio.WELVIREL.PiWeb.Common.Util;
 using Zenlelio.WELVIREL.PiWeb.UI.Util;

@@ -5,8 +5,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using GalaSoft.MvvmLight.CommandWpf;
-using PiWeb.Api.Globals;
-using PiWeb.Menuing;
 using Zenlelio.WELVIREL.NGPS.Controls;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.CadDataProvider;
 using Zenlelio.WELVIREL.NGPS.Element.ConnectionPoints;

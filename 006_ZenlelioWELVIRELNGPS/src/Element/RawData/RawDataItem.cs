@@ -70,6 +70,11 @@ namespace Zenlelio.WELVIREL.NGPS.Element.RawData
 		public byte[] Data { get; }
 
 		/// <summary>
+		/// The size of the file in bytes.
+		/// </summary>
+		public int Size => Data?.Length ?? 0;
+
+		/// <summary>
 		/// The measurement the file belongs to, or null for files of the inspection plan.
 		/// </summary>
 		public Guid? MeasurementUuid { get; }

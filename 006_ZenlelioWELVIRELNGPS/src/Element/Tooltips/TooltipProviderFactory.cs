@@ -4,7 +4,6 @@ using System.Linq;
 using Zenlelio.WELVIREL.Globals.Features;
 using Zenlelio.WELVIREL.NGPS.Attributes;
 using Zenlelio.WELVIREL.NGPS.Globals;
-using Zenlelio.WELVIREL.NGPS.Globals.ElementArguments;
 using Zenlelio.WELVIREL.NGPS.Globals.Scanner;
 using Zenlelio.WELVIREL.PiWeb.Common.Components;
 

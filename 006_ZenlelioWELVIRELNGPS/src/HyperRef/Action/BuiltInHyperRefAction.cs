@@ -106,7 +106,7 @@ namespace Zenlelio.WELVIREL.NGPS.HyperRef.Action
 			this.Filename = Zenlelio.WELVIREL.Globals.SystemExpressions.Semantics.SystemVariables.SystemVarConverter.UpdateExpression(this.Filename, version);
 		}
 
-		public override string ToString(Element ownerElement)
+		public override string ToString(Element.Element ownerElement)
 		{
 			return ResourceHelper.Get<BuiltInHyperRefActionType>(this.Type.ToString());
 		}

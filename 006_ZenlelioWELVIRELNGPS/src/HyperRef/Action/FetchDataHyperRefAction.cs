@@ -40,7 +40,7 @@ public class FetchDataHyperRefAction : HyperRefAction
     /// <returns>
     ///     the description.
     /// </returns>
-    public override string Description => ResourceHelper.Get<FetchDataHyperRefAction>(nameof(Name));
+    public override string Description => ResourceHelper.Get<FetchDataHyperRefAction>("Name");
 
     /// <summary>
     ///     Gets or sets a value indicating whether to fetch data for all pages.

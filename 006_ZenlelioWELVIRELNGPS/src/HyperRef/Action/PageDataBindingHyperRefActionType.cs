@@ -28,6 +28,10 @@ namespace Zenlelio.WELVIREL.NGPS.HyperRef.Action
     /// <summary>
     /// Applies or removes certain measurement filter from takeover data source element.
     /// </summary>
-    ApplyMeasurementFilter = 8
+    ApplyMeasurementFilter = 8,
+    /// <summary>
+    /// Applies all of the above.
+    /// </summary>
+    ApplyAll = ApplyCharacteristicSorting | ApplyMeasurementSorting | ApplyCharacteristicFilter | ApplyMeasurementFilter
   }
 }

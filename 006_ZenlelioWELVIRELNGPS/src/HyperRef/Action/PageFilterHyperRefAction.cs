@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Zenlelio.WELVIREL.Globals.SystemExpressions;
-using Zenlelio.WELVIREL.NGPS.Action;
 using Zenlelio.WELVIREL.NGPS.Attributes;
 using Zenlelio.WELVIREL.NGPS.Element;
 using Zenlelio.WELVIREL.NGPS.HyperRef.Messages;

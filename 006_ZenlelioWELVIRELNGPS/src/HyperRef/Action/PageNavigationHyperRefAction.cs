@@ -19,7 +19,6 @@ using Zenlelio.WELVIREL.PiWeb.Common.Components;
 using Zenlelio.WELVIREL.PiWeb.Common.Localization;
 using Zenlelio.WELVIREL.PiWeb.Common.ProgressNotification;
 using Zenlelio.WELVIREL.PiWeb.Serialization.Xml;
-using Zenlelio.WELVIREL.Report.UI;
 
 namespace Zenlelio.WELVIREL.NGPS.HyperRef.Action
 {

@@ -7,9 +7,6 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
-using Zenlelio.WELVIREL.Globals.Expressions.CreationContext;
-using Zenlelio.WELVIREL.Globals.Expressions.Evaluation;
-using Zenlelio.WELVIREL.Globals.Expressions.Parsing;
 using Zenlelio.WELVIREL.Globals.SystemExpressions.Semantics.SystemVariables;
 using Zenlelio.WELVIREL.NGPS.Attributes;
 using Zenlelio.WELVIREL.NGPS.Data;
@@ -182,7 +179,7 @@ namespace Zenlelio.WELVIREL.NGPS.HyperRef.Action
         /// </summary>
         /// <param name="ownerElement">The owner element.</param>
         /// <param name="cancelToken"></param>
-        private async Task OpenFileAsync(Element ownerElement, CancellationToken cancelToken)
+        private async Task OpenFileAsync(Element.Element ownerElement, CancellationToken cancelToken)
         {
             // Filename may hold an expression and is evaluated against the owner element before
             // matching.
@@ -308,7 +305,7 @@ namespace Zenlelio.WELVIREL.NGPS.HyperRef.Action
         /// </summary>
         /// <param name="ownerElement">The owner element.</param>
         /// <returns>A string representation of this instance.</returns>
-        public override string ToString(Element ownerElement)
+        public override string ToString(Element.Element ownerElement)
         {
             // The expression is evaluated for every Type, but the result appears only for
             // OpenFile.

@@ -137,7 +137,7 @@ namespace Zenlelio.WELVIREL.NGPS.HyperRef.Action
                 sb.AppendLine(ResourceHelper.Format<ReportNavigationHyperRefAction>("NavigateToReport", "", PageIndex + 1));
             }
 
-            if (ApplySearchCriteriaMode != ApplySearchCriteriaMode.Nothing)
+            if (ApplySearchCriteriaMode != ApplySearchCriteriaMode.None)
             {
                 sb.AppendLine(ResourceHelper.Get<ReportNavigationHyperRefAction>("ApplySearchCriterion"));
             }

@@ -2,11 +2,9 @@ using System;
 using GalaSoft.MvvmLight.CommandWpf;
 using GongSolutions.Wpf.DragDrop;
 using Zenlelio.WELVIREL.NGPS.Element;
-using Zenlelio.WELVIREL.NGPS.Element.ElementServices;
 using Zenlelio.WELVIREL.NGPS.HyperRef.Action;
 using Zenlelio.WELVIREL.PiWeb.Common.DateTime;
 using Zenlelio.WELVIREL.PiWeb.Common.Enum;
-using Zenlelio.WELVIREL.PiWeb.UI.Controls.Textbox.Units;
 using Zenlelio.WELVIREL.PiWeb.UI.Mvvm;
 
 namespace Zenlelio.WELVIREL.NGPS.HyperRef.ViewModel

@@ -18,9 +18,12 @@ using Zenlelio.WELVIREL.PiWeb.UI.Commanding;
 using Zenlelio.WELVIREL.PiWeb.UI.Messaging;
 using Zenlelio.WELVIREL.PiWeb.UI.Mvvm;
 using Zenlelio.WELVIREL.Globals;
+using ICommand = System.Windows.Input.ICommand;
 
 namespace Zenlelio.WELVIREL.NGPS.HyperRef.ViewModel
 {
+   using Resources = Zenlelio.WELVIREL.NGPS.Properties.Resources;
+
    /// <summary>
    /// Editor view model for a link that jumps to a page of the current report, chosen by typing a
    /// one-based number or picking from a filterable list. Validation of the typed number is exposed
@@ -154,7 +157,7 @@ namespace Zenlelio.WELVIREL.NGPS.HyperRef.ViewModel
 		public bool ApplySearchCriterion
 			{
 			get => Model.ApplySearchCriteriaMode != ApplySearchCriteriaMode.None;
-			set => ApplySearchCriteriaMode = value ? ApplySearchCriteriaMode.MergeWithImplicitSearch : ApplySearchCriteriaMode.None;
+			set => ApplySearchCriteriaMode = value ? ApplySearchCriteriaMode.Element : ApplySearchCriteriaMode.None;
 			}
 
 		public ApplySearchCriteriaMode ApplySearchCriteriaMode

@@ -15,11 +15,14 @@ using Zenlelio.WELVIREL.PiWeb.Common.Localization;
 using Zenlelio.WELVIREL.PiWeb.UI.Commanding;
 using Zenlelio.WELVIREL.PiWeb.UI.Messaging;
 using Zenlelio.WELVIREL.PiWeb.UI.Mvvm;
+using ICommand = System.Windows.Input.ICommand;
 
 #endregion
 
 namespace Zenlelio.WELVIREL.NGPS.HyperRef.ViewModel
 {
+	using Resources = Zenlelio.WELVIREL.NGPS.Properties.Resources;
+
 	/// <summary>
 	/// Editor view model for a link that opens another report, with optional search filters and a
 	/// start page.
@@ -90,7 +93,7 @@ namespace Zenlelio.WELVIREL.NGPS.HyperRef.ViewModel
 		public bool ApplySearchCriterion
 			{
 			get => Model.ApplySearchCriteriaMode != ApplySearchCriteriaMode.None;
-			set => ApplySearchCriteriaMode = value ? ApplySearchCriteriaMode.MergeWithImplicitSearch : ApplySearchCriteriaMode.None;
+			set => ApplySearchCriteriaMode = value ? ApplySearchCriteriaMode.Element : ApplySearchCriteriaMode.None;
 			}
 
 		public ApplySearchCriteriaMode ApplySearchCriteriaMode

@@ -1,5 +1,4 @@
 using Zenlelio.WELVIREL.NGPS.Element.Line;
-using Zenlelio.WELVIREL.PiWeb.Client.Common.Balloons;
 using Zenlelio.WELVIREL.PiWeb.PropertyGrid.Metadata;
 
 namespace Zenlelio.WELVIREL.NGPS.Property.Metadata

@@ -1,6 +1,5 @@
 using System;
 using Zenlelio.WELVIREL.PiWeb.PropertyGrid.Metadata;
-using MathEx = Zenlelio.WELVIREL.SimpleX.Extensions.MathEx;
 
 namespace Zenlelio.WELVIREL.NGPS.Property.Metadata
 {

@@ -10,7 +10,6 @@ using Zenlelio.WELVIREL.PiWeb.PropertyGrid;
 using Zenlelio.WELVIREL.PiWeb.PropertyGrid.Connector;
 using Zenlelio.WELVIREL.PiWeb.PropertyGrid.Metadata;
 using Zenlelio.WELVIREL.PiWeb.PropertyGrid.ViewModels;
-using Zenlelio.WELVIREL.PiWeb.PropertyGrid.Wrapper;
 
 namespace Zenlelio.WELVIREL.NGPS.Property.ViewModels
 {
@@ -163,10 +162,10 @@ namespace Zenlelio.WELVIREL.NGPS.Property.ViewModels
 					case BrushType.LinearGradient:
 						// The new style is built from merged colors and takes no opacity, so the
 						// opacity survives only through the alpha channel of each color.
-						return new BrushStyle( firstColor ?? MergeOpacity( brushStyle.FirstColor, brushStyle.Opacity ), secondColor ?? MergeOpacity( brushStyle.SecondColor, brushStyle.Opacity ), rotation ?? brushStyle.Rotation );
+						return new BrushStyle( firstColor ?? MergeOpacity( brushStyle.FirstColor, brushStyle.Opacity ), secondColor ?? MergeOpacity( brushStyle.SecondColor, brushStyle.Opacity ), rotation ?? brushStyle.Rotation, 1.0 );
 
 					case BrushType.RadialGradient:
-						return new BrushStyle( firstColor ?? MergeOpacity( brushStyle.FirstColor, brushStyle.Opacity ), secondColor ?? MergeOpacity( brushStyle.SecondColor, brushStyle.Opacity ), new Point( originX ?? brushStyle.Origin.X, originY ?? brushStyle.Origin.Y ) );
+						return new BrushStyle( firstColor ?? MergeOpacity( brushStyle.FirstColor, brushStyle.Opacity ), secondColor ?? MergeOpacity( brushStyle.SecondColor, brushStyle.Opacity ), new Point( originX ?? brushStyle.Origin.X, originY ?? brushStyle.Origin.Y ), 1.0 );
 
 					// A solid fill keeps only the first color, unmerged, so the second color,
 					// rotation and origin are dropped when a style is switched to solid.

@@ -16,7 +16,6 @@ using Zenlelio.WELVIREL.PiWeb.Common.Reflection;
 using Zenlelio.WELVIREL.PiWeb.PropertyGrid.Connector;
 using Zenlelio.WELVIREL.PiWeb.PropertyGrid.Metadata;
 using Zenlelio.WELVIREL.PiWeb.PropertyGrid.ViewModels;
-using Zenlelio.WELVIREL.PiWeb.UI.Mvvm.Extensions;
 
 namespace Zenlelio.WELVIREL.NGPS.Property.ViewModels
 {

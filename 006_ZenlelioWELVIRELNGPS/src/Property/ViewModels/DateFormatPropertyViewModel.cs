@@ -188,7 +188,7 @@ namespace Zenlelio.WELVIREL.NGPS.Property.ViewModels
             {
                 // The example text is rendered from the current time and culture, so the labels
                 // change between sessions and across locales.
-                return new DateLabelDataFormatter() { DateFormat = format }.FormatValue(DateTime.Now, CultureInfo.CurrentCulture);
+                return new DateLabelDataFormatter() { DateFormat = format }.FormatValue(DateTime.Now, CultureInfo.CurrentCulture, null);
             }
 
             return null;

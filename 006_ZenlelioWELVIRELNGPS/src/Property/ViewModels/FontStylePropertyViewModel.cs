@@ -274,7 +274,7 @@ namespace Zenlelio.WELVIREL.NGPS.Property.ViewModels
             // When the selection holds more than one distinct style, a placeholder preview is
             // shown and copy is disabled.
             HasDifferentValues = !CompareHelper.HasOneDistinctValue(Model.Values, out FontStyle first);
-            Preview = HasDifferentValues ? new DifferentValuesPreviewModel() as IPreviewModel : new FontStylePreviewModel(first, preview: this);
+            Preview = HasDifferentValues ? new DifferentValuesPreviewModel() as IPreviewModel : new FontStylePreviewModel(first, fontStyleViewModel: this);
             // Preview has a private setter with no change notice, so the change is raised here by
             // hand.
             RaisePropertyChanged(nameof(Preview));

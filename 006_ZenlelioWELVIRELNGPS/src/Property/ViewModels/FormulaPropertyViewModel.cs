@@ -1,8 +1,14 @@
 using System.Globalization;
+using System.Linq;
+using GalaSoft.MvvmLight.CommandWpf;
 using Zenlelio.WELVIREL.Globals.SystemExpressions.Semantics.Evaluation;
 using Zenlelio.WELVIREL.Globals.SystemExpressions.Semantics.SystemVariables;
 using Zenlelio.WELVIREL.NGPS.Element.Label;
+using Zenlelio.WELVIREL.NGPS.Property.Metadata;
+using Zenlelio.WELVIREL.NGPS.SystemVariables;
 using Zenlelio.WELVIREL.NGPS.SystemVariables.ViewModels;
+using Zenlelio.WELVIREL.PiWeb.PropertyGrid.Connector;
+using Zenlelio.WELVIREL.PiWeb.PropertyGrid.Metadata;
 using Zenlelio.WELVIREL.PiWeb.PropertyGrid.ViewModels;
 using Zenlelio.WELVIREL.PiWeb.UI.Controls.ExpressionEditor;
 using Zenlelio.WELVIREL.PiWeb.UI.Messaging;
@@ -25,6 +31,37 @@ namespace Zenlelio.WELVIREL.NGPS.Property.ViewModels
         private IDocumentElementGenerator _SystemVarElementGenerator;
 
         #endregion Fields
+
+        #region Constructors
+
+        /// <summary>
+        /// The settings come from a <see cref="FormulaPropertyMetadata"/>, where given. The
+        /// variables that the dialog offers and the editor highlights are those of the first edited
+        /// object that provides system variables (an element); without one the dialog can't run.
+        /// </summary>
+        public FormulaPropertyViewModel(IPropertyConnector<string> model, IPropertyMetadata metadata = null)
+            : base(model, metadata)
+        {
+            var formulaMetadata = metadata as FormulaPropertyMetadata;
+            _ShowOnlyWritableVariables = formulaMetadata?.ShowOnlyWritableVariables ?? false;
+            _SystemVarCollectionProviderLevel = formulaMetadata?.SystemVarCollectionProviderLevel ?? -1;
+
+            var wrappedObjects = model.GetWrappedObjects().ToList();
+            _LabelElement = wrappedObjects.OfType<ILabelElement>().FirstOrDefault();
+            _SystemVarCollectionProvider = wrappedObjects.OfType<ISystemVarCollectionProvider>().FirstOrDefault();
+
+            var systemVariables = _SystemVarCollectionProvider?.SystemVariables;
+            if (systemVariables != null)
+            {
+                SystemVarHighlightingDefinition = new SystemVariableHighlightingDefinition(systemVariables, LabelElement.HighlightingColors, null);
+                SystemVarAutoCompletionGenerator = new SystemVariableAutoCompletionGenerator(systemVariables);
+                SystemVarElementGenerator = new SystemVariableDocumentElementGenerator(systemVariables);
+            }
+
+            RunCommand = new RelayCommand(RunDialog, () => _SystemVarCollectionProvider != null);
+        }
+
+        #endregion Constructors
 
         #region Properties (3)
 

@@ -3,7 +3,6 @@ using System.Linq;
 using Zenlelio.WELVIREL.Globals;
 using Zenlelio.WELVIREL.PiWeb.PropertyGrid.Connector;
 using Zenlelio.WELVIREL.PiWeb.PropertyGrid.Metadata;
-using Zenlelio.WELVIREL.PiWeb.PropertyGrid.OptionsProvider;
 using Zenlelio.WELVIREL.PiWeb.PropertyGrid.ViewModels;
 
 

@@ -12,7 +12,6 @@ using Zenlelio.WELVIREL.PiWeb.Common.Localization;
 using Zenlelio.WELVIREL.PiWeb.PropertyGrid;
 using Zenlelio.WELVIREL.PiWeb.PropertyGrid.Connector;
 using Zenlelio.WELVIREL.PiWeb.PropertyGrid.Metadata;
-using Zenlelio.WELVIREL.PiWeb.PropertyGrid.Resources;
 using Zenlelio.WELVIREL.PiWeb.PropertyGrid.ViewModels;
 using Zenlelio.WELVIREL.PiWeb.UI.Mvvm;
 using System;
@@ -156,10 +155,10 @@ namespace Zenlelio.WELVIREL.NGPS.Property.ViewModels
 			{
 				SystemVarDataType systemVarDataType = array[i];
 				EditorViewModel item;
-				switch (systemVarDataType)
+				switch (systemVarDataType.TypeId)
 				{
-				case SystemVarDataType.Double:
-				case SystemVarDataType.Integer:
+				case SystemVarDataTypeId.Real:
+				case SystemVarDataTypeId.Int:
 				{
 					// Double and Integer share one editor and differ only in the validator. An
 					// invalid entry falls back to "0".
@@ -174,7 +173,7 @@ namespace Zenlelio.WELVIREL.NGPS.Property.ViewModels
 					item = new EditorViewModel(model, "Argument", "Argument");
 					break;
 				}
-				case SystemVarDataType.String:
+				case SystemVarDataTypeId.String:
 				{
 					FormulaPropertyViewModel model = new FormulaPropertyViewModel(ConnectToArgument<string>(i), new FormulaPropertyMetadata
 					{

@@ -15,7 +15,6 @@ using Zenlelio.WELVIREL.PiWeb.PropertyGrid;
 using Zenlelio.WELVIREL.PiWeb.PropertyGrid.Connector;
 using Zenlelio.WELVIREL.PiWeb.PropertyGrid.Metadata;
 using Zenlelio.WELVIREL.PiWeb.PropertyGrid.ViewModels;
-using Zenlelio.WELVIREL.PiWeb.UI.Controls.PropertyGrid.Editors;
 
 namespace Zenlelio.WELVIREL.NGPS.Property.ViewModels
 {

@@ -14,7 +14,6 @@ using Zenlelio.WELVIREL.PiWeb.PropertyGrid;
 using Zenlelio.WELVIREL.PiWeb.PropertyGrid.Connector;
 using Zenlelio.WELVIREL.PiWeb.PropertyGrid.Metadata;
 using Zenlelio.WELVIREL.PiWeb.PropertyGrid.ViewModels;
-using Zenlelio.WELVIREL.PiWeb.UI.Controls.PropertyGrid.Editors;
 
 namespace Zenlelio.WELVIREL.NGPS.Property.ViewModels
 {
@@ -65,7 +64,7 @@ namespace Zenlelio.WELVIREL.NGPS.Property.ViewModels
 			string description = ((DescriptionAttribute)layoutType.GetCustomAttribute<I18NDescriptionAttribute>()).Description;
 			// The icon is frozen so one shared image can be used from any thread without change
 			// notifications.
-			ImageSource image = (ImageSource)((IconAttribute)IconAttribute.GetIconFor(layoutType)).IconWpf16.GetAsFrozen();
+			ImageSource image = (ImageSource)IconAttribute.GetIconFor(layoutType).IconWpf16.GetAsFrozen();
 			string toolTip = I18NTooltipAttribute.GetTooltip(layoutType);
 			bool isSelected = !base.HasDifferentValues && CheckIsSelected(layoutType, selectedItem);
 			return new EnumItemViewModel(layoutType, description, image, toolTip, isSelected);

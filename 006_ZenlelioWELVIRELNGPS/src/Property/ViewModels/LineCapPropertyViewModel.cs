@@ -11,7 +11,6 @@ using Zenlelio.WELVIREL.PiWeb.PropertyGrid;
 using Zenlelio.WELVIREL.PiWeb.PropertyGrid.Connector;
 using Zenlelio.WELVIREL.PiWeb.PropertyGrid.Metadata;
 using Zenlelio.WELVIREL.PiWeb.PropertyGrid.ViewModels;
-using Zenlelio.WELVIREL.PiWeb.UI.Controls.PropertyGrid.Editors;
 
 namespace Zenlelio.WELVIREL.NGPS.Property.ViewModels
 {
@@ -97,7 +96,7 @@ namespace Zenlelio.WELVIREL.NGPS.Property.ViewModels
 			{
 				// The clipboard data is consumed; a pasted cap not in the list changes nothing,
 				// though the command still reports it ran.
-				LineCap lineCap = SerializableClipboardHelper.Get<LineCap>(consumeData: true);
+				LineCap lineCap = SerializableClipboardHelper.Get<LineCap>(true);
 				IEnumItemViewModel enumItemViewModel = base.Items.FirstOrDefault((IEnumItemViewModel item) => lineCap.Equals(item.Model));
 				if (enumItemViewModel != null)
 				{

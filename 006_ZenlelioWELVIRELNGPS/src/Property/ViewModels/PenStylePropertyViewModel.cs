@@ -156,7 +156,7 @@ namespace Zenlelio.WELVIREL.NGPS.Property.ViewModels
       }
       else
       {
-        Preview = new LinePenStylePreviewModel(penStyle, viewModel: this);
+        Preview = new LinePenStylePreviewModel(penStyle, penStyleViewModel: this);
       }
 
       RaisePropertyChanged(nameof(Preview));

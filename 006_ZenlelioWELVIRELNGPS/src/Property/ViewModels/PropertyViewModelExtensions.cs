@@ -25,7 +25,7 @@ namespace Zenlelio.WELVIREL.NGPS.Property.ViewModels
         return canCopy;
       }, performExecute =>
       {
-        var canPaste = ClipboardHelper.HasDataFor<T>();
+        var canPaste = SerializableClipboardHelper.HasDataFor<T>();
         if (canPaste && performExecute)
         {
           // A null result leaves the model untouched even though paste was reported as possible.
@@ -57,7 +57,7 @@ namespace Zenlelio.WELVIREL.NGPS.Property.ViewModels
         return canCopy;
       }, performExecute =>
       {
-        var canPaste = ClipboardHelper.HasDataFor<T>();
+        var canPaste = SerializableClipboardHelper.HasDataFor<T>();
         if (canPaste && performExecute)
         {
           var value = SerializableClipboardHelper.Get<T>(true);

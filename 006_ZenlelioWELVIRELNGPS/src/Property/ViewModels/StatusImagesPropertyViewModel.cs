@@ -4,7 +4,7 @@ using System.Windows.Media;
 using Zenlelio.WELVIREL.Globals;
 using Zenlelio.WELVIREL.NGPS.Element;
 using Zenlelio.WELVIREL.PiWeb.PropertyGrid.Connector;
-using Zenlelio.WELVIREL.PiWeb.PropertyGrid.Exchange;
+using Zenlelio.WELVIREL.PiWeb.PropertyGrid;
 using Zenlelio.WELVIREL.PiWeb.PropertyGrid.Metadata;
 using Zenlelio.WELVIREL.PiWeb.PropertyGrid.ViewModels;
 
@@ -83,7 +83,7 @@ namespace Zenlelio.WELVIREL.NGPS.Property.ViewModels
                 // SelectedItem is not set on this path because the new item is created selected.
                 Items = new List<IEnumItemViewModel>(Items.Where(item => item != _CustomItem))
                 {
-                    _CustomItem = new CustomItemViewModel(selectedValue, selectedValue.ToString(), MakeImage(selectedValue), true)
+                    (_CustomItem = new CustomItemViewModel(selectedValue, selectedValue.ToString(), MakeImage(selectedValue), true))
                 };
                 return;
             }

@@ -5,7 +5,6 @@ using System.Windows.Input;
 using GalaSoft.MvvmLight.CommandWpf;
 using Zenlelio.WELVIREL.NGPS.Data;
 using Zenlelio.WELVIREL.PiWeb.PropertyGrid.Connector;
-using Zenlelio.WELVIREL.PiWeb.PropertyGrid.Exchange;
 using Zenlelio.WELVIREL.PiWeb.PropertyGrid.Metadata;
 using Zenlelio.WELVIREL.PiWeb.PropertyGrid.ViewModels;
 

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
-using InspectionPlanCollection = Zenlelio.WELVIREL.NGPS.QdbExplorer.DataService.Rest.InspectionPlanCollection;
+using DataService = Zenlelio.WELVIREL.PiWeb.Api.DataService;
 
 namespace Zenlelio.WELVIREL.NGPS.QdbExplorer.Weldetro
 {

@@ -16,13 +16,10 @@ using Zenlelio.WELVIREL.NGPS.Element.Label.Formatting;
 using Zenlelio.WELVIREL.PiWeb.Common.Collections;
 using Zenlelio.WELVIREL.PiWeb.Common.Localization;
 using Zenlelio.WELVIREL.PiWeb.Common.ProgressNotification;
-using Zenlelio.WELVIREL.PiWeb.Common.Threading;
-using Zenlelio.WELVIREL.PiWeb.UI.CommandLibrary.Commands;
 using Zenlelio.WELVIREL.PiWeb.UI.Commanding;
 using Zenlelio.WELVIREL.PiWeb.UI.Controls.ExpressionEditor;
 using Zenlelio.WELVIREL.PiWeb.UI.Messaging;
 using Zenlelio.WELVIREL.PiWeb.UI.Mvvm;
-using Zenlelio.WELVIREL.Report.Framework;
 using ResourceHelper = Zenlelio.WELVIREL.PiWeb.Common.Localization.ResourceHelper;
 
 namespace Zenlelio.WELVIREL.NGPS.SystemVariables.ViewModels

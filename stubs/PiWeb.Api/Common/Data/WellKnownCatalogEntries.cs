@@ -22,7 +22,8 @@ namespace Zenlelio.WELVIREL.PiWeb.Api.Common.Data
 				Hours = 4,
 				Days = 5,
 				Weeks = 6,
-				Months = 7
+				Months = 7,
+				Daily = Days
 			}
 		}
 
@@ -36,7 +37,9 @@ namespace Zenlelio.WELVIREL.PiWeb.Api.Common.Data
 				Code = 2,
 				TextChar = 3,
 				Appearance = 4,
-				Gauging = 5
+				Gauging = 5,
+				Attribute = Attributive,
+				AT = Attributive
 			}
 		}
 	}

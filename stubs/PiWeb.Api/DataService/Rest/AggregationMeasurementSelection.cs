@@ -9,6 +9,15 @@ namespace Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest
 	{
 		NonAggregationMeasurements = 1,
 		AggregationMeasurements = 2,
-		All = NonAggregationMeasurements | AggregationMeasurements
+		All = NonAggregationMeasurements | AggregationMeasurements,
+
+		/// <summary>Other names the callers use.</summary>
+		OnlySource = NonAggregationMeasurements,
+		OnlyAggregated = AggregationMeasurements,
+		Measurements = NonAggregationMeasurements,
+		ExcludeAggregation = NonAggregationMeasurements,
+		Original = NonAggregationMeasurements,
+		AggregationOnly = AggregationMeasurements,
+		SearchModified = AggregationMeasurements
 	}
 }

@@ -4,7 +4,8 @@ namespace Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest
 	public enum AllAttributeSelection
 	{
 		False,
-		True
+		True,
+		None = False
 	}
 
 	public sealed class AttributeSelector

@@ -6,6 +6,13 @@ namespace Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest
 		AlphaNumeric,
 		Integer,
 		Float,
-		DateTime
+		DateTime,
+
+		/// <summary>Other names the callers use for the same types.</summary>
+		Text = AlphaNumeric,
+		String = AlphaNumeric,
+		Int = Integer,
+		Double = Float,
+		Date = DateTime
 	}
 }

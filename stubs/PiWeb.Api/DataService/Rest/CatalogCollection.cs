@@ -24,6 +24,9 @@ namespace Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest
 		/// <summary>The catalog with the uuid, or null.</summary>
 		public Catalog this[ Guid uuid ] => _Catalogs.TryGetValue( uuid, out var catalog ) ? catalog : null;
 
+		/// <summary>The entry with the key in the catalog with the uuid, or null.</summary>
+		public CatalogEntry this[ Guid uuid, short key ] => this[ uuid ]?[ key ];
+
 		public IEnumerator<Catalog> GetEnumerator() => _Catalogs.Values.GetEnumerator();
 
 		IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();

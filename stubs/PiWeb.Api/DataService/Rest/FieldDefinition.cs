@@ -8,7 +8,14 @@ namespace Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest
 		Attribute,
 		Int,
 		Real,
-		Datetime
+		Datetime,
+
+		/// <summary>Other names the callers use: an attribute field holds text.</summary>
+		AlphaNumeric = Attribute,
+		DateTime = Datetime,
+		String = Attribute,
+		Integer = Int,
+		Double = Real
 	}
 
 	public sealed class FieldDefinition : IEquatable<FieldDefinition>

@@ -8,6 +8,11 @@ namespace Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest
 
 		/// <summary>Older names of characteristic path elements: a feature holds measurement points, which are characteristics too.</summary>
 		MeasurementPoint = Characteristic,
-		Feature = Characteristic
+		Feature = Characteristic,
+		ManualCharacteristic = Characteristic,
+		Char = Characteristic,
+		Point = Characteristic,
+		/// <summary>The part that groups characteristics.</summary>
+		Group = Part
 	}
 }

@@ -5,6 +5,11 @@ namespace Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest
 	{
 		None,
 		MeasurementsInAtLeastTwoParts,
-		MeasurementsInAllParts
+		MeasurementsInAllParts,
+
+		/// <summary>Measurements whose merge attribute values are equal are merged, with no further condition.</summary>
+		SameAttributeValue = None,
+		/// <summary>Merged by the part serial; the stand-in merges these like <see cref="None"/>.</summary>
+		SamePartSerial
 	}
 }

@@ -11,7 +11,23 @@ namespace Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest
 		LessThanOrEqual,
 		In,
 		NotIn,
-		Like
+		Like,
+		/// <summary>No operator chosen yet (an empty condition row).</summary>
+		None,
+
+		// Other names of the same operators, as older callers use them.
+		Unequal = NotEqual,
+		Greater = GreaterThan,
+		GreaterOrEqual = GreaterThanOrEqual,
+		Less = LessThan,
+		LessOrEqual = LessThanOrEqual,
+		Contains = In,
+		NotContains = NotIn,
+		SmallerValue = LessThan,
+		GreaterValue = GreaterThanOrEqual,
+		sme = LessThan,
+		lme = GreaterThanOrEqual,
+		eq = Equal
 	}
 
 	/// <summary>Operators that take no operand.</summary>
@@ -19,6 +35,8 @@ namespace Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest
 	{
 		None,
 		IsEmpty,
-		IsNotEmpty
+		IsNotEmpty,
+		EmptyOrNull = IsEmpty,
+		NotEmptyOrNotNull = IsNotEmpty
 	}
 }

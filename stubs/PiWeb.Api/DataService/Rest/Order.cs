@@ -4,7 +4,8 @@ namespace Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest
 	public enum OrderDirection
 	{
 		Ascending,
-		Descending
+		Descending,
+		Desc = Descending
 	}
 
 	public sealed class Order

@@ -45,7 +45,7 @@ namespace Zenlelio.WELVIREL.Globals.SystemExpressions.Semantics.Evaluation
 			}
 		}
 
-		public static bool TryConvertValue(object value, SystemVarDataType type, FormatInformations formatInformations, out object result)
+		public static bool TryConvertValue(this object value, SystemVarDataType type, FormatInformations formatInformations, out object result)
 		{
 			try
 			{

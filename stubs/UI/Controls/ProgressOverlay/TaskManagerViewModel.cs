@@ -48,6 +48,19 @@ namespace Zenlelio.WELVIREL.PiWeb.UI.Controls.ProgressOverlay
 			}, caption);
 		}
 
+		/// <summary>
+		/// Runs the function with a caption and an optional second line under it; <paramref name="canCancel"/> tells
+		/// whether the overlay offers to cancel it. (added by data6 for the page reference search of the tooltips)
+		/// </summary>
+		public Task Run(Func<Notifier, CancellationToken, Task> function, string caption, string subCaption, bool canCancel)
+		{
+			return RunTask(async (n, ct) =>
+			{
+				await function(n, ct);
+				return true;
+			}, string.IsNullOrEmpty(subCaption) ? caption : caption + Environment.NewLine + subCaption, canCancel);
+		}
+
 		public Task<T> Run<T>(Func<Notifier, CancellationToken, Task<T>> function, string caption = null)
 		{
 			return RunTask(function, caption, true);

@@ -1,4 +1,4 @@
-using Zenlelio.WELVIREL.PiWeb.Api.Common.Data.WellKnownCatalogEntries;
+using static Zenlelio.WELVIREL.PiWeb.Api.Common.Data.WellKnownCatalogEntries;
 using Zenlelio.WELVIREL.PiWeb.Serialization.Xml;
 
 namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.AggregationMeasurements;

@@ -5,7 +5,6 @@ using Zenlelio.WELVIREL.PiWeb.Api.RawDataService.Rest;
 using Zenlelio.WELVIREL.PiWeb.InspectionPlan;
 using Zenlelio.WELVIREL.PiWeb.InspectionPlan.RawData;
 using Zenlelio.WELVIREL.PiWeb.Meshmodels;
-using Zenlelio.WELVIREL.PiWeb.Meshmodels.Config;
 using Zenlelio.WELVIREL.PiWeb.Meshmodels.ViewModels;
 using Zenlelio.WELVIREL.PiWeb.MeshModel;
 using Zenlelio.WELVIREL.PiWeb.UI.Controls;

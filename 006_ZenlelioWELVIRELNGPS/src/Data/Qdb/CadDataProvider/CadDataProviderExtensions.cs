@@ -1,4 +1,3 @@
-using Zenlelio.WELVIREL.NGPS.Data.Cad;
 using Zenlelio.WELVIREL.NGPS.Element;
 
 namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.CadDataProvider;

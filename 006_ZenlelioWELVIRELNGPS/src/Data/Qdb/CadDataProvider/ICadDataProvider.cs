@@ -1,6 +1,5 @@
 using Zenlelio.WELVIREL.NGPS.Data.DataBinding;
 using Zenlelio.WELVIREL.PiWeb.InspectionPlan;
-using Zenlelio.WELVIREL.PiWeb.Serialization.Html;
 
 namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.CadDataProvider {
 	/// <summary>

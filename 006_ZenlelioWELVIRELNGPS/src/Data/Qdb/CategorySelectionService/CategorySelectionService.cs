@@ -7,6 +7,7 @@ using Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementService;
 using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
 using Zenlelio.WELVIREL.PiWeb.Common.Collections;
 using Zenlelio.WELVIREL.PiWeb.InspectionPlan;
+using DataService = Zenlelio.WELVIREL.PiWeb.Api.DataService;
 
 namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.CategorySelectionService
 {

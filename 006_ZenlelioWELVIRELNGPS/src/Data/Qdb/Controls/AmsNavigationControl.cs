@@ -10,11 +10,11 @@ using Zenlelio.WELVIREL.NGPS.Element;
 using Zenlelio.WELVIREL.NGPS.Controls;
 using Zenlelio.WELVIREL.NGPS.Controls.PageSelection;
 using Zenlelio.WELVIREL.NGPS.Controls.ViewModels;
-using Zenlelio.WELVIREL.NGPS.Controls.ViewModels.DataModels;
 using Zenlelio.WELVIREL.NGPS.Globals;
 using Zenlelio.WELVIREL.PiWeb.Common.Collections;
 using Zenlelio.WELVIREL.PiWeb.Common.Localization;
 using Zenlelio.WELVIREL.PiWeb.UI.Util;
+using Padding = System.Windows.Forms.Padding;
 
 namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls {
 	/// <summary>
@@ -319,7 +319,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls {
 		}
 
 		private void DataProviderPropertyChanged(object sender, PropertyChangedEventArgs e) {
-			if (e.PropertyName == nameof(MeasurementSearchCriteriaManager.SearchCriteriaMode)) {
+			if (e.PropertyName == nameof(SearchCriteriaManager.SearchCriteriaMode)) {
 				UpdateUI();
 				HighlightAmsElements(Selected != null ? new AmsID[] { Selected.ID } : null);
 			}

@@ -83,7 +83,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls
             }
         }
 
-        public void Initialize(DataBinding pageDataBinding)
+        public void Initialize(DataBinding.DataBinding pageDataBinding)
         {
             MultiCharacteristicComparer multiCharacteristicComparer = pageDataBinding.CharacteristicComparer;
             InspectionPlanEntityComparer inspectionPlanComparer = pageDataBinding.InspectionPlanComparer;

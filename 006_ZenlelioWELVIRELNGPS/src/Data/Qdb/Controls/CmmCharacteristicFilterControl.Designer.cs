@@ -4,12 +4,8 @@ using System.Windows.Forms;
 using Zenlelio.WELVIREL.Controls;
 using Zenlelio.WELVIREL.NGPS.Controls;
 using Zenlelio.WELVIREL.NGPS.Data.PlotData.Filter.Characteristic;
-using Zenlelio.WELVIREL.NGPS.Data.Qdb.DataAccess.DataProvider;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.InspectionPlan.Filter;
-using Zenlelio.WELVIREL.NGPS.Data.Qdb.UserInterface.Job.Client;
-using Zenlelio.WELVIREL.NGPS.Data.Qdb.UserInterface.Job.Client.Extensions;
 using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
-using Zenlelio.WELVIREL.PiWeb.Api.Test.InspectionPlan.ConditionDescriptions;
 using Zenlelio.WELVIREL.PiWeb.InspectionPlan;
 
 namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls

@@ -8,7 +8,6 @@ using Zenlelio.WELVIREL.Collections;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.Views;
 using Zenlelio.WELVIREL.NGPS.Data.PlotData.Filter.Characteristic;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.Viewmodels;
-using Zenlelio.WELVIREL.NGPS.Data.Qdb.DataAccess.DataProvider;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.InspectionPlan;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.InspectionPlan.Filter;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.InspectionPlanService;
@@ -17,8 +16,6 @@ using Zenlelio.WELVIREL.PiWeb.InspectionPlan;
 
 namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls
 {
-  using Zenlelio.WELVIREL.NGPS.Controls.Wpf.Viewmodels;
-  using Zenlelio.MIG.Util;
 
   /// <summary>
   /// Provides a control where a filter can be created or changed for an <see cref="AbstractInspectionPlanModel"/>

@@ -64,14 +64,14 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls
             // 
             // _RefreshDataProviderToolStripMenuItem
             // 
-            this._RefreshDataProviderToolStripMenuItem.Image = global::Zenlelio.WELVIREL.PiWeb.Api.DataFormAdministration.Resources.Icons16.server_update;
+            this._RefreshDataProviderToolStripMenuItem.Image = global::Icons16.server_update;
             this._RefreshDataProviderToolStripMenuItem.Name = "_RefreshDataProviderToolStripMenuItem";
             resources.ApplyResources(this._RefreshDataProviderToolStripMenuItem, "_RefreshDataProviderToolStripMenuItem");
             this._RefreshDataProviderToolStripMenuItem.Click += this.RefreshDataProviderButton_Click;
             // 
             // _ChangeLoginCredentialsToolStripMenuItem
             // 
-            this._ChangeLoginCredentialsToolStripMenuItem.Image = global::Zenlelio.WELVIREL.PiWeb.Api.DataFormAdministration.Resources.Icons16.security_lock;
+            this._ChangeLoginCredentialsToolStripMenuItem.Image = global::Icons16.security_lock;
             this._ChangeLoginCredentialsToolStripMenuItem.Name = "_ChangeLoginCredentialsToolStripMenuItem";
             resources.ApplyResources(this._ChangeLoginCredentialsToolStripMenuItem, "_ChangeLoginCredentialsToolStripMenuItem");
             this._ChangeLoginCredentialsToolStripMenuItem.Click += this.ChangeLoginCredentialsToolStripMenuItem_Click;

@@ -9,18 +9,14 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls
     using System.Windows.Threading;
 
     using Zenlelio.WELVIREL.Controls;
-    using Zenlelio.WELVIREL.Controls.Planning;
     using Zenlelio.WELVIREL.Globals.Features;
     using Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.Viewmodels.Connection;
     using Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.Views.Connection;
     using Zenlelio.WELVIREL.PiWeb.Api.Common.Utilities;
-    using Zenlelio.WELVIREL.PiWeb.Api.DataFormAdministration.Resources;
     using Zenlelio.WELVIREL.PiWeb.Connection.Models;
     using Zenlelio.WELVIREL.PiWeb.Connection.Models.Login.RequestHandlers.Caching;
     using Zenlelio.WELVIREL.PiWeb.Connection.ViewModels.Login;
     using Zenlelio.WELVIREL.PiWeb.Connection.Views.Login;
-    using Zenlelio.WELVIREL.PiWeb.GlobalResources.Properties;
-    using Zenlelio.WELVIREL.PiWeb.UI.Navigation;
     using Zenlelio.WELVIREL.PiWeb.UI.Util;
 
     /// <summary>

@@ -19,7 +19,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.DataBindingService
         /// </summary>
         /// <param name="dataBindingSource">The data binding.</param>
         /// <param name="sortEntities">If sort entities is true, results are ordered by model order.</param>
-        IReadOnlyList<IInspectionPlanEntity> GetEntities(IDataBindingSource dataBindingSource, bool sortEntities);
+        IReadOnlyList<IInspectionPlanEntity> GetEntities(IDataBindingSource dataBindingSource, bool sortEntities = false);
 
         /// <summary>
         /// Gets the parent parts of all entities which results of a

@@ -14,7 +14,6 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Dialogs
   using Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.Viewmodels;
   using Zenlelio.WELVIREL.NGPS.Globals;
   using Zenlelio.WELVIREL.PiWeb.InspectionPlan;
-  using Zenlelio.WELVIREL.PiWeb.InspectionPlan.UI.ViewModels.Legacy;
   using Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.Views;
   using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
   using Zenlelio.WELVIREL.NGPS.Data.Qdb.InspectionPlanService;
@@ -22,6 +21,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Dialogs
   using PiWeb.Common.Localization;
   using PiWeb.Common.Strings;
   using PiWeb.Api.Common.Data;
+  using Operation = Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest.Operation;
 
   /// <summary>
   /// A wizard to create an <see cref="AssemblyAnalysisConfig"/>.
@@ -252,7 +252,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Dialogs
 
       // Without a sort-mode callback, or for Default, the list keeps first-seen order. Logical
       // comparison sorts "2" before "10".
-      switch ((_GetSampleValuesSortMode is null ? SampleValuesSortMode.Default : _GetSampleValuesSortMode(definition.Key)))
+      switch ((_GetSampleValuesSortMode is null ? SampleValuesSortMode.Unsorted : _GetSampleValuesSortMode(definition.Key)))
       {
         case SampleValuesSortMode.Ascending:
           list.Sort((v1, v2) => StringLogicalComparer.Default.Compare(v1.Text, v2.Text));

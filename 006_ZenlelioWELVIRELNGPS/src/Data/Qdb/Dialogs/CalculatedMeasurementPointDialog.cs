@@ -8,16 +8,14 @@ using System.Windows.Forms;
 using Zenlelio.WELVIREL.Controls;
 using Zenlelio.WELVIREL.NGPS.Data.MeasurementPoint;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.InspectionPlan.Filter;
-using Zenlelio.WELVIREL.NGPS.Data.Qdb.Models;
 using Zenlelio.WELVIREL.NGPS.Globals;
-using Zenlelio.WELVIREL.NGPS.Globals.IconAccess;
 using Zenlelio.WELVIREL.PiWeb.Api;
 using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
 using Zenlelio.WELVIREL.PiWeb.Common.Localization;
 using Zenlelio.WELVIREL.PiWeb.Common.Strings;
 using Zenlelio.WELVIREL.PiWeb.InspectionPlan;
-using Zenlelio.WELVIREL.PiWeb.InspectionPlan.UI.ViewModel;
 using Zenlelio.WELVIREL.PiWeb.InspectionPlan.UI.Views.Legacy;
+using DataService = Zenlelio.WELVIREL.PiWeb.Api.DataService;
 
 namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Dialogs
 {

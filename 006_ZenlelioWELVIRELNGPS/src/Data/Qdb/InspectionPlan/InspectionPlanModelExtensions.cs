@@ -3,12 +3,10 @@ using System.Collections.Generic;
 using System.Runtime.ExceptionServices;
 using System.Threading;
 using System.Threading.Tasks;
-using Zenlelio.WELVIREL.NGPS.Data.Qdb.DataService.Rest;
 using Zenlelio.WELVIREL.PiWeb.Api.Common.Client;
 using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
 using Zenlelio.WELVIREL.PiWeb.Connection.Models;
 using Zenlelio.WELVIREL.PiWeb.InspectionPlan;
-using QdbInterfaces = Zenlelio.WELVIREL.PiWeb.Connection.Models.QdbInterfaces;
 
 namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.InspectionPlan
 {

@@ -180,7 +180,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementSearchCriteria
             // GetOrAdd gives each page its own clone of the current global criteria the first time
             // it is asked for. Later changes to the global set therefore do not reach pages that
             // already have an entry.
-            return _PerPageSearchCriterias.GetOrAdd( pageId, key => GlobalSearchCriteria.Clone() );
+            return _PerPageSearchCriterias.GetOrAdd( pageId, key => (SearchCriteriaDescription)GlobalSearchCriteria.Clone() );
         }
 
         public void SetSearchCriteria( PageID pageID, SearchCriteriaDescription pageCriteria )

@@ -269,7 +269,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementSearchCriteria
 
 			end.Operation = DataService.Rest.Operation.sme;
 			start.Operation = DataService.Rest.Operation.lme;
-			start.Attribute = end.Attribute = SystemAttribute.InspectedOn;
+			start.Attribute = end.Attribute = PiWeb.Api.Common.Data.WellKnownKeys.Measurement.Time;
 
 			return new[] { start, end };
 		}

@@ -9,7 +9,6 @@ using Zenlelio.WELVIREL.Globals.SystemExpressions.Semantics.Evaluation;
 using Zenlelio.WELVIREL.NGPS.Data.DataBinding;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.InspectionPlanService;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementService;
-using Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementService.Converter;
 using Zenlelio.WELVIREL.NGPS.Data.PlotData;
 using Zenlelio.WELVIREL.NGPS.Data.PlotData.Filter;
 using Zenlelio.WELVIREL.NGPS.Data.PlotData.Filter.Measurement;
@@ -62,7 +61,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementSearchCriteria
 			// are ignored.
 			var allFilters = element
 				.GetPlotDataFilters()
-				.Where(f => f.FilterType == PlotDataFilterType.Specification || f.FilterType == PlotDataFilterType.Value);
+				.Where(f => f.FilterType == PlotDataFilterType.Measurement || f.FilterType == PlotDataFilterType.Value);
 
 			var measurementUuids = new List<Guid>();
 
@@ -88,7 +87,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementSearchCriteria
 			var resultingSearchCriteria = searchCriteriaManager.GetResultingSearchCriteria(selector);
 			// The criteria are cloned so that the added filters never change the stored settings
 			// of the page.
-			var clone = resultingSearchCriteria.Clone();
+			var clone = (SearchCriteriaDescription)resultingSearchCriteria.Clone();
 
 			// Remove duplicate conditions based on key.
 			additionalConditions = additionalConditions.Distinct(a => a.Definition.Key).ToList();

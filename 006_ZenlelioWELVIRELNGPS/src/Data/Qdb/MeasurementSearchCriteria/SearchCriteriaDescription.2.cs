@@ -8,11 +8,9 @@ using System.Xml;
 using Zenlelio.WELVIREL.Globals;
 using Zenlelio.WELVIREL.NGPS.Globals;
 using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
-using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest.Measurement;
 using Zenlelio.WELVIREL.PiWeb.Common.Collections;
 using Zenlelio.WELVIREL.PiWeb.Common.Extensions;
 using Zenlelio.WELVIREL.PiWeb.InspectionPlan;
-using Zenlelio.WELVIREL.PiWeb.InspectionPlan.DataModel.PiWebCollections;
 using Zenlelio.WELVIREL.PiWeb.Serialization.Xml;
 
 namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementSearchCriteria

@@ -3,7 +3,6 @@ using System.Linq;
 
 using Zenlelio.WELVIREL.NGPS.Data.DataBinding;
 using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
-using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest.Serializer;
 using Zenlelio.WELVIREL.PiWeb.InspectionPlan;
 
 namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementSearchCriteria

@@ -1,7 +1,6 @@
 using System;
 using System.Xml;
 using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
-using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest.Measurement;
 using Zenlelio.WELVIREL.PiWeb.Serialization.Xml;
 
 namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementSearchCriteria
@@ -95,7 +94,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementSearchCriteria
             {
                 // RoundtripKind keeps the DateTimeKind in the text, so UTC and local times are
                 // sent as they are stored.
-                var condition = new GenericSearchAttributeCondition { Operation = Operation.GreaterThanOrEqual, Value = XmlConvert.ToString( startTime.Value, XmlDateTimeSerializationMode.RoundtripKind ), Attribute = (ushort)ExtendedHeaderAttributes.MeasurementTime };
+                var condition = new GenericSearchAttributeCondition { Operation = Operation.GreaterThanOrEqual, Value = XmlConvert.ToString( startTime.Value, XmlDateTimeSerializationMode.RoundtripKind ), Attribute = PiWeb.Api.Common.Data.WellKnownKeys.Measurement.Time };
                 conditions.Add( condition );
             }
 
@@ -103,7 +102,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementSearchCriteria
             {
                 // The end is inclusive to the millisecond: LessThan end plus 1 ms, so for an end
                 // of 12:00:00.000 the filter is below 12:00:00.001.
-                var condition = new GenericSearchAttributeCondition { Operation = Operation.LessThan, Value = XmlConvert.ToString( endTime.Value.AddMilliseconds( 1 ), XmlDateTimeSerializationMode.RoundtripKind ), Attribute = (ushort)ExtendedHeaderAttributes.MeasurementTime };
+                var condition = new GenericSearchAttributeCondition { Operation = Operation.LessThan, Value = XmlConvert.ToString( endTime.Value.AddMilliseconds( 1 ), XmlDateTimeSerializationMode.RoundtripKind ), Attribute = PiWeb.Api.Common.Data.WellKnownKeys.Measurement.Time };
                 conditions.Add( condition );
             }
 

@@ -5,7 +5,6 @@ using System.Windows;
 
 using Zenlelio.WELVIREL.PiWeb.Api.Common;
 using Zenlelio.WELVIREL.PiWeb.Api.Common.Data;
-using Zenlelio.WELVIREL.PiWeb.Api.Common.Util;
 using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
 using Zenlelio.WELVIREL.PiWeb.Common.Localization;
 using Zenlelio.WELVIREL.PiWeb.Common.Util;

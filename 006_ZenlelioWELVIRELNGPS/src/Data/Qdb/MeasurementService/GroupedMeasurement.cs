@@ -5,7 +5,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementService
     using System.Diagnostics;
     using System.Linq;
     using System.Text;
-    using DataService.Calculation;
+    using PiWeb.Api.DataService.Calculation;
     using InspectionPlanService;
     using PiWeb.Api.DataService.Rest;
     using PiWeb.Common.Collections;
@@ -343,7 +343,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementService
                                                                                       : value.Value - values.Average());
                     }
                 }
-                else if (config.ShowDeviationsMode == MeasurementSearchCriteria.ShowDeviationsMode.Nominal)
+                else if (config.ShowDeviationsMode == MeasurementSearchCriteria.ShowDeviationsMode.DeviationFromNominalValue)
                 {
                     // A missing nominal still replaces the value, but with null, so raw values are
                     // not shown as if they were deviations.
@@ -507,7 +507,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementService
         /// </summary>
         public void SetAggregatedMeasuredValue(AggregatedValueSelectionType? aggregatedValueSelectionType)
         {
-            if (!aggregatedValueSelectionType.HasValue || aggregatedValueSelectionType.Value == AggregatedValueSelectionType.None)
+            if (!aggregatedValueSelectionType.HasValue || aggregatedValueSelectionType.Value == AggregatedValueSelectionType.All)
             {
                 return;
             }

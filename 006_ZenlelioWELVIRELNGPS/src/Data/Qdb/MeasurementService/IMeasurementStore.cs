@@ -1,6 +1,6 @@
 namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementService
 {
-    using DataService.Calculation;
+    using PiWeb.Api.DataService.Calculation;
     using System;
     using System.Collections.Generic;
 

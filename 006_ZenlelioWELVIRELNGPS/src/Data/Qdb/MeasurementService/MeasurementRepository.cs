@@ -100,8 +100,8 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementService
         {
             switch (e.ChangeType)
             {
-                case MeasurementStoreChangeType.Add:
-                case MeasurementStoreChangeType.Remove:
+                case MeasurementStoreChangeType.MeasurementCreated:
+                case MeasurementStoreChangeType.MeasurementRemoved:
                 case MeasurementStoreChangeType.Reverted:
                     foreach (var key in _MeasurementViewTables.Keys.ToArray())
                     {
@@ -772,7 +772,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementService
                                                                       IDictionary<SearchCriteriaSelector, PageDataBindingInformation> pageDataBindingInformationCache,
                                                                       SearchCriteriaMode searchCriteriaMode, AmsID layer)
         {
-            if (searchCriteriaMode == SearchCriteriaMode.UseLocalSearchCriteria)
+            if (searchCriteriaMode == SearchCriteriaMode.UsePerPageSearchCriteria)
             {
                 return currentPageDataBindingInformation;
             }

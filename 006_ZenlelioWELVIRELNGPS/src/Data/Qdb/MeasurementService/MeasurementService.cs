@@ -10,7 +10,6 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementService
 	using Zenlelio.WELVIREL.NGPS.Data.PlotData.Filter;
 	using Zenlelio.WELVIREL.NGPS.Data.PlotData.Filter.Measurement;
 	using Zenlelio.WELVIREL.NGPS.Data.PlotData.Filter.Value;
-	using Zenlelio.WELVIREL.PiWeb.Api.Common.ServiceModel;
 
 	/// <summary>
 	/// This class contains the measurement service.
@@ -333,7 +332,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementService
 			// Only filters of type None and Value are taken here; other filter types are left out
 			// of the measurement query.
 			var valueFilters = dataBindingSource.GetPlotDataFilters()
-			.Where(f => f.FilterType == PlotDataFilterType.None || f.FilterType == PlotDataFilterType.Value);
+			.Where(f => f.FilterType == PlotDataFilterType.Measurement || f.FilterType == PlotDataFilterType.Value);
 
 			var filters = new List<IPlotDataFilter>();
 

@@ -4,7 +4,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementService
 	using System.Globalization;
 	using System.Xml;
 	using Zenlelio.WELVIREL.PiWeb.Api.Common.Data;
-	using Zenlelio.WELVIREL.PiWeb.Api.Common.Data.WellKnownCatalogEntries;
+	using static Zenlelio.WELVIREL.PiWeb.Api.Common.Data.WellKnownCatalogEntries;
 	using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
 
 	/// <summary>

@@ -4,17 +4,15 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.InspectionPlanService;
-using Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementReadService;
 using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
-using DataService.Calculation;
+using Zenlelio.WELVIREL.PiWeb.Api.DataService.Calculation;
 using QdbInterfaces;
 using Zenlelio.WELVIREL.PiWeb.Api.Common;
-using DataService.Converters;
+using Zenlelio.WELVIREL.PiWeb.Api.DataService.Converters;
 using Zenlelio.WELVIREL.PiWeb.Connection.Models;
 using Zenlelio.WELVIREL.PiWeb.Connection.Models.Login.RequestHandlers;
 using Zenlelio.WELVIREL.PiWeb.InspectionPlan;
 using Zenlelio.WELVIREL.PiWeb.Serialization.Xml;
-using DataService.Rest;
 
 namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementService
 {
@@ -324,7 +322,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementService
         _OverlayMeasurements[measurement.Uuid].Item1.MergeWith(measurement);
       }
 
-      RaiseChangeStatusChanged(isNewMeasurement ? MeasurementStoreChangeType.MeasurementAdded : MeasurementStoreChangeType.MeasurementChanged);
+      RaiseChangeStatusChanged(isNewMeasurement ? MeasurementStoreChangeType.MeasurementCreated : MeasurementStoreChangeType.MeasurementChanged);
     }
 
     bool IsValidMeasurementValue(DataCharacteristic ch) => _InspectionPlanService.GetEntity(ch.Uuid) != null && ch.Value?.Attributes?.Length > 0;

@@ -1,4 +1,4 @@
-using DataService.Calculation;
+using Zenlelio.WELVIREL.PiWeb.Api.DataService.Calculation;
 
 namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementService
 {

@@ -1,4 +1,3 @@
-using DataService.Rest;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -15,7 +15,6 @@ using Zenlelio.WELVIREL.NGPS.Data.Qdb.DataBindingService;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.InspectionPlanService;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementService;
 using Zenlelio.WELVIREL.NGPS.Element;
-using Zenlelio.WELVIREL.NGPS.Measurement;
 using Zenlelio.WELVIREL.NGPS.SystemVariables;
 using Zenlelio.WELVIREL.PiWeb.Common.Localization;
 using Zenlelio.WELVIREL.PiWeb.Common.Enum;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using Zenlelio.WELVIREL.Globals.SystemExpressions;
-using Zenlelio.WELVIREL.Globals.SystemExpressions.Semantics.Context;
 using Zenlelio.WELVIREL.Globals.SystemExpressions.Semantics.Evaluation;
 using Zenlelio.WELVIREL.Globals.SystemExpressions.Semantics.SystemVariables;
 using Zenlelio.WELVIREL.NGPS.Data.DataBinding;
@@ -15,11 +14,10 @@ using Zenlelio.WELVIREL.NGPS.Data.Qdb.SystemVars.Implementation;
 using Zenlelio.WELVIREL.NGPS.Element;
 using Zenlelio.WELVIREL.NGPS.Element.RawData;
 using Zenlelio.WELVIREL.NGPS.SystemVariables;
-using Zenlelio.WELVIREL.PiWeb.Api.Common.Data.WellKnownCatalogEntries;
+using Zenlelio.WELVIREL.PiWeb.Api.Common.Data;
 using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
 using Zenlelio.WELVIREL.PiWeb.Common.Attributes;
 using Zenlelio.WELVIREL.PiWeb.Common.Collections;
-using Zenlelio.WELVIREL.PiWeb.Common.Exceptions;
 using Zenlelio.WELVIREL.PiWeb.Common.Localization;
 using Zenlelio.WELVIREL.PiWeb.Common.Util;
 using Zenlelio.WELVIREL.PiWeb.InspectionPlan;
@@ -562,7 +560,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.SystemVars
                     return value + refMeasurementValue;
                 }
             }
-            else if (searchCriteria.ShowDeviationsSettings.ShowDeviationsMode == ShowDeviationsMode.DeviationFromNominal)
+            else if (searchCriteria.ShowDeviationsSettings.ShowDeviationsMode == ShowDeviationsMode.DeviationFromNominalValue)
             {
                 // Nominal mode adds the nominal of the characteristic as it stood at the time of
                 // the measurement being edited, so a typed 0.05 against a nominal of 25.0 stores

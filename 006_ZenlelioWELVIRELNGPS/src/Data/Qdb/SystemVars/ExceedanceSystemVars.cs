@@ -4,7 +4,6 @@ using Zenlelio.WELVIREL.Globals.SystemExpressions.Semantics.SystemVariables.Dyna
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.InspectionPlanService;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementService;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.SystemVars.Implementation;
-using Zenlelio.WELVIREL.NGPS.Domain.Constants;
 using Zenlelio.WELVIREL.PiWeb.Common.Localization;
 using Zenlelio.WELVIREL.PiWeb.InspectionPlan;
 using Zenlelio.WELVIREL.PiWeb.Metrology.Configuration;
@@ -113,7 +112,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.SystemVars
             {
                 // Exceedance is measured against the active tolerance limits, interpreted through
                 // the configured tolerance limits settings.
-                return entity.GetLimitExceedance( doubleValue, PiWeb.Common.WellKnownToleranceLimits.Active, limitsConfiguration );
+                return entity.GetLimitExceedance( doubleValue, Common.WellKnownToleranceLimits.Active, limitsConfiguration );
             }
 
             return null;

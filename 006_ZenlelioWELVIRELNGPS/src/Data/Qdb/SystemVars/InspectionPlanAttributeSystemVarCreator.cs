@@ -12,7 +12,6 @@ using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
 using Zenlelio.WELVIREL.PiWeb.Common.Attributes;
 using Zenlelio.WELVIREL.PiWeb.Common.Components;
 using Zenlelio.WELVIREL.PiWeb.Common.Localization;
-using Zenlelio.WELVIREL.PiWeb.Common.Utilities;
 
 namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.SystemVars
 {

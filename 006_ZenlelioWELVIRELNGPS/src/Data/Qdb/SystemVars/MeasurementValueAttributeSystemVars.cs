@@ -16,6 +16,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using Common;
 
 #nullable enable
 namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.SystemVars

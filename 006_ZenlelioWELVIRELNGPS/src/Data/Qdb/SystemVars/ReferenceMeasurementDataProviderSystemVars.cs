@@ -11,12 +11,6 @@ using MeasurementService;
 using NGPS.Data.DataBinding;
 using PiWeb.Api.Common.Data;
 using PiWeb.Api.DataService.Rest;
-using DataService.Rest;
-using DataService;
-using DataService.Rest.Attributes;
-using DataService.Rest.Attributes.DataTypes;
-using PiWeb.Api.Common.DataRetrieval;
-using Zenlelio.WELVIREL.Globals.SystemExpressions.Semantics.SystemVariables.Attributes;
 using PiWeb.Common;
 using PiWeb.Common.Attributes;
 using PiWeb.Common.Localization;
@@ -24,11 +18,6 @@ using PiWeb.InspectionPlan;
 using NGPS;
 using NGPS.Data.Qdb.SystemVars.Implementation;
 using NGPS.SystemVariables;
-using PiWeb.InspectionPlan.Tolerance;
-using Zenlelio.WELVIREL.Globals.SystemExpressions.Semantics.Dependencies.Coordinate.Systems;
-using Zenlelio.WELVIREL.Globals.SystemExpressions.Semantics.Dependencies.Measurements;
-using Zenlelio.WELVIREL.Globals.SystemExpressions.Semantics.Sensors;
-using Zenlelio.WELVIREL.Globals.SystemExpressions.Syntax.Visitors;
 /// <summary>
 /// System variables that represent current provider measurement.
 /// </summary>

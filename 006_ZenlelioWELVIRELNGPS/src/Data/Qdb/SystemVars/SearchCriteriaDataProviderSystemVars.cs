@@ -15,7 +15,6 @@ using Zenlelio.WELVIREL.PiWeb.Common.Localization;
 using System.ComponentModel;
 using Zenlelio.WELVIREL.Globals.SystemExpressions;
 using Zenlelio.WELVIREL.PiWeb.Common.Collections;
-using Zenlelio.WELVIREL.NGPS.Data.Qdb.InspectionPlanService.Implementation;
 using Zenlelio.WELVIREL.Globals.SystemExpressions.Semantics.Evaluation;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementService;
 

@@ -19,16 +19,16 @@ using Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementSearchCriteria;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.SystemVars;
 using Zenlelio.WELVIREL.NGPS.Data.DataBinding;
 using Zenlelio.WELVIREL.NGPS.SystemVariables;
-using Zenlelio.WELVIREL.PiWeb.Api.DataService.Attributes;
-using Zenlelio.WELVIREL.PiWeb.Api.DataService.Serialization;
 using Zenlelio.WELVIREL.PiWeb.Common.Localization;
 using Zenlelio.WELVIREL.PiWeb.Metrology.Attributes;
-using Zenlelio.WELVIREL.PiWeb.Metrology.Limits.Limits;
 using Element = Zenlelio.WELVIREL.NGPS.Element.Element;
 using System.IO;
+using Common;
+using Zenlelio.WELVIREL.Globals.SystemExpressions;
 
 namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.SystemVars
 {
+    using Element = Zenlelio.WELVIREL.NGPS.Element.Element;
     static class SharedSystemVarsOperations
     {
         public static IEnumerable<string> GetPathAndName(IInspectionPlanService inspectionPlanService, IInstanceResolver instanceResolver,
@@ -112,7 +112,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.SystemVars
         }
 
         public static string GetCommonPathAndName(IInspectionPlanService inspectionPlanService, ISearchCriteriaManager searchCriteriaManager, IInstanceResolver instanceResolver,
-            SystemVar variable, CallingContext context, int? level, int? dependentCharIndex, bool legacy)
+            SystemVar variable, CallingContext context, int? level, int? dependentCharIndex = null, bool legacy = false)
         {
             Element element = CallingContextHelper.ExtractElement(context);
             ISystemVarDataProvider dataProvider = CallingContextHelper.ExtractSystemVarDataProvider(instanceResolver, context);
@@ -256,7 +256,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.SystemVars
             return path;
         }
 
-        public static object GetSystemVariable(IInspectionPlanService inspectionPlanService, ISearchCriteriaManager searchCriteriaManager, ISettingsService settingsService, IInstanceResolver instanceResolver, SystemVar var, CallingContext context, int? key, int? level, int? catKey, int? dependentCharIndex, bool single)
+        public static object GetSystemVariable(IInspectionPlanService inspectionPlanService, ISearchCriteriaManager searchCriteriaManager, ISettingsService settingsService, IInstanceResolver instanceResolver, SystemVar var, CallingContext context, int? key, int? level, int? catKey = null, int? dependentCharIndex = null, bool single = false)
         {
             Element element = CallingContextHelper.ExtractElement(context);
             ISystemVarDataProvider dataBindingProvider = CallingContextHelper.ExtractSystemVarDataProvider(instanceResolver, context);

@@ -11,7 +11,6 @@ using Zenlelio.WELVIREL.PiWeb.Api.Common.Data;
 using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
 using Zenlelio.WELVIREL.PiWeb.Common.Components;
 using Zenlelio.WELVIREL.PiWeb.Common.DateTime;
-using Zenlelio.WELVIREL.PiWeb.Common.Diagnostics.Logging;
 using Zenlelio.WELVIREL.PiWeb.Common.Localization;
 using Zenlelio.WELVIREL.PiWeb.Common.Security;
 using Zenlelio.WELVIREL.PiWeb.InspectionPlan;

@@ -12,6 +12,7 @@ using Zenlelio.WELVIREL.PiWeb.Common.Components;
 using Zenlelio.WELVIREL.PiWeb.InspectionPlan;
 using Zenlelio.WELVIREL.PiWeb.Statistics;
 using Zenlelio.WELVIREL.PiWeb.Statistics.NelsonRules;
+using Common;
 
 namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.ViewModels
 {

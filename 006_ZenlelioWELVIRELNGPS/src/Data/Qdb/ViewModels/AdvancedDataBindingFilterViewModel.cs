@@ -9,7 +9,6 @@ using Zenlelio.WELVIREL.Collections;
 using Zenlelio.WELVIREL.NGPS.Controls.PageSelection;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.Viewmodels;
-using Zenlelio.WELVIREL.NGPS.Data.Qdb.Communication.Services;
 using Zenlelio.WELVIREL.NGPS.Data.PlotData.Filter.Characteristic;
 using Zenlelio.WELVIREL.NGPS.Data.PlotData.Filter.Measurement;
 using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
@@ -24,6 +23,7 @@ using Zenlelio.WELVIREL.PiWeb.Statistics;
 using Zenlelio.WELVIREL.PiWeb.Statistics.NelsonRules;
 using Zenlelio.WELVIREL.PiWeb.UI.Mvvm;
 using Zenlelio.WELVIREL.PiWeb.UI.Messaging;
+using Common;
 
 namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.ViewModels
 {

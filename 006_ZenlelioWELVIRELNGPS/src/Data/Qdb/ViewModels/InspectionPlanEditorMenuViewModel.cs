@@ -1,13 +1,12 @@
 using GalaSoft.MvvmLight.CommandWpf;
 using log4net;
-using DataService.Converters;
-using DataService.Rest;
+using Zenlelio.WELVIREL.PiWeb.Api.DataService.Converters;
+using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.Viewmodels;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.Dialogs;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.InspectionPlan;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.InspectionPlanService;
 using Zenlelio.WELVIREL.NGPS.Data.MeasurementPoint;
-using Zenlelio.WELVIREL.NGPS.Data.Qdb.WinFormControls;
 using Zenlelio.WELVIREL.PiWeb.Api.Common.Client;
 using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
 using Zenlelio.WELVIREL.PiWeb.Api.RawDataService.Rest;
@@ -30,6 +29,7 @@ using System.Threading.Tasks;
 using System.Windows.Forms;
 using System.Windows.Input;
 using System.Windows.Threading;
+using DataService = Zenlelio.WELVIREL.PiWeb.Api.DataService;
 
 namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.ViewModels
 {

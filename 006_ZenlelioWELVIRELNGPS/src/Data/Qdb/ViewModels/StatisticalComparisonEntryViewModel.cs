@@ -1,14 +1,9 @@
 using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
-using Zenlelio.WELVIREL.PiWeb.Client.Api;
 using Zenlelio.WELVIREL.PiWeb.Common;
 using Zenlelio.WELVIREL.PiWeb.Common.Collections;
-using Zenlelio.WELVIREL.PiWeb.Common.Description;
-using Zenlelio.WELVIREL.PiWeb.Common.Logging;
-using Zenlelio.WELVIREL.PiWeb.PlotCommon.Filter;
 using Zenlelio.WELVIREL.PiWeb.Statistics;
 using Zenlelio.WELVIREL.PiWeb.UI.Mvvm;
 using Zenlelio.WELVIREL.NGPS.Data.PlotData.Filter.Characteristic;
-using Zenlelio.WELVIREL.NGPS.Data.QdbImage.Common;
 
 namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.ViewModels
 {

@@ -6,7 +6,6 @@ using System.Windows.Media;
 using Zenlelio.WELVIREL.Globals;
 using Zenlelio.WELVIREL.NGPS.Controls;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.CadDataProvider;
-using Zenlelio.WELVIREL.NGPS.ResourceProvider.Frame;
 using Zenlelio.WELVIREL.PiWeb.InspectionPlan;
 using Zenlelio.WELVIREL.PiWeb.InspectionPlan.UI;
 using Zenlelio.WELVIREL.PiWeb.Meshmodels.ViewModels;

@@ -7,7 +7,6 @@ using Zenlelio.WELVIREL.PiWeb.Common.IO;
 using Zenlelio.WELVIREL.PiWeb.Meshmodels;
 using Zenlelio.WELVIREL.PiWeb.Meshmodels.ViewModels;
 using Zenlelio.WELVIREL.PiWeb.UI.Controls;
-using Zenlelio.WELVIREL.PiWeb.UI.Enums;
 using Zenlelio.WELVIREL.PiWeb.UI.Messaging;
 using Zenlelio.WELVIREL.PiWeb.UI.Mvvm;
 using Zenlelio.DortaRa.SimpleX.Extensions;
@@ -33,7 +32,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Design.ImageInplaceEditor
             var meshModelRepository = new MeshModelRepository(renderService, true);
             var cadEditorAdapter = new ImageCadEditorAdapter(Model);
 
-            CadEditorViewModel = new CadEditorViewModel(cadEditorAdapter, renderService, meshModelRepository, meshModelProvider, MessengerInstance, allowEditHashes: false)
+            CadEditorViewModel = new CadEditorViewModel(cadEditorAdapter, renderService, meshModelRepository, meshModelProvider, MessengerInstance)
             {
                 Points = cadEditorPoints,
             };

@@ -13,19 +13,15 @@ using System.Windows.Media.Imaging;
 
 using Zenlelio.WELVIREL.NGPS.Data.DataBinding;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb;
-using Zenlelio.WELVIREL.NGPS.Data.Qdb.ClusterEncoding;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.DataBindingService;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementSearchCriteria;
 using Zenlelio.WELVIREL.NGPS.Globals;
 using Zenlelio.WELVIREL.Globals;
-using Zenlelio.WELVIREL.NGPS.Proxies;
 using Zenlelio.WELVIREL.PiWeb.Common.ProgressNotification;
 
 using Zenlelio.WELVIREL.PiWeb.InspectionPlan;
 using Zenlelio.WELVIREL.PiWeb.Serialization.Xml;
-using Zenlelio.WELVIREL.PiWeb.UI.Filters.Measurement;
 using Zenlelio.WELVIREL.PiWeb.UI.Mvvm;
-using Zenlelio.WELVIREL.PiWeb.UI.Mvvm.Commands;
 
 using System.Diagnostics;
 using System.Drawing;

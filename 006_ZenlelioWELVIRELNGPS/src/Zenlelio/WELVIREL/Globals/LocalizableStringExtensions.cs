@@ -109,7 +109,7 @@ namespace Zenlelio.WELVIREL.Globals
         /// <param name="variables">The system variables.</param>
         /// <param name="page">The page.</param>
         /// <returns>The localized string.</returns>
-        public static string GetLocalizedString(string value, ISystemVarCollection variables, NGPS.Page page)
+        public static string GetLocalizedString(this string value, ISystemVarCollection variables, NGPS.Page page)
         {
             try
             {

@@ -1,5 +1,4 @@
 using Zenlelio.WELVIREL.PiWeb.Common.Localization;
-using Zenlelio.WELVIREL.PiWeb.PropertyGrid.Interface;
 
 namespace Zenlelio.WELVIREL.Globals {
 	public enum TypeOfMeasure {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Text;
-using Zenlelio.WELVIREL.NGPS.GlobalSettings;
+using static Zenlelio.WELVIREL.NGPS.GlobalSettings;
 using Zenlelio.WELVIREL.PiWeb.Common.Math;
 using Zenlelio.WELVIREL.PiWeb.Metrology.Precision;
 

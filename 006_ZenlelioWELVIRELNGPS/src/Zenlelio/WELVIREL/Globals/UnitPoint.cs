@@ -5,9 +5,7 @@ using Zenlelio.WELVIREL.PiWeb.Common.Attributes;
 using Zenlelio.WELVIREL.PiWeb.Common.Util;
 using Zenlelio.WELVIREL.PiWeb.PropertyGrid;
 using Zenlelio.WELVIREL.NGPS.Property.ViewModels;
-using Zenlelio.WELVIREL.NGPS.Interfaces;
 using Zenlelio.WELVIREL.PiWeb.Serialization.Xml;
-using Zenlelio.WELVIREL.PiWeb.Serialization.Xml.Settings;
 
 namespace Zenlelio.WELVIREL.Globals
 {
@@ -93,7 +91,7 @@ namespace Zenlelio.WELVIREL.Globals
 		/// </summary>
 		/// <param name="value">The point.</param>
 		/// <param name="unit">The point unit.</param>
-		public UnitPoint(Point value, PageUnit unit)
+		public UnitPoint(Point value, PageUnit unit = PageUnit.Mm)
 			: this(value.X, value.Y, unit)
 		{
 		}
@@ -103,7 +101,7 @@ namespace Zenlelio.WELVIREL.Globals
 		/// </summary>
 		/// <param name="value">The value.</param>
 		/// <param name="unit">The point unit.</param>
-		public UnitPoint(Vector value, PageUnit unit)
+		public UnitPoint(Vector value, PageUnit unit = PageUnit.Mm)
 			: this(value.X, value.Y, unit)
 		{
 		}
@@ -114,7 +112,7 @@ namespace Zenlelio.WELVIREL.Globals
 		/// <param name="x">The x value.</param>
 		/// <param name="y">The y value.</param>
 		/// <param name="unit">The unit of the values.</param>
-		public UnitPoint(Double x, Double y, PageUnit unit)
+		public UnitPoint(Double x, Double y, PageUnit unit = PageUnit.Mm)
 			: this()
 		{
 			// Any unit other than Inch is taken as millimetres, with no conversion.

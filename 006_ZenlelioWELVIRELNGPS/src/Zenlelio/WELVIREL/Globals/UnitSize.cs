@@ -3,12 +3,9 @@ using System.ComponentModel;
 using System.Windows;
 using Zenlelio.WELVIREL.PiWeb.Common.Attributes;
 using Zenlelio.WELVIREL.PiWeb.Common.Util;
-using Zenlelio.WELVIREL.PiWeb.Common.Util.Collections;
 using Zenlelio.WELVIREL.PiWeb.PropertyGrid;
 using Zenlelio.WELVIREL.NGPS.Property.ViewModels;
-using Zenlelio.WELVIREL.NGPS.Interfaces;
 using Zenlelio.WELVIREL.PiWeb.Serialization.Xml;
-using Zenlelio.WELVIREL.PiWeb.Serialization.Xml.Settings;
 
 namespace Zenlelio.WELVIREL.Globals
 {
@@ -88,7 +85,7 @@ namespace Zenlelio.WELVIREL.Globals
 		/// </summary>
 		/// <param name="value">The size.</param>
 		/// <param name="unit">The size unit.</param>
-		public UnitSize(Vector value, PageUnit unit)
+		public UnitSize(Vector value, PageUnit unit = PageUnit.Mm)
 			: this(value.X, value.Y, unit)
 		{
 		}
@@ -98,7 +95,7 @@ namespace Zenlelio.WELVIREL.Globals
 		/// </summary>
 		/// <param name="value">The value.</param>
 		/// <param name="unit">The size unit.</param>
-		public UnitSize(Size value, PageUnit unit)
+		public UnitSize(Size value, PageUnit unit = PageUnit.Mm)
 			: this(value.Width, value.Height, unit)
 		{
 		}
@@ -109,7 +106,7 @@ namespace Zenlelio.WELVIREL.Globals
 		/// <param name="width">The width.</param>
 		/// <param name="height">The height.</param>
 		/// <param name="unit">The unit of the values.</param>
-		public UnitSize(Double width, Double height, PageUnit unit)
+		public UnitSize(Double width, Double height, PageUnit unit = PageUnit.Mm)
 			: this()
 		{
 			// Any unit other than Inch is taken as millimetres.

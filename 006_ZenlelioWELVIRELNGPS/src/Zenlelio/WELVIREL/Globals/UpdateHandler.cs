@@ -10,7 +10,7 @@ using System.Threading.Tasks;
 using log4net;
 using Zenlelio.WELVIREL.Globals.Features;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb;
-using Zenlelio.WELVIREL.NGPS.GlobalSettings;
+using static Zenlelio.WELVIREL.NGPS.GlobalSettings;
 using Zenlelio.WELVIREL.PiWeb.Common.Localization;
 using UpdateService;
 using UpdateService.RestClient;

@@ -7,6 +7,7 @@ using System.Linq;
 using Zenlelio.WELVIREL.NGPS.Data;
 using Zenlelio.WELVIREL.PiWeb.Common.Components;
 using Zenlelio.WELVIREL.PiWeb.Serialization.Xml;
+using Zenlelio.WELVIREL.PiWeb.UI.Controls.DataGrid;
 using Zenlelio.WELVIREL.PiWeb.UI.Util;
 
 namespace Zenlelio.WELVIREL.Globals

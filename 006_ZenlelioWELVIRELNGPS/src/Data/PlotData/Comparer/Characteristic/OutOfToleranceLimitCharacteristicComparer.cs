@@ -5,7 +5,6 @@ using Common;
 using Zenlelio.WELVIREL.NGPS.Data.PageStatus;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.InspectionPlanService;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementService;
-using Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementService.Extensions;
 using Zenlelio.WELVIREL.PiWeb.InspectionPlan;
 using Zenlelio.WELVIREL.PiWeb.Metrology.Configuration;
 using Zenlelio.WELVIREL.PiWeb.Metrology.Limits;

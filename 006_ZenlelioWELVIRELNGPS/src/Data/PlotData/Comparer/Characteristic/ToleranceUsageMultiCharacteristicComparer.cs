@@ -3,7 +3,6 @@ using System.Linq;
 using Common;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.InspectionPlanService;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementService;
-using Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementService.Extensions;
 using Zenlelio.WELVIREL.PiWeb.InspectionPlan;
 using Zenlelio.WELVIREL.PiWeb.Serialization.Xml;
 

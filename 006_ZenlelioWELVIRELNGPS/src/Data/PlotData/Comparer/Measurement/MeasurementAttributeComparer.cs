@@ -8,10 +8,10 @@ using Zenlelio.WELVIREL.NGPS.Data.Qdb.InspectionPlanService;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementService;
 using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
 using Zenlelio.WELVIREL.PiWeb.Common.Localization;
-using Zenlelio.WELVIREL.PiWeb.Common.Serialization;
 using Zenlelio.WELVIREL.PiWeb.Common.Strings;
 using Zenlelio.WELVIREL.PiWeb.InspectionPlan;
 using Zenlelio.WELVIREL.PiWeb.Serialization.Xml;
+using DataService = Zenlelio.WELVIREL.PiWeb.Api.DataService;
 
 namespace Zenlelio.WELVIREL.NGPS.Data.PlotData.Comparer.Measurement
 {

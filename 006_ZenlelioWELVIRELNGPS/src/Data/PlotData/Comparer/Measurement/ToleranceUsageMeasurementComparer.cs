@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Common;
 using Zenlelio.WELVIREL.NGPS.Data.DataBinding;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.DataBindingService;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.InspectionPlanService;

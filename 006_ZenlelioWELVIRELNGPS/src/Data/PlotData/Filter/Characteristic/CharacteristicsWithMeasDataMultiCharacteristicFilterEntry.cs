@@ -1,7 +1,7 @@
 using System.Linq;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementService;
 using Zenlelio.WELVIREL.PiWeb.Api.Common.Data;
-using Zenlelio.WELVIREL.PiWeb.Common.Localization.Properties;
+using Zenlelio.WELVIREL.PiWeb.Common.Localization;
 using Zenlelio.WELVIREL.PiWeb.InspectionPlan;
 using Zenlelio.WELVIREL.PiWeb.Serialization.Xml;
 

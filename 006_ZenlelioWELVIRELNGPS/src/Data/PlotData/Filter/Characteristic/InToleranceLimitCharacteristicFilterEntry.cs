@@ -1,9 +1,10 @@
 using System;
+using Common;
 using Zenlelio.WELVIREL.NGPS.Data.PageStatus;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.InspectionPlanService;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementService;
 using Zenlelio.WELVIREL.PiWeb.Api.Common.Data;
-using Zenlelio.WELVIREL.PiWeb.Common.Localization.Properties;
+using Zenlelio.WELVIREL.PiWeb.Common.Localization;
 using Zenlelio.WELVIREL.PiWeb.InspectionPlan;
 using System.Linq;
 using Zenlelio.WELVIREL.PiWeb.Metrology.Configuration;

@@ -7,7 +7,6 @@ using Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementSearchCriteria;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementService;
 using Zenlelio.WELVIREL.PiWeb.Common.DateTime;
 using Zenlelio.WELVIREL.PiWeb.Common.Localization;
-using Zenlelio.WELVIREL.PiWeb.Common.Localization.Properties;
 using Zenlelio.WELVIREL.PiWeb.Serialization.Xml;
 
 namespace Zenlelio.WELVIREL.NGPS.Data.PlotData.Filter.Measurement

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Zenlelio.WELVIREL.NGPS.Common.Data;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.InspectionPlan;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.InspectionPlanService;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementService;

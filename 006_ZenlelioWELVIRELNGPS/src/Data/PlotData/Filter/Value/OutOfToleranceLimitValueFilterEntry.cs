@@ -1,5 +1,5 @@
 using System;
-using Zenlelio.WELVIREL.NGPS.Common.Data;
+using Common;
 using Zenlelio.WELVIREL.NGPS.Data.PageStatus;
 using Zenlelio.WELVIREL.NGPS.Data.PlotData.Filter.Characteristic;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.InspectionPlanService;

@@ -1,4 +1,3 @@
-using Zenlelio.WELVIREL.NGPS.Common.Localization;
 
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementService;
 

@@ -1,4 +1,3 @@
-using Zenlelio.WELVIREL.NGPS.Common.Data;
 using Zenlelio.WELVIREL.NGPS.Data.PlotData.Filter.Characteristic;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementService;
 using Zenlelio.WELVIREL.PiWeb.Common.Localization;

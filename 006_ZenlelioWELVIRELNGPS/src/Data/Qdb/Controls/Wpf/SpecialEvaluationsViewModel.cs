@@ -1,6 +1,5 @@
 using Zenlelio.WELVIREL.NGPS.Controls;
 using Zenlelio.WELVIREL.NGPS.Controls.PageSelection;
-using Zenlelio.WELVIREL.NGPS.Controls.Wizard.Steps.AuditGrades;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.CategorySelectionService;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.InspectionPlanService;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementSearchCriteria;

@@ -10,11 +10,11 @@ using Zenlelio.WELVIREL.PiWeb.Common.Localization;
 using Zenlelio.WELVIREL.PiWeb.Common.Strings;
 using Zenlelio.WELVIREL.PiWeb.InspectionPlan;
 using Zenlelio.WELVIREL.PiWeb.Serialization.Xml;
-using Zenlelio.WELVIREL.PiWeb.Workbench.Catalogs;
 using static System.String;
 using InspectionPlanEntity = Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest.InspectionPlanEntity;
 using Operation = Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest.Operation;
 using PathInformation = Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest.PathInformation;
+using DataService = Zenlelio.WELVIREL.PiWeb.Api.DataService;
 
 namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.InspectionPlan.Filter
 {

@@ -8,7 +8,6 @@ using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
 using Zenlelio.WELVIREL.PiWeb.Common.Collections;
 using Zenlelio.WELVIREL.PiWeb.Common.Strings;
 using Zenlelio.WELVIREL.PiWeb.InspectionPlan;
-using Zenlelio.WELVIREL.PiWeb.Workbench.Catalogs;
 using AttributeValue = Zenlelio.WELVIREL.PiWeb.InspectionPlan.AttributeValue;
 using Operation = Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest.Operation;
 using PathInformation = Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest.PathInformation;

@@ -6,6 +6,7 @@ using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
 using Zenlelio.WELVIREL.PiWeb.Common.Collections;
 using Zenlelio.WELVIREL.PiWeb.Common.Util;
 using Zenlelio.WELVIREL.PiWeb.InspectionPlan;
+using DataService = Zenlelio.WELVIREL.PiWeb.Api.DataService;
 
 namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.InspectionPlan.Filter
 {

@@ -1,3 +1,5 @@
+using System;
+using Zenlelio.WELVIREL.NGPS.Controls.ViewModels;
 using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
 
 namespace Zenlelio.WELVIREL.NGPS.Data.Tooltips.ViewModels.Extensions;

@@ -1,4 +1,10 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Linq;
+using System.Threading.Tasks;
 using Zenlelio.WELVIREL.NGPS.Element.Tooltips;
+using Zenlelio.WELVIREL.PiWeb.Common.Collections;
 using Zenlelio.WELVIREL.PiWeb.Tooltips.Factories;
 using Zenlelio.WELVIREL.PiWeb.Tooltips.Models;
 using Zenlelio.WELVIREL.PiWeb.Tooltips.ViewModels;

@@ -1,3 +1,10 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Linq;
+using System.Threading.Tasks;
+using System.Threading;
+using System.Windows.Data;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.DataBindingService;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.InspectionPlanService;
 using Zenlelio.WELVIREL.NGPS.HyperRef.Messages;
@@ -51,7 +58,7 @@ public class TooltipPageReferenceExtensionViewModel : ViewModelBase, ITooltipExt
 
     private static void ExecuteNavigateCommand(PageReferenceViewModel page)
     {
-        page?.Model.Report?.HyperRefActionHandler.HyperRefExecutionMessenger.Send(new GoToPageMessage(page.PageIndex, page.Model.ID));
+        page?.Model.Report?.HyperRefActionHandler.HyperRefExecutionMessenger.Send(new GoToPageMessage(page.PageIndex, page.Model.ID, null));
     }
 
     private void CollectPageReferences(IReadOnlyCollection<IInspectionPlanEntity> entities, Page actualPage, Dispatcher dispatcher, INotifier notifier, CancellationToken ct)
@@ -162,8 +169,8 @@ public class TooltipPageReferenceExtensionViewModel : ViewModelBase, ITooltipExt
     public ObservableCollection<PageReferenceViewModel> References { get; } = [];
 
     public string Title => _Entities.Count == 1
-        ? ResourceHelper.Format<TooltipPageReferenceExtensionViewModel>(nameof(FurtherReferencesTo), _Entities.First().Name)
-        : ResourceHelper.Get<TooltipPageReferenceExtensionViewModel>(nameof(FurtherReferences));
+        ? ResourceHelper.Format<TooltipPageReferenceExtensionViewModel>("FurtherReferencesTo", _Entities.First().Name)
+        : ResourceHelper.Get<TooltipPageReferenceExtensionViewModel>("FurtherReferences");
 
     public bool IsInitialized
     {
@@ -187,6 +194,6 @@ public class TooltipPageReferenceExtensionViewModel : ViewModelBase, ITooltipExt
 
         // Progress is reported through TaskManager; the token cancels both the task start and the
         // page loop.
-        await TaskManager.Run((n, ct) => Task.Run(() => CollectPageReferences(_Entities, _ActualPage, dispatcher, n, ct), ct), ResourceHelper.Get<TooltipPageReferenceExtensionViewModel>(nameof(SearchingForReferences)), null, true);
+        await TaskManager.Run((n, ct) => Task.Run(() => CollectPageReferences(_Entities, _ActualPage, dispatcher, n, ct), ct), ResourceHelper.Get<TooltipPageReferenceExtensionViewModel>("SearchingForReferences"), null, true);
     }
 }

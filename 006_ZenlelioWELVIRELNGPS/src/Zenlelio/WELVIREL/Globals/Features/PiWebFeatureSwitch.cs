@@ -5,7 +5,6 @@ using System.Reflection;
 using System.Windows;
 using Zenlelio.WELVIREL.PiWeb.Common.Attributes;
 using Zenlelio.WELVIREL.PiWeb.Common.IO;
-using Zenlelio.WELVIREL.PiWeb.Framework.Licensing;
 using Zenlelio.WELVIREL.PiWeb.LicensingClient.Core;
 using Zenlelio.WELVIREL.PiWeb.LicensingClient.Core.Licenses;
 

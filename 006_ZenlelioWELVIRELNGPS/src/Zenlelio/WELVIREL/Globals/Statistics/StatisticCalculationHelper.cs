@@ -253,7 +253,7 @@ namespace Zenlelio.WELVIREL.Globals.Statistics
                 throw new ArgumentNullException(nameof(consumer));
 
             var inspectionPlanEntities = MeasurementDataHelper.GetConsumerEntities(dataBindingService, consumer);
-            var values = measurementService.GetMeasurements(consumer).GetMeasurementValues(inspectionPlanEntities).ToList();
+            var values = MeasurementDataHelper.GetMeasurementValues(measurementService.GetMeasurements(consumer), inspectionPlanEntities).ToList();
             if (!values.IsNullOrEmpty())
             {
                 // Values without a reading are removed before rule evaluation. The factory returns

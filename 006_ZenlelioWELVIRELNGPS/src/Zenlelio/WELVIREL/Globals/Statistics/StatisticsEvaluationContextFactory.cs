@@ -122,7 +122,7 @@ namespace Zenlelio.WELVIREL.Globals.Statistics
 
 		public static StatisticsEvaluationContext2D CreateContext2D( ISettingsService settingsService, IInspectionPlanEntity entity1, IInspectionPlanEntity entity2, IEnumerable<IMeasurementView> measurementViewTable )
 		{
-			var valueSet = MeasurementDataHelper.GetMeasurementValueSets( measurementViewTable, entity1, entity2 ).ToArray( );
+			var valueSet = MeasurementDataHelper.GetMeasurementValueSets( measurementViewTable, new[] { entity1, entity2 } ).ToArray( );
 
 			return CreateContext2D( settingsService, entity1, entity2, valueSet );
 		}

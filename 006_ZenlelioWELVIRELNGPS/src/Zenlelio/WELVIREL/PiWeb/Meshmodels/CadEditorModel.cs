@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Zenlelio.WELVIREL.Globals.Utils;
 using Zenlelio.WELVIREL.PiWeb.Common.Attributes;
 using Zenlelio.WELVIREL.PiWeb.MeshModel;
 using Zenlelio.DortaRa.SimpleX;

@@ -20,4 +20,16 @@ namespace Zenlelio.WELVIREL.Globals.SystemExpressions.Semantics.SystemVariables.
 	{
 		public abstract bool IsExcluded(IDynamicCallable callable);
 	}
+
+	/// <summary>
+	/// Marks the variable as internal (<see cref="SystemVar.Internal"/>): it is evaluated like any other but not offered to users.
+	/// </summary>
+	[AttributeUsage(AttributeTargets.Method | AttributeTargets.Property | AttributeTargets.Class)]
+	public class InternalAttribute : CustomSystemVarAttribute
+	{
+		public override void ModifySystemVar(SystemVar variable, IDynamicCallable callee)
+		{
+			variable.Internal = true;
+		}
+	}
 }

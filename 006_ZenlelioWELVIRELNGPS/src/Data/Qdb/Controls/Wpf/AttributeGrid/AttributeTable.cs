@@ -17,7 +17,6 @@ using Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.Viewmodels;
 using Zenlelio.WELVIREL.NGPS.Globals;
 using Zenlelio.WELVIREL.PiWeb.Common.Collections;
 using Zenlelio.WELVIREL.PiWeb.UI;
-using Zenlelio.WELVIREL.PiWeb.UI.AttachedProperties;
 using Zenlelio.WELVIREL.PiWeb.UI.Controls.DataGrid;
 
 namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.AttributeGrid

@@ -9,6 +9,8 @@ using System.Windows.Markup;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.Table;
 using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
 using Zenlelio.WELVIREL.PiWeb.UI.Controls.DataGrid;
+using Api = Zenlelio.WELVIREL.PiWeb.Api;
+using Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.Viewmodels;
 
 namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.AttributeGrid
 {

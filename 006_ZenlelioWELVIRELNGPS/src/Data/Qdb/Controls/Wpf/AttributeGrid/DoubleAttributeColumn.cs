@@ -6,6 +6,8 @@ using System.Windows.Data;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.Viewmodels;
 using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
 using Zenlelio.WELVIREL.PiWeb.UI.Controls;
+using static System.Windows.Controls.Control;
+using static System.Windows.FrameworkElement;
 
 namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.AttributeGrid
 {

@@ -5,7 +5,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.Viewmodels
     /// <summary>
     /// Empty base class with no members; its only constructor takes no arguments and does nothing.
     /// </summary>
-    internal class AttributeItemProviderViewModelBase 
+    internal partial class AttributeItemProviderViewModelBase
     {
         public AttributeItemProviderViewModelBase()
         {

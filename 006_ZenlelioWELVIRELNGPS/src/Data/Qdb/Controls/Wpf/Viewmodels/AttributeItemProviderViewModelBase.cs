@@ -16,7 +16,6 @@ using Zenlelio.WELVIREL.PiWeb.Common.Collections;
 using Zenlelio.WELVIREL.PiWeb.Common.Localization;
 using Zenlelio.WELVIREL.PiWeb.Common.Util;
 using Zenlelio.WELVIREL.PiWeb.InspectionPlan;
-using Zenlelio.WELVIREL.PiWeb.InspectionPlan.Util;
 using Zenlelio.WELVIREL.PiWeb.UI.Messaging;
 using Zenlelio.WELVIREL.PiWeb.UI.Mvvm;
 using Zenlelio.WELVIREL.PiWeb.UI.Util;
@@ -24,7 +23,7 @@ using Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.AttributeGrid;
 
 namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.Viewmodels
 {
-    public abstract class AttributeItemProviderViewModelBase<T>
+    public abstract partial class AttributeItemProviderViewModelBase<T>
         : ViewModelBase<AbstractInspectionPlanModel>, IAttributeItemProviderViewModel<T>, IAttributeItemProviderViewModel, IDisposable, ISearch
           where T : class, IAttributeValueProviderViewModel
     {

@@ -5,6 +5,7 @@ using Zenlelio.WELVIREL.PiWeb.UI.Mvvm;
 
 namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.Viewmodels
 {
+#if false // stands twice: the fuller copies in IAttributePropertyGridContainerViewModel.cs and IAttributePropertyGridEntryViewModel.cs are built
 	public interface IAttributePropertyGridContainerViewModel
 	{
 		BulkObservableCollection<IAttributePropertyGridEntryViewModel> Items { get; }
@@ -28,6 +29,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.Viewmodels
 
 		bool CanAdd(IAttributePropertyGridEntryViewModel entry);
 	}
+#endif
 	
 	/// <summary>
 	/// Base for group and attribute entries in the editable layout tree; an entry is modified once

@@ -9,7 +9,7 @@ using Attribute = Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest.Attribute;
 
 namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.Viewmodels
 {
-    using DataService.Rest;
+    using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
 
     /// <inheritdoc />
     /// <typeparam name="T">The type of the value.</typeparam>

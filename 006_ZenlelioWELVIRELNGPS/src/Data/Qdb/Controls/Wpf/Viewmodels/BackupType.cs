@@ -1,4 +1,3 @@
-using Zenlelio.WELVIREL.PiWeb.Backup;
 
 namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.Viewmodels {
 	public enum BackupType {

@@ -17,13 +17,12 @@ using Zenlelio.WELVIREL.PiWeb.Common.ProgressNotification;
 using Zenlelio.WELVIREL.PiWeb.Common.Util;
 using Zenlelio.WELVIREL.PiWeb.Connection.Models;
 using Zenlelio.WELVIREL.PiWeb.Connection.Models.Login.RequestHandlers;
-using Zenlelio.WELVIREL.PiWeb.QdbImage;
-using Zenlelio.WELVIREL.PiWeb.QdbImage.Serialization;
 using Zenlelio.WELVIREL.PiWeb.UI.Commanding;
 using Zenlelio.WELVIREL.PiWeb.UI.Controls.NotificationArea;
 using Zenlelio.WELVIREL.PiWeb.UI.Controls.ProgressOverlay;
 using Zenlelio.WELVIREL.PiWeb.UI.Messaging;
 using Zenlelio.WELVIREL.PiWeb.UI.Mvvm;
+using DataService = Zenlelio.WELVIREL.PiWeb.Api.DataService;
 
 namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.Viewmodels
 {
@@ -410,7 +409,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.Viewmodels
 					firstMeasurementCondition = new GenericSearchAttributeCondition
 					{
 						Attribute = MeasurementTimeAttributeKey,
-						Operation = Operation.GreaterThanEqual,
+						Operation = DataService.Rest.Operation.GreaterThanOrEqual,
 						Value = XmlConvert.ToString(firstMeasurementTime.Value, XmlDateTimeSerializationMode.RoundtripKind)
 					};
 				}
@@ -420,7 +419,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.Viewmodels
 					lastMeasurementCondition = new GenericSearchAttributeCondition
 					{
 						Attribute = MeasurementTimeAttributeKey,
-						Operation = Operation.LessThanEqual,
+						Operation = DataService.Rest.Operation.LessThanOrEqual,
 						Value = XmlConvert.ToString(lastMeasurementTime.Value, XmlDateTimeSerializationMode.RoundtripKind)
 					};
 				}

@@ -2,24 +2,17 @@ using System;
 using System.ComponentModel;
 using GalaSoft.MvvmLight.Command;
 using Zenlelio.WELVIREL.NGPS.Controls;
-using Zenlelio.WELVIREL.NGPS.Controls.ContentProvider;
 using Zenlelio.WELVIREL.NGPS.Controls.PageSelection;
 using Zenlelio.WELVIREL.NGPS.Controls.ViewModels;
-using Zenlelio.WELVIREL.NGPS.Controls.Wpf.ViewModels;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.InspectionPlanService;
-using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest.QueryLanguage;
 using Zenlelio.WELVIREL.PiWeb.Common.Util;
 using Zenlelio.WELVIREL.PiWeb.Connection.Models;
 using Zenlelio.WELVIREL.PiWeb.InspectionPlan;
-using Zenlelio.WELVIREL.PiWeb.UI.Attributes;
-using Zenlelio.WELVIREL.PiWeb.UI.Commands;
 using Zenlelio.WELVIREL.PiWeb.UI.Mvvm;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementSearchCriteria;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementService;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.Viewmodels;
-using Zenlelio.WELVIREL.NGPS.Controls.CategorySelection;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.CategorySelectionService;
-using Zenlelio.WELVIREL.NGPS.Controls.Wpf;
 
 namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.Viewmodels
 {

@@ -11,7 +11,6 @@ using Zenlelio.WELVIREL.PiWeb.Common.ProgressNotification;
 using Zenlelio.WELVIREL.PiWeb.Common.Localization;
 using Zenlelio.WELVIREL.PiWeb.Connection.Models.Login.RequestHandlers.Caching;
 using Zenlelio.WELVIREL.PiWeb.Common.Util;
-using Zenlelio.WELVIREL.PiWeb.NGPS.Data.Model;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.Viewmodels.Connection;
 using Zenlelio.WELVIREL.PiWeb.UI.Controls.NotificationArea;
 using Zenlelio.WELVIREL.PiWeb.Api.Common.Client;
@@ -19,12 +18,11 @@ using Zenlelio.WELVIREL.PiWeb.Api.Common.Utilities;
 using Zenlelio.WELVIREL.PiWeb.Connection.ViewModels.Login;
 using Zenlelio.WELVIREL.PiWeb.UI.Commanding;
 using Zenlelio.WELVIREL.PiWeb.UI.Messaging;
-using Zenlelio.WELVIREL.PiWeb.UI.Messaging.Messages;
 using Zenlelio.WELVIREL.PiWeb.UI.Mvvm;
-using Zenlelio.WELVIREL.PiWeb.InspectionPlan.Actions;
 
 using Zenlelio.WELVIREL.PiWeb.Common.Collections;
 using Zenlelio.WELVIREL.Globals.Features;
+using ICommand = System.Windows.Input.ICommand;
 
 namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.Viewmodels
 {

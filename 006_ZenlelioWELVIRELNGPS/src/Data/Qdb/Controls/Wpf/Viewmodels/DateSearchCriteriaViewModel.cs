@@ -5,7 +5,6 @@ using System.Globalization;
 using System.Linq;
 using System.Text;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementSearchCriteria;
-using Zenlelio.WELVIREL.NGPS.Framework.Report.Resources;
 using Zenlelio.WELVIREL.PiWeb.Common.Localization;
 using Zenlelio.WELVIREL.PiWeb.Common.DateTime;
 using Zenlelio.WELVIREL.PiWeb.UI.Mvvm;
@@ -84,8 +83,8 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.Viewmodels
                     interval == LastNDateIntervalType.Days ||
                     interval == LastNDateIntervalType.Weeks ||
                     interval == LastNDateIntervalType.Months
-                        ? RangeLimitType.DayBased
-                        : RangeLimitType.MinuteBased) ?? DateTime.Now);
+                        ? RangeLimitType.Inclusive
+                        : RangeLimitType.Exclusive) ?? DateTime.Now);
 
             switch (interval)
             {

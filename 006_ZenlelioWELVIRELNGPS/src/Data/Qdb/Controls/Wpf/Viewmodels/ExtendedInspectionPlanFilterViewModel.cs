@@ -100,7 +100,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.Viewmodels
             {
                 // Otherwise starts from an empty value, which CategoryFilterConditionOnChanged
                 // treats as no filter.
-                conditionDescription = new AttributeConditionDescription(categoryDefinition, default(Operation), string.Empty);
+                conditionDescription = new AttributeConditionDescription(categoryDefinition, default(Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest.Operation), string.Empty);
             }
 
             ObservableCollection<ConditionDefinitionViewModel> categories = new ObservableCollection<ConditionDefinitionViewModel>

@@ -17,6 +17,7 @@ using Zenlelio.WELVIREL.PiWeb.Common.DateTime;
 using Zenlelio.WELVIREL.PiWeb.Common.Localization;
 using Zenlelio.WELVIREL.PiWeb.Common.Strings;
 using Zenlelio.WELVIREL.PiWeb.InspectionPlan;
+using Zenlelio.WELVIREL.NGPS.Controls.Wizard.Steps.CaptionPlaceholders;
 
 namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.Viewmodels
 {
@@ -1250,7 +1251,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.Viewmodels
 
                 // For Ignore and Omit the model is reloaded so the shown value and operation
                 // reflect what the model now holds.
-                if (_SelectedAmsConfigMode == AmsConfigMode.Ignore || _SelectedAmsConfigMode == AmsConfigMode.Omit)
+                if (_SelectedAmsConfigMode == AmsConfigMode.Ignore || _SelectedAmsConfigMode == AmsConfigMode.Ignore)
                 {
                     Load( Model );
                 }

@@ -13,6 +13,7 @@ using Zenlelio.WELVIREL.PiWeb.InspectionPlan;
 using Zenlelio.WELVIREL.PiWeb.UI.Controls.NotificationArea;
 using Zenlelio.WELVIREL.PiWeb.UI.Controls.ProgressOverlay;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.InspectionPlanService;
+using DataService = Zenlelio.WELVIREL.PiWeb.Api.DataService;
 
 namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.Viewmodels
 {

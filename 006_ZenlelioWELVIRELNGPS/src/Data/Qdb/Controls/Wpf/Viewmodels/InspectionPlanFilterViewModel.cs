@@ -292,7 +292,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.Viewmodels
 			// A checked control-characteristic box becomes the condition "control characteristic =
 			// 1". The other state, including the value "0", adds nothing.
 			if (OnlyControlCharacteristics && ControlCharacteristicsFilterEnabled && _InspectionPlanModel.IsConnected)
-				attributeConditionDescriptions.Add(new AttributeConditionDescription(_InspectionPlanModel.Configuration.GetDefinition(ControlCharacteristicKey), Operation.Equal, "1"));
+				attributeConditionDescriptions.Add(new AttributeConditionDescription(_InspectionPlanModel.Configuration.GetDefinition(ControlCharacteristicKey), Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest.Operation.Equal, "1"));
 
 			return attributeConditionDescriptions.ToArray();
 		}

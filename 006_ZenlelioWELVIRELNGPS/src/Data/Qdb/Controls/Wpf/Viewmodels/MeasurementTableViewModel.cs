@@ -12,7 +12,6 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.Viewmodels
     using GalaSoft.MvvmLight.CommandWpf;
     using Zenlelio.WELVIREL.NGPS.Data.DataBinding;
     using Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.AttributeGrid;
-    using Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.Filter;
     using Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementSearchCriteria;
     using Zenlelio.WELVIREL.NGPS.Globals;
     using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
@@ -20,9 +19,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.Viewmodels
     using Zenlelio.WELVIREL.PiWeb.Common.Localization;
     using Zenlelio.WELVIREL.PiWeb.Common.ProgressNotification;
     using Zenlelio.WELVIREL.PiWeb.InspectionPlan;
-    using Zenlelio.WELVIREL.PiWeb.UI.Controls.DataGrid.AttributeTable;
     using Zenlelio.WELVIREL.PiWeb.UI.Messaging;
-    using Zenlelio.WELVIREL.PiWeb.UI.Threading;
     using Zenlelio.WELVIREL.PiWeb.UI.Util;
 
     #endregion
@@ -515,7 +512,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.Viewmodels
         {
             // Click order is kept only when selection order is chosen and allowed; otherwise the
             // UUIDs follow their position in the view.
-            if( Order == MeasurementOrder.SelectionOrder && CanSelectOrder )
+            if( Order == MeasurementOrder.Selection && CanSelectOrder )
             {
                 _InternalSelectedMeasurements = SelectedItems.Select( m => m.Uuid ).ToList();
             }

@@ -6,13 +6,11 @@ using Zenlelio.WELVIREL.NGPS.Data.Qdb.InspectionPlanService;
 using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
 using Zenlelio.WELVIREL.PiWeb.InspectionPlan;
 using Zenlelio.WELVIREL.PiWeb.UI.Mvvm;
-using Zenlelio.WELVIREL.PiWeb.ViewModel;
 using Attribute = Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest.Attribute;
 using Zenlelio.WELVIREL.PiWeb.Api.Common.Data;
-using Zenlelio.WELVIREL.PiWeb.Api.ImageService.Rest;
 using Zenlelio.WELVIREL.PiWeb.Api.RawDataService.Rest;
-using Zenlelio.WELVIREL.PiWeb.Api.Common.Util;
 using System.Linq;
+using DataService = Zenlelio.WELVIREL.PiWeb.Api.DataService;
 
 namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.Viewmodels
 {

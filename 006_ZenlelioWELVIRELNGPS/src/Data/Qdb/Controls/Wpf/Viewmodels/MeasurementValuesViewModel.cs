@@ -28,9 +28,6 @@ using Zenlelio.WELVIREL.PiWeb.Api.RawDataService.Rest;
 using Zenlelio.WELVIREL.PiWeb.Common.Collections;
 using Zenlelio.WELVIREL.PiWeb.Common.Localization;
 using Zenlelio.WELVIREL.PiWeb.InspectionPlan;
-using Zenlelio.WELVIREL.PiWeb.InspectionPlan.Model;
-using Zenlelio.WELVIREL.PiWeb.InspectionPlan.Model.Util;
-using Zenlelio.WELVIREL.PiWeb.InspectionPlan.Model.Validation;
 using Zenlelio.WELVIREL.PiWeb.InspectionPlan.RawData;
 using Zenlelio.WELVIREL.PiWeb.InspectionPlan.UI.ViewModels;
 using Zenlelio.WELVIREL.PiWeb.Serialization.Xml;
@@ -43,7 +40,7 @@ using Zenlelio.WELVIREL.PiWeb.UI.Util;
 
 namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.Viewmodels
 {
-	using DataService.Converters;
+	using Zenlelio.WELVIREL.PiWeb.Api.DataService.Converters;
 
 	public class MeasurementValuesViewModel : AttributeItemProviderViewModelBase<MeasurementValueViewModel>
 	{

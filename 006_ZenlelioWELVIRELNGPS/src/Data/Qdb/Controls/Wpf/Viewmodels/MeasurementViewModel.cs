@@ -3,14 +3,10 @@ using System.Linq;
 using System.Reactive.Subjects;
 using Zenlelio.WELVIREL.PiWeb.Api.Common.Data;
 using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
-using Zenlelio.WELVIREL.PiWeb.Api.ImageService.Rest;
 using Zenlelio.WELVIREL.PiWeb.Api.RawDataService.Rest;
 using Zenlelio.WELVIREL.PiWeb.InspectionPlan;
-using Zenlelio.WELVIREL.PiWeb.Metrology.ValueStatus;
 using Zenlelio.WELVIREL.PiWeb.UI.Mvvm;
-using Zenlelio.WELVIREL.PiWeb.ViewModel;
 using Attribute = Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest.Attribute;
-using Zenlelio.WELVIREL.PiWeb.Api.Common.Util;
 using Zenlelio.WELVIREL.PiWeb.Common.Localization;
 
 namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.Viewmodels

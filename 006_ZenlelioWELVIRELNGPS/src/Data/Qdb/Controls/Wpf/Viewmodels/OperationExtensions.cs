@@ -1,5 +1,6 @@
 using System;
 using ChangedData = Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
+using DataService = Zenlelio.WELVIREL.PiWeb.Api.DataService;
 
 namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.Viewmodels
 {

@@ -1,7 +1,5 @@
 using System;
 using System.Drawing.Design;
-using Zenlelio.WELVIREL.Globals.StorableFramework;
-using Zenlelio.WELVIREL.Globals.StorableFramework.TypeDescriptorAttributes;
 using Zenlelio.WELVIREL.Globals.SystemExpressions;
 using Zenlelio.WELVIREL.Globals.SystemExpressions.Semantics.Evaluation;
 using Zenlelio.WELVIREL.Globals.SystemExpressions.Semantics.SystemVariables;

@@ -8,6 +8,9 @@ using Zenlelio.WELVIREL.PiWeb.Common.Collections;
 using Zenlelio.WELVIREL.PiWeb.Common.Localization;
 using Zenlelio.WELVIREL.PiWeb.InspectionPlan;
 using Zenlelio.WELVIREL.PiWeb.Statistics;
+using DataService = Zenlelio.WELVIREL.PiWeb.Api.DataService;
+using InspectionPlanService = Zenlelio.WELVIREL.NGPS.Data.Qdb.InspectionPlanService;
+using MeasurementService = Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementService;
 
 namespace Zenlelio.WELVIREL.Globals.Statistics.GageRR
 {

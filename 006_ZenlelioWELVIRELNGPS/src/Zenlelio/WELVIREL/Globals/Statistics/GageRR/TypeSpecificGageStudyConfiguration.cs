@@ -1,3 +1,4 @@
+using Common;
 using Zenlelio.WELVIREL.PiWeb.InspectionPlan;
 using Zenlelio.WELVIREL.PiWeb.Serialization.Xml;
 using ISerializable = Zenlelio.WELVIREL.PiWeb.Serialization.Xml.ISerializable;
@@ -114,7 +115,7 @@ namespace Zenlelio.WELVIREL.Globals.Statistics.GageRR
     /// <summary>
     /// Contains common configuration for all different studies.
     /// </summary>
-    public abstract class TypeSpecificGageStudyConfiguration
+    public abstract partial class TypeSpecificGageStudyConfiguration
     {
         /// <summary>
         /// The key for the geometric element id.

@@ -1,8 +1,6 @@
 namespace Zenlelio.WELVIREL.Globals.Statistics.ViewModels
 {
     using Zenlelio.WELVIREL.Globals.Statistics.GageRR;
-    using Zenlelio.WELVIREL.Globals.Statistics.Utils;
-    using Zenlelio.WELVIREL.PiWeb.Common.BooleanExpressions;
     using Zenlelio.WELVIREL.PiWeb.Common.Util;
     using Zenlelio.WELVIREL.PiWeb.UI.Mvvm;
 

@@ -9,6 +9,7 @@ namespace Zenlelio.WELVIREL.Globals.Statistics.ViewModels
     using Zenlelio.WELVIREL.PiWeb.UI.Commanding;
     using Zenlelio.WELVIREL.PiWeb.UI.Messaging;
     using Zenlelio.WELVIREL.PiWeb.UI.Mvvm;
+    using ICommand = System.Windows.Input.ICommand;
 
     /// <summary>
     /// A view model for a gage study configuration.

@@ -1,6 +1,5 @@
 using Zenlelio.WELVIREL.PiWeb.Common.Localization;
 using Zenlelio.WELVIREL.PiWeb.Connection.Models;
-using Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.Services.Connection;
 using Zenlelio.WELVIREL.PiWeb.UI.Mvvm;
 using System;
 using System.Threading.Tasks;

@@ -1,13 +1,8 @@
-using Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.Util;
-using Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.Views.Connection;
-using Zenlelio.WELVIREL.NGPS.Data.Qdb.Localization;
-using Zenlelio.WELVIREL.NGPS.Reportplugins.Standard.Wpf.Util;
-using Zenlelio.WELVIREL.NGPS.Reportplugins.Standard.Wpf.Viewmodels.ProcessTracking.Calibration;
 using Zenlelio.WELVIREL.PiWeb.Common.Collections;
+using Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.Views.Connection;
 using Zenlelio.WELVIREL.PiWeb.Common.IO;
 using Zenlelio.WELVIREL.PiWeb.Common.Localization;
 using Zenlelio.WELVIREL.PiWeb.Common.Strings;
-using Zenlelio.WELVIREL.PiWeb.Common.ThreadSafety;
 using Zenlelio.WELVIREL.PiWeb.Common.Util;
 using Zenlelio.WELVIREL.PiWeb.Connection.Models;
 using Zenlelio.WELVIREL.PiWeb.UI.Commanding;
@@ -30,6 +25,7 @@ using System.Windows;
 using System.Windows.Data;
 using System.Windows.Input;
 using GalaSoft.MvvmLight.Threading;
+using ICommand = System.Windows.Input.ICommand;
 
 namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.Viewmodels.Connection
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using JetBrains.Annotations;
-using Zenlelio.WELVIREL.PiWeb.Connection.Installers;
 using Zenlelio.WELVIREL.PiWeb.Connection.Models;
 using Zenlelio.WELVIREL.PiWeb.UI.Controls.ProgressOverlay;
 using Zenlelio.WELVIREL.PiWeb.UI.Messaging;

@@ -1,4 +1,4 @@
-namespace Zenlelio.WELVIREL.GARNERIX.Data.Qdb.Controls.Wpf.Viewmodels
+namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.Viewmodels
 {
 	using System;
 	using System.Collections.Generic;
@@ -10,14 +10,12 @@ namespace Zenlelio.WELVIREL.GARNERIX.Data.Qdb.Controls.Wpf.Viewmodels
 	using global::GalaSoft.MvvmLight.CommandWpf;
 	using Zenlelio.WELVIREL.Collections;
 	using Zenlelio.WELVIREL.Globals;
-	using Zenlelio.WELVIREL.GARNERIX.Data.Qdb.MeasurementSearchCriteria;
-	using Zenlelio.WELVIREL.GARNERIX.Serialization;
+	using Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementSearchCriteria;
 	using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
 	using Zenlelio.WELVIREL.PiWeb.Common.Collections;
 	using Zenlelio.WELVIREL.PiWeb.InspectionPlan;
 	using Zenlelio.WELVIREL.PiWeb.UI.Messaging;
 	using Zenlelio.WELVIREL.PiWeb.UI.Mvvm;
-	using Zenlelio.WELVIREL.PiWeb.UI.Wpf;
 
 	public abstract class MeasurementSelectionViewModelBase<T> : ViewModelBase<T>, IDisposable
 		where T : class, ISearchCriteriaDescription
@@ -315,7 +313,7 @@ namespace Zenlelio.WELVIREL.GARNERIX.Data.Qdb.Controls.Wpf.Viewmodels
 					continue;
 				}
 
-				missingPinnedConditions.Add(new AttributeConditionDescription(pinnedDefinition, Operation.None, null));
+				missingPinnedConditions.Add(new AttributeConditionDescription(pinnedDefinition, Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest.Operation.None, null));
 			}
 
 			return missingPinnedConditions;

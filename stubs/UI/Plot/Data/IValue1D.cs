@@ -1,0 +1,9 @@
+// Stand-in for the outside interface Zenlelio.WELVIREL.Plot.Data.IValue1D: one plotted value on a single axis,
+// null where nothing was measured. (added by data6 for the plot data items of part 006; owner may extend)
+namespace Zenlelio.WELVIREL.Plot.Data
+{
+	public interface IValue1D
+	{
+		double? Value { get; }
+	}
+}
