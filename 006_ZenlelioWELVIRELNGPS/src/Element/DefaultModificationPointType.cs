@@ -17,6 +17,10 @@ namespace Zenlelio.WELVIREL.NGPS.Element
 		TopLeft,
 		TopRight,
 		BottomLeft,
-		BottomRight
+		BottomRight,
+		/// <summary>
+		/// No modification point.
+		/// </summary>
+		None
 	}
 }

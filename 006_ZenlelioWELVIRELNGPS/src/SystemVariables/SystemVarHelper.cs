@@ -258,7 +258,7 @@ namespace Zenlelio.WELVIREL.NGPS.SystemVariables
         /// <param name="variable">The variable.</param>
         /// <param name="context">The context.</param>
         /// <param name="handler">The handler.</param>
-        public static string ToString( SystemVar variable, CallingContext context, Func<SystemVar, CallingContext, object> handler )
+        public static string ToString( this SystemVar variable, CallingContext context, Func<SystemVar, CallingContext, object> handler )
         {
             var result = handler( variable, context );
             return result == null ? null : Convert.ToString( result );
@@ -386,7 +386,7 @@ namespace Zenlelio.WELVIREL.NGPS.SystemVariables
         /// <param name="variable">The variable.</param>
         /// <param name="context">The context.</param>
         /// <param name="handler">The handler.</param>
-        public static int? ToInteger( SystemVar variable, CallingContext context, Func<SystemVar, CallingContext, object> handler )
+        public static int? ToInteger( this SystemVar variable, CallingContext context, Func<SystemVar, CallingContext, object> handler )
         {
             var result = handler( variable, context );
             if( result != null )
@@ -525,7 +525,7 @@ namespace Zenlelio.WELVIREL.NGPS.SystemVariables
         /// <param name="variable">The variable.</param>
         /// <param name="context">The context.</param>
         /// <param name="handler">The handler.</param>
-        public static double? ToDouble( SystemVar variable, CallingContext context, Func<SystemVar, CallingContext, object> handler )
+        public static double? ToDouble( this SystemVar variable, CallingContext context, Func<SystemVar, CallingContext, object> handler )
         {
             var result = handler( variable, context );
             if( result != null )
@@ -612,7 +612,7 @@ namespace Zenlelio.WELVIREL.NGPS.SystemVariables
         /// <param name="variable">The variable.</param>
         /// <param name="context">The context.</param>
         /// <param name="handler">The handler.</param>
-        public static DateTime? ToDateTime( SystemVar variable, CallingContext context, Func<SystemVar, CallingContext, object> handler )
+        public static DateTime? ToDateTime( this SystemVar variable, CallingContext context, Func<SystemVar, CallingContext, object> handler )
         {
             // Cast, not conversion: the handler must return a DateTime or null.
             return (DateTime?)handler( variable, context );

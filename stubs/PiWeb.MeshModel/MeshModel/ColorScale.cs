@@ -66,6 +66,8 @@ namespace Zenlelio.WELVIREL.PiWeb.MeshModel
 			return new MeshColor( Lerp( StartColor.R, EndColor.R, t ), Lerp( StartColor.G, EndColor.G, t ), Lerp( StartColor.B, EndColor.B, t ), Lerp( StartColor.A, EndColor.A, t ) );
 		}
 
+		public MeshColor GetColor( double value, ColorScaleInterpolation interpolation ) => GetColor( (float)value, interpolation );
+
 		private static byte Lerp( byte a, byte b, float t ) => (byte)Math.Round( a + ( b - a ) * t );
 	}
 

@@ -23,7 +23,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.RawData
 		{
 		}
 
-		public RawDataOptions(IRawDataCondition condition, int? limit, RawDataSourceType source, DataSourceType? measurementSource)
+		public RawDataOptions(IRawDataCondition condition, int? limit, RawDataSourceType source, DataSourceType? measurementSource = null)
 		{
 			// A null condition becomes an empty And condition rather than staying null.
 			RawDataCondition = condition ?? new RawDataAndCondition();

@@ -13,6 +13,8 @@ namespace Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest
 		String = AlphaNumeric,
 		Int = Integer,
 		Double = Float,
-		Date = DateTime
+		Date = DateTime,
+		AttributeString = AlphaNumeric,
+		AttributeDate = DateTime
 	}
 }

@@ -18,7 +18,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Metrology.Precision
 		}
 
 		/// <summary>The format string for <paramref name="precision"/> decimals, with trailing zeros ("0.00") or without ("0.##").</summary>
-		public static string PrecisionToFormatString( ushort precision, bool trailingZeros )
+		public static string PrecisionToFormatString( ushort precision, bool trailingZeros = true )
 		{
 			return precision == 0 ? "0" : "0." + new string( trailingZeros ? '0' : '#', Math.Min( precision, (ushort)MaxPrecision ) );
 		}

@@ -241,7 +241,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Cad
 			var task = _RawDataService.GetRawData(rawDataInfo).ContinueWith(
 				t =>
 				{
-					var model = RawDataHelper.GetMeshModel(t.Result);
+					var model = ModelLoader.LoadModel(t.Result.FileName, t.Result.Data);
 					if (model != null)
 						cadModels = model.Parts;
 				}, System.Threading.Tasks.TaskContinuationOptions.AttachedToParent | System.Threading.Tasks.TaskContinuationOptions.ExecuteSynchronously);

@@ -18,6 +18,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls
     using Zenlelio.WELVIREL.PiWeb.Connection.ViewModels.Login;
     using Zenlelio.WELVIREL.PiWeb.Connection.Views.Login;
     using Zenlelio.WELVIREL.PiWeb.UI.Util;
+    using CredentialCache = Zenlelio.WELVIREL.PiWeb.Connection.Models.Login.RequestHandlers.Caching.CredentialCache;
 
     /// <summary>
     /// Part of report or qdb data provider control which opens the context menu

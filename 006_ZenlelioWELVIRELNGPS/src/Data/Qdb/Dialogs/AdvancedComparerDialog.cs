@@ -18,6 +18,7 @@ using Zenlelio.WELVIREL.PiWeb.Common.Localization;
 using Zenlelio.WELVIREL.PiWeb.InspectionPlan;
 using Zenlelio.WELVIREL.PiWeb.Serialization.Xml;
 using Zenlelio.WELVIREL.PiWeb.Statistics;
+using TabControl = Zenlelio.WELVIREL.Controls.TabControl;
 
 namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Dialogs
 {

@@ -27,7 +27,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementService
 		/// <param name="configuration">The PiWeb configuration.</param>
 		/// <param name="status">The status.</param>
 		/// <param name="measurement">The measurement.</param>
-		public static void UpdateMeasurementStatus(Configuration configuration, Measurement.Status status, SimpleMeasurement measurement)
+		public static void UpdateMeasurementStatus(Configuration configuration, WellKnownCatalogEntries.Measurement.Status status, SimpleMeasurement measurement)
 		{
 			// A null configuration or measurement leaves the measurement unchanged without an
 			// error.
