@@ -701,7 +701,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Audit
 			// 0.
 			data.CreateRow( null, BoldDivider );
 
-			var functionColumn = data.CreateColumn( MiniTableColumnSizeBehavior.CommonSize, "", FunctionColumnKey, rightDivider: BoldDivider );
+			var functionColumn = data.CreateColumn( MiniTableColumnSizeBehavior.CommonSize, "", FunctionColumnKey, afterDivider: BoldDivider );
 			data[functionColumn, 0] = new MiniTableDataItem( ResourceHelper.Get<AuditResources>( FunctionColumnKey ), headerStyle );
 
 			var weightColumn = data.CreateColumn( MiniTableColumnSizeBehavior.CommonSize, "", WeightColumKey, _ShowWeightColumn );
@@ -734,7 +734,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Audit
 			var pctTotalQzColumn = data.CreateColumn( MiniTableColumnSizeBehavior.CommonSize, "", PctTotalQzColumnKey, _ShowPercentColumn );
 			data[pctTotalQzColumn, 0] = new MiniTableDataItem( ResourceHelper.Get<AuditResources>( PctTotalQzColumnKey ), headerStyle );
 
-			var qzColumn = data.CreateColumn( MiniTableColumnSizeBehavior.CommonSize, "", AuditValueColumnKey, rightDivider: null );
+			var qzColumn = data.CreateColumn( MiniTableColumnSizeBehavior.CommonSize, "", AuditValueColumnKey, afterDivider: null );
 			data[qzColumn, 0] = new MiniTableDataItem( ResourceHelper.Get<AuditResources>( AuditValueColumnKey ), headerStyle );
 		}
 

@@ -987,10 +987,10 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Audit
 			padding = new Padding(paddingPart.Height / 2, UnitValue.Zero, UnitValue.Zero, paddingPart.Height / 2);
 
 			var cellHeaderStyle =
-				new MiniTableStyle(SmallTableFont, contentAlign: ContentAlignment.MiddleCenter, padding: padding);
+				new MiniTableStyle(SmallTableFont, horizontalAlignment: ContentAlignment.MiddleCenter, padding: padding);
 
 			var cellStyle =
-				new MiniTableStyle(LargeTableFont, contentAlign: ContentAlignment.MiddleCenter, padding: padding);
+				new MiniTableStyle(LargeTableFont, horizontalAlignment: ContentAlignment.MiddleCenter, padding: padding);
 
 			int bundleRow = table.CreateRow();
 			int averageRow = table.CreateRow(divider, divider);

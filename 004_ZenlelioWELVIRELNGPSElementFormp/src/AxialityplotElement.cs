@@ -31,7 +31,6 @@ using Zenlelio.WELVIREL.PiWeb.Formplot.FileFormat;
 using Zenlelio.WELVIREL.PiWeb.PropertyGrid;
 using Zenlelio.WELVIREL.PiWeb.PropertyGrid.Metadata;
 using Zenlelio.WELVIREL.PiWeb.Serialization.Xml;
-using MiniTable;
 
 namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
 {
@@ -196,7 +195,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
             tableData.CreateRow(null, dividerData);
 
             var headerStyle = new MiniTableStyle(null, FontWeights.Bold, null, null);
-            var rowStyle = new MiniTableStyle(null, null, null, null);
+            var rowStyle = new MiniTableStyle();
 
             MiniTableColumn descriptionColumn = tableData.CreateColumn(widthFlexibility, "", null, true, null, dividerData);
             MiniTableColumn deviationColumn = tableData.CreateColumn(widthFlexibility, "DataTable_Deviation", null, true);

@@ -271,8 +271,8 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
       this.DataTable.TableData.CreateRow(new MiniTableDivider(new Color?(Colors.DarkGray), DashStyles.Dot, 0.1), (MiniTableDivider) null, true, (string) null);
       this.DataTable.TableData.CreateRow((MiniTableDivider) null, (MiniTableDivider) null, true, (string) null);
       this.DataTable.TableData.CreateRow((MiniTableDivider) null, (MiniTableDivider) null, true, (string) null);
-      MiniTableStyle headerStyle = new MiniTableStyle(new FontStyle?(), new FontWeight?(FontWeights.Bold), new Color?(), new Color?(), new ContentAlignment?(ContentAlignment.MiddleCenter), new Padding?());
-      MiniTableStyle valueStyle = new MiniTableStyle(new FontStyle?(), new FontWeight?(), new Color?(), new Color?(), new ContentAlignment?(ContentAlignment.MiddleRight), new Padding?());
+      MiniTableStyle headerStyle = new MiniTableStyle((FontStyle) null, new FontWeight?(FontWeights.Bold), new Color?(), new Color?(), new ContentAlignment?(ContentAlignment.MiddleCenter), (Padding) null);
+      MiniTableStyle valueStyle = new MiniTableStyle((FontStyle) null, new FontWeight?(), new Color?(), new Color?(), new ContentAlignment?(ContentAlignment.MiddleRight), (Padding) null);
       MiniTableColumn unit = this.DataTable.TableData.CreateColumn(MiniTableColumnSizeBehavior.Percent, "unit", (string) null, true, (MiniTableDivider) null, new MiniTableDivider(new Color?(Colors.DarkGray), DashStyles.Dot, 0.1));
       MiniTableColumn columnX = this.DataTable.TableData.CreateColumn(MiniTableColumnSizeBehavior.Percent, "x", (string) null, true, (MiniTableDivider) null, (MiniTableDivider) null);
       MiniTableColumn columnY = this.DataTable.TableData.CreateColumn(MiniTableColumnSizeBehavior.Percent, "y", (string) null, true, (MiniTableDivider) null, (MiniTableDivider) null);

@@ -1117,7 +1117,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
 			MiniTableStyle headlineStyle = new MiniTableStyle(null, FontWeights.Bold, null, null, System.Drawing.ContentAlignment.MiddleCenter);
 			MiniTableStyle textStyle = new MiniTableStyle(null, null, null, null, System.Drawing.ContentAlignment.MiddleRight);
 
-			MiniTableColumn segmentColumn = tableData.CreateColumn(MiniTableColumnSizeBehavior.Auto, "DataTable_Segment", rightDivider: new MiniTableDivider(Colors.DarkGray, System.Windows.Media.DashStyles.Dot, 0.1));
+			MiniTableColumn segmentColumn = tableData.CreateColumn(MiniTableColumnSizeBehavior.Auto, "DataTable_Segment", afterDivider: new MiniTableDivider(Colors.DarkGray, System.Windows.Media.DashStyles.Dot, 0.1));
 			MiniTableColumn typeColumn = tableData.CreateColumn(MiniTableColumnSizeBehavior.Auto, "DataTable_SegmentType");
 			MiniTableColumn angleOrHeightColumn = tableData.CreateColumn(MiniTableColumnSizeBehavior.Auto, "DataTable_HeightAngle");
 			MiniTableColumn pointCountColumn = tableData.CreateColumn(MiniTableColumnSizeBehavior.Auto, "DataTable_NoPt");

@@ -1,7 +1,6 @@
 using System.Windows;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.Data.Entity.AssetElement;
 using Zenlelio.WELVIREL.PiWeb.Formplot.FileFormat;
-using MiniTable = Zenlelio.WELVIREL.PiWeb.Formplot.FileFormat.MiniTable;
 using Point = System.Windows.Point;
 
 namespace Zenlelio.WELVIREL.NGPS.Element.Formplots

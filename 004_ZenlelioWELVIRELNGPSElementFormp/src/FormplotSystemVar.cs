@@ -86,7 +86,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
 		/// <summary>
 		/// This variable always asks for completed measurement data.
 		/// </summary>
-		public SystemVarMeasurementDataType RequestMeasurementDataType => SystemVarMeasurementDataType.Completed;
+		public SystemVarMeasurementDataType RequestMeasurementDataType => SystemVarMeasurementDataType.MeasurementValues;
 
 		private readonly Func<NGPS_DS.SystemVar, object[], string> _CreateDescription;
 		private readonly Func<NGPS_DS.SystemVar, NGPS_DS.Element, int, NGPS_DS.SystemVarSampleValue[]> _CreateSampleValues;

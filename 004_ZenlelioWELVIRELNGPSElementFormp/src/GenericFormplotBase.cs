@@ -1639,6 +1639,8 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
 			PenMagazine.CreatePen( TolerancesPen, new PenStyle( Brushes.Red, 0.2 ), type, category, true, PenLegendCategory.Tolerances );
 			PenMagazine.CreatePen( NominalValuePen, new PenStyle( Brushes.Black, 0.2 ), type, category, true, PenLegendCategory.Nominal );
 			PenMagazine.CreatePen( ConnectionLinePen, new PenStyle( Brushes.Blue, 0.2 ), type, category, true, PenLegendCategory.Profile );
+			// The connection line takes the colours of the colour scheme; plots that colour it otherwise switch this off.
+			PenMagazine.SetMultiColorFlag( ConnectionLinePen, true );
 			PenMagazine.CreatePen( PositivePeakPen, new PenStyle( Brushes.Blue, 0.1 ), type, category, true, PenLegendCategory.Profile );
 			PenMagazine.CreatePen( NegativePeakPen, new PenStyle( Brushes.Blue, 0.1 ), type, category, true, PenLegendCategory.Profile );
 			PenMagazine.CreatePen( ExtremePointPeakPen, DefaultExtremePointPeakPen, type, category, true, PenLegendCategory.Other );

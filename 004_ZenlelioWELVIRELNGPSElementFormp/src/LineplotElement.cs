@@ -954,8 +954,8 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
                     // The midpoint is added to both runs, so the two differently styled halves
                     // meet without a gap.
                     if (nextPlotPoint != DirPoint<LinePoint, LineGeometry>.Empty
-                        && ((currentPlotpoint.Status == (int)FilterStatus.Default)
-                            != (nextPlotPoint.Status == (int)FilterStatus.Default)
+                        && ((currentPlotpoint.Status == (int)PointState.None)
+                            != (nextPlotPoint.Status == (int)PointState.None)
                             || (ColorScheme == ColorSchemeStyle.PerSegment && lastColorSchemeIndex != nextColorSchemeIndex)))
                     {
                         // Use virtual point in the middle between two plot points having different state or different color

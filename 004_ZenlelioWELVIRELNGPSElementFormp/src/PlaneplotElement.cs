@@ -962,8 +962,8 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
             tableData.CreateRow(new MiniTableDivider(Colors.DarkGray, DashStyles.Dot, .1));
             tableData.CreateRow();
 
-            var boldCellStyle = new MiniTableStyle(fontWeight: FontWeights.Bold, textAlignment: System.Drawing.ContentAlignment.MiddleCenter);
-            var cellStyle = new MiniTableStyle(textAlignment: System.Drawing.ContentAlignment.MiddleRight);
+            var boldCellStyle = new MiniTableStyle(fontWeight: FontWeights.Bold, horizontalAlignment: System.Drawing.ContentAlignment.MiddleCenter);
+            var cellStyle = new MiniTableStyle(horizontalAlignment: System.Drawing.ContentAlignment.MiddleRight);
 
             var leftColumn = tableData.CreateColumn(MiniTableColumnSizeBehavior.Auto, "unit", null, true, null, new MiniTableDivider(Colors.DarkGray, DashStyles.Dot, .1), false);
             var xColumn = tableData.CreateColumn(MiniTableColumnSizeBehavior.Auto, "x", null, true, null, null, false);

@@ -286,12 +286,12 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
 
         protected override void InitializeDataTable()
         {
-            var styleTitle = new MiniTableStyle(bold: true, alignment: ContentAlignment.MiddleCenter);
-            var styleValue = new MiniTableStyle(alignment: ContentAlignment.MiddleRight);
+            var styleTitle = new MiniTableStyle(fontWeight: FontWeights.Bold, horizontalAlignment: ContentAlignment.MiddleCenter);
+            var styleValue = new MiniTableStyle(horizontalAlignment: ContentAlignment.MiddleRight);
 
             var tableData = new MiniTableData(0);
-            tableData.CreateRow(divider: new MiniTableDivider(color: Colors.DarkGray, dashStyle: DashStyles.Dot, lineWidth: 0.1), dividerOnly: true);
-            var columnSegment = tableData.CreateColumn(MiniTableColumnSizeBehavior.AutoSize, "DataTable_Segment", headerDivider: new MiniTableDivider(color: Colors.DarkGray, dashStyle: DashStyles.Dot, lineWidth: 0.1));
+            tableData.CreateRow(afterDivider: new MiniTableDivider(color: Colors.DarkGray, dashStyle: DashStyles.Dot, lineWidth: 0.1));
+            var columnSegment = tableData.CreateColumn(MiniTableColumnSizeBehavior.AutoSize, "DataTable_Segment", afterDivider: new MiniTableDivider(color: Colors.DarkGray, dashStyle: DashStyles.Dot, lineWidth: 0.1));
             var columnSegmentType = tableData.CreateColumn(MiniTableColumnSizeBehavior.AutoSize, "DataTable_SegmentType");
             var columnHeightAngle = tableData.CreateColumn(MiniTableColumnSizeBehavior.AutoSize, "DataTable_HeightAngle");
             var columnNoPt = tableData.CreateColumn(MiniTableColumnSizeBehavior.AutoSize, "DataTable_NoPt");

@@ -626,6 +626,20 @@ namespace Zenlelio.WELVIREL.NGPS {
 		#region Thumbnails and status texts
 
 		/// <summary>
+		/// Draws <paramref name="page"/> for <paramref name="renderOptions"/> into a drawing, in mm.
+		/// </summary>
+		public System.Windows.Media.Drawing Render(Page page, ReportRenderOptions renderOptions) {
+			if (page == null)
+				throw new ArgumentNullException(nameof(page));
+
+			var drawing = new System.Windows.Media.DrawingGroup();
+			using (var dc = drawing.Open())
+				page.Render(dc, renderOptions);
+
+			return drawing;
+		}
+
+		/// <summary>
 		/// Switches the background update of outdated page thumbnails on or off.
 		/// </summary>
 		public void SetPageThumbnailTracking(bool enabled) {

@@ -16,7 +16,7 @@ public abstract class FormPlotBaseTooltipProvider<T, TPlot, TPoint, TGeometry> :
 {
     protected FormPlotBaseTooltipProvider()
     {
-        TooltipPointDetermination = TooltipPointDetermination.Nearest;
+        TooltipPointDetermination = TooltipPointDetermination.ClosestDistanceOnShapeOutline;
     }
 
     public override IEnumerable<TooltipShape> GetTooltipShapes(ToolTipShapesFilterType toolTipShapesFilterType = ToolTipShapesFilterType.NearestSegment)

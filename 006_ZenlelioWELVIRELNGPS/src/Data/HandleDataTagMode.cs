@@ -7,6 +7,8 @@ namespace Zenlelio.WELVIREL.NGPS.Data {
 		PreferCreateElements,
 		PreferChangeDataBinding,
 		/// <summary>The element takes no data tags: its data binding can't be changed by dropping data on it.</summary>
-		Disabled
+		Disabled,
+		/// <summary>Data dropped on the element binds the element itself, which stands as page and template for the data.</summary>
+		ElementIsPageAndTemplate
 	}
 }

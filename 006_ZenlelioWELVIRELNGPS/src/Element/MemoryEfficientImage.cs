@@ -15,6 +15,7 @@ using System.Windows.Media.Media3D;
 using System.Xml.Serialization;
 using Zenlelio.WELVIREL.Globals;
 using Zenlelio.WELVIREL.NGPS.Property.ViewModels;
+using Zenlelio.WELVIREL.NGPS.UI;
 using Zenlelio.WELVIREL.PiWeb.Common.Collections;
 using Zenlelio.WELVIREL.PiWeb.Common.IO;
 using Zenlelio.WELVIREL.PiWeb.Common.IO.Compression;

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Drawing;
+using Pen = System.Windows.Media.Pen;
 using System.Linq;
 using System.Windows;
 using System.Windows.Media;

@@ -18,6 +18,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using Zenlelio.WELVIREL.NGPS.Element.Line;
 using System.Linq;
+using CategorySelectionService = Zenlelio.WELVIREL.NGPS.Data.Qdb.CategorySelectionService;
 
 namespace Zenlelio.WELVIREL.NGPS.Element
 {

@@ -44,19 +44,19 @@ namespace Zenlelio.WELVIREL.NGPS.Element
 		{
 			List<TooltipLine> selritraInformation = new List<TooltipLine>
 			{
-				CreateSelritraInformationLine("SelritraInformation.Editor", nameof(SELRITRA.Editor_InfoText), selritraCadInformation.Bearbeiter),
-				CreateSelritraInformationLine("SelritraInformation.ModelName", nameof(SELRITRA.ModelName_InfoText), selritraCadInformation.Modellname),
-				CreateSelritraInformationLine("SelritraInformation.ArticleCode", nameof(SELRITRA.ArticleCode_InfoText), selritraCadInformation.Sachnummer),
-				CreateSelritraInformationLine("SelritraInformation.GeneratingSystem", nameof(SELRITRA.GeneratingSystem_InfoText), selritraCadInformation.Erzeugendes_System),
+				CreateSelritraInformationLine("SelritraInformation.Editor", "Editor_InfoText", selritraCadInformation.Bearbeiter),
+				CreateSelritraInformationLine("SelritraInformation.ModelName", "ModelName_InfoText", selritraCadInformation.Modellname),
+				CreateSelritraInformationLine("SelritraInformation.ArticleCode", "ArticleCode_InfoText", selritraCadInformation.Sachnummer),
+				CreateSelritraInformationLine("SelritraInformation.GeneratingSystem", "GeneratingSystem_InfoText", selritraCadInformation.Erzeugendes_System),
 			};
 
 			// The date line is only added when a date was supplied, so an unset date never shows.
 			if(_SelritraCadInformation.DatumSpecified)
 			{
-				selritraInformation.Add(CreateSelritraInformationLine("SelritraInformation.Date", nameof(SELRITRA.Date_InfoText),
+				selritraInformation.Add(CreateSelritraInformationLine("SelritraInformation.Date", "Date_InfoText",
 					_SelritraCadInformation.Datum.ToString(System.Globalization.CultureInfo.CurrentUICulture)));
 			}
-			return TooltipFactory.CreateGroup<ImageElement>(selritraInformation, "SelritraInformation", ResourceHelper.Get<SELRITRA>(nameof(SELRITRA.Selritra_InfoText)), 0);
+			return TooltipFactory.CreateGroup<ImageElement>(selritraInformation, "SelritraInformation", ResourceHelper.Get<SELRITRA>("Selritra_InfoText"), 0);
 		}
 
         private TooltipLine CreateSelritraInformationLine(string key, string identifier, string value = null)
@@ -97,7 +97,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element
             var selritraConnectionPoint = _SelritraLineInformation.ConnectionPoint as SelritraConnectionPoint;
             if(selritraConnectionPoint != null)
             {
-                commonParentPath = Entities.FindCommonParent();
+                commonParentPath = PiWeb.Api.DataService.Rest.PathInformationExtension.FindCommonParent(Entities.Select(e => e.Path));
                 foreach (var entity in Entities)
                 {
                     var entityName = entity.GetShortCharacteristicName(commonParentPath);

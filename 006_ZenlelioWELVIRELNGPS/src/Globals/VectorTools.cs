@@ -102,6 +102,14 @@ namespace Zenlelio.WELVIREL.NGPS.Globals
 			return new Vector3D(x, y, z);
 		}
 
+		/// <summary>
+		/// Creates a vector in polar coordinates in the XY plane (height 0).
+		/// </summary>
+		public static Vector3D FromCylinder(double r, double phi)
+		{
+			return FromCylinder(r, phi, 0);
+		}
+
 		#endregion
 
 		#region ScaleVector

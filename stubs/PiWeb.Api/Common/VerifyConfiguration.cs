@@ -1,4 +1,6 @@
 // Stand-in for the data-service client library: checks of what a database configuration supports.
+using System;
+using System.Linq;
 using Zenlelio.WELVIREL.PiWeb.Api.Common.Data;
 using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
 
@@ -34,6 +36,34 @@ namespace Common
 			return catalog != null
 				&& catalog[ (short)WellKnownCatalogEntries.Measurement.Status.Approved ] != null
 				&& catalog[ (short)WellKnownCatalogEntries.Measurement.Status.Blocked ] != null;
+		}
+
+		/// <summary>
+		/// True when the configuration defines the measurement attributes of aggregated measurements (the aggregation
+		/// interval and the aggregation time). (added by qdbui6 for the aggregation settings)
+		/// </summary>
+		public static bool IsMeasurementAggregationSupported( Configuration configuration )
+		{
+			return configuration != null
+				&& WellKnownKeys.Measurement.AggregatedMeasurementKeys.All( key => configuration.GetDefinition( Entity.Measurement, key ) != null );
+		}
+
+		/// <summary>
+		/// True when the aggregation interval attribute is a catalog attribute whose catalog holds an entry for every
+		/// aggregation interval. (added by qdbui6 for the aggregation settings)
+		/// </summary>
+		public static bool CheckAggregationIntervalCatalog( Configuration configuration, CatalogCollection catalogs )
+		{
+			if( configuration == null || catalogs == null )
+				return false;
+
+			var intervalKey = WellKnownKeys.Measurement.AggregatedMeasurementKeys[ 0 ];
+			if( !( configuration.GetDefinition( Entity.Measurement, intervalKey ) is CatalogAttributeDefinition ) )
+				return false;
+
+			var catalog = catalogs.GetCatalogue( intervalKey, configuration );
+			return catalog != null
+				&& Enum.GetValues( typeof( WellKnownCatalogEntries.Measurement.AggregationInterval ) ).Cast<WellKnownCatalogEntries.Measurement.AggregationInterval>().All( interval => catalog[ (short)interval ] != null );
 		}
 	}
 }

@@ -4,5 +4,20 @@ namespace InformationService
 {
 	public class DatabaseInformation
 	{
+		/// <summary>The kind of database (added by qdbui6 for DatabaseInformationViewModel, as are the members below).</summary>
+		public string Type { get; set; }
+
+		/// <summary>The database file, for a database that is a file.</summary>
+		public string FilePath { get; set; }
+
+		public string DomainServerName { get; set; }
+
+		public bool SecurityEnabled { get; set; }
+
+		public SecurityMode SecurityMode { get; set; }
+
+		public AuthenticationMode AuthenticationMode { get; set; }
+
+		public VersioningType HistoryVersioningType { get; set; }
 	}
 }

@@ -40,5 +40,14 @@ namespace Zenlelio.WELVIREL.PiWeb.Connection.Models
 				ClientAuthenticationMode = e.Attribute( "authentication" ) == null ? ClientAuthenticationMode.None : (ClientAuthenticationMode)Enum.Parse( typeof( ClientAuthenticationMode ), (string)e.Attribute( "authentication" ), true )
 			} ) );
 		}
+
+		/// <summary>Writes the list to <paramref name="file"/> in the format that <see cref="Load"/> reads.</summary>
+		public void Save( string file )
+		{
+			new XDocument( new XElement( "Connections", this.Select( c => new XElement( "Connection",
+				new XAttribute( "name", c.Name ?? string.Empty ),
+				new XAttribute( "url", c.DatabaseUrl ?? string.Empty ),
+				new XAttribute( "authentication", c.ClientAuthenticationMode ) ) ) ) ).Save( file );
+		}
 	}
 }

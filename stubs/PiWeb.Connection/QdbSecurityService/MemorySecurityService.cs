@@ -74,7 +74,7 @@ namespace QdbSecurityService
 				Apply( _Authorities, request?.Changes?.Insert, request?.Changes?.Update, request?.Changes?.Delete );
 		}
 
-		private static void Apply<T>( List<T> list, T[] insert, T[] update, T[] delete ) where T : AbstractSecurityEntity
+		private static void Apply<T>( List<T> list, T[] insert, T[] update, string[] delete ) where T : AbstractSecurityEntity
 		{
 			foreach( var entity in insert ?? new T[ 0 ] )
 			{
@@ -89,8 +89,8 @@ namespace QdbSecurityService
 					throw new InvalidOperationException( $"'{entity.Name}' does not exist." );
 				list[ index ] = entity;
 			}
-			foreach( var entity in delete ?? new T[ 0 ] )
-				list.RemoveAll( e => Same( e, entity ) );
+			foreach( var name in delete ?? new string[ 0 ] )
+				list.RemoveAll( e => string.Equals( e.Name, name, StringComparison.OrdinalIgnoreCase ) );
 		}
 
 		private static bool Same( AbstractSecurityEntity a, AbstractSecurityEntity b ) => string.Equals( a.Name, b.Name, StringComparison.OrdinalIgnoreCase );

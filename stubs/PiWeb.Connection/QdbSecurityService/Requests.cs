@@ -22,7 +22,8 @@ namespace QdbSecurityService
 
 		public User[] Update { get; set; }
 
-		public User[] Delete { get; set; }
+		/// <summary>The names of the users to delete.</summary>
+		public string[] Delete { get; set; }
 	}
 
 	public class UpdateUsers
@@ -36,7 +37,8 @@ namespace QdbSecurityService
 
 		public Authority[] Update { get; set; }
 
-		public Authority[] Delete { get; set; }
+		/// <summary>The names of the authorities to delete.</summary>
+		public string[] Delete { get; set; }
 	}
 
 	public class UpdateAuthorities

@@ -142,6 +142,9 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan
 
 		public abstract InspectionPlanEntityChildrenState HasChildren( PathInformation parentPath );
 
+		/// <summary>All entities below <paramref name="parentPath"/>, parts and characteristics (<see cref="EnumerationMode.All"/>).</summary>
+		public IEnumerable<IInspectionPlanEntity> EnumerateDescendants( PathInformation parentPath ) => EnumerateDescendants( parentPath, EnumerationMode.All );
+
 		/// <summary>The entities below <paramref name="parentPath"/>, depth first, each parent before its children.</summary>
 		public virtual IEnumerable<IInspectionPlanEntity> EnumerateDescendants( PathInformation parentPath, EnumerationMode mode, bool sorted = true, bool includeParent = false )
 		{

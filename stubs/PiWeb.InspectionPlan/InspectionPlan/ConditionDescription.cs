@@ -64,6 +64,24 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan
 
 		public void RaiseChanged( object sender ) => Changed?.Invoke( sender, EventArgs.Empty );
 
+		/// <summary>True when the condition can be searched for: it names what it tests, and it has an operator that takes no operand, or an operator and a value.</summary>
+		public bool IsValid() => HasDefinition() && ( SpecialOperation != SpecialOperation.None || ( Operation != Operation.None && !string.IsNullOrEmpty( Value ) ) );
+
+		/// <summary>
+		/// The operand of the condition as a search query takes it: the values separated by commas. With
+		/// <paramref name="escapeSpecialCharacters"/>, a value that holds a comma is put in single quotes.
+		/// </summary>
+		public string GetValue2QdbQuery( bool escapeSpecialCharacters )
+		{
+			return string.Join( ",", GetConditionValues().Select( v => escapeSpecialCharacters && v.IndexOf( ',' ) >= 0 ? "'" + v + "'" : v ) );
+		}
+
+		/// <summary>Brings this condition, written before version 5.6, into the form of lists (see <see cref="ConvertTo56(ConditionDescription, Version)"/>).</summary>
+		public void ConvertTo56( Version version ) => ConvertTo56( this, version );
+
+		/// <summary>Makes the values of this older condition match with wildcards (see <see cref="ConvertWildcards(ConditionDescription)"/>).</summary>
+		public void ConvertWildcards() => ConvertWildcards( this );
+
 		/// <summary>The values of the value text.</summary>
 		public string[] GetConditionValues() => SplitConditionValueString( Value ).Strings ?? new string[ 0 ];
 

@@ -28,7 +28,7 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan
 
 		InspectionPlanEntityChildrenState HasChildren( PathInformation parentPath );
 
-		IEnumerable<IInspectionPlanEntity> EnumerateDescendants( PathInformation parentPath, EnumerationMode mode, bool sorted = true, bool includeParent = false );
+		IEnumerable<IInspectionPlanEntity> EnumerateDescendants( PathInformation parentPath, EnumerationMode mode = EnumerationMode.All, bool sorted = true, bool includeParent = false );
 
 		void FetchAll( CancelEventArgs e = null, bool recursive = true, params PathInformation[] paths );
 	}

@@ -124,6 +124,18 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan
 			RaiseChanged();
 		}
 
+		/// <summary>Discards the changes of the entity at <paramref name="path"/>.</summary>
+		public void RevertChanges( PathInformation path )
+		{
+			bool removed;
+			lock( _Lock )
+				removed = path != null && _Changes.Remove( path );
+			if( !removed )
+				return;
+			RaiseAttributesChanged( new AttributeEventArgs( new[] { path }, new ushort[ 0 ] ) );
+			RaiseChanged();
+		}
+
 		/// <summary>Writes all changes to the data service.</summary>
 		public void CommitChanges( VersionInfo versionInfo )
 		{

@@ -26,7 +26,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Serialization.Xml
 		/// <summary>
 		/// Reads the serialized state of <paramref name="source"/> into <paramref name="target"/>.
 		/// </summary>
-		public static void AssignValues(ISerializable source, ISerializable target, IInstanceResolver instanceResolver = null)
+		public static void AssignValues(this ISerializable source, ISerializable target, IInstanceResolver instanceResolver = null)
 		{
 			if (source == null)
 				throw new ArgumentNullException(nameof(source));

@@ -20,7 +20,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Serialization.Xml
 				return (T)XmlSerializerRepository.GetXmlSerializer(typeof(T)).Deserialize(reader);
 		}
 
-		public static string GetXML(object value)
+		public static string GetXML(this object value)
 		{
 			if (value == null)
 				throw new ArgumentNullException(nameof(value));

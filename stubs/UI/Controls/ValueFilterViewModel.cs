@@ -38,6 +38,20 @@ namespace Zenlelio.WELVIREL.PiWeb.UI.Controls
 		/// <summary>The distinct values offered by the filter.</summary>
 		public ObservableCollection<Entry> Entries { get; } = new ObservableCollection<Entry>();
 
+		/// <summary>
+		/// True when every value passes the filter, false when none does, null when only some do.
+		/// </summary>
+		public bool? AllVisible
+		{
+			get
+			{
+				var selected = Entries.Count(e => e.IsSelected);
+				if (selected == Entries.Count || selected == 0 && _MatchAllWhenNothingSelected)
+					return true;
+				return selected == 0 ? false : (bool?)null;
+			}
+		}
+
 		#endregion
 
 		#region methods

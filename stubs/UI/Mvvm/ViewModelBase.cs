@@ -109,6 +109,16 @@ namespace Zenlelio.WELVIREL.PiWeb.UI.Mvvm
 			return new PropertyChangedObservable(this, propertyName);
 		}
 
+		/// <summary>Called when a view starts showing this view model; the stand-in's plain views never call it.</summary>
+		protected virtual void OnAttached()
+		{
+		}
+
+		/// <summary>Called when the view stops showing this view model.</summary>
+		protected virtual void OnDetached()
+		{
+		}
+
 		/// <summary>Frees what the view model holds when its view goes away.</summary>
 		public virtual void Cleanup()
 		{

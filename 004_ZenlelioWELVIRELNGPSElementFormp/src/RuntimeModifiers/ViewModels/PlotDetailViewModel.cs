@@ -340,7 +340,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots.RuntimeModifiers.ViewModels
             }
 
             MiniMapThumbnail = new DrawingImage(
-                Model.TargetFormplot.Page.Report.Render(Model.TargetFormplot.Page, ReportRenderOptions.UpdateForViewOnly));
+                Model.TargetFormplot.Page.Report.Render(Model.TargetFormplot.Page, ReportRenderOptions.Display));
         }
 
         /// <summary>

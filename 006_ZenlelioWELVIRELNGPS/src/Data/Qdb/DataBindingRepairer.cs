@@ -158,7 +158,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb
 
 			// For a template element, the data bindings of all its visible descendants are
 			// converted too.
-			foreach( var dataBinding in ( element.OriginatingTemplate != null ? element.FindAll( recursive: true, onlyVisible: true ).ToArray() : new[] { element } ).Select( e => e.DataBinding ) )
+			foreach( var dataBinding in ( element.OriginatingTemplate != null ? element.FindAll( searchInGroups: true, explorableOnly: true ).ToArray() : new[] { element } ).Select( e => e.DataBinding ) )
 			{
 				_Dependencies.DataBindingConverter.ConvertDataBinding( dataBinding );
 			}

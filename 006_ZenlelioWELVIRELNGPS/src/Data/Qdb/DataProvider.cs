@@ -152,6 +152,16 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb
 		/// </summary>
 		public void Initialize(DatabaseConnection connection, UpgradeRequiredCallback upgradeRequiredCallback, ILoginRequestHandler loginRequestHandler)
 		{
+			Initialize(connection, null, upgradeRequiredCallback, loginRequestHandler, false);
+		}
+
+		/// <summary>
+		/// As above; with <paramref name="notifyErrors"/>, a failed connection is also reported to
+		/// <paramref name="notifier"/>, so the caller can offer to reconnect. (added by qdbui6 for
+		/// DataProviderConnectionViewModel)
+		/// </summary>
+		public void Initialize(DatabaseConnection connection, Zenlelio.WELVIREL.PiWeb.Common.ProgressNotification.INotifier notifier, UpgradeRequiredCallback upgradeRequiredCallback, ILoginRequestHandler loginRequestHandler, bool notifyErrors)
+		{
 			connection = connection ?? _InspectionPlanService.BaseModel.Connection;
 
 			try
@@ -168,6 +178,8 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb
 			catch (Exception ex)
 			{
 				Log.Error("Unable to connect the inspection plan of the report: " + ex.Message, ex);
+				if (notifyErrors)
+					notifier?.Error(ex, ex.Message);
 			}
 
 			Initialized?.Invoke(this, EventArgs.Empty);

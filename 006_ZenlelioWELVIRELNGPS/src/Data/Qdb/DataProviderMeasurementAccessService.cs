@@ -152,7 +152,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb
 				return paths.ToArray();
 
 			var searchCriteriaSelector = _PageSelectionService.CreateSearchCriteriaSelector();
-			var pageDataBindingInformation = page.GetPageDataBindingInformationForSpecificLayer(RequestDataMode.Update, searchCriteriaSelector?.AmsID, true).CalculateGlobalParentParts(page.Report, _SearchCriteriaManager.SearchCriteriaMode, searchCriteriaSelector?.AmsID ?? AmsID.Empty);
+			var pageDataBindingInformation = page.GetPageDataBindingInformationForSpecificLayer(RequestDataMode.Update, searchCriteriaSelector?.AmsID ?? AmsID.Empty, true).CalculateGlobalParentParts(page.Report, _SearchCriteriaManager.SearchCriteriaMode, searchCriteriaSelector?.AmsID ?? AmsID.Empty);
 			// A layer with no bound parts adds no entry, so callers never get tuples with empty
 			// binding information.
 			if (pageDataBindingInformation.Count > 0)

@@ -4,6 +4,8 @@ using Zenlelio.WELVIREL.NGPS.Controls.ViewModels;
 using QdbInterfaces;
 using QdbSecurityService;
 using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
+using static Zenlelio.WELVIREL.PiWeb.Api.DataService.Converters.PathInformationExtension;
+using static Zenlelio.WELVIREL.PiWeb.Api.DataService.Converters.SoapConverter;
 using Zenlelio.WELVIREL.PiWeb.Api.Common.Client;
 using Zenlelio.WELVIREL.PiWeb.Common.Collections;
 using Zenlelio.WELVIREL.PiWeb.Common.Localization;
@@ -172,7 +174,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb
 			// Watch support is reset first so it stays false when the job engine is absent or the
 			// query fails.
 			tree.IsWatchSupported = false;
-			FeatureSwitchStates featureSwitches = await FeatureSwitch.AnalyzeAsync(model.Connection, qualityDatabaseFactory, loginRequestHandler);
+			FeatureSwitch featureSwitches = await FeatureSwitch.AnalyzeAsync(model.Connection, qualityDatabaseFactory, loginRequestHandler);
 			if (featureSwitches.IsJobEngineSupported)
 			{
 				try
@@ -262,7 +264,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb
 
 			var topLevelItems = new HashSet<PathInformation>(TopLevelOnly(paths));
 			var topLevelParts = topLevelItems.Where(p => p.Type == InspectionPlanEntity.Part).ToList();
-			notifier.SendMessage(ResourceHelper.Get<InspectionPlanHelpers>(nameof(InspectionPlanHelpers.FetchInspectionPlan)));
+			notifier.SendMessage(ResourceHelper.Get<InspectionPlanHelpers>("FetchInspectionPlan"));
 
 			Dictionary<PathInformation, ItemMapping> items;
 			using (IQualityDatabase qdb = inspectionPlan.QualityDatabaseFactory.CreateQualityDatabase(inspectionPlan.Connection, loginRequestHandler))

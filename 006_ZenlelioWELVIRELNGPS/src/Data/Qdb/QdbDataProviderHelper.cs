@@ -378,7 +378,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb
 			}
 		}
 
-		public static string GetDateTimeDisplayString(DateTimeRange dateTimeRange, DateTime value, XAxisTextAppearance appearance)
+		public static string GetDateTimeDisplayString(DateTimeRange dateTimeRange, DateTime value, XAxisTextAppearance appearance = XAxisTextAppearance.ShortText)
 		{
 			string result = "";
 			if (dateTimeRange != null)

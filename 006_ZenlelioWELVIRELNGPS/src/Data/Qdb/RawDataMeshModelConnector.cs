@@ -16,6 +16,7 @@ using MeshModel = Zenlelio.WELVIREL.PiWeb.MeshModel;
 
 namespace Zenlelio.WELVIREL.NGPS.Data.Qdb
 {
+    using RawData = Zenlelio.WELVIREL.PiWeb.Api.RawDataService.Rest.RawData;
     /// <summary>
     /// Provides cad models from the database backend using qdb raw data services.
     /// </summary>

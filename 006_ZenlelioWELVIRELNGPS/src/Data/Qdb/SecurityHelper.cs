@@ -28,7 +28,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb
 				return false;
 
 			if ( originalAcl != null )
-				return securityObjects.IsOwner( originalAcl, user ) || securityObjects.IsAdministrator( user ) || securityObjects.IsEffectivePermissionGranted( originalAcl, user, QdbSecurityService.Permission.ChangePermissions, includeOrphaned: true );
+				return securityObjects.IsOwner( originalAcl, user ) || securityObjects.IsAdministrator( user ) || securityObjects.IsEffectivePermissionGranted( originalAcl, user, QdbSecurityService.Permission.ChangePermissions );
 
 			return securityObjects.IsAdministrator( user );
 		}

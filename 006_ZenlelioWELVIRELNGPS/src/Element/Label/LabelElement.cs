@@ -12,7 +12,6 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Windows;
 using System.Windows.Media;
-using Types = Zenlelio.WELVIREL.Globals.Types;
 using System.ComponentModel;
 using Zenlelio.WELVIREL.Globals;
 using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
@@ -58,7 +57,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Label
 	[PopupMenu(typeof(LabelPopupMenu), false, Position = 90, Separator = false)]
 	[PopupMenu(typeof(SystemVariablePopupMenu), false, Position = 95, Separator = false, TopMostPopup = true)]
 	[DataBindingCondition(MultiCharacteristicType.SelectedOnly, true)]
-	[RuntimeModifier((typeof(PlotDataViewModel)))]
+	[RuntimeModifier((typeof(RuntimeModifiers.ViewModels.AdvancedStatisticsViewModel)))]
 	[TooltipHandler(typeof(LabelElementTooltipProvider))]
 	[Gallery(typeof (SystemVariablesGalleryProvider))]
 	public class LabelElement : Element, IConnectableLabelElement, ILabelElement, IErrorTooltipProvider, IWritableSystemVarConnectedElement, ISystemVarConnectedElement, IDragDropTargetElement, IConnectedElementsProvider

@@ -174,7 +174,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Label
         /// <param name="currentSize">Currently used size.</param>
         /// <param name="matchMode">Can be upward or downward</param>
         /// <param name="integralSize">Should the resulting size be an integral number?</param>
-        public static float GetMatchingFontSize(double currentSize, FontSizeMatchMode matchMode, bool integralSize)
+        public static float GetMatchingFontSize(double currentSize, FontSizeMatchMode matchMode, bool integralSize = true)
         {
             double newSize;
             if (integralSize)

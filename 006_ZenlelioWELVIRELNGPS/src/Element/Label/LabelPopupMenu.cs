@@ -12,6 +12,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Label
     using System.Collections.Generic;
     using Font = System.Drawing.Font;
     using ContentAlignment = System.Drawing.ContentAlignment;
+    using FontStyle = Zenlelio.WELVIREL.NGPS.Element.FontStyle;
 
     /// <summary>
     /// Popupmenu for label.

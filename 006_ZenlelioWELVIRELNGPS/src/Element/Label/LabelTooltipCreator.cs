@@ -11,6 +11,7 @@ using Zenlelio.WELVIREL.PiWeb.InspectionPlan;
 using Zenlelio.WELVIREL.PiWeb.Metrology.Configuration;
 using Zenlelio.WELVIREL.PiWeb.Tooltips.Models;
 using Zenlelio.WELVIREL.PiWeb.Tooltips.ViewModels;
+using DataService = Zenlelio.WELVIREL.PiWeb.Api.DataService;
 
 namespace Zenlelio.WELVIREL.NGPS.Element.Label
 {

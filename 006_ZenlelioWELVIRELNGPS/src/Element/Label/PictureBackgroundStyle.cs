@@ -221,7 +221,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Label
 
                 // A straight border needs no allowance; otherwise half the pen width is taken as
                 // the inset.
-                double borderOffset = (parent.Border.Type == BorderType.Straight) ?
+                double borderOffset = (parent.Border.Type == BorderType.None) ?
                                         0.0 : parent.Border.Pen.Width / 2.0;
                 // The inset is 5% of the shorter side beyond the border offset. Example: 40x20 mm
                 // with a 1 mm pen gives 0.5 + 0.05*(20-0.5) = 1.475 mm.

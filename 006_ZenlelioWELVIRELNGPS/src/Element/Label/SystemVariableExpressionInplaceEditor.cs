@@ -77,7 +77,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Label
             get { return (ILabelElement)UnderlyingElement; }
         }
 
-        public override void Attach(WpfPageViewer viewer, Globals.Design.Elements.ContentElements.Element underlyingElement)
+        public override void Attach(WpfPageViewer viewer, Element underlyingElement)
         {
             // The editor content and font are set before the base attach, which may show the
             // editor and trigger sizing against the new label.

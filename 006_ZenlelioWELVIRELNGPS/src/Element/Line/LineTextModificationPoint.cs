@@ -143,7 +143,7 @@ public class LineTextModificationPoint : DefaultModificationPoint
     /// </summary>
     /// <param name="locationDelta">Vektor um den die Koordinaten des Punktes an der Position (0, 0) angepasst werden.</param>
     /// <param name="context">Context.</param>
-    public override Modification CreateModification(Vector locationDelta, Elements.Element[] context)
+    public override Modification CreateModification(Vector locationDelta, Element[] context)
         => IsPositionChangePoint
             ? new LineTextModification(this, context, CalculateAnchorDelta(Line.Global2Element(LineLabel.Element2Global(Location, false), false) + new DataTypes.UnitPoint(locationDelta)))
             : base.CreateModification(locationDelta, context);
@@ -166,7 +166,7 @@ public class LineTextModificationPoint : DefaultModificationPoint
             // from the start is then used.
             if (lSegment < 0)
             {
-                ConnectionPoints.Edge? edge = null;
+                Edge? edge = null;
                 var minDist = new DataTypes.UnitValue(float.MaxValue, DataTypes.PageUnit.Mm);
                 foreach (var line in Line.Edges)
                 {

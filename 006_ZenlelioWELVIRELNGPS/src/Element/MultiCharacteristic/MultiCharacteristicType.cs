@@ -47,5 +47,15 @@ namespace Zenlelio.WELVIREL.NGPS.Element.MultiCharacteristic
 	  /// Evaluations based on the characteristic specified by the <see cref="MultiCharacteristicElement.Targets"/> property.
 	  /// </summary>
 	  AllDependentCharacteristics = 7,
+
+	  /// <summary>
+	  /// Evaluations based on the defects found for the selected characteristics.
+	  /// </summary>
+	  Defect = 8,
+
+	  /// <summary>
+	  /// The selected characteristics, each shown with its properties.
+	  /// </summary>
+	  CharacteristicToProperty = 9,
 	}
 }

@@ -19,7 +19,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.RawData
 			RawDataSourceType.Value;
 
 		public RawDataOptions(Regex name, Regex mimetype, int? limit, RawDataSourceType source, DataSourceType? measurementSource) : 
-			this(new RawDataAndCondition(new RawDataNameCondition(name), new RawDataMimeTypeCondition(mimetype)), limit, source, measurementSource)
+			this(new RawDataAndCondition(new RawDataNameCondition(name), new RawDataMimeTypeCondition(mimetype?.ToString())), limit, source, measurementSource)
 		{
 		}
 

@@ -6,6 +6,8 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Tooltips
   public enum ToolTipShapesFilterType
   {
     All,
-    OnlyMeasurementID
+    OnlyMeasurementID,
+    /// <summary>Only the shapes of the segment nearest to the pointer.</summary>
+    NearestSegment
   }
 }

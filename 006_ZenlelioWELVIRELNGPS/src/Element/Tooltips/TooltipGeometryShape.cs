@@ -3,7 +3,7 @@ using System.Windows;
 using System.Windows.Media;
 using Zenlelio.WELVIREL.Globals;
 using Zenlelio.WELVIREL.NGPS.Element.Tooltips;
-using TooltipAdorner = Zenlelio.WELVIREL.NGPS.Element.Tooltips.ElementTooltip;
+using TooltipAdorner = Zenlelio.WELVIREL.NGPS.Element.ElementTooltip;
 
 namespace Zenlelio.WELVIREL.NGPS.Element.Tooltips
 {

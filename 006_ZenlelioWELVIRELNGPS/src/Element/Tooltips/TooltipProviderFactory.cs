@@ -110,7 +110,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Tooltips
         /// <returns>An array of tooltip providers.</returns>
         public IReadOnlyList<ITooltipProvider> GetTooltipProviders(Page page)
         {
-            var elements = page.FindAll<Element>(true);
+            IEnumerable<Element> elements = page.FindAll<Element>(true);
 
             // Master page elements are added only when UseMasterPage is true; null and false both
             // skip them.

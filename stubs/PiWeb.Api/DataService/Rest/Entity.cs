@@ -7,6 +7,10 @@ namespace Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest
 		Characteristic,
 		Measurement,
 		Value,
-		Catalog
+		Catalog,
+
+		/// <summary>Other names the callers use for the values of measurements.</summary>
+		MeasurementValue = Value,
+		SampleValue = Value
 	}
 }

@@ -21,6 +21,7 @@ using Matrix3D = System.Windows.Media.Media3D.Matrix3D;
 using Point = System.Windows.Point;
 using Point3D = System.Windows.Media.Media3D.Point3D;
 using Size = System.Windows.Size;
+using Zenlelio.WELVIREL.PiWeb.Common.Localization;
 
 namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Cad
 {

@@ -10,7 +10,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.CategorySelectionService
     /// </summary>
     public class Category : IComparable
     {
-        public Category(object key, string value, int colorIndex)
+        public Category(object key, string value, int colorIndex = 0)
         {
             Key = key;
             Value = value;

@@ -77,7 +77,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.CategorySelectionService
         /// Key defaults to the raw value and text to its invariant-culture string; date times and
         /// catalog entries override both.
         /// </summary>
-        public static Category GetCategory(Configuration configuration, CatalogCollection catalogs, object attValue, ushort groupByKey, DateTimeRange groupByTimeSpan, int? colorIndex = null)
+        public static Category GetCategory(this Configuration configuration, CatalogCollection catalogs, object attValue, ushort groupByKey, DateTimeRange groupByTimeSpan, int? colorIndex = null)
         {
             if (attValue == null)
             {

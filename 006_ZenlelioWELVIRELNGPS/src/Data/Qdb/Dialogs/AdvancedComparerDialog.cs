@@ -335,7 +335,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Dialogs
 			if (comparer != null)
 			{
 				comparer.SortOrder = _Ascending_RadioButton.Checked ? ListSortDirection.Ascending : ListSortDirection.Descending;
-				comparer.DataSource = _LastMeasurementOnly_Checkbox.Checked ? DataSourceType.LastMeasurement : DataSourceType.All;
+				comparer.DataSource = _LastMeasurementOnly_Checkbox.Checked ? DataSourceType.LastMeasurement : DataSourceType.AllFetchedMeasurements;
 			}
 			return comparer;
 		}

@@ -8,6 +8,7 @@ using System.Text;
 using System.Windows.Forms;
 using System.Windows.Forms.Integration;
 using Zenlelio.WELVIREL.Controls;
+using Zenlelio.WELVIREL.PiWeb.Api.DataService.Calculation;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.InspectionPlanService;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.InspectionPlan.Filter;
 using Zenlelio.WELVIREL.NGPS.Globals;

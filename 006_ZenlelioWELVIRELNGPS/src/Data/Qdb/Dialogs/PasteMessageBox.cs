@@ -84,7 +84,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Dialogs
             resources.ApplyResources(this._PictureBox, "_PictureBox");
             this._PictureBox.BackgroundImage = null;
             this._PictureBox.Font = null;
-            this._PictureBox.Image = global::Zenlelio.WELVIREL.NGPS.Data.Qdb.Icons32.help;
+            this._PictureBox.Image = global::Icons32.help;
             this._PictureBox.ImageLocation = null;
             this._PictureBox.Name = "_PictureBox";
             this._PictureBox.TabStop = false;

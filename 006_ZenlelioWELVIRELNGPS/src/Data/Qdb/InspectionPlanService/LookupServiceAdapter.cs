@@ -8,6 +8,7 @@ using Zenlelio.WELVIREL.PiWeb.InspectionPlan.RawData;
 
 namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.InspectionPlanService
 {
+    using RawData = Zenlelio.WELVIREL.PiWeb.Api.RawDataService.Rest.RawData;
     /// <summary>
     /// Provides generic implementations for legacy naming scheme.
     /// </summary>

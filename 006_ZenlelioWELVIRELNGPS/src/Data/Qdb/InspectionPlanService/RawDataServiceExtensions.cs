@@ -5,6 +5,7 @@ using Zenlelio.WELVIREL.PiWeb.Api.RawDataService.Rest;
 
 namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.InspectionPlanService
 {
+    using RawData = Zenlelio.WELVIREL.PiWeb.Api.RawDataService.Rest.RawData;
     /// <summary>
     /// Provides legacy/convinience methods.
     /// </summary>

@@ -67,11 +67,11 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementSearchCriteria
 
         public Guid[] SpecificMeasUuidSearch { get; set; }
 
-        private void SpecificAttributeConditionSearchOnChanged( object sender, ChangeRaisedEventArgs eventArgs )
+        private void SpecificAttributeConditionSearchOnChanged( object sender, EventArgs eventArgs )
         {
             // The original RaisedBy is passed on, so listeners see the inner source of the change
             // rather than this wrapper.
-            RaiseChanged( eventArgs.RaisedBy );
+            RaiseChanged( sender );
         }
 
         private void RaiseChanged( object raisedBy )

@@ -354,7 +354,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementService
                     }
                     else
                     {
-                        _Values[value.Characteristic.Uuid] = new MeasurementValue(UUID, QdbDataProviderHelper.ApplyShowDeviationSettingsToEntity(characteristic, config), null);
+                        _Values[value.Characteristic.Uuid] = new MeasurementValue(UUID, QdbDataProviderHelper.ApplyShowDeviationSettingsToEntity(characteristic, config), (double?)null);
                     }
                 }
             }

@@ -32,7 +32,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementService
     /// <summary>
     /// Returns a collection of service measurements as document <see cref="Measurement"/>.
     /// </summary>
-    public static Measurement[] ConvertMeasurements(IInspectionPlanLookupService inspectionPlanLookupService, SimpleMeasurement[] measurements)
+    public static Measurement[] ConvertMeasurements(this IInspectionPlanLookupService inspectionPlanLookupService, SimpleMeasurement[] measurements)
     {
       // A null array throws here, unlike ConvertAttributes, which accepts null.
       return measurements.Select(m => ConvertMeasurement(inspectionPlanLookupService, m)).ToArray();
@@ -99,7 +99,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementService
     /// <param name="inspectionPlanLookupService">object that can provide information from the inspection plan</param>
     /// <param name="measurementUuid">the unique id of the measurement</param>
     /// <param name="ch">the low level characteristics of the web API</param>
-    public static MeasurementValue ConvertValue(IInspectionPlanLookupService inspectionPlanLookupService,
+    public static MeasurementValue ConvertValue(this IInspectionPlanLookupService inspectionPlanLookupService,
                                                 Guid measurementUuid,
                                                 DataCharacteristic ch)
     {

@@ -513,8 +513,8 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementService
             else
             {
                 var measByPart = GetMeasurementsForValueRequest(pageDataBindingInformation, allMeasurements).GroupBy(m => m.PartUuid);
-                var partCharacteristics = pageDataBindingInformation.AllCharacteristics.GroupBy(c => c.GetParentPart(_InspectionPlanService)).ToDictionary(g => g.Key.Uuid);
-                var partCalculatedCharacteristics = pageDataBindingInformation.CalculatedCharacteristics.GroupBy(c => c.GetParentPart(_InspectionPlanService)).ToDictionary(g => g.Key.Uuid);
+                var partCharacteristics = pageDataBindingInformation.AllCharacteristics.GroupBy(c => _InspectionPlanService.GetParentPart(c)).ToDictionary(g => g.Key.Uuid);
+                var partCalculatedCharacteristics = pageDataBindingInformation.CalculatedCharacteristics.GroupBy(c => _InspectionPlanService.GetParentPart(c)).ToDictionary(g => g.Key.Uuid);
                 foreach (var measurementGroupPerPart in measByPart)
                 {
                     var partUuid = measurementGroupPerPart.Key;
@@ -655,7 +655,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementService
 
             // Get measurement values for all measurements and characteristics described by the binding information
             var measurementValues = GetMeasurementValues(context.MeasurementDataCache, pageDataBindingInformation, pageMeasurements, referenceMeasurements).ToArray();
-            var sortOrder = searchCriteria.ToMeasurementSearchCriteria(_InspectionPlanService.InspectionPlanModel).OrderBy;
+            var sortOrder = searchCriteria.ToMeasurementSearchCriteria(_InspectionPlanService.InspectionPlanModel, null).OrderBy;
             if (sortOrder == null)
             {
                 return measurementValues;

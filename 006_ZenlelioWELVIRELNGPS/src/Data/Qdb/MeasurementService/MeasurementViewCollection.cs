@@ -57,7 +57,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementService
             _MeasurementStore = measurementStore ?? throw new ArgumentNullException(nameof(measurementStore));
 
             PrimaryMeasurementKey = searchCriteria.GetEffectivePrimaryMeasurementKey();
-            MasterPart masterPart = _InspectionPlanLookupService.GetEntity(searchCriteria.PrimaryMeasurementKeySettings.MasterPart);
+            var masterPart = _InspectionPlanLookupService.GetEntity(searchCriteria.PrimaryMeasurementKeySettings.MasterPart);
             var masterGuid = masterPart?.Uuid;
             // Without a resolvable master part there is no comparer, so MasterPart is null and the
             // part ordering step is skipped.
@@ -260,7 +260,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementService
         /// <param name="groupByTimeSpan"></param>
         /// <param name="dateSearchCriteria"></param>
         /// <param name="sortViews">the sorting order</param>
-        public void GroupByMeasurementAttribute(ushort? groupByKey, DateTimeRange groupByTimeSpan, DateSearchCriteriaDescription dateSearchCriteria, MeasurementViewOrder sortViews)
+        public void GroupByMeasurementAttribute(ushort? groupByKey, DateTimeRange groupByTimeSpan = null, DateSearchCriteriaDescription dateSearchCriteria = null, MeasurementViewOrder sortViews = MeasurementViewOrder.None)
         {
             if (groupByKey == null || !_InspectionPlanLookupService.Configuration.IsMeasurementKey(groupByKey.Value))
             {

@@ -495,7 +495,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.SystemVars
 					{
 						dictionary[item.Uuid] = new HashSet<Guid>();
 					}
-					IEnumerable<MeasurementValue> enumerable = from v in measurementData.FilterNull()
+					IEnumerable<IEnumerable<MeasurementValue>> enumerable = from v in measurementData.FilterNull()
 						select v[item.Uuid];
 					foreach (MeasurementValue item2 in enumerable.SelectMany((IEnumerable<MeasurementValue> v) => v))
 					{

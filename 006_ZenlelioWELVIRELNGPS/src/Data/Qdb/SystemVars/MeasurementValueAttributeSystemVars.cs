@@ -188,7 +188,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.SystemVars
             {
                 // Validation failure surfaces as an EvaluationException, so the report expression
                 // fails instead of returning the -1 no-data result.
-                throw new EvaluationException(ResourceHelper.Get<MeasurementValueAttributeSystemVars>(nameof(Zenlelio.WELVIREL.NGPS.Data.Qdb.SystemVars.Resources.Strings.InvalidAttributeKeyError)));
+                throw new EvaluationException(ResourceHelper.Get<MeasurementValueAttributeSystemVars>("InvalidAttributeKeyError"));
             }
         }
 
@@ -284,7 +284,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.SystemVars
 
             // The localized marker goes in parentheses after the base description, for example
             // "Diameter" becomes "Diameter (<ForFirstCharacteristic text>)".
-            return description + " (" + ResourceHelper.Get<MeasurementValueAttributeSystemVars>(nameof(Zenlelio.WELVIREL.NGPS.Data.Qdb.SystemVars.Resources.Strings.ForFirstCharacteristic)) + ")";
+            return description + " (" + ResourceHelper.Get<MeasurementValueAttributeSystemVars>("ForFirstCharacteristic") + ")";
         }
 
         #endregion

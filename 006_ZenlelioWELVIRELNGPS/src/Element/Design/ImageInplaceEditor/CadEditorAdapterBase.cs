@@ -2,6 +2,7 @@ using System.Linq;
 using Zenlelio.WELVIREL.Globals;
 using Zenlelio.WELVIREL.NGPS.Controls;
 using Zenlelio.WELVIREL.NGPS.Data.Assets;
+using Zenlelio.WELVIREL.PiWeb.Common.Localization;
 using Zenlelio.WELVIREL.PiWeb.Common.ProgressNotification;
 using Zenlelio.WELVIREL.PiWeb.MeshModel;
 using Zenlelio.WELVIREL.PiWeb.Meshmodels;
@@ -52,7 +53,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Design.ImageInplaceEditor
                         {
                             using (notifier.PushScope(100))
                             {
-                                using (notifier.PushMessage(ResourceHelper.Get(typeof(CadElementPopupMenu), nameof(Controls.Views.Resources.Resources.Optimizing))))
+                                using (notifier.PushMessage(ResourceHelper.Get(typeof(CadElementPopupMenu), "Optimizing")))
                                 {
                                     // All parts are merged into one mesh model before storing.
                                     var model = PiWeb.MeshModel.MeshModel.CreateCombined(value.Select(PiWeb.MeshModel.MeshModel.FromMeshModelPart).ToArray());

@@ -187,7 +187,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.RuntimeModifiers.ViewModels
 						                          : _Element.DataBinding;
 
 					DataBindingSourceWrapper dataBindingSourceWrapper = new DataBindingSourceWrapper(_Element, dataBinding);
-					foreach(StatisticsEvaluationContext statisticsEvaluationContext in StatisticsEvaluationContextFactory.CreateContexts(_SettingsService, _MeasurementService, _DataBindingService, dataBindingSourceWrapper, loadCharacteristicData: true))
+					foreach(StatisticsEvaluationContext statisticsEvaluationContext in StatisticsEvaluationContextFactory.CreateContexts(_SettingsService, _MeasurementService, _DataBindingService, dataBindingSourceWrapper, calculateOverallStatistics: true))
 					{
 						dataItems.Add(statisticsEvaluationContext, null);
 					}

@@ -298,7 +298,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.RuntimeModifiers.ViewModels
 		/// </summary>
 		private class ProxyElement : Element
 		{
-			public override MeasurementDataType RequestedMeasurementDataOnUpdate { get; } = MeasurementDataType.Measurements;
+			public override Data.MeasurementDataType RequestedMeasurementDataOnUpdate { get; } = Data.MeasurementDataType.Measurements;
 
 			public ProxyElement()
 			{

@@ -23,6 +23,9 @@ namespace Zenlelio.WELVIREL.Globals
       /// </summary>
       private const double FactorInchInMm = 25.4;
 
+      /// <summary>Millimetres per inch.</summary>
+      public const double MmPerInch = FactorInchInMm;
+
       /// <summary>The unit value zero.</summary>
       public static readonly UnitValue Zero = new UnitValue( 0.0, PageUnit.Mm );
       /// <summary>This is the UnitValue with 0mm.</summary>

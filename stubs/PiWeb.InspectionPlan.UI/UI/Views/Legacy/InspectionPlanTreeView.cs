@@ -159,6 +159,9 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan.UI.Views.Legacy
 		/// <summary>Brings the first selected or checked path into view.</summary>
 		public void ScrollFirstIntoView() => _ViewModel?.ScrollIntoView( SelectedPaths.Concat( CheckedPaths ).FirstOrDefault() );
 
+		/// <summary>Brings the first of the given paths into view.</summary>
+		public void ScrollFirstIntoView( IEnumerable<PathInformation> paths ) => _ViewModel?.ScrollIntoView( paths?.FirstOrDefault() );
+
 		/// <summary>Tells the listeners that the user double-clicked the selected item.</summary>
 		protected virtual void OnItemDoubleClick() => ItemDoubleClickEvent?.Invoke( this, EventArgs.Empty );
 

@@ -22,6 +22,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.AttributeGrid
         #region Events
 
         public event EventHandler<EventArgs> Initialized;
+        public event EventHandler<AttributeValueChangedEventArgs> ValueChanged;
 
         #endregion
 

@@ -37,6 +37,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.AttributeGrid
         }
 
         public event EventHandler<EventArgs> Initialized;
+        public event EventHandler<AttributeValueChangedEventArgs> ValueChanged;
         public DataChange SyncState
         {
             get { return DataChange.AddedOrChanged; }

@@ -14,7 +14,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.Viewmodels {
 		/// </summary>
 		private Entity? _EntityType;
 		
-		public AttributeDefinitionViewModel(AbstractAttributeDefinition model, Entity? entityType) : base(model) {
+		public AttributeDefinitionViewModel(AbstractAttributeDefinition model, Entity? entityType = null) : base(model) {
 			_EntityType = entityType;
 		}
 

@@ -23,7 +23,7 @@ using Zenlelio.WELVIREL.PiWeb.UI.Commanding;
 using Zenlelio.WELVIREL.PiWeb.UI.Controls.NotificationArea;
 using Zenlelio.WELVIREL.PiWeb.UI.Messaging;
 using Zenlelio.WELVIREL.PiWeb.UI.Mvvm;
-using Page = Zenlelio.WELVIREL.NGPS.Qdb.Model.Page;
+using Page = Zenlelio.WELVIREL.NGPS.Page;
 
 namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.Viewmodels
 {

@@ -414,7 +414,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.Viewmodels
 
 		#endregion
 
-		public FilterConfigurationViewModelItem(AbstractAttributeDefinition model, QdbSelectionControlSettings settings) : base(model)
+		public FilterConfigurationViewModelItem(AbstractAttributeDefinition model, QdbSelectionControlSettings settings) : base(model, Entity.Measurement)
 		{
 			this._Settings = settings;
 			// The sort mode is read once at construction; later changes made to the settings

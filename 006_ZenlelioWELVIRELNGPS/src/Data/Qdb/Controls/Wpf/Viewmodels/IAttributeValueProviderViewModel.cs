@@ -18,6 +18,11 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.Viewmodels
         /// </summary>
         event EventHandler<EventArgs> Initialized;
 
+        /// <summary>
+        /// Occurs when one of the attribute values changed.
+        /// </summary>
+        event EventHandler<AttributeValueChangedEventArgs> ValueChanged;
+
         #endregion
 
         #region Functions

@@ -25,6 +25,7 @@ using Zenlelio.WELVIREL.PiWeb.Common.Localization;
 using Zenlelio.WELVIREL.PiWeb.Common.ProgressNotification;
 using Zenlelio.WELVIREL.PiWeb.Common.Util;
 using Zenlelio.WELVIREL.PiWeb.Connection.Models;
+using Zenlelio.WELVIREL.PiWeb.QdbImage;
 using Zenlelio.WELVIREL.PiWeb.UI.Controls;
 using Zenlelio.WELVIREL.PiWeb.UI.Controls.DataGrid;
 using Zenlelio.WELVIREL.PiWeb.UI.Controls.NotificationArea;
@@ -87,7 +88,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.Viewmodels
       #endregion
 
 
-      public MeasurementEditorViewModel( InspectionPlan.AbstractInspectionPlanModel model, ISettingsService settingsService, ILoginRequestHandler loginRequestHandler, TaskManagerViewModel taskManager, NotificationCollection notifications )
+      public MeasurementEditorViewModel( AbstractInspectionPlanModel model, ISettingsService settingsService, ILoginRequestHandler loginRequestHandler, TaskManagerViewModel taskManager, NotificationCollection notifications )
          : base( model, Entity.MeasurementValue )
       {
          GroupingViewModel.CustomGroupDescriptions.Add( new NamedPropertyGroupDescription( ResourceHelper.Get<QdbResources>( "Part" ), "Part.Path" ) );
@@ -953,22 +954,22 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.Viewmodels
             // A missing status value or a missing status attribute sorts before any status that is
             // set. Two unset statuses compare as equal, and set statuses are ordered by their
             // catalog key.
-            if( statusA?.ValueKey.HasValue != true && statusB?.ValueKey.HasValue != true )
+            if( (statusA?.ValueKey).HasValue != true && (statusB?.ValueKey).HasValue != true )
             {
                return 0;
             }
 
-            if( statusA?.ValueKey.HasValue != true )
+            if( (statusA?.ValueKey).HasValue != true )
             {
                return -1;
             }
 
-            if( statusB?.ValueKey.HasValue != true )
+            if( (statusB?.ValueKey).HasValue != true )
             {
                return 1;
             }
 
-            return statusA.ValueKey.Value.CompareTo( statusB.ValueKey.Value );
+            return statusA.ValueKey.CompareTo( statusB.ValueKey );
          }
       }
 
@@ -981,22 +982,22 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.Viewmodels
 
             // HasRawData is nullable because it stays unknown until the raw data query has
             // finished. Unknown entries sort before known ones, and false sorts before true.
-            if( a?.HasRawData.HasValue != true && b?.HasRawData.HasValue != true )
+            if( (a?.HasRawData).HasValue != true && (b?.HasRawData).HasValue != true )
             {
                return 0;
             }
 
-            if( a?.HasRawData.HasValue != true )
+            if( (a?.HasRawData).HasValue != true )
             {
                return -1;
             }
 
-            if( b?.HasRawData.HasValue != true )
+            if( (b?.HasRawData).HasValue != true )
             {
                return 1;
             }
 
-            return a.HasRawData.Value.CompareTo( b.HasRawData.Value );
+            return a.HasRawData.CompareTo( b.HasRawData );
          }
       }
 

@@ -1,5 +1,5 @@
 using Zenlelio.WELVIREL.PiWeb.UI.Mvvm;
-using QdbService = Zenlelio.WELVIREL.NGPS.Data.Qdb.QdbAdminService;
+using QdbService = InformationService;
 
 namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.Viewmodels
 {
