@@ -7,6 +7,7 @@ using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using log4net;
 using Zenlelio.WELVIREL.Controls;
+using TabControl = System.Windows.Forms.TabControl;
 using Zenlelio.WELVIREL.Globals;
 using Zenlelio.WELVIREL.NGPS.Element;
 using Zenlelio.WELVIREL.NGPS.Globals;

@@ -45,6 +45,15 @@ namespace Zenlelio.WELVIREL.PiWeb.Common.Strings
 		}
 
 		/// <summary>
+		/// Encloses <paramref name="text"/> in <paramref name="quote"/> characters where it holds the quote or the
+		/// <paramref name="separator"/>, doubling the quotes inside; the reverse of <see cref="Unmask"/>.
+		/// </summary>
+		public static string Mask(this string text, char quote, char separator)
+		{
+			return text == null ? null : StringListTools.Quote(text, separator, quote);
+		}
+
+		/// <summary>
 		/// Reads the number at the end of <paramref name="text"/> ("CW 12" gives 12).
 		/// </summary>
 		public static int GetTrailingNumber(this string text, IFormatProvider provider)

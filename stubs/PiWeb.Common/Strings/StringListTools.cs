@@ -97,7 +97,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Common.Strings
 			return string.Join(separator.ToString(), (values ?? Enumerable.Empty<string>()).Select(v => Quote(v ?? string.Empty, separator, quote)));
 		}
 
-		private static string Quote(string value, char separator, char quote)
+		internal static string Quote(string value, char separator, char quote)
 		{
 			if (value.IndexOf(separator) < 0 && value.IndexOf(quote) < 0)
 				return value;

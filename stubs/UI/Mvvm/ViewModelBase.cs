@@ -68,6 +68,12 @@ namespace Zenlelio.WELVIREL.PiWeb.UI.Mvvm
 			return true;
 		}
 
+		/// <summary>Sets the field and raises PropertyChanged for the named property, when the value differs.</summary>
+		protected bool Set<T>(string propertyName, ref T field, T newValue)
+		{
+			return Set(ref field, newValue, propertyName);
+		}
+
 		/// <summary>Sets the field and raises PropertyChanged for the property that the expression names (e.g.
 		/// <c>() => Name</c>), when the value differs.</summary>
 		protected bool Set<T>(Expression<Func<T>> propertyExpression, ref T field, T newValue)

@@ -3,6 +3,8 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.ComponentModel;
+using System.Linq.Expressions;
 using System.Reactive.Linq;
 
 namespace Zenlelio.WELVIREL.PiWeb.UI.Util
@@ -35,6 +37,20 @@ namespace Zenlelio.WELVIREL.PiWeb.UI.Util
 					}
 				}).Subscribe(observer);
 			});
+		}
+
+		/// <summary>
+		/// Yields the new value of the property that <paramref name="property"/> names (e.g. <c>() => Name</c>) each time
+		/// the source raises PropertyChanged for it (or for all properties). (added by qdbui6 for the measurement tables)
+		/// </summary>
+		public static IObservable<T> ObserveProperty<TSource, T>(this TSource source, Expression<Func<T>> property)
+			where TSource : INotifyPropertyChanged
+		{
+			var name = (property.Body as MemberExpression)?.Member.Name ?? throw new ArgumentException("The expression does not name a property.", nameof(property));
+			var getter = property.Compile();
+			return Observable.FromEventPattern<PropertyChangedEventHandler, PropertyChangedEventArgs>(h => source.PropertyChanged += h, h => source.PropertyChanged -= h)
+				.Where(e => string.IsNullOrEmpty(e.EventArgs.PropertyName) || e.EventArgs.PropertyName == name)
+				.Select(_ => getter());
 		}
 
 		/// <summary>A buffer that keeps each value once, in the order it first came.</summary>

@@ -23,7 +23,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest
 		public SimpleMeasurementStatus[] Status { get; set; }
 
 		/// <summary>The measurement time (attribute 4), or null if it is missing.</summary>
-		internal DateTime? Time
+		public DateTime? Time
 		{
 			get
 			{

@@ -31,7 +31,7 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan.UI.ViewModels
 		/// <param name="notifications">Receives the errors of the tree.</param>
 		/// <param name="isEditable">Whether the tree offers to change the inspection plan.</param>
 		/// <param name="messenger">Sends the messages of the tree to its view.</param>
-		public InspectionPlanViewModel( AbstractInspectionPlanModel model, ILoginRequestHandler loginRequestHandler, NotificationCollection notifications, bool isEditable = true, IMessenger messenger = null )
+		public InspectionPlanViewModel( AbstractInspectionPlanModel model, ILoginRequestHandler loginRequestHandler, INotificationReceiver notifications, bool isEditable = true, IMessenger messenger = null )
 			: base( messenger )
 		{
 			Model = model ?? throw new ArgumentNullException( nameof( model ) );
@@ -58,7 +58,7 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan.UI.ViewModels
 
 		public ILoginRequestHandler LoginRequestHandler { get; }
 
-		public NotificationCollection Notifications { get; }
+		public INotificationReceiver Notifications { get; }
 
 		public bool IsEditable { get; }
 

@@ -34,7 +34,7 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan.UI.ViewModels
 
 	public class RawDataEditorViewModel : ViewModelBase
 	{
-		public RawDataEditorViewModel( RawDataModel model, RawDataTargetEntity target, string title, NotificationCollection notifications, RawDataEditorModes modes, IEnumerable<IRawDataActionItem> actions = null )
+		public RawDataEditorViewModel( RawDataModel model, RawDataTargetEntity target, string title, INotificationReceiver notifications, RawDataEditorModes modes, IEnumerable<IRawDataActionItem> actions = null )
 		{
 			Model = model ?? throw new ArgumentNullException( nameof( model ) );
 			Target = target;
@@ -50,7 +50,7 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan.UI.ViewModels
 
 		public string Title { get; }
 
-		public NotificationCollection Notifications { get; }
+		public INotificationReceiver Notifications { get; }
 
 		public RawDataEditorModes Modes { get; }
 

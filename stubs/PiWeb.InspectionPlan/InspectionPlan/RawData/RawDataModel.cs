@@ -48,7 +48,8 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan.RawData
 			return GetRawDataInfoAsync( new[] { entity }, useCache, cancellationToken );
 		}
 
-		public async Task<RawDataInformation[]> GetRawDataInfoAsync( RawDataTargetEntity[] entities, bool useCache, CancellationToken cancellationToken = default )
+		/// <summary>Lists the raw data of the entities; without <paramref name="useCache"/> given, a list fetched before may answer.</summary>
+		public async Task<RawDataInformation[]> GetRawDataInfoAsync( RawDataTargetEntity[] entities, bool useCache = true, CancellationToken cancellationToken = default )
 		{
 			var missing = entities.Where( e => !useCache || !_Infos.ContainsKey( e ) ).Distinct().ToArray();
 			if( missing.Length > 0 )

@@ -18,13 +18,12 @@ using Zenlelio.WELVIREL.PiWeb.UI.Controls;
 using Zenlelio.WELVIREL.PiWeb.UI.Util;
 using Zenlelio.DortaRa.SimpleX.Extensions;
 using Zenlelio.WELVIREL.PiWeb.Common.Collections;
-using Zenlelio.WELVIREL.NGPS.Global.UserControls;
 using Zenlelio.WELVIREL.PiWeb.Common.Util;
-using Zenlelio.WELVIREL.PiWeb.InspectionPlan.Item;
 using log4net;
 using Zenlelio.WELVIREL.NGPS;
 using System.Text;
 using Zenlelio.WELVIREL.PiWeb.UI;
+using Zenlelio.WELVIREL.PiWeb.Common.Localization;
 
 namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Cad
 {

@@ -20,6 +20,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Dialogs
 	using Zenlelio.WELVIREL.PiWeb.Common.Strings;
 	using Zenlelio.WELVIREL.PiWeb.UI.Controls;
 	using Path = Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest.PathInformation;
+	using DataService = Zenlelio.WELVIREL.PiWeb.Api.DataService;
 
 	public partial class InitializeCadElementDialog
 	{

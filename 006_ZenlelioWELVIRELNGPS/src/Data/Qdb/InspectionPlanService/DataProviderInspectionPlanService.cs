@@ -384,6 +384,19 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.InspectionPlanService
             return pathElements.Count > 0 ? new PathInformation(pathElements) : path;
         }
 
+        #region CreateMathInterpreter
+
+        /// <summary>
+        /// Creates the interpreter of the formulas of calculated characteristics. Attributes of characteristics are read
+        /// through the lookup service unless the caller gives its own reader.
+        /// </summary>
+        public static PiWeb.Api.DataService.Calculation.MathInterpreter CreateMathInterpreter(this IInspectionPlanLookupService lookupService, Func<PathInformation, ushort, DateTime?, object> getCharacteristicAttribute = null)
+        {
+            return new PiWeb.Api.DataService.Calculation.MathInterpreter(getCharacteristicAttribute ?? ((path, key, time) => lookupService.GetCharacteristicAttribute(path, key, time)));
+        }
+
+        #endregion
+
         #region GetCharacteristicAttribute
 
         private static object GetCharacteristicAttribute(this IInspectionPlanLookupService lookupService, PathInformation path, ushort key, DateTime? time)

@@ -28,6 +28,17 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementSearchCriteria
 
 		public bool ExcludeCurrentInterval { get; set; }
 
+		/// <summary>
+		/// Resets the criteria to those of a new instance.
+		/// </summary>
+		public void Clear()
+		{
+			Interval = LastNDateIntervalType.Weeks;
+			LastNValue = 1;
+			ExcludeCurrentInterval = true;
+			BasedOnLastMeasurement = false;
+		}
+
 		public bool BasedOnLastMeasurement { get; set; }
 
 		public LastNDateIntervalType Interval { get; set; }

@@ -9,7 +9,7 @@ using Zenlelio.WELVIREL.Globals;
 using Zenlelio.WELVIREL.NGPS.Globals;
 using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
 using Zenlelio.WELVIREL.PiWeb.Common.Collections;
-using Zenlelio.WELVIREL.PiWeb.Common.Extensions;
+using Zenlelio.WELVIREL.PiWeb.Common.Reflection;
 using Zenlelio.WELVIREL.PiWeb.InspectionPlan;
 using Zenlelio.WELVIREL.PiWeb.Serialization.Xml;
 
@@ -90,7 +90,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementSearchCriteria
         /// <summary>
         /// Never null: the setter replaces null with a new empty instance.
         /// </summary>
-        private AmsSearchCriteriaDescription _AmsSearchCriteria = new AmsSearchCriteriaDescription();
+        private AmsSearchCriteriaDescription _AmsSearchCriteria;
         /// <summary>
         /// Readonly and created once, so the Changed subscription made in the constructor stays
         /// valid for the whole life of this object.
@@ -103,7 +103,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementSearchCriteria
         /// <summary>
         /// Initializes a new instance of the <see cref="SearchCriteriaDescription" /> class.
         /// </summary>
-        public SearchCriteriaDescription()
+        private void InitializeSearchFields()
         {
             // Each collection raises Changed under its property name, so adding, removing or
             // clearing items is reported just like setting a scalar property.
@@ -158,7 +158,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementSearchCriteria
 
             // Changes inside the specific selection, including its attribute condition, are
             // forwarded as changes of this description.
-            _SpecificSelectionCriteria.Changed += OnSelectionChanged;
+            _SpecificSelectionCriteria.Changed += SpecificSelectionOnChanged;
         }
         #endregion
 
@@ -167,14 +167,14 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementSearchCriteria
         /// <summary>
         /// Gets the date search.
         /// </summary>
-        public virtual DateSearchCriteriaDescription DateSearch { get; } = new DateSearchCriteriaDescription();
+        public virtual LastPeriodDateSearchCriteriaDescription DateSearch { get; } = new LastPeriodDateSearchCriteriaDescription();
 
         /// <summary>
         /// Gets the AMS search.
         /// </summary>
         public virtual AmsSearchCriteriaDescription AmsSearchCriteria
         {
-            get => _AmsSearchCriteria;
+            get => _AmsSearchCriteria ??= new AmsSearchCriteriaDescription();
             set
             {
                 // A null value is replaced by an empty instance, so readers and Serialize never
@@ -453,7 +453,6 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementSearchCriteria
         /// <summary>
         /// Gets the specific selection criteria.
         /// </summary>
-        public SpecificSelectionCriteria SpecificSelection => _SpecificSelectionCriteria;
 
         /// <summary>
         /// Gets or sets the min part count.
@@ -600,6 +599,26 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementSearchCriteria
             RaiseChanged( GetType().GetMemberName( nameof( ConditionDescriptions ), false ) );
         }
 
+        /// <summary>
+        /// A new condition of the given type; null where the type is no condition or cannot be created.
+        /// </summary>
+        private static ConditionDescription TryCreateSearchCondition( Type conditionType )
+        {
+            if( conditionType is null || conditionType.IsAbstract || !typeof( ConditionDescription ).IsAssignableFrom( conditionType ) )
+            {
+                return null;
+            }
+
+            try
+            {
+                return (ConditionDescription)Activator.CreateInstance( conditionType );
+            }
+            catch( MissingMethodException )
+            {
+                return null;
+            }
+        }
+
 
         /// <summary>
         /// Returns a count of conditions of the specified type that this instance holds.
@@ -656,7 +675,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementSearchCriteria
         /// Serializes the data so that it can be loaded at a later time.
         /// </summary>
         /// <param name="node" />
-        public virtual void Serialize( IWritableNode node )
+        public virtual void SerializeSearchFields( IWritableNode node )
         {
             // Each optional part is written only when set, so a default description yields a small
             // XML body, and Deserialize leaves absent parts at their defaults.
@@ -1247,7 +1266,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementSearchCriteria
         /// <returns>
         /// <c>True</c> if this element was identified.
         /// </returns>
-        public virtual bool Deserialize( IReadableNode node )
+        public virtual bool DeserializeSearchFields( IReadableNode node )
         {
             // Called once per element. List cases add one value per call, so a reused instance
             // accumulates values unless Clear was called first.

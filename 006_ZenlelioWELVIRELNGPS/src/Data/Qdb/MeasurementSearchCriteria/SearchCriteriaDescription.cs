@@ -15,7 +15,7 @@ using Rest = Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
 
 namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementSearchCriteria
 {
-    public class SearchCriteriaDescription : IExtendedSerializable, ISerializable, ISearchCriteriaDescription, IRaiseChangedExplicitly, ICloneable
+    public partial class SearchCriteriaDescription : IExtendedSerializable, ISerializable, ISearchCriteriaDescription, IRaiseChangedExplicitly, ICloneable
     {
         private MeasurementSearchStrategy _SearchStrategy;
         private SearchCriteriaSettings _Settings;
@@ -39,6 +39,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementSearchCriteria
             this.SearchStrategy = MeasurementSearchStrategy.LastN;
             this.SpecificSelection = new SpecificSelectionCriteria();
             this.Settings = new SearchCriteriaSettings();
+            this.InitializeSearchFields();
         }
 
         #endregion
@@ -554,7 +555,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementSearchCriteria
                     searchConditions.Add(new GenericSearchAttributeCondition
                     {
                         Attribute = aggregationDefinition.Key,
-                        Operation = Operation.Equal,
+                        Operation = Rest.Operation.Equal,
                         Value = ((ushort) this.AggregationMeasurementsSettings.AggregationInterval).ToString(CultureInfo.InvariantCulture)
                     });
             }

@@ -1,7 +1,7 @@
 using System;
 using GalaSoft.MvvmLight;
 using Zenlelio.WELVIREL.PiWeb.Common.Strings;
-using Zenlelio.WELVIREL.PiWeb.Reporting.Models;
+using Zenlelio.WELVIREL.NGPS.Data.Qdb;
 
 namespace Zenlelio.WELVIREL.NGPS.Controls.Wizard.Steps.CaptionPlaceholders
 {

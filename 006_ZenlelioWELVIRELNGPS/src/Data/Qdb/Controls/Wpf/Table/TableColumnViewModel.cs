@@ -1,4 +1,6 @@
 using System;
+using System.Windows;
+using System.Windows.Controls;
 using JetBrains.Annotations;
 using Zenlelio.WELVIREL.PiWeb.UI.Controls;
 using Zenlelio.WELVIREL.PiWeb.UI.Controls.DataGrid;
@@ -80,6 +82,42 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.Table
 		}
 
 		/// <summary>
+		///     Creates a new instance whose cells show the cell context as text.
+		/// </summary>
+		public TableColumnViewModel([NotNull] string path,
+			[NotNull] string header,
+			TableColumnType type,
+			[NotNull] Func<object, object> rowContextExtractor,
+			[NotNull] Func<object, object> cellContextExtractor)
+			: this(path, header, type, rowContextExtractor, cellContextExtractor, DefaultStringExtractor)
+		{
+		}
+
+		/// <summary>
+		///     Creates a new instance with a cell template, and with the sorting and the width sizing of the column
+		///     set; a null <paramref name="resizeMode"/> keeps the default width.
+		/// </summary>
+		public TableColumnViewModel([NotNull] string path,
+			[NotNull] string header,
+			TableColumnType type,
+			[NotNull] Func<object, object> rowContextExtractor,
+			[NotNull] Func<object, object> cellContextExtractor,
+			[NotNull] Func<object, string> valueExtractor,
+			[CanBeNull] DataTemplate template,
+			bool canUserSort,
+			DataGridLengthUnitType? resizeMode,
+			TextTrimmingDirection textTrimming)
+			: this(path, header, type, rowContextExtractor, cellContextExtractor, valueExtractor, textTrimmingDirection: textTrimming)
+		{
+			Template = template;
+			CanUserSort = canUserSort;
+			if (resizeMode.HasValue)
+			{
+				Width = new DataGridLength(1.0, resizeMode.Value);
+			}
+		}
+
+		/// <summary>
 		///     A method describing how to extract the row context from the models.
 		/// </summary>
 		[NotNull]
@@ -118,5 +156,11 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.Table
 		///     Describes where to cut off a text if it is too long.
 		/// </summary>
 		public TextTrimmingDirection TextTrimmingDirection { get; }
+
+		/// <summary>
+		///     The template of the cells, if they show one instead of text.
+		/// </summary>
+		[CanBeNull]
+		public DataTemplate Template { get; }
 	}
 }

@@ -36,7 +36,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.Viewmodels
 				// The name is built from the configured characteristic's name. If the key is
 				// unknown, the default name stays and the option is disabled.
 				if (inspectionPlanService.Configuration.IsCharacteristicKey(ProductiveCharacteristicKey))
-					_Name = model.GetName(inspectionPlanService, characteristicName: inspectionPlanService.Configuration.GetName(ProductiveCharacteristicKey));
+					_Name = model.GetName(inspectionPlanService, attributeName: inspectionPlanService.Configuration.GetName(ProductiveCharacteristicKey));
 				else
 					_IsEnabled = false;
 			}

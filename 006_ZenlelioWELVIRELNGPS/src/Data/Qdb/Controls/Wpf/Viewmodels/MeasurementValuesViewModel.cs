@@ -41,6 +41,7 @@ using Zenlelio.WELVIREL.PiWeb.UI.Util;
 namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.Viewmodels
 {
 	using Zenlelio.WELVIREL.PiWeb.Api.DataService.Converters;
+	using WellKnownAttributeKeys = Zenlelio.WELVIREL.PiWeb.Api.Common.Data.WellKnownKeys.Value;
 
 	public class MeasurementValuesViewModel : AttributeItemProviderViewModelBase<MeasurementValueViewModel>
 	{

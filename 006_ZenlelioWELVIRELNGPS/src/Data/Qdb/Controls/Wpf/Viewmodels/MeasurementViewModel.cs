@@ -5,6 +5,7 @@ using Zenlelio.WELVIREL.PiWeb.Api.Common.Data;
 using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
 using Zenlelio.WELVIREL.PiWeb.Api.RawDataService.Rest;
 using Zenlelio.WELVIREL.PiWeb.InspectionPlan;
+using Zenlelio.WELVIREL.PiWeb.Metrology.ValueStatus;
 using Zenlelio.WELVIREL.PiWeb.UI.Mvvm;
 using Attribute = Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest.Attribute;
 using Zenlelio.WELVIREL.PiWeb.Common.Localization;

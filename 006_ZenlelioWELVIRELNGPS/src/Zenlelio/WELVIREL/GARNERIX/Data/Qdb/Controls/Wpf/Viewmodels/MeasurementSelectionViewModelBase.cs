@@ -285,8 +285,8 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.Viewmodels
 				_InspectionPlanModel,
 				_VisibleAttributes,
 				MeasurementAccessService,
-				_Settings,
-				allowOperatorSelection: true);
+				_Settings)
+				{ CanChangeOperation = true };
 		}
 
 		protected virtual IEnumerable<AttributeConditionDescription> CreateMissingPinnedConditions()
