@@ -1127,12 +1127,12 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Defect
 			propertyDescriptors[nameof(DynamicType)].EditorProperties.Position = 5;
 			propertyDescriptors[nameof(DataSource)].EditorProperties.Position = 6;
 			propertyDescriptors[nameof(SourceImageRawDataName)].EditorProperties.Position = 8;
-			propertyDescriptors[nameof(MultiImageType)].EditorProperties.Position = 10;
+			propertyDescriptors.With("MultiImageType", d => d.EditorProperties.Position = 10); // the element has no MultiImageType property: With skips a descriptor that is not there
 
 			// Deactivate further settings for volume type setting
 			// DefectImageType.Volume
 			propertyDescriptors[nameof(SourceImageRawDataName)].IsVisible = DefectImageType == DefectImageType.Image;
-			propertyDescriptors[nameof(MultiImageType)].IsVisible = DefectImageType == DefectImageType.Image;
+			propertyDescriptors.With("MultiImageType", d => d.IsVisible = DefectImageType == DefectImageType.Image);
 
 			// Appearance
 			propertyDescriptors[nameof(Plane)].EditorProperties.Position = 9;

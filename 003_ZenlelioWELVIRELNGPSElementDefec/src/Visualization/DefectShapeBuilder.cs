@@ -39,7 +39,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Defect.Visualization
 		{
 			// The plot's nominal coordinate system places all of its defects; its three axes
 			// become the matrix columns.
-			CoordinateSystem nominalPlotSystem = plot.Nominal.CoordinateSystem;
+			var nominalPlotSystem = plot.Nominal.CoordinateSystem;
 			var plotOrigin = new Vector3((float)nominalPlotSystem.Origin.X, (float)nominalPlotSystem.Origin.Y, (float)nominalPlotSystem.Origin.Z);
 			var plotAxisX = new Vector3((float)nominalPlotSystem.Axis1.X, (float)nominalPlotSystem.Axis1.Y, (float)nominalPlotSystem.Axis1.Z);
 			var plotAxisY = new Vector3((float)nominalPlotSystem.Axis2.X, (float)nominalPlotSystem.Axis2.Y, (float)nominalPlotSystem.Axis2.Z);

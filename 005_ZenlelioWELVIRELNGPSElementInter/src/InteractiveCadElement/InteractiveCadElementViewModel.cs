@@ -12,7 +12,6 @@ using Zenlelio.WELVIREL.PiWeb.UI.Messaging;
 using Zenlelio.WELVIREL.PiWeb.UI.Mvvm;
 using Zenlelio.WELVIREL.PiWeb.UI.Util;
 using Zenlelio.DortaRa.SimpleX.Extensions;
-using Zenlelio.DortaRa.SimpleX.Extensions.ViewModels;
 
 namespace Zenlelio.WELVIREL.NGPS.Element.InteractiveElements.InteractiveCadElement
 {

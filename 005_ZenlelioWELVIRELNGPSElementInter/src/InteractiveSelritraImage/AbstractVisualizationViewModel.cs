@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Windows.Media.Media3D;
-using Zenlelio.WELVIREL.NGPS.Interface.Element;
 using Zenlelio.WELVIREL.PiWeb.Common.Collections;
 using Zenlelio.DortaRa.SimpleX;
 using Zenlelio.DortaRa.SimpleX.Extensions;

@@ -1,5 +1,4 @@
 using System.Windows.Media.Media3D;
-using Zenlelio.WELVIREL.NGPS.Element.InteractiveElements.Rendering;
 using Zenlelio.WELVIREL.PiWeb.Common.Collections;
 using Zenlelio.DortaRa.SimpleX;
 using Zenlelio.DortaRa.SimpleX.Extensions;

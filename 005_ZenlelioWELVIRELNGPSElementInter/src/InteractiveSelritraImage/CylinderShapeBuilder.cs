@@ -7,7 +7,6 @@ using Zenlelio.WELVIREL.PiWeb.Common.Collections;
 using Zenlelio.WELVIREL.PiWeb.Common.Util;
 using Zenlelio.WELVIREL.PiWeb.Meshmodels;
 using Zenlelio.WELVIREL.PiWeb.UI.Controls;
-using Zenlelio.WELVIREL.PiWeb.Utilities;
 using Zenlelio.DortaRa.SimpleX;
 using Zenlelio.DortaRa.SimpleX.Extensions;
 using MathTools = Zenlelio.DortaRa.SimpleX.Math;

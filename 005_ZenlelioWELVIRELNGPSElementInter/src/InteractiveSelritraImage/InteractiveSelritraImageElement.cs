@@ -37,6 +37,7 @@ using PropertyDescriptor = Zenlelio.WELVIREL.PiWeb.PropertyGrid.PropertyDescript
 
 namespace Zenlelio.WELVIREL.NGPS.Element.InteractiveElements.InteractiveSelritraImage
 {
+#if false // second copies: the own files MeasurementsCadVisualizationMode.cs, InteractiveSelritraImageColorMode.cs and ValueFillMode.cs are built (fuller: localized names, ValueFillMode.None)
     public enum MeasurementsCadVisualizationMode
     {
         Sphere,
@@ -77,6 +78,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.InteractiveElements.InteractiveSelritra
 
         Colored
     }
+#endif
 
     [IconAttribute( typeof(InteractiveSelritraImageElement) )]
     [I18NTooltipAttribute( "Tooltip", typeof(InteractiveSelritraImageElement) )]

@@ -1,11 +1,7 @@
 using System.Windows.Media;
 using System.Windows.Media.Media3D;
 using JetBrains.Annotations;
-using Zenlelio.WELVIREL.NGPS.Element.CadPlotting;
-using Zenlelio.WELVIREL.NGPS.Element.Extensions.NGPS;
 using Zenlelio.WELVIREL.PiWeb.Common.Collections;
-using Zenlelio.WELVIREL.PiWeb.MeshModel.Extensions;
-using Zenlelio.WELVIREL.PiWeb.MeshModel.MulticolorMeshes;
 using Zenlelio.DortaRa.SimpleX;
 using Zenlelio.DortaRa.SimpleX.Extensions;
 using Color = System.Windows.Media.Color;

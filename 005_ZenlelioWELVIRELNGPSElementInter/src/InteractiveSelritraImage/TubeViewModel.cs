@@ -1,7 +1,5 @@
-using Zenlelio.WELVIREL.NGPS.Element.Extensions.NGPS;
 using System.Windows.Media.Media3D;
 using JetBrains.Annotations;
-using Zenlelio.WELVIREL.NGPS.Element.CadPlotting;
 using Zenlelio.WELVIREL.PiWeb.Common.Collections;
 using Zenlelio.DortaRa.SimpleX;
 using Zenlelio.DortaRa.SimpleX.Extensions;

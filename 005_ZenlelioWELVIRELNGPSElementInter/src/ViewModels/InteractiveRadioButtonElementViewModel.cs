@@ -5,7 +5,6 @@ using Zenlelio.WELVIREL.NGPS.Element;
 using Zenlelio.WELVIREL.NGPS.Element.InteractiveElements;
 using Zenlelio.WELVIREL.NGPS.Globals;
 using Zenlelio.WELVIREL.NGPS.SystemVariables;
-using Zenlelio.WELVIREL.NGPS.SystemVariables.NonPrintable;
 
 namespace Zenlelio.WELVIREL.NGPS.Element.InteractiveElements.ViewModels
 {

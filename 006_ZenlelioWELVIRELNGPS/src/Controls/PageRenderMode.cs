@@ -6,6 +6,10 @@ namespace Zenlelio.WELVIREL.NGPS.Controls {
 		Normal,
 		Design,
 		Print,
-		Thumbnail
+		Thumbnail,
+		// the modes the interactive elements (part 005) test for: magnifier, embedded page, interactive viewer
+		Lupe,
+		Embedded,
+		Interactive
 	}
 }

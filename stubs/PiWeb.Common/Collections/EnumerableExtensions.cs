@@ -224,5 +224,13 @@ namespace Zenlelio.WELVIREL.PiWeb.Common.Collections
 
 			return found ? result : defaultValue;
 		}
+
+		/// <summary>
+		/// The items in a new observable collection.
+		/// </summary>
+		public static System.Collections.ObjectModel.ObservableCollection<T> ToObservable<T>(this IEnumerable<T> items)
+		{
+			return new System.Collections.ObjectModel.ObservableCollection<T>(items);
+		}
 	}
 }

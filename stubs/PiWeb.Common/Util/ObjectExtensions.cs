@@ -13,5 +13,12 @@ namespace Zenlelio.WELVIREL.PiWeb.Common.Util
 				action(item);
 			return item;
 		}
+
+		/// <summary>Runs <paramref name="action"/> on <paramref name="item"/> when it is not null (for example the result of an <c>as</c> cast).</summary>
+		public static void If<T>(this T item, Action<T> action) where T : class
+		{
+			if (item != null)
+				action(item);
+		}
 	}
 }

@@ -15,6 +15,8 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan
 		#region members
 
 		private const ushort CharacteristicTypeKey = 2004;
+		/// <summary>The text that names what a characteristic specifies (for example "Roughness.Abt", a bearing-ratio curve).</summary>
+		private const ushort SpecificationKey = 2005;
 		private const ushort FormulaKey = 2021;
 		private const ushort DecimalsKey = 2022;
 		private const ushort DesiredKey = 2100;
@@ -65,6 +67,9 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan
 		public static bool IsCalculatedCharacteristic( this IInspectionPlanEntity entity ) => entity.IsCharacteristic() && !string.IsNullOrWhiteSpace( entity.GetFormula() );
 
 		public static string GetFormula( this IInspectionPlanEntity entity ) => entity?.GetString( FormulaKey );
+
+		/// <summary>The specification text of the characteristic, or null.</summary>
+		public static string CharacteristicSpecification( this IInspectionPlanEntity entity ) => entity?.GetString( SpecificationKey );
 
 		public static double? GetNumber( this IInspectionPlanEntity entity, ushort key ) => entity?.GetDouble( key );
 

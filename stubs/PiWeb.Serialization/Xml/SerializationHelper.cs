@@ -9,7 +9,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Serialization.Xml
 {
 	public static class SerializationHelper
 	{
-		public static T GetObject<T>(Stream stream, Type[] extraTypes = null)
+		public static T GetObject<T>(this Stream stream, Type[] extraTypes = null)
 		{
 			return (T)CreateSerializer(typeof(T), extraTypes).Deserialize(stream);
 		}

@@ -7,7 +7,7 @@ namespace Zenlelio.WELVIREL.PiWeb.UI.Controls
 {
 	public class CadPoint
 	{
-		public CadPoint(Color color, Point3D vertex, Vector3D? normal = null, object category = null, object tag = null)
+		public CadPoint(Color color, Point3D vertex, Vector3D? normal = null, string category = null, object tag = null)
 		{
 			Color = color;
 			Position = vertex;
@@ -23,7 +23,8 @@ namespace Zenlelio.WELVIREL.PiWeb.UI.Controls
 		/// <summary>The direction of the point (e.g. the normal of the surface), if it has one.</summary>
 		public Vector3D? Direction { get; }
 
-		public object Category { get; }
+		/// <summary>The category name of the point (the legend groups points by it).</summary>
+		public string Category { get; }
 
 		/// <summary>The object the point stands for.</summary>
 		public object Tag { get; }

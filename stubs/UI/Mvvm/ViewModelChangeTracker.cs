@@ -11,6 +11,7 @@ namespace Zenlelio.WELVIREL.PiWeb.UI.Mvvm
 		#region members
 
 		private readonly HashSet<INotifyPropertyChanged> _ViewModels = new HashSet<INotifyPropertyChanged>();
+		private readonly Dictionary<INotifyPropertyChanged, HashSet<string>> _TrackedProperties = new Dictionary<INotifyPropertyChanged, HashSet<string>>();
 
 		#endregion
 
@@ -35,10 +36,22 @@ namespace Zenlelio.WELVIREL.PiWeb.UI.Mvvm
 				viewModel.PropertyChanged += ViewModel_PropertyChanged;
 		}
 
+		/// <summary>Attaches a view model whose changes count only for the named properties.</summary>
+		public void Attach(INotifyPropertyChanged viewModel, IEnumerable<string> propertyNames)
+		{
+			if (viewModel == null)
+				return;
+
+			_TrackedProperties[viewModel] = new HashSet<string>(propertyNames ?? new string[0]);
+			Attach(viewModel);
+		}
+
 		public void Detach(INotifyPropertyChanged viewModel)
 		{
 			if (viewModel != null && _ViewModels.Remove(viewModel))
 				viewModel.PropertyChanged -= ViewModel_PropertyChanged;
+			if (viewModel != null)
+				_TrackedProperties.Remove(viewModel);
 		}
 
 		/// <summary>Marks everything as unchanged.</summary>
@@ -50,6 +63,9 @@ namespace Zenlelio.WELVIREL.PiWeb.UI.Mvvm
 
 		private void ViewModel_PropertyChanged(object sender, PropertyChangedEventArgs e)
 		{
+			if (sender is INotifyPropertyChanged viewModel && _TrackedProperties.TryGetValue(viewModel, out var names) && !names.Contains(e.PropertyName))
+				return;
+
 			IsChanged = true;
 			Changed?.Invoke(this, EventArgs.Empty);
 		}

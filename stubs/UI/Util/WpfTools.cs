@@ -42,7 +42,7 @@ namespace Zenlelio.WELVIREL.PiWeb.UI.Util
 		}
 
 		/// <summary>Draws a line from each point to the next one.</summary>
-		public static void DrawPolygonAsConnectedLines(DrawingContext dc, Pen pen, IList<Point> points)
+		public static void DrawPolygonAsConnectedLines(this DrawingContext dc, Pen pen, IList<Point> points)
 		{
 			for (var i = 1; i < points.Count; i++)
 				dc.DrawLine(pen, points[i - 1], points[i]);
@@ -51,6 +51,12 @@ namespace Zenlelio.WELVIREL.PiWeb.UI.Util
 		#endregion
 
 		#region colors and pens
+
+		/// <summary>True when the brush paints nothing: no brush, zero opacity or a fully transparent solid color.</summary>
+		public static bool IsTransparentBrush(this Brush brush)
+		{
+			return brush == null || brush.Opacity <= 0 || (brush is SolidColorBrush solid && solid.Color.A == 0);
+		}
 
 		public static DrawingColor ConvertColor(this Color color)
 		{
@@ -134,6 +140,21 @@ namespace Zenlelio.WELVIREL.PiWeb.UI.Util
 		#endregion
 
 		#region rectangles, bitmaps and the visual tree
+
+		public static Point GetCenter(this Rect rect)
+		{
+			return new Point(rect.X + rect.Width / 2, rect.Y + rect.Height / 2);
+		}
+
+		public static System.Drawing.PointF ConvertPoint(this Point point)
+		{
+			return new System.Drawing.PointF((float)point.X, (float)point.Y);
+		}
+
+		public static Point ConvertPoint(this System.Drawing.PointF point)
+		{
+			return new Point(point.X, point.Y);
+		}
 
 		public static System.Drawing.RectangleF ConvertRect(this Rect rect)
 		{

@@ -24,7 +24,7 @@ namespace Zenlelio.WELVIREL.NGPS.Globals.Scanner
 			GetType().Assembly,
 			AppDomain.CurrentDomain.Load("Report.Elements"),
 			AppDomain.CurrentDomain.Load("Report.Elements.Defect"),
-			AppDomain.CurrentDomain.Load("Report.Elements.FormPlot")
+			AppDomain.CurrentDomain.Load("Report.Elements.Formplot")
 		};
 
 		#endregion

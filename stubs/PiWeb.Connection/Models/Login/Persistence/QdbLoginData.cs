@@ -7,12 +7,23 @@ namespace Zenlelio.WELVIREL.PiWeb.Connection.Models.Login.Persistence
 {
 	public sealed class QdbLoginData
 	{
+		private static List<Entry> _Saved = new List<Entry>();
+
 		private readonly List<Entry> _Entries = new List<Entry>();
 
-		public static QdbLoginData LoadPasswordList() => new QdbLoginData();
+		/// <summary>A copy of the entries last saved in this session.</summary>
+		public static QdbLoginData LoadPasswordList()
+		{
+			var data = new QdbLoginData();
+			data._Entries.AddRange(_Saved);
+			return data;
+		}
 
 		public void SavePasswordList()
-		{ }
+		{
+			// A new list each time, so a list handed out by Load is never changed afterwards.
+			_Saved = new List<Entry>(_Entries);
+		}
 
 		public string[] GetUserNamesForUri( string uri ) => _Entries.Where( e => Matches( e, uri ) ).Select( e => e.UserName ).ToArray();
 

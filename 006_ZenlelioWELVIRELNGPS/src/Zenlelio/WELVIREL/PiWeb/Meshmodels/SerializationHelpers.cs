@@ -54,7 +54,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Meshmodels
             };
         }
 
-        public static CameraState Convert(OrthographicCamera camera)
+        public static CameraState Convert(this OrthographicCamera camera)
         {
             // Position, target and up direction go through camera.Transform, so the saved state is
             // in world space rather than the camera's local space. The target is one LookDirection

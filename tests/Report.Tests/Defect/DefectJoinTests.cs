@@ -1,0 +1,31 @@
+using System;
+using Xunit;
+using Zenlelio.WELVIREL.NGPS;
+using Zenlelio.WELVIREL.NGPS.Attributes;
+using Zenlelio.WELVIREL.NGPS.Data.RawData;
+using Zenlelio.WELVIREL.NGPS.Element.Defect;
+using Zenlelio.WELVIREL.NGPS.Globals.Scanner;
+
+namespace Report.Tests.Defect
+{
+	/// <summary>
+	/// The engine loads the defect part by assembly name: its elements for the toolbox, DefectVariables as a report
+	/// initializer and its providers as the raw data asset providers of defects and volumes. (The scans themselves list
+	/// all types of an assembly, which needs WPF at run time.)
+	/// </summary>
+	public class DefectJoinTests
+	{
+		[Fact]
+		public void TheScannersFindTheDefectElementsInitializerAndAssetProvidersByAssemblyName()
+		{
+			var assembly = AppDomain.CurrentDomain.Load("Report.Elements.Defect");
+
+			Assert.Same(assembly, typeof(DefectProvider).Assembly);
+			Assert.Equal(new[] { typeof(IRawDataAssetProvider<DefectItem>) }, RawDataAssetProviderScanner.GetProvidedAssetInterfaces(typeof(DefectProvider)));
+			Assert.Equal(new[] { typeof(IRawDataAssetProvider<VolumeItem>) }, RawDataAssetProviderScanner.GetProvidedAssetInterfaces(typeof(VolumeProvider)));
+			Assert.True(typeof(IReportInitializer).IsAssignableFrom(typeof(DefectVariables)));
+			Assert.All(new[] { typeof(DefectTableElement), typeof(DefectImageElement), typeof(DefectCadElement), typeof(DefectVolumeElement) },
+				type => Assert.True(AttributeCache<ToolboxVisibleAttribute>.Get(type)?.Visible, type.Name));
+		}
+	}
+}
