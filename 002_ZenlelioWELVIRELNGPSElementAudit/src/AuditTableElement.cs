@@ -740,7 +740,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Audit
 
 		private void AddGroupItemRow( MiniTableData data, AuditValueCollection audit, AuditFunction function, AverageAuditValue totalAuditValue )
 		{
-			var row = data.CreateRow( values: true );
+			var row = data.CreateRow( visible: true );
 
 			data[FunctionColumnKey, row] = new MiniTableDataItem( function.Name );
 

@@ -21,7 +21,6 @@ using Zenlelio.WELVIREL.NGPS.Element.Formplots.PlotScene;
 using Zenlelio.WELVIREL.NGPS.Element.Formplots.RuntimeModifiers.ViewModels;
 using Zenlelio.WELVIREL.NGPS.Element.Formplots.Tooltips;
 using Zenlelio.WELVIREL.NGPS.Globals;
-using Zenlelio.WELVIREL.NGPS.PrintModels.Formplots;
 using Zenlelio.WELVIREL.PiWeb.Common.Attributes;
 using Zenlelio.WELVIREL.PiWeb.Common.Collections;
 using Zenlelio.WELVIREL.PiWeb.Common.Localization;

@@ -214,8 +214,8 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
 			// in lines[0].
 			switch (ToleranceStyle)
 			{
-				case BarplotToleranceStyle.Normal:
-				case BarplotToleranceStyle.Steps:
+				case BarplotToleranceStyle.Step:
+				case BarplotToleranceStyle.ConnectedStep:
 				{
 					// Each bar spans HalfWidth to either side of its position, so the tolerance
 					// segment spans the full bar width of 1 unit.
@@ -226,7 +226,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
 					var upperPoint = g3.TransformToPaper( FormplotHelper.PerformErrorScaling( upperBarPos, Scaling ) );
 					// For Steps, consecutive segments connect, giving vertical jumps between bars
 					// with different tolerances.
-					if (ToleranceStyle != BarplotToleranceStyle.Normal)
+					if (ToleranceStyle != BarplotToleranceStyle.Step)
 					{
 						if (lines.IsEmpty())
 							lines.Add( new List<Point>() );

@@ -156,7 +156,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
                 var maxYBoundingRect = boundingRect.maxY;
                 if (minXBoundingRect.HasValue && maxXBoundingRect.HasValue && minYBoundingRect.HasValue && maxYBoundingRect.HasValue)
                 {
-                    var minMaxPoints = new MinimumMaximumPoints(minXBoundingRect.Value, maxXBoundingRect.Value, minYBoundingRect.Value, maxYBoundingRect.Value);
+                    var minMaxPoints = new MinimumMaximumPoints(minXBoundingRect.Value, maxXBoundingRect.Value, minYBoundingRect.Value, maxYBoundingRect.Value, 0, 0);
                     // The minimum width, with its shifted X origin, is used only when the aspect
                     // ratio is preserved. Otherwise the raw extent of the points is taken as it
                     // is.

@@ -9,16 +9,13 @@ using System.Windows.Media;
 using System.Windows.Media.Media3D;
 using Zenlelio.WELVIREL.Globals;
 using Zenlelio.WELVIREL.NGPS.Attributes;
-using Zenlelio.WELVIREL.NGPS.Converter;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.DataBindingService;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.InspectionPlanService;
 using Zenlelio.WELVIREL.NGPS.Data.RawData;
-using Zenlelio.WELVIREL.NGPS.Data.RawData.Geometry;
 using Zenlelio.WELVIREL.NGPS.Element.Formplots.Data;
 using Zenlelio.WELVIREL.NGPS.Element.Formplots.PlotScene;
 using Zenlelio.WELVIREL.NGPS.Element.Formplots.RuntimeModifiers.ViewModels;
 using Zenlelio.WELVIREL.NGPS.Element.Formplots.Tooltips;
-using Zenlelio.WELVIREL.NGPS.Element.Formplots.Util;
 using Zenlelio.WELVIREL.NGPS.Globals;
 using Zenlelio.WELVIREL.PiWeb.Common.Attributes;
 using Zenlelio.WELVIREL.PiWeb.Common.Collections;
@@ -29,7 +26,6 @@ using Zenlelio.WELVIREL.PiWeb.PropertyGrid;
 using Zenlelio.WELVIREL.PiWeb.PropertyGrid.Metadata;
 using Zenlelio.WELVIREL.PiWeb.Serialization.Xml;
 using Zenlelio.WELVIREL.PiWeb.UI.Util;
-using Zenlelio.WELVIREL.PiWeb.Utilities;
 using ContentAlignment = System.Drawing.ContentAlignment;
 using DashStyle = System.Drawing.Drawing2D.DashStyle;
 using PropertyDescriptor = Zenlelio.WELVIREL.PiWeb.PropertyGrid.PropertyDescriptor;
@@ -303,16 +299,16 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
       this.PenMagazine.SetI18nName(NominalValuePen, ResourceHelper.Get<CircleprofileplotElement>("Prop.CircularLinePen"));
       this.PenMagazine.SetDescription(NominalValuePen, ResourceHelper.Get<CircleprofileplotElement>("CircularLinePen"));
       this.PenMagazine.SetLegendText(NominalValuePen, ResourceHelper.Get<CircleprofileplotElement>("Prop.CircularLinePen"));
-      this.PenMagazine.CreatePen("TouchingNominalpointGuidePen", new PenStyle((Brush) Brushes.Transparent, 0.3), typeof (CircleprofileplotElement), WellKnownCategories.General, true, PenLegendCategory.Ordinate, 0);
-      this.PenMagazine.CreatePen("TouchingpointGuidePen", new PenStyle((Brush) Brushes.Black, 0.3, DashStyle.Dash), typeof (CircleprofileplotElement), WellKnownCategories.General, true, PenLegendCategory.Ordinate, 0);
-      this.PenMagazine.CreatePen("TouchingpointTolerancePen", new PenStyle((Brush) Brushes.Black, 0.3, DashStyle.DashDotDot), typeof (CircleprofileplotElement), WellKnownCategories.General, true, PenLegendCategory.Tolerances, 0);
-      this.PenMagazine.CreatePen("TouchingGuidePen", new PenStyle((Brush) Brushes.Black, 0.30000001192092896, DashStyle.Dot), typeof (CircleprofileplotElement), WellKnownCategories.Appearance, true, PenLegendCategory.Ordinate, 0);
-      this.PenMagazine.CreatePen("TouchingParallelGuidePen", new PenStyle((Brush) Brushes.Black, 0.3, DashStyle.Dot), typeof (CircleprofileplotElement), WellKnownCategories.Appearance, true, PenLegendCategory.Ordinate, 0);
-      this.PenMagazine.CreatePen("OrientationGuidePen", new PenStyle((Brush) Brushes.Black, 0.3, DashStyle.DashDot), typeof (CircleprofileplotElement), WellKnownCategories.General, true, PenLegendCategory.Ordinate, 0);
-      this.PenMagazine.CreatePen("BendingCirclePen", new PenStyle((Brush) Brushes.Black, 0.3), typeof (CircleprofileplotElement), WellKnownCategories.General, true, PenLegendCategory.Abscissa, 0);
+      this.PenMagazine.CreatePen("TouchingNominalpointGuidePen", new PenStyle(Brushes.Transparent, 0.3), typeof (CircleprofileplotElement), WellKnownCategories.General, true, PenLegendCategory.Ordinate, 0);
+      this.PenMagazine.CreatePen("TouchingpointGuidePen", new PenStyle(Brushes.Black, 0.3, DashStyle.Dash), typeof (CircleprofileplotElement), WellKnownCategories.General, true, PenLegendCategory.Ordinate, 0);
+      this.PenMagazine.CreatePen("TouchingpointTolerancePen", new PenStyle(Brushes.Black, 0.3, DashStyle.DashDotDot), typeof (CircleprofileplotElement), WellKnownCategories.General, true, PenLegendCategory.Tolerances, 0);
+      this.PenMagazine.CreatePen("TouchingGuidePen", new PenStyle(Brushes.Black, 0.30000001192092896, DashStyle.Dot), typeof (CircleprofileplotElement), WellKnownCategories.Appearance, true, PenLegendCategory.Ordinate, 0);
+      this.PenMagazine.CreatePen("TouchingParallelGuidePen", new PenStyle(Brushes.Black, 0.3, DashStyle.Dot), typeof (CircleprofileplotElement), WellKnownCategories.Appearance, true, PenLegendCategory.Ordinate, 0);
+      this.PenMagazine.CreatePen("OrientationGuidePen", new PenStyle(Brushes.Black, 0.3, DashStyle.DashDot), typeof (CircleprofileplotElement), WellKnownCategories.General, true, PenLegendCategory.Ordinate, 0);
+      this.PenMagazine.CreatePen("BendingCirclePen", new PenStyle(Brushes.Black, 0.3), typeof (CircleprofileplotElement), WellKnownCategories.General, true, PenLegendCategory.Abscissa, 0);
       // The default tolerance pen is transparent, and AdjustPlot also hides it. Tolerance bands
       // show only after the user restyles and enables the pen.
-      this.PenMagazine.UpdatePen(TolerancesPen, new PenStyle(this.PenMagazine.GetPenStyle(TolerancesPen), (Brush) Brushes.Transparent));
+      this.PenMagazine.UpdatePen(TolerancesPen, new PenStyle(this.PenMagazine.GetPenStyle(TolerancesPen), Brushes.Transparent));
       this.PenMagazine.SetDescription(BasePlanePen, ResourceHelper.Get<CircleprofileplotElement>(BasePlanePen));
       this.PenMagazine.SetLegendText(BasePlanePen, ResourceHelper.Get<CircleprofileplotElement>("Prop.BasePlanePen"));
       this.PenMagazine.SetLegendText(ConnectionLinePen, ResourceHelper.Get(typeof (CircleprofileplotElement), "ConnectionLinePenLegendText"));
@@ -710,7 +706,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
           {
             Vector3D position = (Vector3D) VectorTools.FromCylinder(this.NominalCircleRadius, point.Angle);
             Vector3D direction = VectorTools.FromCylinder(this.NominalCircleRadius, point.Angle);
-            DirPoint<CircleInProfilePoint, CircleInProfileGeometry> dirPoint = new DirPoint<CircleInProfilePoint, CircleInProfileGeometry>((Point3D) position, direction, point, 0.0, 0.0, DirPointType.Null);
+            DirPoint<CircleInProfilePoint, CircleInProfileGeometry> dirPoint = new DirPoint<CircleInProfilePoint, CircleInProfileGeometry>((Point3D) position, direction, point, 0.0, 0.0, DirPointType.None);
             Point paperPostion = g3.TransformToPaper(FormplotHelper.PerformErrorScaling<CircleInProfilePoint, CircleInProfileGeometry>(dirPoint, this.Scaling));
             Point edgePoint = g3.TransformToPaper(FormplotHelper.PerformErrorScaling<CircleInProfilePoint, CircleInProfileGeometry>(dirPoint, this.Scaling));
             dc.DrawEllipse((Brush) null, this.PenMagazine.GetPen("BendingCirclePen"), paperPostion, new Vector3D(edgePoint.X - paperPostion.X, edgePoint.Y - paperPostion.Y, 0.0).Length, new Vector3D(edgePoint.X - paperPostion.X, edgePoint.Y - paperPostion.Y, 0.0).Length);

@@ -19,7 +19,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots {
     [ToolboxVisible(true)]
     [Icon(typeof(CurveplotElement))]
     [RuntimeModifier(typeof(CurveplotViewModel))]
-    [I18NTooltip(nameof(Tooltip), typeof(CurveplotElement))]
+    [I18NTooltip("Tooltip", typeof(CurveplotElement))]
     [I18NDescription(nameof(Description), typeof(CurveplotElement))]
 	[TooltipHandler(typeof(CurvePlotElementTooltipProvider))]
 	public class CurveplotElement : CurveplotElementBase<CurveProfilePlot, CurvePoint, CurveGeometry> {

@@ -13,7 +13,6 @@ using Zenlelio.WELVIREL.NGPS.Data.RawData;
 using Zenlelio.WELVIREL.NGPS.Element.Formplots.Data;
 using Zenlelio.WELVIREL.NGPS.Element.Formplots.PlotScene;
 using Zenlelio.WELVIREL.NGPS.Globals;
-using Zenlelio.WELVIREL.NGPS.GlobalSettings;
 using Zenlelio.WELVIREL.PiWeb.Common.Attributes;
 using Zenlelio.WELVIREL.PiWeb.Common.Collections;
 using Zenlelio.WELVIREL.PiWeb.Common.Localization;
@@ -1615,7 +1614,7 @@ public abstract partial class CurveplotElementBase<TPlot, TPoint, TGeometry> : G
 
         // In inch mode the step is rounded in inches and then converted back to millimetres. That
         // way the tick labels land on round inch values, with 25.4 millimetres to the inch.
-        if (Settings.UnitOfLengths == TypeOfMeasureUnit.LengthAsInch)
+        if (GlobalSettings.Settings.UnitOfLengths == TypeOfMeasureUnit.LengthAsInch)
         {
             ideaUnitValue =
                 PlotBaseHelper.RoundValueToNearest(ideaUnitValue / 25.4,
@@ -1684,7 +1683,7 @@ public abstract partial class CurveplotElementBase<TPlot, TPoint, TGeometry> : G
         var ideaUnitValue =
             PlotBaseHelper.RoundValueToNearest(Math.Abs(ProjectionRect.Width) / xScaling * ProjectionRectDimensionCorrectionFactor / distanceInScreenPixel, out precision);
 
-        if (Settings.UnitOfLengths == TypeOfMeasureUnit.LengthAsInch)
+        if (GlobalSettings.Settings.UnitOfLengths == TypeOfMeasureUnit.LengthAsInch)
         {
             ideaUnitValue =
                 PlotBaseHelper.RoundValueToNearest(ideaUnitValue / 25.4,

@@ -9,7 +9,6 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
 	using System.Windows.Controls;
 	using System.Windows.Media;
 	using System.Windows.Media.Media3D;
-	using Castle.Core;
 	using Zenlelio.WELVIREL.Globals;
 	using Zenlelio.WELVIREL.NGPS.Attributes;
 	using Zenlelio.WELVIREL.NGPS.Data.Qdb.DataBindingService;
@@ -19,7 +18,6 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
 	using Zenlelio.WELVIREL.NGPS.Element.Formplots.PlotScene;
 	using Zenlelio.WELVIREL.NGPS.Element.Formplots.RuntimeModifiers.ViewModels;
 	using Zenlelio.WELVIREL.NGPS.Element.Formplots.Tooltips;
-	using Zenlelio.WELVIREL.NGPS.Element.Formplots.UnitConverterCategories;
 	using Zenlelio.WELVIREL.NGPS.Globals;
 	using Zenlelio.WELVIREL.NGPS.Resources;
 	using Zenlelio.WELVIREL.PiWeb.Common.Attributes;
@@ -67,6 +65,11 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
 		private double _SkipAngle = 3;
 
 		private bool _HideBackSide;
+
+		/// <summary>
+		/// Opacity of the points on the back side of the cylinder: 0.15, or 0 when the back side is hidden.
+		/// </summary>
+		private double BackSideOpacity { get; set; } = 0.15;
 
 		private bool _ShowCylinderAxis;
 

@@ -41,6 +41,16 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
 		/// <summary>
 		/// Front- and backside of the given direction.
 		/// </summary>
-		Sides = FrontSide | BackSide
+		Sides = FrontSide | BackSide,
+
+		/// <summary>
+		/// A point without a measured value.
+		/// </summary>
+		NotMeasured = 1 << 4,
+
+		/// <summary>
+		/// A point of the delta line (one unit of deviation), not of the plot data.
+		/// </summary>
+		DeltaLine = 1 << 5
 	}
 }

@@ -19,6 +19,7 @@ using Zenlelio.WELVIREL.NGPS.Element.Label.Formatting;
 using Zenlelio.WELVIREL.NGPS.Globals;
 using Zenlelio.WELVIREL.NGPS.Property.ViewModels;
 using Zenlelio.WELVIREL.PiWeb.Common.Attributes;
+using Zenlelio.WELVIREL.PiWeb.Common.Collections;
 using Zenlelio.WELVIREL.PiWeb.Common.Localization;
 using Zenlelio.WELVIREL.PiWeb.Common.Util;
 using Zenlelio.WELVIREL.PiWeb.Formplot.FileFormat;
@@ -832,7 +833,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
 
             // The label shows the radius of the profile, formatted with the user's number settings
             // and the current culture.
-            string radiusText = new FloatLabelDataFormatter { UseSettings = true }.FormatValue(GetRadiusOfProfile(profile), CultureInfo.CurrentCulture);
+            string radiusText = new FloatLabelDataFormatter { UseSettings = true }.FormatValue(GetRadiusOfProfile(profile), CultureInfo.CurrentCulture, null);
 
             FormattedText labelData = FilletLabelFontStyle.CreateFormattedText(radiusText, Size.Empty);
 

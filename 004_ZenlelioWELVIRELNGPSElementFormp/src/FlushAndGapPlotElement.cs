@@ -15,7 +15,6 @@ using Zenlelio.WELVIREL.NGPS.Data.Qdb.DataBindingService;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.InspectionPlanService;
 using Zenlelio.WELVIREL.NGPS.Data.RawData;
 using Zenlelio.WELVIREL.NGPS.Element.Formplots.Data;
-using Zenlelio.WELVIREL.NGPS.Element.Formplots.FormplotAsset;
 using Zenlelio.WELVIREL.NGPS.Element.Formplots.PlotScene;
 using Zenlelio.WELVIREL.NGPS.Element.Formplots.RuntimeModifiers.Models;
 using Zenlelio.WELVIREL.NGPS.Element.Formplots.RuntimeModifiers.ViewModels;
@@ -1224,14 +1223,14 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
 			// ReSharper disable once SwitchStatementMissingSomeCases
 			switch(CalculatedProjectionPlane)
 			{
-				case ProjectionPlane.PlanXY:
-				case ProjectionPlane.PlanXYn:
+				case ProjectionPlane.XY:
+				case ProjectionPlane.YX:
 					return new Vector3D(vec.Y, -vec.X, 0);
-				case ProjectionPlane.PlanXZ:
-				case ProjectionPlane.PlanXZn:
+				case ProjectionPlane.XZ:
+				case ProjectionPlane.ZX:
 					return new Vector3D(vec.Z, 0, -vec.X);
-				case ProjectionPlane.PlanYZ:
-				case ProjectionPlane.PlanYZn:
+				case ProjectionPlane.YZ:
+				case ProjectionPlane.ZY:
 					return new Vector3D(0, vec.Z, -vec.Y);
 				default:
 					return default(Vector3D);
@@ -1273,8 +1272,8 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
 
 			switch(plane)
 			{
-				case ProjectionPlane.PlanXY:
-				case ProjectionPlane.PlanXYn:
+				case ProjectionPlane.XY:
+				case ProjectionPlane.YX:
 					var referencePointXY = new Point(referenceProfilePoint.Position.X, referenceProfilePoint.Position.Y);
 					var referenceDirXY = new Vector(referenceProfilePoint.Direction.X, referenceProfilePoint.Direction.Y);
 
@@ -1289,8 +1288,8 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
 					// argument.
 					return new Point3D(pXY.X, pXY.Y, referenceProfilePoint.Position.Z);
 
-				case ProjectionPlane.PlanXZ:
-				case ProjectionPlane.PlanXZn:
+				case ProjectionPlane.XZ:
+				case ProjectionPlane.ZX:
 
 					var referencePointXZ = new Point(referenceProfilePoint.Position.X, referenceProfilePoint.Position.Z);
 					var referenceDirXZ = new Vector(referenceProfilePoint.Direction.X, referenceProfilePoint.Direction.Z);
@@ -1302,8 +1301,8 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
 
 					return new Point3D(pXZ.X, pXZ.Y, referenceProfilePoint.Position.Y);
 
-				case ProjectionPlane.PlanYZ:
-				case ProjectionPlane.PlanYZn:
+				case ProjectionPlane.YZ:
+				case ProjectionPlane.ZY:
 
 					var referencePointYZ = new Point(referenceProfilePoint.Position.Y, referenceProfilePoint.Position.Z);
 					var referenceDirYZ = new Vector(referenceProfilePoint.Direction.Y, referenceProfilePoint.Direction.Z);

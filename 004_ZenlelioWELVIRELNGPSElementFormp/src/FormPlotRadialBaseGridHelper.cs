@@ -265,6 +265,12 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
 	/// </summary>
 	public struct GroupedPointWithAngle
 	{
+		public GroupedPointWithAngle(double currentAngle, Point currentPoint)
+		{
+			CurrentAngle = currentAngle;
+			CurrentPoint = currentPoint;
+		}
+
 		public double CurrentAngle { get; }
 		public Point CurrentPoint { get; }
 	}

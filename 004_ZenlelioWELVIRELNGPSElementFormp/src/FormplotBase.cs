@@ -12,7 +12,6 @@ using Zenlelio.WELVIREL.NGPS.Element.Formplots.Data;
 using Zenlelio.WELVIREL.NGPS.Element.Formplots.Property.ViewModels;
 using Zenlelio.WELVIREL.NGPS.Element.Formplots.RuntimeModifiers.Models;
 using Zenlelio.WELVIREL.NGPS.Element.Formplots.Scale;
-using Zenlelio.WELVIREL.NGPS.Element.RuntimeModifiers.Models;
 using Zenlelio.WELVIREL.NGPS.Globals;
 using Zenlelio.WELVIREL.PiWeb.Common.Attributes;
 using Zenlelio.WELVIREL.PiWeb.Common.Collections;
@@ -69,7 +68,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
 		/// <summary>
 		/// Initializes a new instance of the FormplotBase class.
 		/// </summary>
-		protected FormplotBase() : base( new UnitSize( 180, 144, PageUnit.Mm ), AllowedTransformation.Move | AllowedTransformation.Resize )
+		protected FormplotBase() : base( new UnitSize( 180, 144, PageUnit.Mm ), AllowedTransformation.Location | AllowedTransformation.Size )
 		{
 			// Edits made inside the AutoValue raise Changed on it, not on this element; this
 			// subscription forwards them as an ErrorScaling change.

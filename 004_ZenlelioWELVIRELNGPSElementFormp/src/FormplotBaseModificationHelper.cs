@@ -25,6 +25,10 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
             Flags = DirPointFlags.None;
         }
 
+        public DirPoint(Point3D position) : this(position, new Vector3D())
+        {
+        }
+
         public DirPoint(Point3D position, Vector3D direction)
         {
             Position = position;

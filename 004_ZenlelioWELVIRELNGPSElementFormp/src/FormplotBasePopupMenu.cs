@@ -85,7 +85,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
         {
             // Opens the undo step before any change, so the rotation of all plots becomes one
             // undoable action.
-            NotifyPreAction(_RotateBarItem.Header as String, UndoRedoHint.ContinuesModification);
+            NotifyPreAction(_RotateBarItem.Header as String, UndoRedoHint.SingleElements);
             bool success = false;
 
             // The dialog starts from the primary plot's value; on OK that one value is written to

@@ -15,7 +15,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
             // A file counts as plot data if any single name or MIME condition matches.
             RawDataCondition = PlotCondition;
             Source = RawDataSourceType.None |
-                     RawDataSourceType.Qdb;
+                     RawDataOptions.AllSourceTypeOptions;
         }
 
         private static readonly IRawDataCondition PlotCondition =

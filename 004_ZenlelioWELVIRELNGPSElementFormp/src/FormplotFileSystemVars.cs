@@ -17,9 +17,7 @@ using Zenlelio.WELVIREL.PiWeb.Api.RawDataService.Rest;
 using Zenlelio.WELVIREL.PiWeb.Common.Attributes;
 using Zenlelio.WELVIREL.NGPS.Element.Formplots.Data;
 using Zenlelio.WELVIREL.NGPS.Element.RawData;
-using Zenlelio.WELVIREL.NGPS.Element.Tables;
 using Zenlelio.WELVIREL.NGPS.SystemVariables;
-using Zenlelio.WELVIREL.NGPS.Utilities;
 using Zenlelio.WELVIREL.PiWeb.Common.Collections;
 using Zenlelio.WELVIREL.PiWeb.Common.Strings;
 using Zenlelio.WELVIREL.PiWeb.Formplot.FileFormat;
@@ -140,8 +138,8 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
                         new RawDataNameCondition(RegExTools.WildcardToRegex("*.pltx", true)), new RawDataMimeTypeCondition("application/x-zenlelio-piweb-formplot")
                     })
                 }),
-                MeasurementDataSourceType = DataSourceType.TopMostElementDataSource,
-                Source = RawDataSourceType.None | RawDataSourceType.Qdb | RawDataSourceType.FileSystem | RawDataSourceType.MeasurementDataFileSystem
+                MeasurementDataSourceType = DataSourceType.AllFetchedMeasurements,
+                Source = RawDataSourceType.None | RawDataOptions.AllSourceTypeOptions
             };
 
             // Builds a variable with one string parameter that returns a string; the two handlers

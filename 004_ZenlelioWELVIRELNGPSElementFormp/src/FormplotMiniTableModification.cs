@@ -1,5 +1,4 @@
 using System.Windows;
-using Zenlelio.WELVIREL.NGPS.Data.Qdb.Data.Entity.AssetElement;
 using Zenlelio.WELVIREL.PiWeb.Formplot.FileFormat;
 using Point = System.Windows.Point;
 

@@ -20,6 +20,8 @@ using Converter = Zenlelio.WELVIREL.PiWeb.Formplot.Legacy.FileFormat.Converter;
 
 namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
 {
+	using RawData = Zenlelio.WELVIREL.PiWeb.Api.RawDataService.Rest.RawData;
+	using MultiCharacteristic = Zenlelio.WELVIREL.PiWeb.Formplot.Legacy.MultiCharacteristic;
 	public class FormplotProvider : RawDataAssetProvider<FormplotItem>
 	{
 		/// <summary>
@@ -136,7 +138,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
 		private static FormplotItem ConvertToFormplotItem( Characteristic characteristic, Guid? inspectionUuid, Guid? measurementUuid, DateTime? measurementTime )
 		{
 			// Manually copy property from report
-			Property errorScalingProperty = characteristic.Properties[ "ErrorScaling" ];
+			var errorScalingProperty = characteristic.Properties[ "ErrorScaling" ];
 			// double.TryParse uses the current culture here. If the value is missing or does not
 			// parse, DefaultErrorScaling keeps its existing value.
 			if( errorScalingProperty != null && double.TryParse( errorScalingProperty.Value, out double errorScaling ) )

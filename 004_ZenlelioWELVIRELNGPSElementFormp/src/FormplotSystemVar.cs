@@ -23,8 +23,8 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
 			string title,
 			RawDataAssetConsumerOptions<FormplotItem> rawDataOptions = null,
 			Func<NGPS_DS.SystemVar, object[], string> createDescription = null,
-			Func<NGPS_DS.SystemVar, NGPS_DS.Element, int, NGPS_DS.SystemVarSampleValue[]> createSampleValues = null,
-			Func<NGPS_DS.SystemVar, NGPS_DS.Element, bool> canCreateSampleValues = null)
+			Func<NGPS_DS.SystemVar, NGPS.Element.Element, int, NGPS_DS.SystemVarSampleValue[]> createSampleValues = null,
+			Func<NGPS_DS.SystemVar, NGPS.Element.Element, bool> canCreateSampleValues = null)
 			: base(name, category, title)
 		{
 			this.RawDataOptions = rawDataOptions;
@@ -89,7 +89,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
 		public SystemVarMeasurementDataType RequestMeasurementDataType => SystemVarMeasurementDataType.MeasurementValues;
 
 		private readonly Func<NGPS_DS.SystemVar, object[], string> _CreateDescription;
-		private readonly Func<NGPS_DS.SystemVar, NGPS_DS.Element, int, NGPS_DS.SystemVarSampleValue[]> _CreateSampleValues;
-		private readonly Func<NGPS_DS.SystemVar, NGPS_DS.Element, bool> _CanCreateSampleValues;
+		private readonly Func<NGPS_DS.SystemVar, NGPS.Element.Element, int, NGPS_DS.SystemVarSampleValue[]> _CreateSampleValues;
+		private readonly Func<NGPS_DS.SystemVar, NGPS.Element.Element, bool> _CanCreateSampleValues;
 	}
 }

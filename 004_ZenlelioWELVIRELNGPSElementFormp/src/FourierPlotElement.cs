@@ -9,15 +9,12 @@ using System.Windows.Media;
 using System.Windows.Media.Media3D;
 using Zenlelio.WELVIREL.Globals;
 using Zenlelio.WELVIREL.NGPS.Attributes;
-using Zenlelio.WELVIREL.NGPS.Converter;
-using Zenlelio.WELVIREL.NGPS.Converter.Trigonometry;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.DataBindingService;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.InspectionPlanService;
 using Zenlelio.WELVIREL.NGPS.Data.RawData;
 using Zenlelio.WELVIREL.NGPS.Element.Formplots.Data;
 using Zenlelio.WELVIREL.NGPS.Element.Formplots.PlotScene;
 using Zenlelio.WELVIREL.NGPS.Element.Formplots.Tooltips;
-using Zenlelio.WELVIREL.NGPS.GlobalSettings;
 using Zenlelio.WELVIREL.PiWeb.Common.Attributes;
 using Zenlelio.WELVIREL.PiWeb.Common.Collections;
 using Zenlelio.WELVIREL.PiWeb.Common.Util;
@@ -644,8 +641,8 @@ public class FourierplotElement : BarplotElementBase<FourierPlot, FourierPoint, 
     {
         switch (this.ToleranceStyle)
         {
-            case BarplotToleranceStyle.Line:
-            case BarplotToleranceStyle.Rect:
+            case BarplotToleranceStyle.Step:
+            case BarplotToleranceStyle.ConnectedStep:
             {
                 // The Line and Rect styles both draw a short horizontal stroke one bar wide at the
                 // tolerance height.
@@ -660,7 +657,7 @@ public class FourierplotElement : BarplotElementBase<FourierPlot, FourierPoint, 
 
                 // For the Line style, each stroke goes into its own list, so separate segments are
                 // drawn.
-                if (this.ToleranceStyle == BarplotToleranceStyle.Line)
+                if (this.ToleranceStyle == BarplotToleranceStyle.Step)
                 {
                     // We add each line to a unique line list
                     lines.Add(new List<Point> { paperStart, paperEnd });

@@ -831,10 +831,10 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
 		/// <summary>
 		/// Formats a value of the given unit with a unit converter.
 		/// </summary>
-		protected static string FormatPlotValueWithUnitConverter( double value, TypeOfMeasureUnit unit, int precision = 4 )
+		protected static string FormatPlotValueWithUnitConverter( double value, TypeOfMeasureUnit unit, bool useSymbol = true, int precision = -1, bool correctPrecision = false )
 		{
-			var converter = new UnitConverter( unit, (ushort)Math.Max( 0, precision ) );
-			return converter.GetConvertedValue( value, true, precision );
+			var converter = new UnitConverter( unit );
+			return converter.GetConvertedValue( value, useSymbol, precision, correctPrecision );
 		}
 
 		/// <summary>

@@ -79,7 +79,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
         {
             // Must run before InitializeContext, which reads PlotArea and the subplot count from
             // this object.
-            _MultiLinePlotData = new MultiLineplotData(IsSegmentVisible);
+            _MultiLinePlotData = new MultiLineplotData(IsSegmentVisible, null);
             ManageErrorScaling = false;
             ManageProjectionScaling = false;
             ManageScene = false;
@@ -144,7 +144,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
             get => _Padding;
             // A null value is stored as Padding.Empty, so renderers can read Padding without a
             // null check.
-            set => Set(ref _Padding, value ?? Element.Padding.Empty);
+            set => Set(ref _Padding, value ?? Padding.Empty);
         }
 
         protected override bool SupportsColoredVisualization
@@ -186,7 +186,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
         [I18NDescription("PlotSeparation", typeof(LineplotElement))]
         [I18NCategory("Appearance", typeof(WellKnownCategories))]
         [EditorProperty]
-        [EnumPropertyMetadata(Default = Element.Formplots.PlotSeparation.None, ResourceType = typeof(PlotSeparation))]
+        [EnumPropertyMetadata(Default = Formplots.PlotSeparation.None, ResourceType = typeof(PlotSeparation))]
         public PlotSeparation PlotSeparation
         {
             get { return _PlotSeparation; }
@@ -1777,7 +1777,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
             switch (XAxisPosition)
             {
                 case XAxisPositionLocation.Middle:
-                    placement = Rotate ? AxisPlacement.MiddleVertical : AxisPlacement.MiddleHorizontal;
+                    placement = Rotate ? AxisPlacement.VerticalThroughOrigin : AxisPlacement.HorizontalThroughOrigin;
                     break;
                 case XAxisPositionLocation.Top:
                     placement = Rotate ? AxisPlacement.Left : AxisPlacement.Top;
@@ -1931,7 +1931,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
                     _ShowEvaluationLimitsText = node.ReadBooleanElement();
                     return true;
                 case nameof(Padding):
-                    _Padding = Element.Padding.Deserialize(node);
+                    _Padding = Padding.Deserialize(node);
                     return true;
                 case nameof(ShowXAxisHelperLines):
                     _ShowXAxisHelperLines = node.ReadBooleanElement();

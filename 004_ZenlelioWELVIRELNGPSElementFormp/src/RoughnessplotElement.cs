@@ -5,7 +5,6 @@ using Zenlelio.WELVIREL.NGPS.Element.Formplots.Axis;
 using Zenlelio.WELVIREL.NGPS.Element.Formplots.Data;
 using Zenlelio.WELVIREL.NGPS.Element.Formplots.RuntimeModifiers.Models;
 using Zenlelio.WELVIREL.NGPS.Element.Formplots.Tooltips;
-using Zenlelio.WELVIREL.NGPS.Localization;
 using Zenlelio.WELVIREL.Globals;
 
 namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
@@ -26,7 +25,6 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
     using PiWeb.InspectionPlan;
     using PiWeb.PropertyGrid;
 
-    using PlotArea;
     using Property;
 
     /// <summary>
@@ -90,7 +88,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
                 this._IsAbbottCurve = value;
                 // The plot area mode must follow this flag, because it decides whether the Abbott
                 // curve or the line profile is drawn.
-                PlotAreaMode = this.IsAbbottCurve ? PlotAreaMode.Abbott : PlotAreaMode.Line;
+                PlotAreaMode = this.IsAbbottCurve ? PlotAreaMode.MinToMax : PlotAreaMode.CenterZero;
                 if (this._IsAbbottCurve)
                 {
                     // Extreme points are switched off in Abbott mode; leaving Abbott mode does not

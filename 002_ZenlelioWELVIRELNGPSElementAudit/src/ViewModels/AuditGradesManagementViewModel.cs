@@ -323,7 +323,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Audit.ViewModels
 		{
 			// Picks the first free numbered name, such as prefix plus 1, then prefix plus 2,
 			// comparing against existing phases with the model's own equality.
-			var prefix = ResourceHelper.Get<AuditGradesManagementViewModel>(nameof(Resources.BuildPhase));
+			var prefix = ResourceHelper.Get<AuditGradesManagementViewModel>(nameof(Properties.AuditGrade.Resources.BuildPhase));
 			var suffix = 1;
 			var buildPhase = new AuditBuildPhase
 			{
@@ -486,7 +486,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Audit.ViewModels
 				Title = ResourceHelper.Get<AuditGradesManagementViewModel>("_OpenFileDialog.Title"),
 				Filters = new[]
 				{
-					new FileExtensionFilter(ResourceHelper.Get<AuditGradesManagementViewModel>(nameof(Resources.AuditGradeConfiguration)),"*.xml", true )
+					new FileExtensionFilter(ResourceHelper.Get<AuditGradesManagementViewModel>(nameof(Properties.AuditGrade.Resources.AuditGradeConfiguration)),"*.xml", true )
 				}
 			};
 
@@ -516,7 +516,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Audit.ViewModels
 				FileName = ResourceHelper.Get<AuditGradesManagementViewModel>("_SaveFileDialog.FileName"),
 				Filters = new[]
 				{
-					new FileExtensionFilter(ResourceHelper.Get<AuditGradesManagementViewModel>(nameof(Resources.AuditGradeConfiguration)), "*.xml", true)
+					new FileExtensionFilter(ResourceHelper.Get<AuditGradesManagementViewModel>(nameof(Properties.AuditGrade.Resources.AuditGradeConfiguration)), "*.xml", true)
 				}
 			};
 

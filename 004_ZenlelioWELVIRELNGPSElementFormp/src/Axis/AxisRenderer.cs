@@ -190,9 +190,9 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots.Axis {
       var origin = Axis.GetFixatedOrigin();
       // On a vertical axis the end is the top, because paper Y grows downward.
       if ( Axis.IsHorizontal() )
-        origin.X = Axis.UnitLabel.Position == AxisPosition.End ? Axis.AxisBounds.Right : Axis.AxisBounds.Left;
+        origin.X = Axis.UnitLabel.Position == AxisUnitLabelPosition.PositiveEnd ? Axis.AxisBounds.Right : Axis.AxisBounds.Left;
       else
-        origin.Y = Axis.UnitLabel.Position == AxisPosition.End ? Axis.AxisBounds.Top : Axis.AxisBounds.Bottom;
+        origin.Y = Axis.UnitLabel.Position == AxisUnitLabelPosition.PositiveEnd ? Axis.AxisBounds.Top : Axis.AxisBounds.Bottom;
 
       // Unit labels are not cached, unlike the tick labels.
       var formattedText = labelFont.CreateFormattedText( Axis.UnitLabel.LabelText, Size.Empty );
@@ -201,12 +201,12 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots.Axis {
       if ( Axis.IsHorizontal() || Axis.RotateLabels ) {
         // The label sits 3 units past the end, or before the start, with a width 40 text moved
         // -43.
-        var horizontalOffset = Axis.UnitLabel.Position == AxisPosition.End ? 3 : -3 - formattedText.Width;
+        var horizontalOffset = Axis.UnitLabel.Position == AxisUnitLabelPosition.PositiveEnd ? 3 : -3 - formattedText.Width;
         var verticalCenteringOffset = -formattedText.Height / 2;
         labelVector = new Vector( horizontalOffset, verticalCenteringOffset );
       }
       else {
-        var verticalOffset = Axis.UnitLabel.Position == AxisPosition.End ? -3 - formattedText.Height : 3;
+        var verticalOffset = Axis.UnitLabel.Position == AxisUnitLabelPosition.PositiveEnd ? -3 - formattedText.Height : 3;
         var horizontalCenteringOffset = -formattedText.Width / 2;
         labelVector = new Vector( horizontalCenteringOffset, verticalOffset );
       }

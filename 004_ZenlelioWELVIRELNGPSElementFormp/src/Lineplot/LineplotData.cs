@@ -1,10 +1,9 @@
 using System;
+using WellKnownToleranceLimits = Common.WellKnownToleranceLimits;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Media.Media3D;
 using Zenlelio.WELVIREL.PiWeb.Api.Common.Data;
-using Zenlelio.WELVIREL.PiWeb.Api.Common.DataModel;
-using Zenlelio.WELVIREL.PiWeb.Api.DataAccess;
 using Zenlelio.WELVIREL.PiWeb.Common.Collections;
 using Zenlelio.WELVIREL.PiWeb.Common.Util;
 using Zenlelio.WELVIREL.PiWeb.Formplot.FileFormat;
@@ -91,12 +90,12 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots.Lineplot
          Tolerance tolerance = null;
          foreach (var formplot in formplots)
          {
-            if (tolerance == null)
+            if (ReferenceEquals(formplot, formplots.First()))
             {
                tolerance = formplot.Tolerance;
             }
-            else if (!tolerance.Upper.IsEqualTo(formplot.Tolerance.Upper) ||
-               !tolerance.Lower.IsEqualTo(formplot.Tolerance.Lower))
+            else if (!(tolerance?.Upper).IsEqualTo(formplot.Tolerance?.Upper) ||
+               !(tolerance?.Lower).IsEqualTo(formplot.Tolerance?.Lower))
             {
                tolerance = null;
                break;

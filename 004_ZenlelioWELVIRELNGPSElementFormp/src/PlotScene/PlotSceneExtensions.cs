@@ -19,6 +19,14 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
 		}
 
 		/// <summary>
+		/// The point that a vector from the origin points to.
+		/// </summary>
+		public static Point3D ToPoint3D( this Vector3D vector )
+		{
+			return new Point3D( vector.X, vector.Y, vector.Z );
+		}
+
+		/// <summary>
 		/// Scales a vector per axis.
 		/// </summary>
 		public static Vector3D ScaleVector( this Vector3D vector, double xAxisScaling = 1.0, double yAxisScaling = 1.0, double zAxisScaling = 1.0 )

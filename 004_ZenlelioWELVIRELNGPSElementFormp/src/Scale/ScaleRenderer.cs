@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Media;
 using Zenlelio.WELVIREL.Globals;
-using Zenlelio.WELVIREL.NGPS.GlobalSettings;
 using Zenlelio.WELVIREL.PiWeb.Common.Util;
 
 namespace Zenlelio.WELVIREL.NGPS.Element.Formplots.Scale {

@@ -1,11 +1,9 @@
 namespace Zenlelio.WELVIREL.NGPS.Element.Formplots.Tooltips
 {
 	using System;
+	using WellKnownToleranceLimits = Common.WellKnownToleranceLimits;
 	using System.Windows.Media.Media3D;
 	using Zenlelio.WELVIREL.Globals;
-	using Zenlelio.WELVIREL.NGPS.Base;
-	using Zenlelio.WELVIREL.NGPS.Element.Formplots.Tooltips.Creator;
-	using Zenlelio.WELVIREL.NGPS.Tooltips.Creator;
 	using Zenlelio.WELVIREL.PiWeb.Formplot.FileFormat;
 	using Zenlelio.WELVIREL.PiWeb.Tooltips.Models;
 	using ToleranceType = Zenlelio.WELVIREL.PiWeb.Formplot.FileFormat.ToleranceType;

@@ -1,7 +1,5 @@
 namespace Zenlelio.WELVIREL.NGPS.Element.Formplots.Tooltips
 {
-	using Zenlelio.WELVIREL.NGPS.Element.Formplots.Tooltips.Creator;
-	using Zenlelio.WELVIREL.NGPS.Tooltips.Creator;
 	using Zenlelio.WELVIREL.PiWeb.Formplot.FileFormat;
 
 	/// <summary>

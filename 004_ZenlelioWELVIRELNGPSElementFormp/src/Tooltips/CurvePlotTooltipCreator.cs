@@ -2,9 +2,6 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots.Tooltips
 {
 	using System.Windows.Media.Media3D;
 	using Zenlelio.WELVIREL.Globals;
-	using Zenlelio.WELVIREL.NGPS.Base;
-	using Zenlelio.WELVIREL.NGPS.Element.Formplots.Tooltips.Creator;
-	using Zenlelio.WELVIREL.NGPS.Tooltips.Creator;
 	using Zenlelio.WELVIREL.PiWeb.Formplot.FileFormat;
 	using Zenlelio.WELVIREL.PiWeb.Tooltips.Models;
 

@@ -1,9 +1,6 @@
 namespace Zenlelio.WELVIREL.NGPS.Element.Formplots.Tooltips
 {
 	using Zenlelio.WELVIREL.Globals;
-	using Zenlelio.WELVIREL.NGPS.Base;
-	using Zenlelio.WELVIREL.NGPS.Element.Formplots.Tooltips.Creator;
-	using Zenlelio.WELVIREL.NGPS.Tooltips.Creator;
 	using Zenlelio.WELVIREL.PiWeb.Formplot.FileFormat;
 	using Zenlelio.WELVIREL.PiWeb.Tooltips.Models;
 

@@ -1,5 +1,4 @@
 using Zenlelio.WELVIREL.Globals;
-using Zenlelio.WELVIREL.NGPS.ClassLibrary.Formplots;
 using Zenlelio.WELVIREL.PiWeb.Common.Collections;
 using Zenlelio.WELVIREL.PiWeb.Common.Localization;
 using Zenlelio.WELVIREL.PiWeb.Formplot.FileFormat;
@@ -85,7 +84,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots.Tooltips
                 var pointType = filletPoints.FirstOrDefault(x => x.Value == Point).Key;
                 var name = GetNameFromPointType(pointType);
 
-                entries.Add(new TooltipLine("PointType", ResourceHelper.Get<FilletPlotElement>(nameof(FilletPlotElement.TypeOfFilletPoint)),
+                entries.Add(new TooltipLine("PointType", ResourceHelper.Get<FilletPlotElement>("TypeOfFilletPoint"),
                     new LiteralTooltipValue(name)));
 
                 // Only the centre point carries a radius; inlet and outlet get the role line
@@ -94,7 +93,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots.Tooltips
                 {
                     var radiusValue = GetRadiusValue(pointType, segment);
 
-                    entries.Add(new TooltipLine(nameof(IPoint.MeasuredValue), ResourceHelper.Get<FilletPlotElement>(nameof(FilletPlotElement.Radius)),
+                    entries.Add(new TooltipLine("MeasuredValue", ResourceHelper.Get<FilletPlotElement>("Radius"),
                         new NumericTooltipValue(radiusValue,
                             FormPlotTooltipFactory.CreateFormatterForLengthValue(true))));
                 }
@@ -104,7 +103,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots.Tooltips
             // segment and throws if that value is neither Nominal nor Actual.
             var profile = GetProfileNameFromSegmentType(segment);
 
-            entries.Add(new TooltipLine("ProfileType", ResourceHelper.Get<FilletPlotElement>(nameof(FilletPlotElement.TypeOfProfile)),
+            entries.Add(new TooltipLine("ProfileType", ResourceHelper.Get<FilletPlotElement>("TypeOfProfile"),
                 new LiteralTooltipValue(profile)));
 
 
@@ -129,8 +128,8 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots.Tooltips
                 var name = GetNameFromPointType(pointType);
 
 
-                return new TooltipLine(nameof(FilletPlotElement.Title),
-                    new LiteralTooltipValue(ResourceHelper.Format<FilletPlotElement>(nameof(FilletPlotElement.Title), name, profile)));
+                return new TooltipLine("Title",
+                    new LiteralTooltipValue(ResourceHelper.Format<FilletPlotElement>("Title", name, profile)));
             }
 
             // A point missing from every segment falls back to the base title.
@@ -167,11 +166,11 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots.Tooltips
             switch (pointType)
             {
                 case FilletPointType.Inlet:
-                    return ResourceHelper.Get<FilletPlotElement>(nameof(FilletPlotElement.InletPoint));
+                    return ResourceHelper.Get<FilletPlotElement>("InletPoint");
                 case FilletPointType.Outlet:
-                    return ResourceHelper.Get<FilletPlotElement>(nameof(FilletPlotElement.OutletPoint));
+                    return ResourceHelper.Get<FilletPlotElement>("OutletPoint");
                 case FilletPointType.Center:
-                    return ResourceHelper.Get<FilletPlotElement>(nameof(FilletPlotElement.CenterPoint));
+                    return ResourceHelper.Get<FilletPlotElement>("CenterPoint");
                 default:
                     // Any role besides the three known ones throws instead of showing a blank
                     // label.
@@ -184,9 +183,9 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots.Tooltips
             switch (segmentType)
             {
                 case SegmentTypes.Nominal:
-                    return ResourceHelper.Get<FilletPlotElement>(nameof(FilletPlotElement.NominalProfile));
+                    return ResourceHelper.Get<FilletPlotElement>("NominalProfile");
                 case SegmentTypes.Actual:
-                    return ResourceHelper.Get<FilletPlotElement>(nameof(FilletPlotElement.ActualProfile));
+                    return ResourceHelper.Get<FilletPlotElement>("ActualProfile");
                 default:
                     throw new ArgumentOutOfRangeException(nameof(segmentType), segmentType, null);
             }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Zenlelio.WELVIREL.NGPS.Data.Tooltips;
-using Zenlelio.WELVIREL.NGPS.Element.Formplots.Tooltips.Utilities;
 using Zenlelio.WELVIREL.PiWeb.Common.Collections;
 using Zenlelio.WELVIREL.PiWeb.Formplot.FileFormat;
 using Zenlelio.WELVIREL.PiWeb.Tooltips.Models;
@@ -13,12 +12,12 @@ public partial class FormPlotBaseTooltipCreator<TPlot,TPoint,TGeometry> : IToolt
 {
     protected readonly GenericFormplotBase<TPlot,TPoint, TGeometry> Plot;
     protected readonly DirPoint<TPoint,TGeometry> Point;
-    protected readonly Globals.ValueRepresentationFormatter DeviationValueFormatter;
+    protected readonly Zenlelio.WELVIREL.Globals.ValueRepresentationFormatter DeviationValueFormatter;
 
     /// <summary>
     /// Creates the tooltip content for one point of one plot element.
     /// </summary>
-    public FormPlotBaseTooltipCreator(GenericFormplotBase<TPlot,TPoint,TGeometry> plot, DirPoint<TPoint,TGeometry> point, Globals.ValueRepresentationFormatter deviationValueFormatter)
+    public FormPlotBaseTooltipCreator(GenericFormplotBase<TPlot,TPoint,TGeometry> plot, DirPoint<TPoint,TGeometry> point, Zenlelio.WELVIREL.Globals.ValueRepresentationFormatter deviationValueFormatter)
     {
         Plot = plot;
         Point = point;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using Zenlelio.WELVIREL.Globals;
-using Zenlelio.WELVIREL.NGPS.Element.Formplots.Tooltips.Utilities;
 using Zenlelio.WELVIREL.NGPS.Element.Tooltips;
 using Zenlelio.WELVIREL.PiWeb.Common.Collections;
 using Zenlelio.WELVIREL.PiWeb.Formplot.FileFormat;

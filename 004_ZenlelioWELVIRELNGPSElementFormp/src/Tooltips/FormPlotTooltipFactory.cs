@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Media.Media3D;
 using Common;
-using Zenlelio.WELVIREL.AppFramework.Globalization.TypeOfMeasure;
 using Zenlelio.WELVIREL.Globals;
 using Zenlelio.WELVIREL.NGPS.Data.Tooltips;
 using Zenlelio.WELVIREL.PiWeb.Common.Localization;

@@ -1,5 +1,4 @@
 using System.Windows.Media.Media3D;
-using Zenlelio.WELVIREL.AppFramework.Globalization.TypeOfMeasure;
 using Zenlelio.WELVIREL.Globals;
 using Zenlelio.WELVIREL.PiWeb.Common.Localization;
 using Zenlelio.WELVIREL.PiWeb.Formplot.FileFormat;

@@ -86,7 +86,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots.Tooltips
 		{
 			// Angle measures bypass the element's deviation formatter and format from the
 			// converter's source unit; every other measure uses the deviation formatter.
-			if (_UnitConverter.TypeOfMeasure != TypeOfMeasure.angle)
+			if (_UnitConverter.TypeOfMeasure != TypeOfMeasure.Angle)
 			{
 				return new NumericTooltipValue(value, new ValueRepresentationTooltipValueFormatter(DeviationValueFormatter));
 			}

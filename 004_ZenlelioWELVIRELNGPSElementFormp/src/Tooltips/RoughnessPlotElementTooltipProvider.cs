@@ -1,5 +1,4 @@
 using Zenlelio.WELVIREL.PiWeb.Formplot.FileFormat;
-using Zenlelio.WELVIREL.PiWeb.Uip.Common.FormPlotV2.Tooltips;
 
 namespace Zenlelio.WELVIREL.NGPS.Element.Formplots.Tooltips
 {

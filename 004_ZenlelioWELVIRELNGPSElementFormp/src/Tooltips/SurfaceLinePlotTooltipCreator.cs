@@ -24,11 +24,11 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots.Tooltips
 			return FormPlotTooltipFactory.CreatePositionGroup<FormplotBase>(
 				new System.Windows.Media.Media3D.Point3D(value.Value.Angle, value.Position.X, value.Position.Y),
 				decimalPrecision: null,
-				valueRepresentationFormatter: null);
+				valueFormatter: null);
 		}
 
 		/// <inheritdoc />
 		protected override ITooltipEntry CreateDirection(DirPoint<CylinderPoint, CylinderGeometry> value)
-			=> FormPlotTooltipFactory.CreateDirectionGroup<FormplotBase>(new System.Windows.Media.Media3D.Vector3D(0, 0, 0), decimalPrecision: null, valueRepresentationFormatter: null);
+			=> FormPlotTooltipFactory.CreateDirectionGroup<FormplotBase>(new System.Windows.Media.Media3D.Vector3D(0, 0, 0), decimalPrecision: null, valueFormatter: null);
 	}
 }

@@ -12,6 +12,7 @@ using Zenlelio.WELVIREL.PiWeb.PropertyGrid.ViewModels;
 using Zenlelio.WELVIREL.PiWeb.Serialization.Xml;
 using Zenlelio.WELVIREL.PiWeb.UI.Commanding;
 using Zenlelio.WELVIREL.PiWeb.UI.Messaging;
+using ICommand = System.Windows.Input.ICommand;
 
 namespace Zenlelio.WELVIREL.NGPS.Element.Formplots.Property.ViewModels
 {
@@ -72,11 +73,11 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots.Property.ViewModels
 			// count.
 			if(typedValue.IsEmpty)
 			{
-				Preview = new PreviewModel(ResourceHelper.Get<InfoTableSetupPropertyViewModel>(nameof(Resources.None)));
+				Preview = new PreviewModel(ResourceHelper.Get<InfoTableSetupPropertyViewModel>("None"));
 			}
 			else
 			{
-				Preview = new PreviewModel(ResourceHelper.Format<InfoTableSetupPropertyViewModel>(nameof(Resources.Entries), typedValue.RowCount));
+				Preview = new PreviewModel(ResourceHelper.Format<InfoTableSetupPropertyViewModel>("Entries", typedValue.RowCount));
 			}
 		}
 

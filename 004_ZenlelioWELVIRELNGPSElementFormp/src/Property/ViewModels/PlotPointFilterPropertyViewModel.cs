@@ -9,12 +9,10 @@ using Zenlelio.WELVIREL.NGPS.Data;
 using Zenlelio.WELVIREL.NGPS.Element.Formplots.Data;
 using Zenlelio.WELVIREL.PiWeb.Common.Localization;
 using Zenlelio.WELVIREL.PiWeb.Formplot.FileFormat;
-using Zenlelio.WELVIREL.PiWeb.Measurement;
 using Zenlelio.WELVIREL.PiWeb.PropertyGrid;
 using Zenlelio.WELVIREL.PiWeb.PropertyGrid.Connector;
 using Zenlelio.WELVIREL.PiWeb.PropertyGrid.Metadata;
 using Zenlelio.WELVIREL.PiWeb.PropertyGrid.ViewModels;
-using Zenlelio.WELVIREL.PiWeb.PropertyGrid.ViewModels.Collections;
 
 namespace Zenlelio.WELVIREL.NGPS.Element.Formplots.Property.ViewModels
 {

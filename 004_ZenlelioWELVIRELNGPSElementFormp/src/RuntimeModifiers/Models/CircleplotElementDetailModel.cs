@@ -2,6 +2,7 @@ using Zenlelio.WELVIREL.PiWeb.Formplot.FileFormat;
 
 namespace Zenlelio.WELVIREL.NGPS.Element.Formplots.RuntimeModifiers.Models
 {
+	using Globals = Zenlelio.WELVIREL.Globals;
 	/// <summary>
 	/// Detail model for circle plots, zoomable from 1 to 50.
 	/// </summary>

@@ -4,7 +4,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using GalaSoft.MvvmLight.CommandWpf;
 using Zenlelio.WELVIREL.NGPS;
-using Zenlelio.WELVIREL.PiWeb.Common.Converter;
 using Zenlelio.WELVIREL.PiWeb.Common.Util;
 using Zenlelio.WELVIREL.PiWeb.UI.Messaging;
 using Zenlelio.WELVIREL.PiWeb.UI.Mvvm;

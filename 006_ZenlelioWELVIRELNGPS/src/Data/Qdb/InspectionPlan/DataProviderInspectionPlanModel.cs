@@ -143,14 +143,14 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.InspectionPlan
         /// </summary>
         private void ConnectWithFailover( DatabaseConnection connection, ILoginRequestHandler loginRequestHandler = null )
         {
-            // Switches to Offline first, so the snapshot is taken from the current data, and reads
-            // stay served while the connect call runs.
-            State = DataProviderInspectionPlanModelState.Offline;
+            // The snapshot is taken from the model being read, then the state switches to Offline,
+            // so reads stay served while the connect call runs.
             try
             {
                 // The snapshot is taken before connecting so data is still available if the
                 // connection fails.
                 OfflineModel.CreateSnapshotFrom( CurrentModel );
+                State = DataProviderInspectionPlanModelState.Offline;
                 OnlineModel.Connect( connection, loginRequestHandler );
                 // The snapshot is dropped only after the connection succeeded.
                 OfflineModel.Clear();
