@@ -16,7 +16,9 @@ namespace Report.Tests.Defect
 	public class DefectJoinTests
 	{
 		[Fact]
-		public void TheScannersFindTheDefectElementsInitializerAndAssetProvidersByAssemblyName()
+		public void TheScannersFindTheDefectElementsInitializerAndAssetProvidersByAssemblyName() => OwnDomain.Run(CheckTheScannersFindTheDefectElementsInitializerAndAssetProvidersByAssemblyName);
+
+		private static void CheckTheScannersFindTheDefectElementsInitializerAndAssetProvidersByAssemblyName()
 		{
 			var assembly = AppDomain.CurrentDomain.Load("Report.Elements.Defect");
 

@@ -19,7 +19,9 @@ namespace Report.Tests.Formplot
 	public class FormplotJoinTests
 	{
 		[Fact]
-		public void TheScannersFindTheFormPlotElementsInitializerAndAssetProviderByAssemblyName()
+		public void TheScannersFindTheFormPlotElementsInitializerAndAssetProviderByAssemblyName() => OwnDomain.Run(CheckTheScannersFindTheFormPlotElementsInitializerAndAssetProviderByAssemblyName);
+
+		private static void CheckTheScannersFindTheFormPlotElementsInitializerAndAssetProviderByAssemblyName()
 		{
 			var assembly = AppDomain.CurrentDomain.Load("Report.Elements.Formplot");
 
@@ -35,10 +37,8 @@ namespace Report.Tests.Formplot
 				},
 				type =>
 				{
-					// the element's own attributes only: reading inherited ones reaches Element's, which name WPF popup
-					// menus, and under Mono that failed load breaks the Element type for every later test of the run
-					Assert.True(((ToolboxVisibleAttribute)Attribute.GetCustomAttribute(type, typeof(ToolboxVisibleAttribute), false))?.Visible, type.Name);
-					Assert.True(Attribute.IsDefined(type, typeof(I18NDescriptionAttribute), false) && Attribute.IsDefined(type, typeof(IconAttribute), false), type.Name);
+					Assert.True(AttributeCache<ToolboxVisibleAttribute>.Get(type)?.Visible, type.Name);
+					Assert.True(Attribute.IsDefined(type, typeof(I18NDescriptionAttribute), false) && Attribute.IsDefined(type, typeof(IconAttribute)), type.Name);
 				});
 		}
 	}

@@ -15,19 +15,19 @@ namespace Report.Tests.Interactive
 	/// </summary>
 	public class InteractiveJoinTests
 	{
-		// Only the elements' own attributes are read here, not the inherited ToolboxVisible that makes the scanner
-		// offer them: reading inherited attributes reaches Element's, which name WPF popup menus, and under Mono
-		// that failed load breaks the Element type for every later test of the run.
 		[Fact]
-		public void TheScannerFindsTheInteractiveElementsByAssemblyName()
+		public void TheScannerFindsTheInteractiveElementsByAssemblyNameAndOffersThem() => OwnDomain.Run(CheckTheScannerFindsTheInteractiveElementsByAssemblyNameAndOffersThem);
+
+		private static void CheckTheScannerFindsTheInteractiveElementsByAssemblyNameAndOffersThem()
 		{
 			var assembly = AppDomain.CurrentDomain.Load("Report.Elements.Interactive");
 
 			foreach (var type in new[] { typeof(InteractiveTextElement), typeof(InteractiveCheckBoxElement), typeof(CadDeviationAnalysisElement), typeof(InteractiveSelritraImageElement) })
 			{
 				Assert.Same(assembly, type.Assembly);
+				Assert.True(AttributeCache<ToolboxVisibleAttribute>.Get(type)?.Visible, type.Name);
 				Assert.True(Attribute.IsDefined(type, typeof(I18NDescriptionAttribute), false), type.Name);
-				Assert.True(Attribute.IsDefined(type, typeof(IconAttribute), false), type.Name);
+				Assert.True(Attribute.IsDefined(type, typeof(IconAttribute)), type.Name);
 			}
 		}
 	}

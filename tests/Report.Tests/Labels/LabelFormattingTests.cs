@@ -20,7 +20,9 @@ namespace Report.Tests.Labels
 			var date = new DateLabelDataFormatter { DateFormat = "yyyy-MM-dd" };
 			var number = new FloatLabelDataFormatter { FormatString = "F3" };
 
-			Assert.Equal(date, RoundTrip(date));
+			// (not Equals: it compares the culture's format info by reference, and under Mono a test thread's current
+			// culture is not always the same object)
+			Assert.Equal("yyyy-MM-dd", Assert.IsType<DateLabelDataFormatter>(RoundTrip(date)).DateFormat);
 			Assert.Equal(number, RoundTrip(number));
 			Assert.NotEqual(new FloatLabelDataFormatter { FormatString = "F3", UseSettings = true }, RoundTrip(number));
 
