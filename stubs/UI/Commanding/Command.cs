@@ -4,55 +4,14 @@ using System;
 
 namespace Zenlelio.WELVIREL.PiWeb.UI.Commanding
 {
-	public class Command : ICommand
+	public class Command : Command<object>
 	{
-		#region members
-
-		private readonly Action _Execute;
-		private readonly Func<bool> _CanExecute;
-
-		#endregion
-
-		#region constructors
-
 		public Command(Action execute, Func<bool> canExecute = null)
+			: base(p => execute(), canExecute == null ? (Func<object, bool>)null : p => canExecute())
 		{
-			_Execute = execute ?? throw new ArgumentNullException(nameof(execute));
-			_CanExecute = canExecute;
+			if (execute == null)
+				throw new ArgumentNullException(nameof(execute));
 		}
-
-		#endregion
-
-		#region events
-
-		public event EventHandler CanExecuteChanged;
-
-		#endregion
-
-		#region methods
-
-		public bool CanExecute(object parameter)
-		{
-			return _CanExecute == null || _CanExecute();
-		}
-
-		public void Execute(object parameter)
-		{
-			if (CanExecute(parameter))
-				_Execute();
-		}
-
-		public void Execute()
-		{
-			Execute(null);
-		}
-
-		public void Refresh()
-		{
-			CanExecuteChanged?.Invoke(this, EventArgs.Empty);
-		}
-
-		#endregion
 	}
 
 	public class Command<T> : ICommand

@@ -26,17 +26,13 @@ namespace Zenlelio.WELVIREL.Globals.SystemExpressions.Semantics.Formatting
 				case null:
 					return;
 				case AcceptingRootChunksNode _:
-					WriteChildren(node, text, "");
+					WriteChildren(node, text, "", "", "");
 					return;
 				case AcceptingChunksNode _:
-					text.Append('"');
-					WriteChildren(node, text, "");
-					text.Append('"');
+					WriteChildren(node, text, "\"", "", "\"");
 					return;
 				case AcceptingStrongChunkNode _:
-					text.Append('\'');
-					WriteChildren(node, text, "");
-					text.Append('\'');
+					WriteChildren(node, text, "'", "", "'");
 					return;
 				case AcceptingStringNode _:
 				case AcceptingStrongStringNode _:
@@ -50,9 +46,7 @@ namespace Zenlelio.WELVIREL.Globals.SystemExpressions.Semantics.Formatting
 						return;
 					}
 
-					text.Append("${");
-					WriteChildren(node, text, "");
-					text.Append('}');
+					WriteChildren(node, text, "${", "", "}");
 					return;
 				case AcceptingFunctionNode _:
 					Write(node.GetChild(0), text);
@@ -60,24 +54,16 @@ namespace Zenlelio.WELVIREL.Globals.SystemExpressions.Semantics.Formatting
 						Write(node.GetChild(1), text);
 					return;
 				case AcceptingParameterListNode _:
-					text.Append('(');
-					WriteChildren(node, text, ", ");
-					text.Append(')');
+					WriteChildren(node, text, "(", ", ", ")");
 					return;
 				case AcceptingVariantListNode _:
-					text.Append('[');
-					WriteChildren(node, text, ", ");
-					text.Append(']');
+					WriteChildren(node, text, "[", ", ", "]");
 					return;
 				case AcceptingGroupNode _:
-					text.Append('(');
-					WriteChildren(node, text, "");
-					text.Append(')');
+					WriteChildren(node, text, "(", "", ")");
 					return;
 				case AcceptingPropertyNode _:
-					text.Append("$(");
-					WriteChildren(node, text, "");
-					text.Append(')');
+					WriteChildren(node, text, "$(", "", ")");
 					return;
 				case AcceptingIndexNode _:
 					Write(node.GetChild(0), text);
@@ -113,14 +99,16 @@ namespace Zenlelio.WELVIREL.Globals.SystemExpressions.Semantics.Formatting
 			}
 		}
 
-		private static void WriteChildren(ITree node, StringBuilder text, string separator)
+		private static void WriteChildren(ITree node, StringBuilder text, string open, string separator, string close)
 		{
+			text.Append(open);
 			for (var i = 0; i < node.ChildCount; i++)
 			{
 				if (i > 0)
 					text.Append(separator);
 				Write(node.GetChild(i), text);
 			}
+			text.Append(close);
 		}
 	}
 }
