@@ -112,7 +112,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Defect.ColorProvider
         /// Returns null for an empty expression, when the page has no report system information, or
         /// when evaluation throws, so callers treat all of these as no colour.
         /// </summary>
-        private static object Evaluate( string expression, DefectItem defect, Element parent )
+        internal static object Evaluate( string expression, DefectItem defect, Element parent )
         {
             if (string.IsNullOrEmpty( expression ))
                 return null;

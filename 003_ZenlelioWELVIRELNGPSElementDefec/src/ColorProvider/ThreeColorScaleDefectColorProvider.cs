@@ -1,8 +1,6 @@
 using System;
 using System.Globalization;
 using System.Windows.Media;
-using Zenlelio.WELVIREL.Globals.SystemExpressions;
-using Zenlelio.WELVIREL.Globals.SystemExpressions.Semantics.SystemVariables;
 using Zenlelio.WELVIREL.NGPS.Attributes;
 using Zenlelio.WELVIREL.NGPS.Property.Metadata;
 using Zenlelio.WELVIREL.NGPS.Property.ViewModels;
@@ -170,23 +168,19 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Defect.ColorProvider
 			return Color.FromArgb(Mix(from.A, to.A), Mix(from.R, to.R), Mix(from.G, to.G), Mix(from.B, to.B));
 		}
 
+		/// <summary>
+		/// The formula's value as a number (evaluated as the colour scheme provider does), or null where there is none.
+		/// </summary>
 		private static double? Evaluate(string expression, DefectItem defect, Element parent)
 		{
-			if (string.IsNullOrEmpty(expression))
-				return null;
-
+			object result = ColorSchemeDefectColorProvider.Evaluate(expression, defect, parent);
 			try
 			{
-				CompoundSystemVarCollection systemInfo = parent.Page?.Report?.SystemInformation;
-				if (systemInfo == null)
-					return null;
-
-				object result = SystemExpressionEngine.ThreadInstance.ParseAndEval(systemInfo, new DefectSystemVarUserData(defect, parent), expression, out SystemVar _);
 				return result == null ? (double?)null : Convert.ToDouble(result, CultureInfo.InvariantCulture);
 			}
 			catch (Exception)
 			{
-				// syntax error, unknown symbol or a result that is no number
+				// a result that is no number
 				return null;
 			}
 		}
