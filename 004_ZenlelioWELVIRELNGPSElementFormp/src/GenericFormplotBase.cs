@@ -1070,7 +1070,10 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
 			DrawBackground( g3, dc );
 
 			dc.PushClip( new RectangleGeometry( new Rect( Transform.Size.AsMm ) ) );
-			DrawPlot( g3, dc );
+			if( DrawsSeveralPlots )
+				DrawEachPlot( g3, dc );
+			else
+				DrawPlot( g3, dc );
 			dc.Pop();
 
 			if( ShowCoordinateSystem )
@@ -1078,6 +1081,37 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
 
 			DrawScale( dc );
 			DrawTables( dc );
+		}
+
+		/// <summary>
+		/// Gets whether the element holds several plots and draws them one after another.
+		/// </summary>
+		private bool DrawsSeveralPlots => SupportsMultiPlots && Data?.Count > 1;
+
+		/// <summary>
+		/// Draws each plot in turn, with <see cref="MultiFormplotData.CurrentDataIndex"/> on it and
+		/// its point caches rebuilt; the index returns to its value afterwards.
+		/// </summary>
+		private void DrawEachPlot( ThreeDGraphics g3, DrawingContext dc )
+		{
+			var currentDataIndex = Data.CurrentDataIndex;
+			for( var index = 0; index < Data.Count; index++ )
+			{
+				SetCurrentDataIndex( index );
+				DrawPlot( g3, dc );
+			}
+
+			SetCurrentDataIndex( currentDataIndex );
+		}
+
+		/// <summary>
+		/// Moves the current data to another plot and drops the points built from the last one.
+		/// </summary>
+		private void SetCurrentDataIndex( int index )
+		{
+			Data.CurrentDataIndex = index;
+			_CachedPlotPoints = null;
+			_CachedExtremePoints = null;
 		}
 
 		/// <summary>
@@ -1121,13 +1155,16 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
 
 		/// <summary>
 		/// Draws the plot: grid, coloured visualization, base line, tolerances, nominal line,
-		/// connection line, peaks, extreme points and texts.
+		/// connection line, peaks, extreme points and texts. With several plots it is called once
+		/// per plot; the grid is drawn with the first plot and the texts with the last.
 		/// </summary>
 		protected virtual void DrawPlot( ThreeDGraphics g3, DrawingContext dc )
 		{
 			var plotPoints = CachedPlotPoints;
+			var firstPlot = !DrawsSeveralPlots || Data.CurrentDataIndex == 0;
+			var lastPlot = !DrawsSeveralPlots || Data.CurrentDataIndex == Data.Count - 1;
 
-			if( BaseGridVisible )
+			if( BaseGridVisible && firstPlot )
 				DrawBaseGrid( CachedBaseGrid, g3, dc );
 
 			if( !plotPoints.IsEmpty() )
@@ -1152,10 +1189,10 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
 				GeneratePagePositions( g3, plotPoints );
 			}
 
-			if( PlotDescription.Visible )
+			if( PlotDescription.Visible && lastPlot )
 				DrawPlotDescriptionText( g3, dc );
 
-			if( AxisTextVisible )
+			if( AxisTextVisible && lastPlot )
 				DrawText( g3, dc );
 		}
 
