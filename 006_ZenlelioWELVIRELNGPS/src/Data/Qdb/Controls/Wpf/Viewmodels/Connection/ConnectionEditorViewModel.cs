@@ -23,6 +23,24 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.Viewmodels.Connection
 		}
 
 		/// <summary>
+		/// The name of the edited connection.
+		/// </summary>
+		public string Name
+		{
+			get => Model.Name;
+			set => Set(() => Model.Name, value);
+		}
+
+		/// <summary>
+		/// The address (URL or file path) of the database the edited connection leads to.
+		/// </summary>
+		public string Url
+		{
+			get => Model.DatabaseUrl;
+			set => Set(() => Model.DatabaseUrl, value);
+		}
+
+		/// <summary>
 		/// Shows the connection without letting it be changed.
 		/// </summary>
 		public bool IsReadonlyMode
