@@ -220,7 +220,8 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Audit
 					row["Part"] = part.Name;
 					foreach (var bundleColumn in bundleColumns)
 					{
-						SetValue(row, bundleColumn.Value, bundleColumn.Key.GetGroupedAuditValueFor(functions, part));
+						var bundle = bundleColumn.Key;
+						SetValue(row, bundleColumn.Value, bundle.IsMonthlyAverageBundle ? GetMonthlyAverage(bundle, functions) : bundle.GetGroupedAuditValueFor(functions, part));
 					}
 
 					table.Rows.Add(row);
@@ -228,6 +229,17 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Audit
 			}
 
 			return table;
+		}
+
+		/// <summary>
+		/// The month's average of the functions: an average bundle holds one value per function group, over all parts,
+		/// taken by the group's name as the patchwork's group rows take it.
+		/// </summary>
+		private static AuditValue GetMonthlyAverage(AuditBundleData bundle, IEnumerable<AuditFunction> functions)
+		{
+			var average = AverageAuditValue.CreateFrom(functions.Select(f => f.Group).Distinct().Select(group => bundle.GetAuditValueFor(group)));
+			average?.UpdateStatus(bundle.BuildPhase);
+			return average;
 		}
 
 		/// <summary>

@@ -1,6 +1,5 @@
 // Stand-in for the outside inspection plan library: one attribute of an entity or a measurement, a key and its value.
 using System;
-using System.Globalization;
 
 namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan
 {
@@ -22,6 +21,6 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan
 
 		public override int GetHashCode() => ( Key * 397 ) ^ ( Value?.GetHashCode() ?? 0 );
 
-		public override string ToString() => Key + " = " + Convert.ToString( Value, CultureInfo.InvariantCulture );
+		public override string ToString() => Convert.ToString( Value );
 	}
 }

@@ -12,7 +12,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Statistics
 	{
 		#region functions
 
-		/// <summary>The value of <paramref name="function"/>, or null where it cannot be computed from the values alone.</summary>
+		/// <summary>The value of <paramref name="function"/>, or null where it cannot be computed from the values and the characteristic's limits.</summary>
 		public static object Compute( StatisticsFunctionKey function, StatisticsEvaluationContext context ) => ComputeDouble( function, context );
 
 		public static double? ComputeDouble( StatisticsFunctionKey function, StatisticsEvaluationContext context )
@@ -60,8 +60,12 @@ namespace Zenlelio.WELVIREL.PiWeb.Statistics
 				case StatisticsFunctionKey.Yield:
 					result = 100.0 * context.Values.Count( v => !( v < context.Characteristic.LowerSpecificationLimit ) && !( v > context.Characteristic.UpperSpecificationLimit ) ) / context.Count;
 					break;
+				case StatisticsFunctionKey.GlobalCapability:
+					result = Cpk( context );
+					break;
 				default:
-					// the other functions need more than the values (a probability, a second characteristic, a sampling plan)
+					// the other functions need more than the values and limits (a probability, a second characteristic, the
+					// kind of feature) or a definition that their callers don't give; README.md names them
 					return null;
 			}
 			return double.IsNaN( result ) || double.IsInfinity( result ) ? (double?)null : result;

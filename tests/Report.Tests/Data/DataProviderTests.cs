@@ -71,6 +71,21 @@ namespace Report.Tests.Data
 		}
 
 		[Fact]
+		public void StatisticalValueFilterWithItsDefaultFunctionKeepsTheCharacteristicsAboveTheTarget()
+		{
+			var service = Connect();
+			var settingsService = new DataProviderInspectionPlanModelBasedSettingsService(service.BaseModel);
+			var criteria = LastOf(4);
+			var plotDataService = CreatePlotDataService(service, settingsService, criteria, Fetch(service, criteria, Block));
+			// The default function, the capability: the mean's distance to the nearer limit over three standard deviations.
+			// Length: mean 10.05 in 9.9..10.1, s = 0.108: 0.154; Width: mean 5.0575 in 4.9..5.1, s = 0.109: 0.130.
+			var capability = new StatisticalValueMultiCharacteristicFilterEntry(settingsService).Setup(StatisticalValueMultiCharacteristicFilterEntry.SupportedFunctions.First(), StatisticalValueCompareMode.GreaterThan, 0.14);
+			var element = BoundToDirectCharacteristicsOfBlock(capability);
+
+			Assert.Equal(Length, Assert.Single(plotDataService.GetCharacteristics(element.SearchCriteriaSelector, element).Items).Path);
+		}
+
+		[Fact]
 		public void AnElementWithoutDataNamesTakesTheBindingOfItsParentAndTheFiltersOfAllAncestors()
 		{
 			var ignoredCharacteristicFilter = new SystemVarCharacteristicFilterEntry(new SystemVarCollection());

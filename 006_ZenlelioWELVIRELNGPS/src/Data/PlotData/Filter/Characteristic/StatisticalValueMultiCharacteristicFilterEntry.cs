@@ -19,7 +19,29 @@ namespace Zenlelio.WELVIREL.NGPS.Data.PlotData.Filter.Characteristic
     /// </summary>
     public class StatisticalValueMultiCharacteristicFilterEntry : CharacteristicFilterEntry
     {
-        public static readonly StatisticsFunctionKey[] SupportedFunctions;
+        /// <summary>
+        /// The functions computed from the values of one characteristic and its limits; the first is the default of a
+        /// new comparison.
+        /// </summary>
+        public static readonly StatisticsFunctionKey[] SupportedFunctions =
+        {
+            StatisticsFunctionKey.GlobalCapability,
+            StatisticsFunctionKey.CalculateMean,
+            StatisticsFunctionKey.CalculateStandardDeviation,
+            StatisticsFunctionKey.CalculateRange,
+            StatisticsFunctionKey.CalculateSpread,
+            StatisticsFunctionKey.CalculateNumberOfMeasuringPoints,
+            StatisticsFunctionKey.CalculateAutomaticNestedMean,
+            StatisticsFunctionKey.CalculateAutomaticNestedStandardDeviation,
+            StatisticsFunctionKey.CalculateAutomaticNestedMinimum,
+            StatisticsFunctionKey.CalculateAutomaticNestedMaximum,
+            StatisticsFunctionKey.CalculateAutomaticNestedRange,
+            StatisticsFunctionKey.CalculateRealMaterialStandardUncertainty,
+            StatisticsFunctionKey.OverallTolerance,
+            StatisticsFunctionKey.LowerTolerance,
+            StatisticsFunctionKey.Yield,
+            StatisticsFunctionKey.MaxSampleSize
+        };
 
         private readonly ISettingsService _SettingsService;
 
