@@ -36,6 +36,8 @@ namespace Zenlelio.WELVIREL.NGPS
 		{
 			ParentPage = parentPage ?? throw new ArgumentNullException( nameof( parentPage ) );
 			PageToEdit = pageToEdit ?? parentPage;
+			// The settings are taken over before a handler of an already generated page adds content.
+			AssignValues( PageToEdit, false, instanceResolver );
 			ContentIsGenerated = pageIsAlreadyGenerated;
 
 			Add( generateHandler, dataBindingHandler );

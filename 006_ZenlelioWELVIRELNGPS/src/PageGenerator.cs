@@ -105,7 +105,6 @@ namespace Zenlelio.WELVIREL.NGPS
 			else
 			{
 				result = new GeneratedPage( parentPage, pageToEdit, _LayoutProvider, _InstanceResolver, _SystemVarMonitor, generateHandler, dataBindingHandler, pageIsAlreadyGenerated );
-				result.AssignValues( pageToEdit, false, _InstanceResolver );
 				result.MakeUniqueLinkID();
 				staticDataBinding?.ApplyTo( result.PageRoot );
 				// The new page is inserted after referencePage, not after parentPage, so repeated

@@ -12,12 +12,14 @@ using Zenlelio.WELVIREL.Globals;
 using Zenlelio.WELVIREL.Globals.SystemExpressions.Semantics.SystemVariables;
 using Zenlelio.WELVIREL.NGPS.Data;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb;
+using Zenlelio.WELVIREL.NGPS.Data.Qdb.CadDataProvider;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.InspectionPlanService;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.SystemVars;
 using Zenlelio.WELVIREL.NGPS.Globals;
 using Zenlelio.WELVIREL.NGPS.Globals.Scanner;
 using Zenlelio.WELVIREL.NGPS.HyperRef;
 using Zenlelio.WELVIREL.NGPS.Layout;
+using Zenlelio.WELVIREL.NGPS.RuntimeModifier;
 using Zenlelio.WELVIREL.NGPS.SystemVariables;
 using Zenlelio.WELVIREL.PiWeb.Api.Common.Client;
 using Zenlelio.WELVIREL.PiWeb.Common.Components;
@@ -27,6 +29,8 @@ using Zenlelio.WELVIREL.PiWeb.Common.ProgressNotification;
 using Zenlelio.WELVIREL.PiWeb.Connection.Models.Login.RequestHandlers;
 using Zenlelio.WELVIREL.PiWeb.Serialization.Xml;
 using Zenlelio.WELVIREL.NGPS.Element;
+using Zenlelio.WELVIREL.NGPS.Element.Label;
+using Zenlelio.WELVIREL.NGPS.Element.Label.Conditions;
 
 namespace Zenlelio.WELVIREL.NGPS {
 	/// <summary>
@@ -116,13 +120,18 @@ namespace Zenlelio.WELVIREL.NGPS {
 			_Container.RegisterService<ILayoutProvider>(layoutProvider);
 			_Container.RegisterService(SynchronizationContext);
 			_Container.RegisterService(HyperRefActionHandler);
+			_Container.RegisterService<ISystemVarCollection>(SystemInformation);
+			_Container.RegisterSingleton<IElementStyleProvider, ElementStyleProvider>();
+			_Container.RegisterSingleton<ILabelDataConditionResolver, LabelDataConditionResolver>();
+			_Container.RegisterSingleton<ICadDataProvider, CadDataProvider>();
+			_Container.RegisterSingleton<IRuntimeModifierProvider, RuntimeModifierProvider>();
 			context.RegisterService(this, _Container);
 
+			Pages = new PageCollection(this);
 			_DataProviderFactory = new DataProviderFactory(this);
 			DataProvider = _DataProviderFactory.CreateDataProvider(_Container);
 			_Container.RegisterService(DataProvider);
 
-			Pages = new PageCollection(this);
 			MasterPage = _Container.Resolve<MasterPage>();
 			MasterPage.SetReport(this);
 			MasterPage.SetLoaded(true);

@@ -19,6 +19,7 @@ using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
 using Zenlelio.WELVIREL.PiWeb.Common.Attributes;
 using Zenlelio.WELVIREL.PiWeb.Connection.Models;
 using Zenlelio.WELVIREL.PiWeb.Connection.Models.Login.RequestHandlers;
+using Zenlelio.WELVIREL.PiWeb.Report.GaugeSupport;
 
 namespace ReportHost
 {
@@ -59,12 +60,13 @@ namespace ReportHost
 		}
 
 		/// <summary>
-		/// The services of the host: the stand-in measurement database and the raw data asset providers of the elements.
+		/// The services of the host: the stand-in measurement database, the raw data asset providers of the elements and
+		/// a gauge service without devices.
 		/// </summary>
 		private static ReportContext CreateContext()
 		{
 			var context = ReportContext.CreateForCurrentDispatcher();
-			return new ReportContext(context.Dispatcher, context.DatabaseFileHandling, context.QualityDatabaseFactory, new RawDataAssetProviderFactory(), context.GaugeServiceFactory)
+			return new ReportContext(context.Dispatcher, context.DatabaseFileHandling, context.QualityDatabaseFactory, new RawDataAssetProviderFactory(), new NoDeviceGaugeServiceFactory())
 				.With(QualityDatabaseFactory.Instance);
 		}
 

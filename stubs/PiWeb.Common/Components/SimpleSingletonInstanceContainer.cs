@@ -116,7 +116,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Common.Components
 					return true;
 			}
 
-			return !type.IsInterface && !type.IsAbstract && !type.IsPrimitive && type != typeof(string) && !type.IsValueType;
+			return !type.IsInterface && !type.IsAbstract && !type.IsPrimitive && type != typeof(string) && !type.IsValueType && !type.IsArray;
 		}
 
 		private object Create(Type type)

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Runtime.Serialization;
 using System.Text;
 using Xunit;
 using Zenlelio.WELVIREL.Globals.SystemExpressions.Semantics.SystemVariables;
@@ -11,7 +12,11 @@ using Zenlelio.WELVIREL.NGPS.Data.PlotData.Filter;
 using Zenlelio.WELVIREL.NGPS.Data.PlotData.Filter.Characteristic;
 using Zenlelio.WELVIREL.NGPS.Data.PlotData.Filter.Measurement;
 using Zenlelio.WELVIREL.NGPS.Data.PlotData.Filter.Value;
+using Zenlelio.WELVIREL.NGPS;
+using Zenlelio.WELVIREL.NGPS.Data.Qdb;
+using Zenlelio.WELVIREL.NGPS.Data.Qdb.DataBindingService;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.InspectionPlanService;
+using Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementService;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.SystemVars;
 using Zenlelio.WELVIREL.NGPS.Element.MultiCharacteristic;
 using Zenlelio.WELVIREL.PiWeb.Api.RawDataService.Rest;
@@ -139,6 +144,27 @@ namespace Report.Tests.Data
 			Assert.False(service.IsConnected);
 			Assert.Equal(block.Uuid, service.GetEntity(Block)?.Uuid);
 			Assert.Equal(children, service.GetChildren(Block, false).Length);
+		}
+
+		[Fact]
+		public void InitializeTakesTheUserOfTheConnectionAsTheAuthenticatedUserUntilAConnectionFails()
+		{
+			// The data provider with the services as the factory makes them; Initialize does not use the report, which needs WPF.
+			var report = (Zenlelio.WELVIREL.NGPS.Report)FormatterServices.GetUninitializedObject(typeof(Zenlelio.WELVIREL.NGPS.Report));
+			var service = new DataProviderInspectionPlanService(QualityDatabaseFactory.Instance);
+			var settingsService = new DataProviderInspectionPlanModelBasedSettingsService(service.BaseModel);
+			var searchCriteria = new GlobalSearchCriteria(LastOf(1));
+			var measurements = new FetchedMeasurements(null);
+			var dataBindingService = new DataBindingService(service, settingsService, new RelayDataBindingServiceDependencies(selector => null, (selector, filter) => null), new ReportBasedRelatedDataBindingProvider(report));
+			var repository = new MeasurementRepository(report, QualityDatabaseFactory.Instance, service, new MeasurementStore(service, QualityDatabaseFactory.Instance), searchCriteria, new StaticUuidFetcher(new Guid[0]));
+			var provider = new DataProvider(report, NullDatabaseFileHandling.Instance, QualityDatabaseFactory.Instance, settingsService, null, dataBindingService, measurements, null, searchCriteria, repository,
+				null, null, null, service, null, new InspectionPlanModelBasedRawDataService(service.InspectionPlanModel), new FavoriteManager(), null, null);
+
+			provider.Initialize(new DatabaseConnection { DatabaseUrl = DatabaseFile }, null, LoginRequestHandlerFactory.CreateWithoutContext());
+			Assert.Equal(Environment.UserName, provider.AuthenticatedUser);
+
+			Assert.PropertyChanged(provider, nameof(DataProvider.AuthenticatedUser), () => provider.Initialize(new DatabaseConnection { DatabaseUrl = DatabaseFile + ".missing" }, null, LoginRequestHandlerFactory.CreateWithoutContext()));
+			Assert.Null(provider.AuthenticatedUser);
 		}
 
 		[Fact]

@@ -10,6 +10,7 @@ using Zenlelio.WELVIREL.NGPS.Data.PlotData;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.CategorySelectionService;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.DataBindingService;
+using Zenlelio.WELVIREL.NGPS.Data.Qdb.InspectionPlan;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.InspectionPlanService;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementSearchCriteria;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementService;
@@ -182,6 +183,9 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb
 					notifier?.Error(ex, ex.Message);
 			}
 
+			var model = _InspectionPlanService.BaseModel;
+			AuthenticatedUser = _InspectionPlanService.IsConnected ? VersionInfoCommentGenerator.GetUsername(model.Connection, model.ServiceInformation?.SecurityEnabled ?? false) : null;
+			OnPropertyChanged(nameof(AuthenticatedUser));
 			Initialized?.Invoke(this, EventArgs.Empty);
 		}
 

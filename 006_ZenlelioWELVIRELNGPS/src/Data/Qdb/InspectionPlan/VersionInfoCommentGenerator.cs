@@ -275,7 +275,7 @@ public static class VersionInfoCommentGenerator
 		return string.IsNullOrEmpty(userName) ? message : "[" + userName + "]: " + message;
 	}
 
-	private static string? GetUsername(DatabaseConnection connection, bool securityEnabled)
+	internal static string? GetUsername(DatabaseConnection connection, bool securityEnabled)
 	{
 		var url = new Uri(connection.DatabaseUrl);
 
