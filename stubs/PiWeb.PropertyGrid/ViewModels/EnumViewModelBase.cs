@@ -96,7 +96,8 @@ namespace Zenlelio.WELVIREL.PiWeb.PropertyGrid.ViewModels
 				_IsSelecting = false;
 			}
 
-			if (notify)
+			// A list that lost its selection made no choice: the overrides take the chosen item's model.
+			if (notify && item != null)
 				OnSelectedItemChanged(item);
 		}
 
