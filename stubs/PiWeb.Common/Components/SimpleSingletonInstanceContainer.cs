@@ -4,6 +4,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 
 namespace Zenlelio.WELVIREL.PiWeb.Common.Components
 {
@@ -106,17 +107,29 @@ namespace Zenlelio.WELVIREL.PiWeb.Common.Components
 			return false;
 		}
 
-		private bool CanResolve(Type type)
-		{
-			lock (_Lock)
-			{
-				if (_Services.ContainsKey(type) || _Singletons.ContainsKey(type))
-					return true;
-				if (_Services.Keys.Any(type.IsAssignableFrom))
-					return true;
-			}
+		private bool CanResolve(Type type) => CanResolve(type, new HashSet<Type>());
 
-			return !type.IsInterface && !type.IsAbstract && !type.IsPrimitive && type != typeof(string) && !type.IsValueType && !type.IsArray;
+		/// <summary>
+		/// A type can be resolved when it is registered, or when it is a class that can be built: one of its public
+		/// constructors can be filled, or it has a constructor without parameters (as <see cref="Create"/> falls back to).
+		/// </summary>
+		private bool CanResolve(Type type, HashSet<Type> building)
+		{
+			if (CanResolveRegistered(type))
+				return true;
+
+			if (type.IsInterface || type.IsAbstract || type.IsPrimitive || type == typeof(string) || type.IsValueType || type.IsArray || !building.Add(type))
+				return false;
+
+			try
+			{
+				return type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
+					|| type.GetConstructors().Any(c => c.GetParameters().All(p => p.HasDefaultValue || CanResolve(p.ParameterType, building)));
+			}
+			finally
+			{
+				building.Remove(type);
+			}
 		}
 
 		private object Create(Type type)

@@ -109,6 +109,17 @@ namespace Report.Tests.Data
 			Assert.Empty(ignoring.GetResultingDataNames().DataNames);
 		}
 
+		[Fact]
+		public void ABindingIsClonedThroughTheReportsContainerWithItsDataNameAndFilters()
+		{
+			// As an element's binding is cloned before a change (ChangeDataBinding, the comparer dialog, the system variable menu).
+			var filter = new MeasuredValueFilterEntry();
+			var clone = InMemorySnapshot.Clone(new DataBinding(Width) { PlotDataFilters = new IPlotDataFilter[] { filter } }, new SimpleSingletonInstanceContainer());
+
+			Assert.Equal(Width, Assert.Single(clone.CheckedDataNames).Path);
+			Assert.IsType<MeasuredValueFilterEntry>(Assert.Single(clone.PlotDataFilters));
+		}
+
 		/// <summary>The data provider entry of a report file as the factory writes it: the inspection plan model with its connection.</summary>
 		private static string SaveDataProvider(DataProviderInspectionPlanService service)
 		{
