@@ -149,7 +149,7 @@ namespace Zenlelio.WELVIREL.NGPS.Controls
 				var elementBounds = Element.ElementPath.Bounds;
 
 				// Each corner is mapped from element space to global page coordinates in
-				// centimetres, then to viewer coordinates, then to screen pixels, and the steps
+				// millimetres, then to viewer coordinates, then to screen pixels, and the steps
 				// must run in this order. Only the two opposite corners are mapped, so the result
 				// assumes the chain keeps the rectangle axis-aligned.
 				var screenTopLeft = PageViewer.PointToScreen(PageViewer.PageToScreen(Element.Element2Global(new UnitPoint(elementBounds.TopLeft, PageUnit.Mm), false)));
