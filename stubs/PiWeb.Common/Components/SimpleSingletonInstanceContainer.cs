@@ -107,11 +107,10 @@ namespace Zenlelio.WELVIREL.PiWeb.Common.Components
 			return false;
 		}
 
-		private bool CanResolve(Type type) => CanResolve(type, new HashSet<Type>());
-
 		/// <summary>
 		/// A type can be resolved when it is registered, or when it is a class that can be built: one of its public
 		/// constructors can be filled, or it has a constructor without parameters (as <see cref="Create"/> falls back to).
+		/// A type already in <paramref name="building"/> is not built again inside itself.
 		/// </summary>
 		private bool CanResolve(Type type, HashSet<Type> building)
 		{
@@ -139,7 +138,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Common.Components
 			foreach (var constructor in constructors)
 			{
 				var parameters = constructor.GetParameters();
-				if (!parameters.All(p => p.HasDefaultValue || (p.ParameterType != type && CanResolve(p.ParameterType))))
+				if (!parameters.All(p => p.HasDefaultValue || CanResolve(p.ParameterType, new HashSet<Type> { type })))
 					continue;
 
 				var arguments = parameters
