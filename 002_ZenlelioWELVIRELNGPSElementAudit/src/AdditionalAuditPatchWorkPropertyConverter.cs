@@ -25,6 +25,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Audit {
                 return GetName((AdditionalAuditPatchWorkProperty)value);
             }
 
+            culture = culture ?? CultureInfo.CurrentCulture;
             // A plain ICollection is checked first; items of other types are skipped silently by
             // OfType.
             if (value is ICollection) {
