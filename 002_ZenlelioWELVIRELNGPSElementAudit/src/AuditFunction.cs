@@ -305,9 +305,8 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Audit
                         point.Name = subNode.ReadStringElement();
                         break;
                     case "Count":
-                        // The value is narrowed to ushort before being stored, so it must fit in
-                        // 0..65535.
-                        point.Count = subNode.IsEmpty ? (ushort?)null : (ushort)subNode.ReadIntegerElement();
+                        // The value is stored as read, so any int written by Serialize round-trips.
+                        point.Count = subNode.IsEmpty ? (int?)null : subNode.ReadIntegerElement();
                         break;
                 }
             }

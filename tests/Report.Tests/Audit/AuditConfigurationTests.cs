@@ -13,13 +13,14 @@ namespace Report.Tests.Audit
 	{
 		private static readonly string DataFolder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Audit", "Data");
 
-		/// <summary>A configuration with the settings that only some writers keep: user defined bundles, a supplier mode off, a grade type.</summary>
+		/// <summary>A configuration with the settings that only some writers keep: user defined bundles, a supplier mode off, a grade type, a nominal point count beyond 16 bits.</summary>
 		private static AuditConfiguration Sample()
 		{
 			var configuration = Configuration();
 			configuration.AuditGradeType = AuditGradeType.AverageDeviation;
 			configuration[0].AuditBundleMode = AuditBundleMode.UserdefinedBundles;
 			configuration[0].UserDefinedAuditBundles.Add(AuditBundle.CreateCustomBundle("First half", new DateTime(2024, 3, 1), new DateTime(2024, 3, 15)));
+			configuration[0].GetAuditFunction("Doors").NominalMeasPoints.Add(new AuditNominalMeasPoint("Gate 3", 70000));
 			return configuration;
 		}
 
@@ -36,6 +37,7 @@ namespace Report.Tests.Audit
 			Assert.Equal(new[] { "Doors", "Paint" }, phase.AuditFunctions.Select(f => f.Name));
 			Assert.Equal(2.0, phase.GetAuditFunction("Doors").Weight);
 			Assert.Equal(20, phase.GetAuditFunction("Doors").GetNominalMeasPointsFor("Gate 1"));
+			Assert.Equal(70000, phase.GetAuditFunction("Doors").GetNominalMeasPointsFor("Gate 3"));
 		}
 
 		[Fact]
