@@ -76,6 +76,8 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Audit
                                 // whatever extension the target had.
                                 currentReport.FileName = $"{targetPathAndName}{targetFilenameWithoutExtension} - {measurement.GetAttributeValue((ushort)PiwebAttribute.PartId)} - {measurement.GetAttributeValue((ushort)PiwebAttribute.CharacteristicName)}.ptx";
                                 FillSaveOutlierReport(currentReport, new[] { measurement }, removePagesWithoutOutliers);
+                                if (!ReferenceEquals(currentReport, sourceReport))
+                                    currentReport.Dispose();
 
                                 ++i;
                             }
