@@ -35,7 +35,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Audit {
 			var data = new AuditDataObject();
 
 			data.Configuration = AuditConfiguration.GetConfiguration(page.Report);
-			data.Configuration.UpdateFunctions(inspectionPlanService);
+			data.Configuration?.UpdateFunctions(inspectionPlanService);
 
 			var measurementViewCollection = measurementService.GetMeasurements(consumer);
 			data.AuditParts = GetAuditParts(consumer, inspectionPlanService, settingsService, measurementViewCollection);
