@@ -37,8 +37,8 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Audit {
 				return -1;
 			}
 
-			// Two nulls also give 1, so they never compare equal.
-			return 1;
+			// Two nulls compare equal; a null sorts after a non-null.
+			return y == null ? 0 : 1;
 		}
 	}
 }
