@@ -1813,7 +1813,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Audit
 				var auditFunction = bundle.BuildPhase.GetAuditFunction(function.Name);
 
 				// Do not add values for functions that have weight 0 in build phase of this bundle
-				if (auditFunction.Weight.IsEqualTo(0))
+				if (auditFunction == null || auditFunction.Weight.IsEqualTo(0))
 				{
 					continue;
 				}
@@ -1881,7 +1881,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Audit
 				var property = auditData?.GetPropertyFor(rowGroup.Part, additionalProperty, auditFunction, out propertyList);
 				if (property == null)
 				{
-					return;
+					continue;
 				}
 
 				style = style ?? CenteredStyle;
