@@ -217,11 +217,12 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Audit
             this.Outlier += value.Outlier;
             this.RelativeOutlierFactor += value.RelativeOutlierFactor;
             this.OutOfTolerance += value.OutOfTolerance;
-            // A null nominal count falls back to the actual count, so summed missing points stay
-            // correct. This must run before ActualMeasPoints is updated because it reads the old
+            // A null or unknown (-1) nominal count falls back to the actual count, so summed missing
+            // points stay correct. This must run before ActualMeasPoints is updated because it reads the old
             // value. Example: (null, 10 actual) merged with (12 nominal, 9 actual) gives nominal
             // 22, actual 19, missing 3.
-            this.NominalMeasPoints = (this.NominalMeasPoints ?? this.ActualMeasPoints) + (value.NominalMeasPoints ?? value.ActualMeasPoints);
+            this.NominalMeasPoints = (this.NominalMeasPoints >= 0 ? this.NominalMeasPoints.Value : this.ActualMeasPoints)
+                                     + (value.NominalMeasPoints >= 0 ? value.NominalMeasPoints.Value : value.ActualMeasPoints);
             this.ActualMeasPoints += value.ActualMeasPoints;
             this.AverageDeviationFactor += value.AverageDeviationFactor;
 
