@@ -392,6 +392,10 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Audit.ViewModels
 		private void ExecuteSaveAndCloseCommand()
 		{
 			SaveAuditConfiguration();
+			if (HasChanges)
+			{
+				return;
+			}
 			MessengerInstance.Send(new CloseViewMessage(true));
 		}
 
