@@ -88,8 +88,8 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Audit.ViewModels
          _FunctionNames = functionNames ?? new String[0];
          _GroupFunctions = groupFunctions;
          _Part = part;
-         // Refresh returns early when the plan service is not connected; AuditValues then stays
-         // null, and the sort view and selection are not set.
+         // Refresh returns early when the plan service is not connected; AuditValues is then
+         // null until Export rebuilds it, and the sort view and selection are not set.
          Refresh();
 
          // The brushes come from settings, so settings must not be null. They are made after
@@ -315,6 +315,9 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Audit.ViewModels
          if (!_InspectionPlanService.IsConnected)
             return;
 
+         if (AuditValues == null)
+            Refresh();
+
          AbstractInspectionPlanModel inspectionPlanModel = _InspectionPlanService.InspectionPlanModel;
 
          // The table layout is built once and reused; later exports only clear and refill the
@@ -345,7 +348,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Audit.ViewModels
          _DataTable.BeginLoadData();
          _DataTable.Rows.Clear();
          var parts = new HashSet<PathInformation>();
-         // AuditValues is null if Refresh ran while disconnected.
+         // AuditValues was rebuilt above if Refresh had run while disconnected.
          foreach (var valueViewModel in AuditValues)
          {
             var row = new object[_DataTable.Columns.Count];
