@@ -87,10 +87,9 @@ namespace Zenlelio.WELVIREL.NGPS.Property.ViewModels {
         }
 
         /// <summary>
-        /// Shows the column count as the grid preview text; it reads Count on Model.Value without a
-        /// null check.
+        /// Shows the column count as the grid preview text; a null list is shown as zero columns.
         /// </summary>
-        public IPreviewModel Preview => new PreviewModel($"{this.Model.Value.Count}");
+        public IPreviewModel Preview => new PreviewModel($"{this.Model.Value?.Count ?? 0}");
 
         public Type RedirectingViewType => typeof(Element.Audit.Views.AdditionalAuditPatchWorkPropertyWindow);
     }
