@@ -195,8 +195,14 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Defect.ColorProvider
                 }
                 catch (FormatException)
                 {
-                    // A key that cannot be parsed as a number falls back to index 0; other
-                    // conversion failures are not caught here.
+                    // A key that cannot be parsed as a number falls back to index 0; overflow
+                    // is not caught here.
+                    index = 0;
+                }
+                catch (InvalidCastException)
+                {
+                    // A key that cannot be converted to a number, such as a UUID, also falls
+                    // back to index 0.
                     index = 0;
                 }
 
