@@ -20,12 +20,13 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Defect
     {
         /// <summary>
         /// Centres a fixed-size window on the mean of the defect centres. Defects without voxels
-        /// add nothing to the sum, but the sum is still divided by the full count.
+        /// add nothing to the sum and are not counted.
         /// </summary>
         public static Int32Rect GetDetailImageBounds( ICollection<DefectItem> defects, Direction direction, int horizontalResolution, int verticalResolution, int detailImageWidth, int detailImageHeight )
         {
             double defectMinimumX = 0;
             double defectMinimumY = 0;
+            int defectCount = 0;
 
             Matrix3D projectionMatrix = direction.ToPermutation( ).ToMatrix( );
 
@@ -36,6 +37,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Defect
                     continue;
                 }
 
+                defectCount++;
                 Size3D reference = defect.Plot.GetSize( );
                 var position = ProjectToPoint( projectionMatrix, Normalize( defect.Defect.Position, reference ) );
                 var size = ProjectToPoint( projectionMatrix, Normalize( defect.Defect.Size, reference ) );
@@ -46,8 +48,11 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Defect
                 defectMinimumY += position.Y + 0.5 * size.Y;
             }
 
-            defectMinimumX /= defects.Count;
-            defectMinimumY /= defects.Count;
+            if ( defectCount > 0 )
+            {
+                defectMinimumX /= defectCount;
+                defectMinimumY /= defectCount;
+            }
 
             // Example: mean centre 0.5, resolution 1000, width 200 gives x1 = 400 and x2 = 600.
             // The start is clamped at 0 and the end at the resolution, so near the edges the
