@@ -435,11 +435,11 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Defect
 		private ushort GetPlane(DefectItem defect)
 		{
 			var value = Plane.GetValue(this, new DefectSystemVarUserData(defect, this));
-			// Clamps the evaluated plane to the range 0 to the volume size along Direction.
-			// Without a loaded volume the upper bound is ushort.MaxValue. Example: an expression
+			// Clamps the evaluated plane to the range 0 to the last slice index along Direction.
+			// Without a loaded volume the upper bound is ushort.MaxValue - 1. Example: an expression
 			// gives -3 and the size is 200, so the result is 0; it gives 500, so the result is
-			// 200.
-			return (ushort)Math.Min(_Volume?.GetSize(Direction) ?? ushort.MaxValue, Math.Max(value, 0));
+			// 199.
+			return (ushort)Math.Max(Math.Min((_Volume?.GetSize(Direction) ?? ushort.MaxValue) - 1, value), 0);
 		}
 
 		#region PropertyChanged
@@ -682,6 +682,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Defect
 		private ImageSource CreateFullOverlay(Size totalSize, Rect destinationRect, out Rect overlayBounds)
 		{
 			overlayBounds = destinationRect;
+			_Tooltips.Clear();
 			if ((_Defects == null) || !_Defects.Any())
 			{
 				return null;
