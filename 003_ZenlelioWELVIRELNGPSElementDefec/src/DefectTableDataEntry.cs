@@ -25,7 +25,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Defect {
 			if (obj is DefectTableDataEntry other) {
 				isEqual = DataNames == null
 							  ? (object.Equals(Name, other.Name))
-							  : (DataNames.Length == other.DataNames.Length
+							  : (other.DataNames != null && DataNames.Length == other.DataNames.Length
 									&& (DataNames.Length == 1 && DataNames[0].Equals(other.DataNames[0]) || new HashSet<DataName>(DataNames).SetEquals(other.DataNames)));
 				isEqual &= object.Equals(DefectIndex, other.DefectIndex);
 				isEqual &= ReferenceEquals(Defect, other.Defect);
@@ -38,9 +38,9 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Defect {
 			if (DataNames == null) {
 				hash = Name?.GetHashCode() ?? 1;
 			} else {
-				// Only the first five names feed the hash, which keeps it consistent with the
-				// order-insensitive equality since XOR is order-independent.
-				foreach (DataName dataName in DataNames.Take(5)) {
+				// Each distinct name feeds the hash once, which keeps it consistent with the
+				// order-insensitive set equality since XOR is order-independent.
+				foreach (DataName dataName in DataNames.Distinct()) {
 					hash ^= dataName.GetHashCode();
 				}
 
