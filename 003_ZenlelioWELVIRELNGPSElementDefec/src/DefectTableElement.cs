@@ -181,7 +181,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Defect
 
         private IComparable GetDefectSortKey(DefectItem item)
         {
-            return GetDefectComparable(SortKey, item);
+            return Sort ? GetDefectComparable(SortKey, item) : null;
         }
 
         /// <summary>
@@ -340,12 +340,12 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Defect
         {
             base.Serialize(node);
 
-            node.WriteBooleanElement("Sort", Sort);
-
             // Empty keys are not written, so loading leaves SortKey unset instead of an empty
             // string.
             if (!string.IsNullOrWhiteSpace(SortKey))
                 node.WriteStringElement("SortKey", SortKey);
+
+            node.WriteBooleanElement("Sort", Sort);
 
             node.WriteEnumElement("SortDirection", DefectSortDirection);
 
