@@ -118,9 +118,10 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Defect.ViewModels
 			// branch remains after a rebuild.
 			_VisualizationViewModel?.Dispose();
 			_VisualizationDisposable?.Dispose();
+			_VisualizationViewModel = null;
+			_VisualizationDisposable = null;
 
-			// With no defects the fields still hold the disposed objects, and later calls may
-			// still reach them.
+			// With no defects the fields stay null, so later calls skip the visualization.
 			if (Model.Defects == null || !Model.Defects.Any())
 				return;
 
