@@ -34,6 +34,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Defect.ViewModels
       private List<DefectSlice> _DefectSlices;
       private bool _CanNavigateDefects;
       private IDisposable _ModelChangedSubscription;
+      private IDisposable _SliceIndexSubscription;
       private readonly object _WriteLock = new object();
 
       public DefectVolumeElementViewModel(DefectVolumeElement model) : base(model)
@@ -43,17 +44,6 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Defect.ViewModels
          UpdateFittingRect();
          CreateDefects();
          CreateImages();
-
-         // Slice changes are sampled every 25 ms so fast stepping redraws at most about 40 times a
-         // second, always with the latest index, on the dispatcher thread that owns the bitmaps.
-         ObservePropertyChanged("SliceIndex")
-            .Sample(TimeSpan.FromMilliseconds(25))
-            .ObserveOnDispatcher()
-            .Subscribe(s =>
-            {
-               UpdateDefects();
-               UpdateImages();
-            });
       }
 
       public ICommand NextSliceCommand
@@ -327,7 +317,13 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Defect.ViewModels
 
          IReadOnlyCollection<DefectItem> defects = Model.Defects;
          if (defects == null || !defects.Any())
+         {
+            lock (_WriteLock)
+            {
+               DefectImage.WritePixels(new Int32Rect(0, 0, width, height), new byte[width * height * 4], width * 4, 0);
+            }
             return;
+         }
 
          int wi = width;
          int he = height;
@@ -358,6 +354,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Defect.ViewModels
             case nameof(Model.Defects):
                UpdateFittingRect();
                CreateDefects();
+               UpdateImages();
                break;
 
             case nameof(Model.Volume):
@@ -441,15 +438,26 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Defect.ViewModels
 
       public override bool NavigateTo()
       {
-         // The model's Changed events are only observed while this element is shown; NavigateFrom
-         // disposes the subscription.
+         // The model's Changed events and the slice changes are only observed while this element is
+         // shown; NavigateFrom disposes both subscriptions.
          _ModelChangedSubscription = Observable.FromEventPattern<PropertyChangedEventArgs>(Model, "Changed").ObserveOnDispatcher().Subscribe(e => ModelOnChanged(e.Sender, e.EventArgs));
+         // Slice changes are sampled every 25 ms so fast stepping redraws at most about 40 times a
+         // second, always with the latest index, on the dispatcher thread that owns the bitmaps.
+         _SliceIndexSubscription = ObservePropertyChanged("SliceIndex")
+            .Sample(TimeSpan.FromMilliseconds(25))
+            .ObserveOnDispatcher()
+            .Subscribe(s =>
+            {
+               UpdateDefects();
+               UpdateImages();
+            });
          return true;
       }
 
       public override bool NavigateFrom(bool closing)
       {
          _ModelChangedSubscription?.Dispose();
+         _SliceIndexSubscription?.Dispose();
          return true;
       }
 
