@@ -142,7 +142,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Defect
         /// <summary>
         /// Gets the properties of the volume.
         /// </summary>
-        public ICollection<PiWeb.Volume.Property> Properties => _CompressedVolume.Metadata.Properties;
+        public ICollection<PiWeb.Volume.Property> Properties => _CompressedVolume?.Metadata.Properties;
 
         /// <summary>
         /// Gets the loading error.
