@@ -40,7 +40,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots.Axis
 		{
 			if (!axisBounds.IsEmpty)
 			{
-				return new Point(axisBounds.Left + axisBounds.Width / 2, axisBounds.Top + axisBounds.Height);
+				return new Point(axisBounds.Left + axisBounds.Width / 2, axisBounds.Top + axisBounds.Height / 2);
 			}
 
 			return new Point(0, 0);
