@@ -708,7 +708,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
             Vector3D direction = VectorTools.FromCylinder(this.NominalCircleRadius, point.Angle);
             DirPoint<CircleInProfilePoint, CircleInProfileGeometry> dirPoint = new DirPoint<CircleInProfilePoint, CircleInProfileGeometry>((Point3D) position, direction, point, 0.0, 0.0, DirPointType.None);
             Point paperPostion = g3.TransformToPaper(FormplotHelper.PerformErrorScaling<CircleInProfilePoint, CircleInProfileGeometry>(dirPoint, this.Scaling));
-            Point edgePoint = g3.TransformToPaper(FormplotHelper.PerformErrorScaling<CircleInProfilePoint, CircleInProfileGeometry>(dirPoint, this.Scaling));
+            Point edgePoint = g3.TransformToPaper(dirPoint.Position);
             dc.DrawEllipse((Brush) null, this.PenMagazine.GetPen("BendingCirclePen"), paperPostion, new Vector3D(edgePoint.X - paperPostion.X, edgePoint.Y - paperPostion.Y, 0.0).Length, new Vector3D(edgePoint.X - paperPostion.X, edgePoint.Y - paperPostion.Y, 0.0).Length);
           }
         }
