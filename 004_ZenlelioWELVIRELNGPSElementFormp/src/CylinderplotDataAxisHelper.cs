@@ -111,11 +111,11 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
 			double minAltitude, maxAltitude, tempRadius;
 			GetCylinderDimensionsFromSegments(segments, out minAltitude, out maxAltitude, out tempRadius);
 
-			// Maps altitude to the cylinder's normalized height -1..1 using the overall range from
-			// InitializeDataHelper, e.g. overall 10..30 with altitude 20 and scaling 1 gives 0. A
-			// zero overall range divides by zero.
-			_BeginAxis = (Point3D)VectorTools.FromCylinder(_DistanceFromCenter, -_Rotation.Z, ((minAltitude - _MinOverallCylinderAltitude) / _AbsoluteOverallAltitude) * 2 * _CylinderScaling - 1);
-			_EndAxis = (Point3D)VectorTools.FromCylinder(_DistanceFromCenter, -_Rotation.Z, ((maxAltitude - _MinOverallCylinderAltitude) / _AbsoluteOverallAltitude) * 2 * _CylinderScaling - 1);
+			// Maps altitude to the cylinder's height -scaling..scaling using the overall range from
+			// InitializeDataHelper, e.g. overall 10..30 with altitude 20 gives 0. A zero overall
+			// range divides by zero.
+			_BeginAxis = (Point3D)VectorTools.FromCylinder(_DistanceFromCenter, -_Rotation.Z, ((minAltitude - _MinOverallCylinderAltitude) / _AbsoluteOverallAltitude) * 2 * _CylinderScaling - _CylinderScaling);
+			_EndAxis = (Point3D)VectorTools.FromCylinder(_DistanceFromCenter, -_Rotation.Z, ((maxAltitude - _MinOverallCylinderAltitude) / _AbsoluteOverallAltitude) * 2 * _CylinderScaling - _CylinderScaling);
 		}
 
 		public void DrawAxis(Formplots.PlotScene.ThreeDGraphics g3, DrawingContext dc, Pen axisPen)
@@ -212,10 +212,9 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
 
 		private void DrawTicksAndCylinderHeightsInternal(Formplots.PlotScene.ThreeDGraphics g3, DrawingContext dc, double altitude, Pen ticksPen)
 		{
-			// Unlike the axis ends, this mapping ignores _CylinderScaling, so ticks and axis only
-			// line up when the scaling is 1.
-			Point3D TickBegin = (Point3D)VectorTools.FromCylinder(_DistanceFromCenter - TickSize, -_Rotation.Z, ((altitude - _MinOverallCylinderAltitude) / _AbsoluteOverallAltitude) * 2 - 1);
-			Point3D TickEnd = (Point3D)VectorTools.FromCylinder(_DistanceFromCenter + TickSize, -_Rotation.Z, ((altitude - _MinOverallCylinderAltitude) / _AbsoluteOverallAltitude) * 2 - 1);
+			// Like the axis ends, this mapping applies _CylinderScaling, so ticks lie on the axis.
+			Point3D TickBegin = (Point3D)VectorTools.FromCylinder(_DistanceFromCenter - TickSize, -_Rotation.Z, ((altitude - _MinOverallCylinderAltitude) / _AbsoluteOverallAltitude) * 2 * _CylinderScaling - _CylinderScaling);
+			Point3D TickEnd = (Point3D)VectorTools.FromCylinder(_DistanceFromCenter + TickSize, -_Rotation.Z, ((altitude - _MinOverallCylinderAltitude) / _AbsoluteOverallAltitude) * 2 * _CylinderScaling - _CylinderScaling);
 
 			dc.DrawGeometry(null, ticksPen, WpfTools.CreatePolygonGeometry(false, true, g3.TransformToPaper(TickBegin), g3.TransformToPaper(TickEnd)));
 
