@@ -811,9 +811,9 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
 					}
 				}
 
-				// The rebuilt point drops the Flags, so points marked as surface lines lose that
+				// The rebuilt point keeps the Flags, so points marked as surface lines keep that
 				// mark after a rotation.
-				plotPoints[i] = new DirPoint<CylinderPoint, CylinderGeometry>(current.Position, current.Direction, current.Value, current.Deviation, current.ToleranceUsage, type);
+				plotPoints[i] = new DirPoint<CylinderPoint, CylinderGeometry>(current.Position, current.Direction, current.Value, current.Deviation, current.ToleranceUsage, type) { Flags = current.Flags };
 			}
 		}
 
