@@ -802,12 +802,11 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
 				if(segment == null)
 					continue;
 				var segmentType = segment.SegmentType.ToString();
-				// The check is on the enum name text, and every segment type name contains
-				// "Actual". As a result, turning off the actual profile hides all four segment
-				// types here.
-				if(segmentType.Contains("Actual") && ShowActualProfile == false)
+				// The check is on the profile part of the enum name text, so each switch hides
+				// only the segment types of its own profile.
+				if(segmentType.Contains("ProfileActual") && ShowActualProfile == false)
 					continue;
-				if(segmentType.Contains("Nominal") && ShowNominalProfile == false)
+				if(segmentType.Contains("ProfileNominal") && ShowNominalProfile == false)
 					continue;
 
 				var pen = GetPenForSegment(segment);
@@ -1299,7 +1298,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
 
 					var pXZ = Intersection(referencePointXZ, referenceDirXZ, measurePointXZ, measureDirXZ);
 
-					return new Point3D(pXZ.X, pXZ.Y, referenceProfilePoint.Position.Y);
+					return new Point3D(pXZ.X, referenceProfilePoint.Position.Y, pXZ.Y);
 
 				case ProjectionPlane.YZ:
 				case ProjectionPlane.ZY:
@@ -1312,7 +1311,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
 
 					var pYZ = Intersection(referencePointYZ, referenceDirYZ, measurePointYZ, measureDirYZ);
 
-					return new Point3D(pYZ.X, pYZ.Y, referenceProfilePoint.Position.X);
+					return new Point3D(referenceProfilePoint.Position.X, pYZ.X, pYZ.Y);
 
 				default:
 					throw new NotSupportedException("CalculatedProjectionPlane");
