@@ -41,8 +41,8 @@ public class FourierplotElement : BarplotElementBase<FourierPlot, FourierPoint, 
         this._MinX = DefaultProjectionRect.Left;
         this._MaxX = DefaultProjectionRect.Right;
         this._MaxY = DefaultProjectionRect.Top;
-        this._LogMin = Math.Log10(DefaultProjectionRect.Bottom);
-        this._LogMax = Math.Log10(DefaultProjectionRect.Top);
+        this._LogMin = Math.Log10(Math.Abs(DefaultProjectionRect.Top));
+        this._LogMax = Math.Log10(DefaultProjectionRect.Bottom);
     }
     #endregion
 
@@ -78,7 +78,7 @@ public class FourierplotElement : BarplotElementBase<FourierPlot, FourierPoint, 
                 {
                     double left = DefaultProjectionRect.Left;
                     double right = DefaultProjectionRect.Right;
-                    double top = Math.Ceiling(Math.Log10(DefaultProjectionRect.Top));
+                    double top = Math.Ceiling(Math.Log10(Math.Abs(DefaultProjectionRect.Top)));
                     double start = Math.Floor(Math.Log10(DefaultProjectionRect.Bottom));
                     this._ProjectionRect = new Rect(left, top, right - left, start - top);
                 }
