@@ -143,7 +143,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots.Lineplot {
     private void CalculatePlotData() {
       SubLineplots.Clear();
 
-      var currentColor = 0;
+      var currentColor = CharacteristicDictionary.Count;
 
       var plots = new List<List<Segment<LinePoint, LineGeometry>>>();
       var segments = new List<Segment<LinePoint, LineGeometry>>();
@@ -180,8 +180,8 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots.Lineplot {
           }
 
           // Colors are handed out in order of first visible appearance. The dictionary is never
-          // cleared, so a plot keeps its color across rebuilds and the counter restarts at 0 for
-          // new entries only.
+          // cleared, so a plot keeps its color across rebuilds and new entries continue counting
+          // after the colors already handed out.
           if ( atLeastOneIsNotEmpty && plotProvided && !CharacteristicDictionary.ContainsKey( data.Formplot.Data ) ) {
             CharacteristicDictionary.Add( data.Formplot.Data, new CharacteristicInfo( currentColor ) );
             currentColor++;

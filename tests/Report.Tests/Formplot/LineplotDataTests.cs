@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using Rect = System.Windows.Rect;
 using Xunit;
@@ -27,7 +28,10 @@ namespace Report.Tests.Formplot
 		}
 
 		private static MultiLineplotData PlotData(bool stackPlots, params FormplotItem<StraightnessPlot, LinePoint, LineGeometry>[] items) =>
-			new MultiLineplotData(segment => true, new GenericMultiFormplotData<StraightnessPlot, LinePoint, LineGeometry>(items.Select(i => new GenericFormplotData<StraightnessPlot, LinePoint, LineGeometry>(i)).ToArray()), stackPlots);
+			PlotData(segment => true, stackPlots, items);
+
+		private static MultiLineplotData PlotData(Func<Segment<LinePoint, LineGeometry>, bool> isSegmentVisible, bool stackPlots, params FormplotItem<StraightnessPlot, LinePoint, LineGeometry>[] items) =>
+			new MultiLineplotData(isSegmentVisible, new GenericMultiFormplotData<StraightnessPlot, LinePoint, LineGeometry>(items.Select(i => new GenericFormplotData<StraightnessPlot, LinePoint, LineGeometry>(i)).ToArray()), stackPlots);
 
 		[Fact]
 		public void TheLinePlotSpansThePointPositionsAndTheDeviationsWithTheToleranceBand()
@@ -57,6 +61,20 @@ namespace Report.Tests.Formplot
 			Assert.Null(PlotData(true, without, first).SubLineplots.Single().GetUnambiguousGlobalTolerance());
 			// Plots not stacked are drawn one below the other.
 			Assert.Equal(2, PlotData(false, first, same).SubLineplots.Count);
+		}
+
+		[Fact]
+		public void APlotWhoseSegmentsAreShownLaterGetsAColorOfItsOwn()
+		{
+			var first = ReadLine(null, new LinePoint(0, 0.01));
+			var second = ReadLine(null, new LinePoint(0, 0.02));
+			var showFirst = false;
+			var data = PlotData(segment => showFirst || !first.Data.Segments.Contains(segment), true, first, second);
+
+			showFirst = true;
+			data.UpdatedSegmentSelection();
+
+			Assert.Equal(new[] { 1, 0 }, new[] { first, second }.Select(i => data.CharacteristicDictionary[i.Data].Index));
 		}
 
 		[Fact]
