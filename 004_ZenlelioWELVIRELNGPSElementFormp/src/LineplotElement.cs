@@ -1669,7 +1669,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
             var pen = PenMagazine.GetPen(AxisPen);
             foreach (var limit in new[] { tolerance.Upper.GetValueOrDefault(), tolerance.Lower.GetValueOrDefault() })
             {
-                var text = PositionFormatter.FormatValue(limit, false, UnitValue.DecimalPrecision, true);
+                var text = DeviationValueFormatter.FormatValue(limit, false, UnitValue.DecimalPrecision, true);
                 var formattedText = AxisTextFont.CreateFormattedText(text, Size.Empty, false);
                 // The position uses the same error scaling as the band, so the tick sits at the
                 // band's level.
