@@ -115,7 +115,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
                     // The warning level comes from the point's own tolerance only and falls back
                     // to 0.75 when that is missing, even if the active band comes from the
                     // formplot. The band itself is the active tolerance from GetTolerance().
-                    return LimitAlgorithms.GetLimit(true, ToleranceUsageMode.Disabled, _Point.Tolerance?.WarningLevel ?? 0.75, Common.Tolerance.Unbounded, GetTolerance(), default(double?), IsLowerBoundaryNatural(), IsUpperBoundaryNatural());
+                    return LimitAlgorithms.GetLimit(true, toleranceUsageMode, _Point.Tolerance?.WarningLevel ?? 0.75, Common.Tolerance.Unbounded, GetTolerance(), default(double?), IsLowerBoundaryNatural(), IsUpperBoundaryNatural());
             }
 
             // Limit keys other than Default and Warning are unbounded.
