@@ -66,9 +66,9 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots.Property.ViewModels
             get => _IsSelected;
             set
             {
-                // Only a real change to true or false writes the model; the null assigned for
-                // mixed values in Refresh changes nothing.
-                if (Update(ref _IsSelected, value, nameof(IsSelected)) && value.HasValue)
+                // Only a real change to true or false by the user writes the model; the values
+                // assigned in Refresh change nothing.
+                if (Update(ref _IsSelected, value, nameof(IsSelected)) && value.HasValue && !IsRefreshing)
                 {
                     // True switches to automatic scaling. False uses the length from the numeric
                     // editor, falling back to the model's current length when the editor has no
@@ -116,8 +116,6 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots.Property.ViewModels
 
             if (this.HasDifferentValues)
             {
-                // Refresh assigns IsSelected, and a true or false value passes through the setter,
-                // which writes a ScaleLength back to the model.
                 this.IsSelected = null;
                 this.IsContentSelectable = true;
                 this.Content = new DifferentValuesPreviewModel();
