@@ -232,7 +232,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots.Property.ViewModels
 			get { return _AllSelected; }
 			set
 			{
-				if (Update(ref _AllSelected, value))
+				if (Update(ref _AllSelected, value) && !IsRefreshing)
 				{
 					// Update returns true only on an actual change, so re-assigning the same value
 					// does not overwrite a partial selection.
@@ -247,7 +247,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots.Property.ViewModels
 			get { return _SegmentsString; }
 			set
 			{
-				if (Update(ref _SegmentsString, value))
+				if (Update(ref _SegmentsString, value) && !IsRefreshing)
 				{
 					// Blank lines are dropped. Names are taken as typed and are not checked
 					// against the available segments.
