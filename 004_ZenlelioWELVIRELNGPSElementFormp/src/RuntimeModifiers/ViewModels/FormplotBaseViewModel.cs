@@ -168,10 +168,10 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots.RuntimeModifiers.ViewModels
 			Model = element as FormplotBase;
 			_MessengerInstance = messenger;
 
-			_ScaleSelectionViewModel = new ScaleSelectionViewModel(Model, messenger);
-			_SegmentSelectionViewModel = new SegmentSelectionViewModel(Model, messenger);
-			_FilterSelectionViewModel = new FilterSelectionViewModel(Model, messenger);
-			_PlotPropertiesViewModel = new PlotPropertiesViewModel(Model, messenger);
+			ScaleSelectionViewModel = new ScaleSelectionViewModel(Model, messenger);
+			SegmentSelectionViewModel = new SegmentSelectionViewModel(Model, messenger);
+			FilterSelectionViewModel = new FilterSelectionViewModel(Model, messenger);
+			PlotPropertiesViewModel = new PlotPropertiesViewModel(Model, messenger);
 			_PlotDetailViewModel.ApplyContext(e, messenger);
 		}
 		#endregion

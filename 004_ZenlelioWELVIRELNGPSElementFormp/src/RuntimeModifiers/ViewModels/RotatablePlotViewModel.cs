@@ -34,10 +34,8 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots.RuntimeModifiers.ViewModels
         public override void ApplyContext(Element element, PiWeb.UI.Messaging.IMessenger messenger)
         {
             base.ApplyContext(element, messenger);
-            // Assigns the field directly, so no change notification is raised for
-            // RotationSelectionViewModel. The cast throws for any element that is not a
-            // FormplotBase.
-            _RotationSelectionViewModel = new RotationSelectionViewModel((FormplotBase)element);
+            // The cast throws for any element that is not a FormplotBase.
+            RotationSelectionViewModel = new RotationSelectionViewModel((FormplotBase)element);
         }
     }
 }
