@@ -44,7 +44,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots.RuntimeModifiers.ViewModels
         private IEnumerable<PropertyViewModel> CreateProperties(Zenlelio.WELVIREL.PiWeb.Formplot.FileFormat.Property[] properties)
         {
             var nameProperties = properties
-                .GroupBy(p => p.Name)
+                .GroupBy(p => p.Name, StringComparer.OrdinalIgnoreCase)
                 .ToDictionary(p => p.Key, v => v.First(), StringComparer.OrdinalIgnoreCase);
 
             var hasPropertiesWithDescription = false;
