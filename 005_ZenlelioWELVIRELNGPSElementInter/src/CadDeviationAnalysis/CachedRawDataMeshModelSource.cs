@@ -34,8 +34,8 @@ namespace Zenlelio.WELVIREL.NGPS.Element.InteractiveElements.CadDeviationAnalysi
 
         private MeshModelMetadata[] _Metadata;
         /// <summary>
-        /// Filled lazily while MeshModels is enumerated. Models from items without a measurement
-        /// uuid have no entry.
+        /// Filled lazily while MeshModels is enumerated, and cleared only when the models are
+        /// reloaded. Models from items without a measurement uuid have no entry.
         /// </summary>
         private readonly Dictionary<MeshModel, Guid> _ModelToMeasurementUuidMapping = new Dictionary<MeshModel, Guid> ();
 
@@ -110,10 +110,6 @@ namespace Zenlelio.WELVIREL.NGPS.Element.InteractiveElements.CadDeviationAnalysi
 
         private IEnumerable<MeshModel> LoadMeshModelsFromRawData ( IEnumerable<RawDataItem> rawDataList )
         {
-            // Runs on every enumeration, so the mapping reflects only the most recent pass over
-            // the items.
-            _ModelToMeasurementUuidMapping.Clear ();
-
             foreach (var rawData in rawDataList)
             {
                 var meshModel = ModelLoader.LoadModel ( rawData.Name, rawData.Data );
@@ -199,8 +195,10 @@ namespace Zenlelio.WELVIREL.NGPS.Element.InteractiveElements.CadDeviationAnalysi
                     {
                         MeshModelSize = items.Sum ( m => m.Size );
                         _Metadata = LoadMeshModelMetadataFromRawData ( items );
-                        // This sequence is deferred. Models are parsed, and the uuid mapping is
-                        // cleared and rebuilt, each time MeshModels is enumerated, not here.
+                        // This sequence is deferred. Models are parsed each time MeshModels is
+                        // enumerated, not here; the uuid mapping keeps the models of every
+                        // enumeration until this reload clears it.
+                        _ModelToMeasurementUuidMapping.Clear ();
                         _CadModels = LoadMeshModelsFromRawData ( items );
                         _RawDataChecksum = newRawDataChecksum;
                         // Set only after loading succeeds, so an exception above leaves the cached
