@@ -294,9 +294,10 @@ namespace Zenlelio.WELVIREL.NGPS.Element.InteractiveElements.CadDeviationAnalysi
 		public double GetTolerance()
 		{
 			double? tolerance = null;
-			// SingleOrDefault throws when more than one entity is bound. A bound characteristic
+			// With more than one bound entity no single characteristic applies. A bound characteristic
 			// without an upper tolerance falls back to 1.0, not to DefaultTolerance.
-			var entity = _DataBindingService.GetEntities(this).SingleOrDefault();
+			var entities = _DataBindingService.GetEntities(this).ToArray();
+			var entity = entities.Length == 1 ? entities[0] : null;
 			if (entity != null && entity.Type == InspectionPlanEntity.Characteristic)
 			{
 				var tolerances = entity.GetTolerances();
