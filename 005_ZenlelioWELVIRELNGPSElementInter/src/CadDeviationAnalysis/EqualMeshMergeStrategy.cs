@@ -24,8 +24,8 @@ namespace Zenlelio.WELVIREL.NGPS.Element.InteractiveElements.CadDeviationAnalysi
       }
 
 
-      // With a single deviation model, the hash checks are skipped for every model.
-      if (meshModelsWithDeviation.IsSingle()) {
+      // With a single model, the hash checks are skipped.
+      if (meshModelMetadata.IsSingle()) {
         return;
       }
 

@@ -47,7 +47,7 @@ namespace Report.Tests.Interactive
 		{
 			Assert.Equal("none", ChosenMerge(Model(Triangulation, deviation: false), Model(Triangulation, deviation: false)));
 			Assert.Equal("none", ChosenMerge(Model(Triangulation), Model(Triangulation, parts: 2)));
-			Assert.Equal("exact", ChosenMerge(Model(Triangulation, parts: 3, deviation: false), Model(Guid.Empty)));
+			Assert.Equal("heuristic", ChosenMerge(Model(Triangulation, parts: 3, deviation: false), Model(Guid.Empty)));
 			Assert.Equal("heuristic", ChosenMerge(Model(Guid.Empty), Model(Guid.Empty)));
 		}
 
