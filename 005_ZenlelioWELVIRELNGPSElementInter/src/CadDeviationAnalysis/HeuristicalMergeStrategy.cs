@@ -55,10 +55,10 @@ namespace Zenlelio.WELVIREL.NGPS.Element.InteractiveElements.CadDeviationAnalysi
             {
                 processedCount++;
 
-                // Single() throws if a model has zero or more than one part, so every enumerated
-                // model must have exactly one part.
-                MeshModelPart part = meshModel.Parts.Single();
-                if (part.ContainsMeshValueList("deviation"))
+                // Only models with deviation data are limited to one part, so the part carrying
+                // deviation data is looked up; models without it yield no part here.
+                MeshModelPart part = meshModel.Parts.FirstOrDefault(p => p.ContainsMeshValueList("deviation"));
+                if (part != null)
                 {
                     partsWithDeviation.Add(part);
                     foreach (MeshValueList _ in part.GetMeshValueLists("deviation"))

@@ -52,6 +52,20 @@ namespace Report.Tests.Interactive
 		}
 
 		[Fact]
+		public void AHeuristicMergeTakesTheMeasuredDeviationsAndLeavesOutACadModelOfSeveralParts()
+		{
+			var deviations = new MeshValueList(new MeshValue[0], new MeshValueEntry(MeshValueEntry.DeviationDataType, "deviation.dat", null, "mm"));
+			MeshModelPart Part(params MeshValueList[] values) => new MeshModelPart(new MeshModelMetadata { TriangulationHash = Triangulation }, new Mesh[0], null, values);
+			var cad = new MeshModel(null, new[] { Part(), Part() });
+			var measured = new MeshModel(null, new[] { Part(deviations) });
+			var strategy = (IMeshModelMergeStrategy)Activator.CreateInstance(typeof(MeshModelMerger).Assembly.GetType("Zenlelio.WELVIREL.NGPS.Element.InteractiveElements.CadDeviationAnalysis.HeuristicalMergeStrategy", true), true);
+
+			var result = new MeshModelMerger(new[] { cad, measured }, new[] { cad.Metadata, measured.Metadata }, strategy, true).Merge();
+
+			Assert.Same(measured, result.ExtractionRecord.GetOriginalSource(result.Part.MeshValues.Single()));
+		}
+
+		[Fact]
 		public void EachStatisticIsLookedUpUnderTheKeyTheCalculatorWritesItUnder()
 		{
 			var types = (StatisticsDataType[])Enum.GetValues(typeof(StatisticsDataType));
