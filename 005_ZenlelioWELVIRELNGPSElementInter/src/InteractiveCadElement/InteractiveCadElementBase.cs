@@ -554,7 +554,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.InteractiveElements.InteractiveCadEleme
                     MeshValueList[] deviations = hashGroup.SelectMany(m => m.Parts)
                                                           .SelectMany(m => m.MeshValues.Where(e => e.Entry.IsDeviation))
                                                           .ToArray();
-                    parts.Add(models[0].ToMeshModelPart(deviations));
+                    parts.Add(hashGroup.First().ToMeshModelPart(deviations));
                 }
                 else
                 {
@@ -942,12 +942,13 @@ namespace Zenlelio.WELVIREL.NGPS.Element.InteractiveElements.InteractiveCadEleme
             // Captured before assignment, so per-model display properties are reset only when
             // going from no data to data.
             bool wasEmpty = !CadData.HasCadData;
+            var previousCadData = CadData.MemoryEfficientCadData;
             CadData.MemoryEfficientCadData = cadData;
 #pragma warning disable 612
             if (!keepCameraState)
-                keepCameraState = CadData.HasCadData && cadData != null &&
+                keepCameraState = !wasEmpty && previousCadData != null && cadData != null &&
                                   MeshModelUpdateStatusHelper.AreModelsOnlyUpdated(
-                                      CadData.MemoryEfficientCadData.GetMeshModel().Parts.ToArray(),
+                                      previousCadData.GetMeshModel().Parts.ToArray(),
                                       cadData.GetMeshModel().Parts.ToArray());
 #pragma warning restore 612
             if (!keepCameraState)
