@@ -126,9 +126,10 @@ namespace Zenlelio.WELVIREL.NGPS.Element.InteractiveElements.InteractiveCadEleme
 				case nameof(Model.Enabled):
 					// Leaving interactive mode commits pending edits before the explorer is
 					// closed.
-					if (!Model.Enabled && CadEditorViewModel.IsDirty)
+					if (!Model.Enabled)
 					{
-						CadEditorViewModel.ApplyChangesToElement();
+						if (CadEditorViewModel.IsDirty)
+							CadEditorViewModel.ApplyChangesToElement();
 
 						CadEditorViewModel.MeshModelExplorerViewModel.IsActive = false;
 					}
