@@ -222,13 +222,12 @@ namespace Zenlelio.WELVIREL.NGPS.Element.InteractiveElements.InteractiveSelritra
                     peakLineBuilder.Add(GeometryResourceBuilder.CreateLine(point.Minimum.Value, point.Maximum.Value));
 
                     // A null tolerance usage compares false in C#, so no guide line is drawn for
-                    // it. These branches read UpperTol.Value and LowerTol.Value unchecked, so the
-                    // limits must be present whenever the usage is below 1.
-                    if( point.RangeData.Maximum.DataItem.ToleranceUsage < 1 )
+                    // it. A guide line is also skipped when its tolerance limit is missing.
+                    if( point.RangeData.Maximum.DataItem.ToleranceUsage < 1 && point.UpperTol.HasValue )
                     {
                         DrawPolyLine( new[] { point.Maximum.Value, point.UpperTol.Value }, peakLineBuilder, tolBandPeakAppearance );
                     }
-                    if( point.RangeData.Minimum.DataItem.ToleranceUsage < 1 )
+                    if( point.RangeData.Minimum.DataItem.ToleranceUsage < 1 && point.LowerTol.HasValue )
                     {
                         DrawPolyLine( new[] { point.Minimum.Value, point.LowerTol.Value }, peakLineBuilder, tolBandPeakAppearance );
                     }
