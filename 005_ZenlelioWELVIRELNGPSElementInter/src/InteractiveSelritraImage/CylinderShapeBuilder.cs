@@ -52,6 +52,9 @@ namespace Zenlelio.WELVIREL.NGPS.Element.InteractiveElements.InteractiveSelritra
     /// </summary>
     private void BuildInstancingShapePrototypes()
     {
+      _CylinderGlassTubePrototype?.Dispose();
+      _CylinderGlassBasePrototype?.Dispose();
+      _CylinderTubeRimPrototype?.Dispose();
       //           ______                            
       //          /      \
       //  1 _____| (1)    |

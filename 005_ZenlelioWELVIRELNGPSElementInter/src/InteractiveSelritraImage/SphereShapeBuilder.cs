@@ -93,7 +93,6 @@ namespace Zenlelio.WELVIREL.NGPS.Element.InteractiveElements.InteractiveSelritra
         /// <inheritdoc />
         public override void Dispose()
         {
-            // Only the last prototype built is disposed, so Build should run once per builder.
             _SphereMeasurementPrototype?.Dispose();
         }
 
@@ -111,6 +110,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.InteractiveElements.InteractiveSelritra
                 return new SceneGroup[0];
             }
 
+            _SphereMeasurementPrototype?.Dispose();
             _SphereMeasurementPrototype = this.BuildShapePrototype(radius);
 
             return this.BuildSphereShapes(_SphereMeasurementPrototype);
