@@ -264,6 +264,8 @@ namespace Zenlelio.WELVIREL.NGPS.Element.InteractiveElements.InteractiveSelritra
             // Old visualizations are disposed first; with no measurements, nothing new is built.
             _CadVisualizationViewModel?.Dispose();
             _Visualization?.Dispose();
+            _CadVisualizationViewModel = null;
+            _Visualization = null;
 
             if (_PlotDataHelper != null && _PlotDataHelper.HasMeasurements)
             {
