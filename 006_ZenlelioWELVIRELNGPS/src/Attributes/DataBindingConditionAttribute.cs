@@ -41,7 +41,7 @@ namespace Zenlelio.WELVIREL.NGPS.Attributes
         /// <value>
         /// A boolean value indicating if the element supports the filtering via measurement values.
         /// </value>
-        public bool SupportsMeasurementValueFilter { get; private set; }
+        public bool SupportsMeasurementValueFilter { get; set; }
 
         /// <summary>
         /// Gets the attribute for the spesified type.
