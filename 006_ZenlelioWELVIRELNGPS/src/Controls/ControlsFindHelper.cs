@@ -152,16 +152,15 @@ namespace Zenlelio.WELVIREL.NGPS.Controls
 
             if (curIndex > -1)
             {
-                // The rebuilt enumerator starts at -1, so after a removal the selection is cleared
-                // and the next MoveNext returns the item that followed the removed one's
-                // predecessor at index 0.
+                // The rebuilt enumerator is placed just before the removed one's position, so the
+                // next MoveNext returns the item that followed the removed one.
                 _ResultEnumerator.Reset();
                 List<MatchingItem> matches = ((MatchingItemArrayEnumerator)_ResultEnumerator).ToList();
 
                 if (curIndex < matches.Count)
                 {
                     matches.RemoveAt(curIndex);
-                    _ResultEnumerator = new MatchingItemArrayEnumerator(matches.ToArray());
+                    _ResultEnumerator = new MatchingItemArrayEnumerator(matches.ToArray()) { CurrentIndex = curIndex - 1 };
                 }
             }
         }
