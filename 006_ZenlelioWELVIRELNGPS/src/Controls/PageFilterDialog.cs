@@ -184,11 +184,11 @@ namespace Zenlelio.WELVIREL.NGPS.Controls
 
       if (this._FilterByGroupRadioButton.Checked)
       {
-        this._PageFilter.GroupFilter = null;
+        this._PageFilter.GroupFilter = this._AllNameOrGroupCheckBox.Checked ? null : new PageNameFilter(new string[0]);
       }
       else
       {
-        this._PageFilter.NameFilter = null;
+        this._PageFilter.NameFilter = this._AllNameOrGroupCheckBox.Checked ? null : new PageNameFilter(new string[0]);
       }
 
       this._NameOrGroupListView.ItemCheck += this.NameOrGroupListBoxView_ItemChecked;
@@ -426,9 +426,8 @@ namespace Zenlelio.WELVIREL.NGPS.Controls
       }
 
       this._KeywordListView.ItemCheck += this.KeywordListView_ItemCheck;
-      // Checked clears the keyword filter. Unchecked builds a new filter from the names the
-      // current filter lists.
-      this._PageFilter.TagFilter = this._AllKeywordCheckBox.Checked ? null : new PageNameFilter(this._PageFilter.TagFilter.VisibleNames);
+      // Checked clears the keyword filter. Unchecked builds a new filter that lists no keywords.
+      this._PageFilter.TagFilter = this._AllKeywordCheckBox.Checked ? null : new PageNameFilter(new string[0]);
     }
 
 
