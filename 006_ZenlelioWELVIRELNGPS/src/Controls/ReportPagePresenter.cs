@@ -166,6 +166,7 @@ namespace Zenlelio.WELVIREL.NGPS.Controls
                 // Setting EditorMode dims the master page in the drawing that already exists, so
                 // no full refresh is needed.
                 _MasterPageDrawing.Opacity = _EditorMode ? 0.5 : 1.0;
+                UpdateInteractiveElements();
             }
         }
 
