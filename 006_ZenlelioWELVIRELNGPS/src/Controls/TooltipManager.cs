@@ -237,6 +237,9 @@ namespace Zenlelio.WELVIREL.NGPS.Controls
             foreach (var page in _PinnedTooltips.Keys)
                 page.RenderOverlay -= RenderPageOverlay;
 
+            if (tooltips != null)
+                tooltips = new Dictionary<Page, List<PinnedTooltip>>(tooltips);
+
             _PinnedTooltips.Clear();
 
             if (tooltips == null)
