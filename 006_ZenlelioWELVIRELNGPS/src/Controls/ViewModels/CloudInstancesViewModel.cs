@@ -172,6 +172,7 @@ namespace Zenlelio.WELVIREL.NGPS.Controls.ViewModels
 			if (loginRequestHandler == null)
 				throw new ArgumentNullException(nameof(loginRequestHandler));
 
+			CancellationTokenSource cancellationTokenSource = null;
 			try
 			{
 				IsLoadingAvailableCloudInstances = true;
@@ -181,7 +182,7 @@ namespace Zenlelio.WELVIREL.NGPS.Controls.ViewModels
 				AvailableCloudInstances = null;
 				// Clearing the selection invokes the selected callback with null.
 				SelectedCloudInstance = null;
-				_CancellationTokenSource = new CancellationTokenSource();
+				_CancellationTokenSource = cancellationTokenSource = new CancellationTokenSource();
 				_Notifications?.Remove(_Notifications?.FirstOrDefault(notification => notification.Identifier == "CloudLogin"));
 
 				var subscriptionInstanceMap = await Model.RequestSubscriptionInformationAsync(loginRequestHandler, _CancellationTokenSource.Token);
@@ -209,6 +210,9 @@ namespace Zenlelio.WELVIREL.NGPS.Controls.ViewModels
 			}
 			catch (TaskCanceledException exception)
 			{
+				// A request replaced by a newer one leaves reporting to the newer request.
+				if (cancellationTokenSource != _CancellationTokenSource)
+					return true;
 				Log.Error(ResourceHelper.Get<CloudInstancesViewModel>("UpdateCancelled"), exception);
 				_Notifications?.StickyNotification(new NotificationViewModel(null)
 				{
@@ -230,8 +234,9 @@ namespace Zenlelio.WELVIREL.NGPS.Controls.ViewModels
 			finally
 			{
 				// The loading flag is reset whatever the outcome, including early return and
-				// cancellation.
-				IsLoadingAvailableCloudInstances = false;
+				// cancellation, unless a newer request is still loading.
+				if (cancellationTokenSource == null || cancellationTokenSource == _CancellationTokenSource)
+					IsLoadingAvailableCloudInstances = false;
 			}
 
 			return false;
