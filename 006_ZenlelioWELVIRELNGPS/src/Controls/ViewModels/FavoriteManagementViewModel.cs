@@ -413,9 +413,8 @@ namespace Zenlelio.WELVIREL.NGPS.Controls.ViewModels
 		public void MoveFavoriteDown(QdbSearchCriteriaFavoriteViewModel favorite)
 		{
 			var index = this.Favorites.IndexOf(favorite);
-			// Returns for the last item. An unknown item gives -1, which passes this check, and
-			// Move(-1, 0) then throws.
-			if (index > this.Favorites.Count - 2)
+			// Returns for the last item and for an unknown one (-1).
+			if (index < 0 || index > this.Favorites.Count - 2)
 			{
 				return;
 			}

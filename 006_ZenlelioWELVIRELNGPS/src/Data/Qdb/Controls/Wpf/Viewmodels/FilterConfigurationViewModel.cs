@@ -379,9 +379,9 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.Viewmodels
 			}
 
 			int index = this.AvailableAttributes.IndexOf(item);
-			// A missing item gives -1 here, which passes this check, so the command's CanExecute
-			// must be what keeps non-listed items from reaching Move.
-			if (index >= this.AvailableAttributes.Count - 1)
+			// IndexOf returns -1 for an item not in the list; it and the last item leave the order
+			// unchanged.
+			if (index < 0 || index >= this.AvailableAttributes.Count - 1)
 			{
 				return;
 			}
