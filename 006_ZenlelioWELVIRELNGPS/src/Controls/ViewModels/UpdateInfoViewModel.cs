@@ -219,17 +219,19 @@ namespace Zenlelio.WELVIREL.NGPS.Controls.ViewModels
 
         private void ExecuteDownload()
         {
+            if (_BackgroundWorker == null || _BackgroundWorker.IsBusy) return;
             // Tells the completion handler not to offer installation after this download.
             _DownloadOnly = true;
             DownloadProgress = 0;
             IsDownloading = true;
             // _BackgroundWorker exists only if InitializeForDownload found an update; otherwise
-            // this call fails on null.
+            // this method returns before this point.
             _BackgroundWorker.RunWorkerAsync();
         }
 
         private void ExecuteUpdate()
         {
+            if (_BackgroundWorker == null || _BackgroundWorker.IsBusy) return;
             // Tells the completion handler to offer installation after a successful download.
             _DownloadOnly = false;
             DownloadProgress = 0;
