@@ -155,10 +155,10 @@ namespace Zenlelio.WELVIREL.NGPS.Controls
 				var screenTopLeft = PageViewer.PointToScreen(PageViewer.PageToScreen(Element.Element2Global(new UnitPoint(elementBounds.TopLeft, PageUnit.Mm), false)));
 				var screenBottomRight = PageViewer.PointToScreen(PageViewer.PageToScreen(Element.Element2Global(new UnitPoint(elementBounds.BottomRight, PageUnit.Mm), false)));
 
-				// Width and height are the differences of the mapped corners. For example, a top
+				// The rectangle spans both mapped corners, whichever way round they lie. For example, a top
 				// left of (100, 50) and a bottom right of (300, 80) give a 200 by 30 rectangle at
 				// (100, 50).
-				return new Rect(screenTopLeft.X, screenTopLeft.Y, screenBottomRight.X - screenTopLeft.X, screenBottomRight.Y - screenTopLeft.Y);
+				return new Rect(screenTopLeft, screenBottomRight);
 			}
 
 			/// <inheritdoc />
