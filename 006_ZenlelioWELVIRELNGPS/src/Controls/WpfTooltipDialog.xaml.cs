@@ -630,7 +630,7 @@ namespace Zenlelio.WELVIREL.NGPS.Controls
 		private ElementTooltip _ElementTooltip;
 		private WpfPageViewer _PageViewerControl;
 
-		private Visibility _Visibility;
+		private Visibility _Visibility = Visibility.Collapsed;
 		private bool _EnsureWindowVisibility;
 
 		private Point? _TooltipPoint;
