@@ -125,9 +125,9 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Assets
 			set
 			{
 				var current = _SelectedElements;
-				// A null current selection always counts as a change; otherwise only a different
-				// sequence in the same order does.
-				if (current == null || !current.SequenceEqual(value))
+				// A null current or new selection always counts as a change; otherwise only a
+				// different sequence in the same order does.
+				if (current == null || value == null || !current.SequenceEqual(value))
 				{
 					_SelectedElements = value;
 
