@@ -205,7 +205,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Assets
 				// skip page if elements for single pages are selected before
 				if (!IsGlobal
 					&& (SelectedElements != null || SelectedPage.HasValue)
-					&& !Equals(page.ID, SelectedPage.Value))
+					&& SelectedPage.HasValue && !Equals(page.ID, SelectedPage.Value))
 				{
 					continue;
 				}
