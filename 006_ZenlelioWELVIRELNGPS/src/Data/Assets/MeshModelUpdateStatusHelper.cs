@@ -27,7 +27,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Assets
 				return false;
 			}
 
-			if (oldValue == null || oldValue.Length != newValue.Length)
+			if (oldValue == null || newValue == null || oldValue.Length != newValue.Length)
 			{
 				return false;
 			}
