@@ -24,9 +24,12 @@ namespace Zenlelio.WELVIREL.NGPS.Data
 
 		public AttributeCollection( AttributeCollection attributes )
 		{
-			// Shares the other collection's dictionary rather than copying it, so a later change
-			// made through either one can show in both.
-			_Attributes = attributes != null ? attributes._Attributes : null;
+			// Copies the other collection's entries into a dictionary of its own, so a later change
+			// made through either one stays in that one.
+			if( attributes?._Attributes != null )
+			{
+				AddAttributes( attributes.Attributes );
+			}
 		}
 
 		public AttributeCollection( IEnumerable<AttributeValue> attributes )

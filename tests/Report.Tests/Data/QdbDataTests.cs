@@ -5,11 +5,14 @@ using Zenlelio.WELVIREL.Globals.SystemExpressions;
 using Zenlelio.WELVIREL.Globals.SystemExpressions.Semantics.SystemVariables;
 using Zenlelio.WELVIREL.Globals.SystemExpressions.Semantics.SystemVariables.Dynamics;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb;
+using Zenlelio.WELVIREL.NGPS.Data.Qdb.AggregationMeasurements;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.InspectionPlanService;
+using Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementService;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.SystemVars;
 using Zenlelio.WELVIREL.NGPS.SystemVariables;
 using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
 using Zenlelio.WELVIREL.PiWeb.Common.Components;
+using Zenlelio.WELVIREL.PiWeb.InspectionPlan;
 using static Report.Tests.Data.MeasurementData;
 
 namespace Report.Tests.Data
@@ -95,6 +98,21 @@ namespace Report.Tests.Data
 			Assert.Equal(2, Eval("${Qdb.Measurement.ValuesError}"));
 			Assert.Equal(1, Eval("${Qdb.Measurement.ValuesWarn}"));
 			Assert.Equal(62.5, Eval("${Qdb.Measurement.ValuesOkPercent}"));
+		}
+
+		[Fact]
+		public void AnAggregatedMeasurementLeavesTheMeasuredValuesOfItsMeasurementAsTheyAre()
+		{
+			var width = Connect().GetEntity(Width);
+			// Attribute 21003 holds the mean of an aggregated measurement.
+			var value = new MeasurementValue(Guid.NewGuid(), width, new[] { new AttributeValue(1, 5.2), new AttributeValue(21003, 5.1) });
+			var measurement = new Measurement(value.MeasurementUuid, Guid.NewGuid(), new[] { value });
+			var grouped = new GroupedMeasurement(measurement, new[] { width }, false);
+
+			grouped.SetAggregatedMeasuredValue(AggregatedValueSelectionType.Mean);
+
+			Assert.Equal(5.1, grouped[width.Uuid].Value);
+			Assert.Equal(5.2, measurement[width.Uuid].GetDouble(1));
 		}
 	}
 }
