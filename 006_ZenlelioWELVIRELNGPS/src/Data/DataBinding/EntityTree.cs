@@ -93,9 +93,9 @@ namespace Zenlelio.WELVIREL.NGPS.Data.DataBinding
 				// The comparer is told the full sibling set before sorting, because it may need to
 				// inspect all siblings first.
 				comparer.BeginSortOperation( children.Select( e => e._Entity ) );
-				children = children.OrderBy( e => e._Entity, comparer );
-				// OrderBy is lazy, so EndSortOperation runs before the sort itself; the comparer
-				// is actually used later, when the foreach below enumerates.
+				children = children.OrderBy( e => e._Entity, comparer ).ToList();
+				// OrderBy is lazy, so the result is materialized above; the sort completes
+				// before EndSortOperation runs.
 				comparer.EndSortOperation();
 			}
 
