@@ -30,10 +30,10 @@ namespace Zenlelio.WELVIREL.NGPS.Data.DataBinding
                 hashCode ^= this.ReferencedPage.Value.GetHashCode();
             }
 
-            // we take only the first 5 for calculating the hash code
+            // we take the distinct names for calculating the hash code, matching the set comparison,
             // but we have to make a full comparison in the Equals-Method
             // because different DataNames could have the same HashCode
-            foreach (DataName dataName in this.DataNames.Take(5))
+            foreach (DataName dataName in this.DataNames.Distinct())
             {
                 hashCode ^= dataName.GetHashCode();
             }
