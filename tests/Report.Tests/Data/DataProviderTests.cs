@@ -120,6 +120,18 @@ namespace Report.Tests.Data
 			Assert.IsType<MeasuredValueFilterEntry>(Assert.Single(clone.PlotDataFilters));
 		}
 
+		[Fact]
+		public void ANelsonRuleFilterWithoutRulesIsClonedWithoutRules()
+		{
+			var container = new SimpleSingletonInstanceContainer();
+			container.RegisterService<ISettingsService>(new DataProviderInspectionPlanModelBasedSettingsService(new DataProviderInspectionPlanService(QualityDatabaseFactory.Instance).BaseModel));
+			var filter = new NelsonRuleFilterEntry(container.Resolve<ISettingsService>());
+
+			var clone = InMemorySnapshot.Clone(new DataBinding(Width) { PlotDataFilters = new IPlotDataFilter[] { filter } }, container);
+
+			Assert.Empty(Assert.IsType<NelsonRuleFilterEntry>(Assert.Single(clone.PlotDataFilters)).Rules);
+		}
+
 		/// <summary>The data provider entry of a report file as the factory writes it: the inspection plan model with its connection.</summary>
 		private static string SaveDataProvider(DataProviderInspectionPlanService service)
 		{

@@ -173,9 +173,8 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb
           return true;
         case "Rules":
           // Intersects with the set reset in BeginDeserialization, so only names in the saved list
-          // stay selected. An empty element leaves one empty name to parse, and how the parser
-          // handles it decides what an empty selection reads back as.
-          _Rules.IntersectWith(node.ReadStringElement().Split(',').Select(Zenlelio.WELVIREL.PiWeb.Common.Enum.EnumParser<NelsonRuleType>.
+          // stay selected; an empty element reads back as an empty selection.
+          _Rules.IntersectWith(node.ReadStringElement().Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(Zenlelio.WELVIREL.PiWeb.Common.Enum.EnumParser<NelsonRuleType>.
             Parse));
           return true;
         default:

@@ -105,7 +105,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.PlotData.Filter.Characteristic
 			{
 				var rules = node.ReadStringElement();
 				// Parsed rules are added to any already present rather than replacing them.
-				rules.Split( ',' ).ForEach( rule => Rules.Add( EnumParser<NelsonRuleType>.Parse( rule ) ) );
+				rules.Split( new[] { ',' }, StringSplitOptions.RemoveEmptyEntries ).ForEach( rule => Rules.Add( EnumParser<NelsonRuleType>.Parse( rule ) ) );
 				return true;
 			}
 			return false;
