@@ -113,7 +113,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.PlotData.Filter.Measurement
 
 		public override int GetHashCode()
 		{
-			return this.Condition.GetHashCode();
+			return this.Condition?.GetHashCode() ?? 0;
 		}
 
 		#endregion System.Object overrides

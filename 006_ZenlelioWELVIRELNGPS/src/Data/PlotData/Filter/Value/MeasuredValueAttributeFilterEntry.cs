@@ -121,7 +121,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.PlotData.Filter.Value
 
 		public override int GetHashCode()
 		{
-			return this.Condition.GetHashCode();
+			return this.Condition?.GetHashCode() ?? 0;
 		}
 
 		#endregion System.Object overrides
