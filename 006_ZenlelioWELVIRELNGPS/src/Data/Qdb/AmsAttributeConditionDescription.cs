@@ -90,6 +90,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb
 
 				case AmsConfigMode.Overwrite:
 					resultingCondition = new AttributeConditionDescription(Definition, Operation, Value);
+					resultingCondition.SpecialOperation = SpecialOperation;
 					break;
 
 				default:
