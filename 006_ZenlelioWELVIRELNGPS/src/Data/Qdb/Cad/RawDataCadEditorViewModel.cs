@@ -462,9 +462,10 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Cad
 						}
 						else
 						{
-							// Unselected points join the gray layer while a selection exists,
-							// dimming them.
-							_UnSelectedPointsLayer.AddNode(_PointShapes[pt]);
+							// Unselected points that share no position with a selected point join
+							// the gray layer while a selection exists, dimming them.
+							if (!_SelectedPoints.Any(s => s.Position.Equals(pt.Position)))
+								_UnSelectedPointsLayer.AddNode(_PointShapes[pt]);
 						}
 					}
 				}
