@@ -301,6 +301,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls
                 {
                     // The cursor is restored even if parsing the condition throws.
                     this.Cursor = Cursors.Default;
+                    CategoryEditBox.Enabled = true;
                 }
                 // The menu is at least as wide as the edit box and opens directly below it.
                 CategoryDropDownContextMenu.MinimumSize = new Size(CategoryEditBox.Width, 1);
