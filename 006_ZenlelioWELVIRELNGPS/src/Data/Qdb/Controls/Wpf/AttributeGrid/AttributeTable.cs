@@ -405,14 +405,14 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.AttributeGrid
             {
                 DataGridCell cell = VisualTreeHelperEx.FindAncestorByType<DataGridCell>(original);
 
-                if (cell.Column is IAttributeColumn attributeColumn && attributeColumn.Extractor != null && attributeColumn.Extractor(cell.DataContext) == null)
+                if (cell?.Column is IAttributeColumn attributeColumn && attributeColumn.Extractor != null && attributeColumn.Extractor(cell.DataContext) == null)
                 {
                     e.CanExecute = false;
                     e.Handled = true;
                     return;
                 }
 
-                if (cell.Column is ITableColumn tableColumn)
+                if (cell?.Column is ITableColumn tableColumn)
                 {
                     object rowContext = tableColumn.RowContextExtractor(cell.DataContext);
                     if (rowContext == null)
