@@ -399,6 +399,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.Viewmodels
 
             isModified |= _EntityType != _InitialEntityType;
             isModified |= _Description != Model.Description;
+            isModified |= _QueryEfficient != Model.QueryEfficient;
 
             if (Model is AttributeDefinition unitAttribute)
             {
