@@ -257,9 +257,8 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.Viewmodels
 
          foreach (var filter in this._Filters)
          {
-            // Unlike Load and CreateValueFilter, this indexer result is not null-checked, so an
-            // item lacking the attribute throws here.
-            var value = v[filter.Attribute.Key].Value;
+            // As in Load and CreateValueFilter, an item lacking the attribute yields a null value.
+            var value = v[filter.Attribute.Key]?.Value;
             if (!filter.Match(value))
             {
                return false;
