@@ -87,10 +87,10 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.Viewmodels
 		}
 
 		/// <summary>
-		/// &amp;&amp; binds tighter than ||, so removed containers enable Save even when the save
-		/// callback returns false.
+		/// Save is enabled only when the save callback allows it and there are modified items or
+		/// removed containers.
 		/// </summary>
-		private bool CanExecuteSave() => _CanSaveAndApplyCallback() && Items.Any(i => i.IsModified) || _RemovedContainers;
+		private bool CanExecuteSave() => _CanSaveAndApplyCallback() && (Items.Any(i => i.IsModified) || _RemovedContainers);
 
 		private async void ExecuteSave()
 		{
