@@ -512,10 +512,10 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.Viewmodels.Connection
 
 		private bool IsConnectionVisible(DatabaseConnection connection)
 		{
-			// In Hide mode every connection is listed. In any other mode, only connections the
-			// filter lets pass are listed. Independently of this, IsEnabled records the filter
+			// In Hide mode, only connections the filter lets pass are listed. In any other mode,
+			// every connection is listed. Independently of this, IsEnabled records the filter
 			// result for each item.
-			return (_ConnectionFilterMode == ConnectionFilterMode.Hide) || _ConnectionFilter.LetsPass(connection);
+			return (_ConnectionFilterMode != ConnectionFilterMode.Hide) || _ConnectionFilter.LetsPass(connection);
 		}
 
 		private async Task ExecuteClearRecentlyUsedConnections()
