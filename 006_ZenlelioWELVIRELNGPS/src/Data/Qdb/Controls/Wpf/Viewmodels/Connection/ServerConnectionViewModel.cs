@@ -335,9 +335,9 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.Viewmodels.Connection
 		{
 			try
 			{
-				// Quotes are stripped from the URL before wrapping it in quotes, so the path
+				// Quotes are stripped from the file path before wrapping it in quotes, so the path
 				// cannot end the argument early. Failures to start Explorer are swallowed.
-				Process.Start(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Windows), "explorer.exe"), "/select," + $"\"{Url?.Replace("\"", string.Empty)}\"");
+				Process.Start(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Windows), "explorer.exe"), "/select," + $"\"{ToFilePath(Url)?.Replace("\"", string.Empty)}\"");
 			}
 			catch (Exception)
 			{
