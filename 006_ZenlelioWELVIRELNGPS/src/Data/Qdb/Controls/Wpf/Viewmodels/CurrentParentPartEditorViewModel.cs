@@ -144,6 +144,11 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.Viewmodels
 
 		private void ApplyPathFromSelectedPages()
 		{
+			if (InspectionPlan == null)
+			{
+				return;
+			}
+
 			// The handler is detached so the programmatic check changes below are not written back
 			// to the selected pages.
 			InspectionPlan.CheckedStateChanged -= InspectionPlanOnCheckedStateChanged;
