@@ -273,10 +273,10 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.Viewmodels
 
                 if (value)
                 {
-                    // The order differs from the from-date setter: the criteria is assigned, and
-                    // its change raised, before EndTime is set.
-                    DateSearchCriteria = _TempTimeSpanDateSearchCriteriaDescription;
+                    // As in the from-date setter, EndTime is set before the criteria is assigned
+                    // and its change raised.
                     _TempTimeSpanDateSearchCriteriaDescription.EndTime = _TimespanToDate;
+                    DateSearchCriteria = _TempTimeSpanDateSearchCriteriaDescription;
                 }
                 else if (IsTimespanDateRangeWithFrom)
                 {
@@ -410,16 +410,16 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.Viewmodels
                 if (fromDate != null)
                 {
                     _TimespanFromDate = fromDate.Value;
-                    // With only a start, the to-date becomes midnight of that day, e.g. 14:30 on 5
-                    // March gives 00:00 on 5 March, so its time lies before the from-date.
-                    _TimespanToDate = new DateTime(fromDate.Value.Year, fromDate.Value.Month, fromDate.Value.Day, 0, 0, 0, DateTimeKind.Local);
+                    // With only a start, the to-date becomes the last millisecond of that day, e.g.
+                    // 14:30 on 5 March gives 23:59:59.999 on 5 March.
+                    _TimespanToDate = new DateTime(fromDate.Value.Year, fromDate.Value.Month, fromDate.Value.Day, 0, 0, 0, DateTimeKind.Local).AddDays(1).AddMilliseconds(-1);
                 }
                 else
                 {
                     _TimespanToDate = toDate.Value;
-                    // With only an end, the from-date becomes the last millisecond of that day,
-                    // e.g. 23:59:59.999, which is after the to-date.
-                    _TimespanFromDate = new DateTime(toDate.Value.Year, toDate.Value.Month, toDate.Value.Day, 0, 0, 0, DateTimeKind.Local).AddDays(1).AddMilliseconds(-1);
+                    // With only an end, the from-date becomes midnight of that day, e.g. 00:00,
+                    // which is before the to-date.
+                    _TimespanFromDate = new DateTime(toDate.Value.Year, toDate.Value.Month, toDate.Value.Day, 0, 0, 0, DateTimeKind.Local);
                 }
             }
             else
