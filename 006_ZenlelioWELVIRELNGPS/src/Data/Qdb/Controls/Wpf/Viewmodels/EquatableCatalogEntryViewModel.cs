@@ -1,6 +1,5 @@
 using JetBrains.Annotations;
 using System;
-using System.Runtime.CompilerServices;
 using Zenlelio.WELVIREL.PiWeb.Api.Common.Data;
 using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
 using Zenlelio.WELVIREL.PiWeb.UI.Mvvm;
@@ -66,9 +65,8 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.Viewmodels
         /// <inheritdoc />
         public override int GetHashCode()
         {
-            // The hash is per instance while Equals compares keys, so two equal entries can hash
-            // differently in hash-based collections.
-            return RuntimeHelpers.GetHashCode(this);
+            // The hash is derived from the key, matching Equals for entries of this type.
+            return Model.Key.GetHashCode();
         }
 
         /// <inheritdoc />
