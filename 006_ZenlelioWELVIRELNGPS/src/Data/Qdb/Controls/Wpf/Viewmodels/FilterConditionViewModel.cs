@@ -125,7 +125,10 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.Viewmodels
 
             var preferred = availableAttributeDefinitions.OfType<AttributeConditionDefinitionViewModel>().FirstOrDefault( a => a.Key == key );
 
-            SelectedDefinitionViewModel = preferred;
+            if (preferred != null)
+            {
+                SelectedDefinitionViewModel = preferred;
+            }
         }
 
         public FilterConditionViewModel( ConditionDescription model, string fieldName, CatalogCollection catalogs, AttributeDefinition[] catalogAttributes, ObservableCollection<ConditionDefinitionViewModel> availableAttributeDefinitions, ISampleValueService sampleValueService = null, ISampleValueSortInfo sampleValueSortInfo = null, bool canReplaceModel = false, bool conditionsMustBeUnique = true ) : this( model, catalogs, catalogAttributes, availableAttributeDefinitions, sampleValueService, sampleValueSortInfo, canReplaceModel, conditionsMustBeUnique )
@@ -137,7 +140,10 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.Viewmodels
 
             var preferred = availableAttributeDefinitions.OfType<FieldConditionDefinitionViewModel>().FirstOrDefault( a => a.Definition.FieldName == fieldName );
 
-            SelectedDefinitionViewModel = preferred;
+            if (preferred != null)
+            {
+                SelectedDefinitionViewModel = preferred;
+            }
         }
 
         public FilterConditionViewModel( ConditionDescription model, ushort key, IAbstractInspectionPlanModel inspectionPlanModel, ObservableCollection<ConditionDefinitionViewModel> availableConditionDefinitions, ISampleValueService sampleValueService = null, ISampleValueSortInfo sampleValueSortInfo = null, bool canReplaceModel = false, bool conditionsMustBeUnique = true ) : this( model, key, inspectionPlanModel.Catalogs, inspectionPlanModel.Configuration.CatalogAttributes, availableConditionDefinitions, sampleValueService, sampleValueSortInfo, canReplaceModel, conditionsMustBeUnique )
