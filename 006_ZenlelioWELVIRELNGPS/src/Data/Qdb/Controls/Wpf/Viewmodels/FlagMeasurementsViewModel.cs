@@ -151,6 +151,8 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.Viewmodels
 				},
 				(ex) =>
 				{
+					Log.Error("Initialization of the measurement editor failed", ex);
+					Notifications.Error(ex.GetBaseException().Message);
 				},
 				() =>
 				{
