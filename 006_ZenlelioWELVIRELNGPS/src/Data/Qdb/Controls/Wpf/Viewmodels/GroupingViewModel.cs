@@ -22,6 +22,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.Viewmodels
 		public GroupingViewModel(IList<NamedPropertyGroupDescription> availableGroups = null)
 		{
 			_AvailableGroups = new ObservableCollection<NamedPropertyGroupDescription>(availableGroups ?? Enumerable.Empty<NamedPropertyGroupDescription>());
+			CreateView();
 		}
 
 		public event EventHandler<EventArgs> GroupsChanged;
