@@ -154,6 +154,9 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.Viewmodels
 
 		private void ExecuteReset()
 		{
+			if (FilterConditionEditorViewModel == null)
+				return;
+
 			ClearFilter();
 		}
 
