@@ -25,9 +25,9 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.Viewmodels
         public MeasurementSearchModeSelectionViewModel()
             : base(Enum.GetValues(typeof(MeasurementSearchMode)).Cast<MeasurementSearchMode>())
         {
-            // The query is deferred, so each enumeration creates new view models, and their
-            // references would no longer match SelectedSearchMode.
-            SearchModeViewModels = Model.Select(mode => new MeasurementSearchModeViewModel(mode));
+            // The view models are created once, so each enumeration yields the same instances,
+            // and their references match SelectedSearchMode.
+            SearchModeViewModels = Model.Select(mode => new MeasurementSearchModeViewModel(mode)).ToList();
             SearchModes = CollectionViewSource.GetDefaultView(SearchModeViewModels);
             // Defaults to the first mode in enum declaration order. This raises
             // SelectedSearchModeChanged before any handler can be attached.
