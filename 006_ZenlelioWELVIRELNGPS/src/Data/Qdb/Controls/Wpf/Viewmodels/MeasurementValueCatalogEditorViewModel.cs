@@ -54,7 +54,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.Viewmodels
 			var attributeItemViewModel = _AttributeItemProviderViewModel.SelectedItems;
 
 			object currentValue;
-			HasDifferentValues = !CompareHelper.HasOneDistinctValue(attributeItemViewModel.Select(x => x[attributeId].Value), out currentValue);
+			HasDifferentValues = !CompareHelper.HasOneDistinctValue(attributeItemViewModel.Select(x => x?[attributeId]?.Value), out currentValue);
 
 			foreach (Catalog catalog in _InspectionPlan.Catalogs)
 			{
