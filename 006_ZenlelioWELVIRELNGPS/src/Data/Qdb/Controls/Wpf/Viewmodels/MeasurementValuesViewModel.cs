@@ -366,7 +366,18 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.Viewmodels
 			foreach( var item in items )
 				dict.AddValue( RawDataTargetEntity.CreateForValue( item.Measurement.Uuid, item.Characteristic.Uuid ), item );
 
-			var results = await Model.RawDataModel.GetRawDataInfoAsync( dict.Keys.ToArray() );
+			IEnumerable<RawDataInformation> results;
+			try
+			{
+				results = await Model.RawDataModel.GetRawDataInfoAsync( dict.Keys.ToArray() );
+			}
+			catch( Exception ex )
+			{
+				Log.Error( "Unable to check raw data: " + ex.Message, ex );
+				IsCheckingRawData = false;
+				RaisePropertyChanged( nameof( OpenAllFormPlotsCommand ) );
+				return;
+			}
 
 			foreach( var value in results )
 			{
@@ -638,7 +649,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.Viewmodels
 			// History is switched on only for the duration of this read, and only when the dialog
 			// asks for it and the flag is allowed. The finally block below always restores the
 			// model's earlier UseHistory value, even when the read fails.
-			if( Model.UseHistory != CanUseHistory && UseHistory )
+			if( Model.UseHistory != ( CanUseHistory && UseHistory ) )
 				Model.UseHistory = CanUseHistory && UseHistory;
 
 			using( notifier.PushScope( 100, 0, measurements.Count ) )
@@ -1200,7 +1211,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.Viewmodels
 			try
 			{
 				using var ds = Model.QualityDatabaseFactory.CreateQualityDatabase( Model.Connection, _LoginRequestHandler );
-				await ds.DataServiceRest.UpdateMeasurementValues( dataMeasurements.Select( d => d.dataMeasurement ).ToArray() ).ConfigureAwait( false );
+				await ds.DataServiceRest.UpdateMeasurementValues( dataMeasurements.Select( d => d.dataMeasurement ).ToArray() );
 
 				// Deleted rows are replaced by empty rows for the same measurement and
 				// characteristic, so the rows stay in the grid as unmeasured.
