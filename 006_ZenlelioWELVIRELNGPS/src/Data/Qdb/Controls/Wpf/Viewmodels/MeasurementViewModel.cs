@@ -253,9 +253,9 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.Viewmodels
 		/// <inheritdoc />
 		public override bool Contains(string value, System.Globalization.CultureInfo culture, bool checkName = true)
 		{
-			// Part is null when the part was not found in the inspection plan, and this line then
-			// dereferences it.
-			if (checkName && (culture.CompareInfo.IndexOf(Part.Name, value, System.Globalization.CompareOptions.OrdinalIgnoreCase) >= 0))
+			// Part is null when the part was not found in the inspection plan, and its name is then
+			// not checked.
+			if (checkName && Part != null && (culture.CompareInfo.IndexOf(Part.Name, value, System.Globalization.CompareOptions.OrdinalIgnoreCase) >= 0))
 				return true;
 
 			return base.Contains(value, culture, checkName);
