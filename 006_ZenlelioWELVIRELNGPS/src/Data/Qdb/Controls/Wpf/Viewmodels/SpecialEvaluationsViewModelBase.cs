@@ -118,6 +118,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.Viewmodels
             // Loading must come after GroupingViewModel is assigned, since LoadGroupingSettings
             // cleans up and unsubscribes the existing instance.
             LoadModel();
+            Model.Changed += ModelOnChanged;
         }
         #endregion
 
