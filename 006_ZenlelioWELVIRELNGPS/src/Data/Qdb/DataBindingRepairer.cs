@@ -89,10 +89,12 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb
 			if( dataBinding == null || dataBinding.IsEmpty() )
 				return;
 
-			List<DataName> fixedNames = null;
+			List<DataName> fixedNames = new List<DataName>( dataBinding.CheckedDataNames.Count );
+			var nameFixed = false;
 			// Iterate over all checked names.
 			foreach( var dataName in dataBinding.CheckedDataNames )
 			{
+				var newName = dataName;
 				var entity = _Dependencies.GetEntity( dataName.Path );
 				// A path that no longer resolves but has a stored entity may point to an entry
 				// that has moved; it is looked up by UUID.
@@ -105,15 +107,14 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb
 					// the path was changed, so we fix it here.
 					if( entity != null && entity.Path.IsRoot == false )
 					{
-						if( fixedNames == null )
-							fixedNames = new List<DataName>( dataBinding.CheckedDataNames.Count );
-
-						fixedNames.Add( new DataName( entity ) );
+						newName = new DataName( entity );
+						nameFixed = true;
 					}
 				}
+				fixedNames.Add( newName );
 			}
 			// check and replace modified names
-			if( fixedNames != null && fixedNames.Count > 0 )
+			if( nameFixed )
 				dataBinding.SetCheckedDataNames( fixedNames, false );
 		}
 
