@@ -157,13 +157,11 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.DataBindingService
 			// which GetGenericDataBinding checks first.
 			pageId = _Pages[pageId].GetBasePage().ID;
 
-			// This first check takes no lock. The lookup is repeated under the lock, so an entry
-			// stored meanwhile by another caller is reused rather than replaced.
-			if (_PageDataBindings.TryGetValue(pageId, out DataBindingMonitor dataBinding)) return dataBinding.DataBinding;
-
+			// The lookup takes the lock, as the dictionary is not safe for concurrent reads and
+			// writes, so an entry stored meanwhile by another caller is reused rather than replaced.
 			lock (_SyncObject)
 			{
-				if (_PageDataBindings.TryGetValue(pageId, out dataBinding)) return dataBinding.DataBinding;
+				if (_PageDataBindings.TryGetValue(pageId, out DataBindingMonitor dataBinding)) return dataBinding.DataBinding;
 
 				var pageGenericDataBinding = GetGenericDataBindingForPageId(pageId);
 
