@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Runtime.Serialization;
 using System.Text;
+using System.Threading.Tasks;
 using Xunit;
 using Zenlelio.WELVIREL.Globals.SystemExpressions.Semantics.SystemVariables;
 using Zenlelio.WELVIREL.Globals.SystemExpressions.Semantics.SystemVariables.Dynamics;
@@ -21,6 +22,7 @@ using Zenlelio.WELVIREL.NGPS.Data.Qdb.SystemVars;
 using Zenlelio.WELVIREL.NGPS.Element.MultiCharacteristic;
 using Zenlelio.WELVIREL.PiWeb.Api.RawDataService.Rest;
 using Zenlelio.WELVIREL.PiWeb.Common.Components;
+using Zenlelio.WELVIREL.PiWeb.Common.ProgressNotification;
 using Zenlelio.WELVIREL.PiWeb.Connection.Models;
 using Zenlelio.WELVIREL.PiWeb.Connection.Models.Login.RequestHandlers;
 using Zenlelio.WELVIREL.PiWeb.Serialization.Xml;
@@ -203,6 +205,30 @@ namespace Report.Tests.Data
 
 			Assert.PropertyChanged(provider, nameof(DataProvider.AuthenticatedUser), () => provider.Initialize(new DatabaseConnection { DatabaseUrl = DatabaseFile + ".missing" }, null, LoginRequestHandlerFactory.CreateWithoutContext()));
 			Assert.Null(provider.AuthenticatedUser);
+		}
+
+		/// <summary>File handling on which the user cancels the creation while the file is being created.</summary>
+		private sealed class CancelledFileHandling : IDatabaseFileHandling
+		{
+			public DataProviderTaskManager Manager;
+			public void CreateDatabase(string filename, DatabaseFileType databaseFileType) => Manager.CancelFileCreation(null);
+			public void DeleteDatabase(string filename, DatabaseFileType databaseFileType) { }
+			public void InitializeDatabase(string filename, string qdbConfigurationFile, DatabaseFileType databaseFileType) { }
+			public void SetReadonly(string filename, DatabaseFileType databaseFileType, bool makeReadonly) { }
+			public bool IsValidDatabaseFile(string filename) => true;
+			public void MigrateDatabaseFile(string filename) { }
+		}
+
+		[Fact]
+		public async Task AFileCreationCancelledForAConnectionCanBeStartedAgain()
+		{
+			var fileHandling = new CancelledFileHandling();
+			var manager = fileHandling.Manager = new DataProviderTaskManager(fileHandling, QualityDatabaseFactory.Instance);
+			var connection = new DatabaseConnection { DatabaseUrl = new Uri(Path.Combine(Path.GetTempPath(), "cancelled.dfm")).AbsoluteUri };
+
+			Assert.Null(await manager.CreateDfmFileAsync(DatabaseFile, connection, new Notifier()));
+			Assert.Null(await manager.CreateDfsFileAsync(DatabaseFile, connection, new Notifier()));
+			Assert.Null(await manager.CreateDfmFileAsync(DatabaseFile, connection, new Notifier()));
 		}
 
 		[Fact]

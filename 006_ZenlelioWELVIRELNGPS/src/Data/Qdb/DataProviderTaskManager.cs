@@ -42,14 +42,15 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb
 				// one runs per connection at a time.
 				_CreateFileTasks.Add(databaseConnection, task);
 				await task.RunAsync(notifier).ConfigureAwait(false);
-				// Removal happens only after a normal finish; a cancelled task jumps to the catch
-				// and stays in the dictionary, which blocks a second Add for that connection.
+				// Removal happens after a normal finish; a cancelled task jumps to the catch,
+				// which removes it as well so the connection can be registered again.
 				_CreateFileTasks.Remove(databaseConnection);
 				return databaseConnection2;
 			}
-			catch (TaskCanceledException)
+			catch (OperationCanceledException)
 			{
 				// only one return type - nothing to do here
+				_CreateFileTasks.Remove(databaseConnection);
 				return null;
 			}
 		}
@@ -70,9 +71,10 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb
 				_CreateFileTasks.Remove(databaseConnection);
 				return databaseConnection2;
 			}
-			catch (TaskCanceledException)
+			catch (OperationCanceledException)
 			{
 				// only one return type - nothing to do here
+				_CreateFileTasks.Remove(databaseConnection);
 				return null;
 			}
 		}
