@@ -44,8 +44,8 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb
 
 					// The same definition is looked up twice and cast to each type. Catalog
 					// attributes are imported as their text.
-					var attributeDefinition = configuration.GetDefinition( Entity.Value, attributeId ) as AttributeDefinition;
-					var catalogAttributeDefinition = configuration.GetDefinition( Entity.Value, attributeId ) as CatalogAttributeDefinition;
+					var attributeDefinition = configuration.GetDefinition( Entity.Measurement, attributeId ) as AttributeDefinition;
+					var catalogAttributeDefinition = configuration.GetDefinition( Entity.Measurement, attributeId ) as CatalogAttributeDefinition;
 
 					if (attributeDefinition != null)
 					{
@@ -69,7 +69,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb
 					// Characteristic values use the type of measurement value attribute 1. If that
 					// is undefined, typeMap has no entry and conversion throws
 					// KeyNotFoundException.
-					var definition = configuration.GetDefinition( Entity.Measurement, 1 ) as AttributeDefinition;
+					var definition = configuration.GetDefinition( Entity.Value, 1 ) as AttributeDefinition;
 					if (definition != null)
 					{
 						typeMap[column] = definition.Type;
