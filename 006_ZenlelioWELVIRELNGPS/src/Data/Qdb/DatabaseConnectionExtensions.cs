@@ -360,6 +360,11 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb
 			{
 				using (QdbInterfaces.IQualityDatabase qualityDatabase = databaseFactory.CreateQualityDatabase(connection, loginRequestHandler, DatabaseConnectionTimeouts.DefaultPkiTestTimeout))
 				{
+					if (qualityDatabase is null)
+					{
+						return false;
+					}
+
 					ServiceInformation serviceInformation = qualityDatabase.DataServiceRest.GetServiceInformation(cancellationToken).ConfigureAwait(false).GetAwaiter().GetResult();
 
 					if (serviceInformation?.SecurityEnabled ?? false)
