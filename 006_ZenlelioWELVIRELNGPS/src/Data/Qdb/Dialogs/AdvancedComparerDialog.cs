@@ -103,7 +103,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Dialogs
 				// attribute is used.
 				if (provider.InspectionPlanService.Configuration.IsCharacteristicKey((ushort)2001))
 				{
-					_CharacteristicAttributeComboBox.SelectedValue = (ushort)2001;
+					_CharacteristicAttributeComboBox.SelectedValue = 2001;
 				}
 				else
 				{
@@ -134,7 +134,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Dialogs
 				_MeasurementAttributeComboBox.SelectedIndexChanged -= MeasurementAttributeComboBox_SelectedIndexChanged;
 				if (provider.InspectionPlanService.Configuration.IsMeasurementKey((ushort)4))
 				{
-					_MeasurementAttributeComboBox.SelectedValue = (ushort)4;
+					_MeasurementAttributeComboBox.SelectedValue = 4;
 				}
 				else
 				{
