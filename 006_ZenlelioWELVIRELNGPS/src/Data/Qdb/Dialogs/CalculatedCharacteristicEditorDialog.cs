@@ -160,7 +160,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Dialogs
 		{
 			get
 			{
-				return PathInformation.Combine(ParentPath, new PathElement(InspectionPlanEntity.Char, Guid.NewGuid().ToString()));
+				return _Characteristic ?? PathInformation.Combine(ParentPath, new PathElement(InspectionPlanEntity.Char, Guid.NewGuid().ToString()));
 			}
 		}
 
