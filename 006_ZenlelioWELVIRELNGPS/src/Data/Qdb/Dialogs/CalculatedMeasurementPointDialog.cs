@@ -502,8 +502,9 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Dialogs
 
                     // Each child gets its own copy, so later changes never alter entities already
                     // added. Each copy starts from the previous direction's values, so any key not
-                    // reassigned below carries over.
+                    // reassigned below carries over, except the actual value, which is dropped.
                     commonProperties = new Dictionary<ushort, object>(commonProperties);
+                    commonProperties.Remove(ActualValueKey);
                     commonProperties[DirectionKey] = DataService.Rest.CatalogCollectionExtensions.FindCatalogueEntryWithValue(_InspectionPlanModel.Catalogs, DirectionKey, null, direction, _InspectionPlanModel.Configuration);
 
                     commonProperties[FormulaKey] = BuildFormula(direction);
