@@ -82,10 +82,10 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Dialogs
 			get
 			{
 				var result = new List<RawDataInformation>();
-				// Reads whatever ItemsSource currently holds, so while a search is active only the
-				// visible matches are returned, even if hidden items are checked.
-				if (this.ListBox.ItemsSource != null)
-					foreach (var item in (List<CadDataItem>) this.ListBox.ItemsSource)
+				// Reads the full item list, so checked items hidden by an active search are
+				// returned as well.
+				if (this._ListBoxEntries != null)
+					foreach (var item in this._ListBoxEntries)
 						if (item.Checked)
 							result.Add(item.RawDataInfo);
 
