@@ -62,7 +62,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Dialogs
         private void ApplyChanges()
         {
             this._Page.PageRoot.DataBinding.InspectionPlanFilter = this._CharacteristicFilterControl.InspectionPlanFilter;
-            CharacteristicFilterEntry[] valueFilters = this._CharacteristicFilterControl.GetValueFilters(this._Page.Report.ServiceContainer.GetInstance<IInspectionPlanLookupService>(), this._Page.Report.ServiceContainer.GetInstance<ISettingsService>());
+            CharacteristicFilterEntry[] valueFilters = this._CharacteristicFilterControl.GetValueFilters(this._Page.Report?.ServiceContainer.GetInstance<IInspectionPlanLookupService>(), this._Page.Report?.ServiceContainer.GetInstance<ISettingsService>());
             // Replaces the entire filter array; a null result from the control leaves no plot data
             // filters.
             this._Page.PageRoot.DataBinding.PlotDataFilters = valueFilters != null ? valueFilters.ToArray<IPlotDataFilter>() : null;
