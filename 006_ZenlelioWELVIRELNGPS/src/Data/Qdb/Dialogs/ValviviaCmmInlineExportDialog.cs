@@ -123,7 +123,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Dialogs
             foreach (Guid characteristicUuid in characteristicUuids)
             {
                 IInspectionPlanEntity coordinate = this._InspectionPlanLookupService.GetEntity(characteristicUuid);
-                IInspectionPlanEntity featureGroup = this._InspectionPlanLookupService.GetEntity(coordinate.Path.ParentPath);
+                IInspectionPlanEntity featureGroup = coordinate != null ? this._InspectionPlanLookupService.GetEntity(coordinate.Path.ParentPath) : null;
                 if (featureGroup != null && coordinate.Type == InspectionPlanEntity.Characteristic && featureGroup.Type == InspectionPlanEntity.Characteristic)
                 {
                     string coordinateName = coordinate.Path.Name.ToLowerInvariant();
