@@ -8,6 +8,7 @@ using Zenlelio.WELVIREL.NGPS.Data.Qdb;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.AggregationMeasurements;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.InspectionPlanService;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementService;
+using InspectionPlanFilter = Zenlelio.WELVIREL.NGPS.Data.Qdb.InspectionPlan.Filter.Filter;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.SystemVars;
 using Zenlelio.WELVIREL.NGPS.SystemVariables;
 using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
@@ -78,6 +79,16 @@ namespace Report.Tests.Data
 			var found = Search(service, LastOf(5, conditions), service.GetEntity(Block).Uuid);
 
 			Assert.Equal("Ben", Assert.Single(found).GetAttributeValue(8));
+		}
+
+		[Fact]
+		public void InclusiveTextConditionsKeepAnEntityWithTheSameText()
+		{
+			var service = Connect();
+			var partNumber = service.Configuration.GetDefinition(Entity.Part, 1001);
+
+			foreach (var operation in new[] { Operation.GreaterThanOrEqual, Operation.LessThanOrEqual })
+				Assert.True(new InspectionPlanFilter { CharacteristicCriterias = new[] { new AttributeConditionDescription(partNumber, operation, "B-100") } }.IsDirectMatch(service.GetEntity(Block)));
 		}
 
 		[Fact]

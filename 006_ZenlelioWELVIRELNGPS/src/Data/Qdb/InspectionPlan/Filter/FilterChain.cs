@@ -250,18 +250,20 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.InspectionPlan.Filter
 				case Operation.Equal:
 				case Operation.In:
 					// Equality uses a case-insensitive current-UI-culture comparison. Greater/less
-					// variants treat inclusive and exclusive alike, and the sign is taken relative
+					// variants include equal values only when inclusive, and the sign is taken relative
 					// to the target. For example, target "B" and value "C" gives GreaterThan true.
 					return string.Compare(_TargetString, valueString, true, System.Globalization.CultureInfo.CurrentUICulture) == 0;
 				case Operation.NotEqual:
 				case Operation.NotIn:
 					return string.Compare(_TargetString, valueString, true, System.Globalization.CultureInfo.CurrentUICulture) != 0;
 				case Operation.GreaterThan:
-				case Operation.GreaterThanOrEqual:
 					return string.Compare(_TargetString, valueString, true, System.Globalization.CultureInfo.CurrentUICulture) < 0;
+				case Operation.GreaterThanOrEqual:
+					return string.Compare(_TargetString, valueString, true, System.Globalization.CultureInfo.CurrentUICulture) <= 0;
 				case Operation.LessThan:
-				case Operation.LessThanOrEqual:
 					return string.Compare(_TargetString, valueString, true, System.Globalization.CultureInfo.CurrentUICulture) > 0;
+				case Operation.LessThanOrEqual:
+					return string.Compare(_TargetString, valueString, true, System.Globalization.CultureInfo.CurrentUICulture) >= 0;
 			}
 			// Any other operation accepts every entity.
 			return true;
