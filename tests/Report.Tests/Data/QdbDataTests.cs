@@ -6,14 +6,18 @@ using Zenlelio.WELVIREL.Globals.SystemExpressions.Semantics.SystemVariables;
 using Zenlelio.WELVIREL.Globals.SystemExpressions.Semantics.SystemVariables.Dynamics;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.AggregationMeasurements;
+using Zenlelio.WELVIREL.NGPS.Data.Qdb.InspectionPlan;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.InspectionPlanService;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementService;
 using InspectionPlanFilter = Zenlelio.WELVIREL.NGPS.Data.Qdb.InspectionPlan.Filter.Filter;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.SystemVars;
 using Zenlelio.WELVIREL.NGPS.SystemVariables;
 using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
+using Zenlelio.WELVIREL.PiWeb.Api.Common.Utilities;
 using Zenlelio.WELVIREL.PiWeb.Common.Components;
 using Zenlelio.WELVIREL.PiWeb.InspectionPlan;
+using Zenlelio.WELVIREL.PiWeb.Connection.Models;
+using Zenlelio.WELVIREL.PiWeb.Connection.Models.Login.RequestHandlers.Caching;
 using static Report.Tests.Data.MeasurementData;
 
 namespace Report.Tests.Data
@@ -89,6 +93,15 @@ namespace Report.Tests.Data
 
 			foreach (var operation in new[] { Operation.GreaterThanOrEqual, Operation.LessThanOrEqual })
 				Assert.True(new InspectionPlanFilter { CharacteristicCriterias = new[] { new AttributeConditionDescription(partNumber, operation, "B-100") } }.IsDirectMatch(service.GetEntity(Block)));
+		}
+
+		[Fact]
+		public void AVersionNoteOnASecuredDatabaseNamesTheUserWhoSignedInWithAPassword()
+		{
+			var connection = new DatabaseConnection { DatabaseUrl = "https://qdb.example/secured", ClientAuthenticationMode = ClientAuthenticationMode.None };
+			CredentialCache.Default.AddCredential(new Uri(connection.DatabaseUrl), new UsernamePasswordCredential("alice", "secret"));
+
+			Assert.Equal("[alice]: Part added", VersionInfoCommentGenerator.AddUsernameToVersionInfoComment(connection, true, "Part added"));
 		}
 
 		[Fact]

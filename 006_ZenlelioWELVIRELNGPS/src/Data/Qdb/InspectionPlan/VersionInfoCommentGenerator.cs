@@ -279,10 +279,10 @@ public static class VersionInfoCommentGenerator
 	{
 		var url = new Uri(connection.DatabaseUrl);
 
-		// The stored credential name is used only with security enabled, current-user
-		// authentication and a cached credential for the URL; otherwise the directory user name is
-		// used.
-		return securityEnabled && connection.ClientAuthenticationMode == ClientAuthenticationMode.CurrentUser && CredentialCache.Default.HasCredential(url)
+		// The stored credential name is used only with security enabled, an authentication mode
+		// other than current-user and a cached credential for the URL; otherwise the directory
+		// user name is used.
+		return securityEnabled && connection.ClientAuthenticationMode != ClientAuthenticationMode.CurrentUser && CredentialCache.Default.HasCredential(url)
 			? CredentialCache.Default.GetUsername(new Uri(connection.DatabaseUrl), connection.ClientAuthenticationMode)
 			: ActiveDirectoryHelper.LongUserName.Value;
 	}
