@@ -248,9 +248,8 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb
 		private static IEnumerable<PathInformation> TopLevelOnly(this IEnumerable<PathInformation> paths)
 		{
 			var pathlist = paths.ToList();
-			// Keeps a path unless another, deeper entry in the list lies below it; the depth test
-			// decides which side of each pair is kept.
-			return pathlist.Where(p => !pathlist.Any(parent => p != parent && p.Count < parent.Count && p.IsBelow(parent)));
+			// Keeps a path unless it lies below another, shallower entry in the list.
+			return pathlist.Where(p => !pathlist.Any(parent => p != parent && p.Count > parent.Count && p.IsBelow(parent)));
 		}
 
 		public static async Task<IDataObject> CreateDataObject(AbstractInspectionPlanModel inspectionPlan, ICollection<PathInformation> paths, ILoginRequestHandler loginRequestHandler, bool copyOnlyParts, bool includeRights, bool includeAdditionalData, Notifier notifier, CancellationToken ct)
