@@ -29,12 +29,13 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementSearchCriteria
     }
 
     /// <summary>
-    /// This constructor never subscribes to Changed, so changes on the new inner object are not
-    /// re-raised through this proxy.
+    /// Subscribes to the new inner object's Changed event so its changes are re-raised through
+    /// this proxy.
     /// </summary>
     public AmsSearchCriteriaDescriptionProxy()
     {
       _Ams = new AmsSearchCriteriaDescription( new SearchCriteriaDescription() );
+      _Ams.Changed += AmsOnChanged;
     }
     #endregion
 
