@@ -102,7 +102,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementSearchCriteria
                         throw new InvalidOperationException("The page cannot be null when using "
                                                             + SearchCriteriaMode.UsePerPageSearchCriteria);
 
-                    SearchCriteriaStore.SetSearchCriterion(page.ID, criterion);
+                    SearchCriteriaStore.SetSearchCriterion(page.GetBasePage().ID, criterion);
                     break;
 
                 case SearchCriteriaMode.UseGlobalSearchCriteriaOnly:
