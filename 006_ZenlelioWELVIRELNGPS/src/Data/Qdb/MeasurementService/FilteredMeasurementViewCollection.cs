@@ -130,7 +130,7 @@ internal sealed class FilteredMeasurementViewCollection : IMeasurementViewCollec
       GroupedMeasurement[] array = FilteredMeasurementViewCollection.EmptyMeasurements;
       if (measurementFilterChain != null)
       {
-        array = view.Measurements.Where<GroupedMeasurement>((Func<GroupedMeasurement, bool>) (m => filteredMeasurementUuids.Contains(m.UUID))).ToArray<GroupedMeasurement>();
+        array = view.Measurements.Where<GroupedMeasurement>((Func<GroupedMeasurement, bool>) (m => m != null && filteredMeasurementUuids.Contains(m.UUID))).ToArray<GroupedMeasurement>();
       }
       else
       {
