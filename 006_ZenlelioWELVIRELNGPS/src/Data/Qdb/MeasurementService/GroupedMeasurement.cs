@@ -296,7 +296,11 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementService
             // current definition is used instead, and the value's attributes are carried over.
             foreach (var characteristic in _Characteristics)
             {
-                var measurementValue = _Values[characteristic.Uuid];
+                if (!_Values.TryGetValue(characteristic.Uuid, out var measurementValue))
+                {
+                    continue;
+                }
+
                 var historicalEntity = Time.HasValue ? measurementValue.Characteristic[Time.Value] : null;
 
                 var entity = historicalEntity == null ? new SimpleInspectionPlanEntity(measurementValue.Characteristic.Uuid, measurementValue.Characteristic.Version, measurementValue.Characteristic.Timestamp, measurementValue.Characteristic.Comment, measurementValue.Characteristic.Path, measurementValue.Characteristic.Type) : historicalEntity;
@@ -416,9 +420,11 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementService
                         value = mathInterpreter.GetResult(path => GetMeasurementValue(view, path, inspectionPlanLookupService), GetMeasurementAttribute, Time);
                     }
 
-                    // Keeps the existing value's data and replaces only the number, which is null
+                    // Keeps the existing value's data, if any, and replaces only the number, which is null
                     // when there is no usable interpreter.
-                    _Values[characteristic.Uuid] = new MeasurementValue(_Values[characteristic.Uuid], value);
+                    _Values[characteristic.Uuid] = _Values.TryGetValue(characteristic.Uuid, out var existingValue)
+                        ? new MeasurementValue(existingValue, value)
+                        : new MeasurementValue(UUID, characteristic, value);
                 }
             }
         }
@@ -514,7 +520,10 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementService
 
             foreach (IInspectionPlanEntity characteristic in _Characteristics)
             {
-                MeasurementValue initialMeasurementValue = _Values[characteristic.Uuid];
+                if (!_Values.TryGetValue(characteristic.Uuid, out MeasurementValue initialMeasurementValue))
+                {
+                    continue;
+                }
 
                 double? attributeValue = null;
                 switch (aggregatedValueSelectionType.Value)
