@@ -558,6 +558,8 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementService
 
             var unknownMeasPartUuids = new HashSet<Guid>();
             var readValues = 0;
+            try
+            {
             foreach (var measurement in ds.DataServiceRest.GetMeasurementValues(null, filter).GetAwaiter().GetResult())
             {
                 measDataCache.AddValuesToCache(measurement.Uuid, measurement.Characteristics);
@@ -582,7 +584,11 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementService
                 }
             }
 
-            _InspectionPlanService.BaseModel.OnlineModel.AutoFetch = autoFetch;
+            }
+            finally
+            {
+                _InspectionPlanService.BaseModel.OnlineModel.AutoFetch = autoFetch;
+            }
             unknownMeasPartUuids.ForEach(p => _InspectionPlanService.BaseModel.OnlineModel.InvalidatePart(p));
             return readValues;
         }
