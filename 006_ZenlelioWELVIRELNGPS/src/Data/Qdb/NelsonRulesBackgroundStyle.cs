@@ -138,18 +138,18 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb
     /// <inheritdoc />
     public override void Serialize(IWritableNode node)
     {
-      // A background equal to the element default brush is not written; on reading, the missing
-      // node leaves the default from BeginDeserialization in place.
-      if (_Background != null && !_Background.Equals(Element.Element.DefaultBackgroundBrush))
+      // A background equal to its default is not written; on reading, the missing node leaves
+      // the default from BeginDeserialization in place.
+      if (_Background != null && !_Background.Equals(DefaultBackground))
       {
         node.PushNode("BackgroundRes");
         node.WriteResource(resource: _Background);
         node.PopNode();
       }
 
-      // This write depends on _Background, not on _ViolationBackground, so the violation color is
-      // written only when the normal background differs from the element default.
-      if (_Background != null && !_Background.Equals(Element.Element.DefaultBackgroundBrush))
+      // The violation color is written only when it differs from its default; on reading, the
+      // missing node leaves the default from BeginDeserialization in place.
+      if (_ViolationBackground != null && !_ViolationBackground.Equals(DefaultViolationBackground))
       {
         node.PushNode("ViolationBackgroundRes");
         node.WriteResource(resource: _ViolationBackground);
