@@ -97,6 +97,8 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb
 				var d = (double)value;
 
 				IInspectionPlanEntity? inspectionPlanEntity = dataBindingService.GetEntities(dataBindingSource, false).FirstOrDefault();
+				if (inspectionPlanEntity == null)
+					return null;
 				// Usage is always measured against the Tolerance limit, whatever limit the other
 				// conditions use.
 				toleranceUsage = inspectionPlanEntity.GetLimitUsage(d, WellKnownToleranceLimits.Tolerance, settingsService.ToleranceLimitsConfiguration);
