@@ -138,5 +138,15 @@ namespace Report.Tests.Data
 			Assert.Equal(5.1, grouped[width.Uuid].Value);
 			Assert.Equal(5.2, measurement[width.Uuid].GetDouble(1));
 		}
+
+		[Fact]
+		public void TheSelectionDescriptionWritesABraceInAFilterValueAsItIs()
+		{
+			var service = Connect();
+
+			var text = new QdbSelectionTypeConverter(service).ConvertToString(LastOf(4, OperatorIs(service, "{Anna}")));
+
+			Assert.EndsWith(" {Anna}", text);
+		}
 	}
 }

@@ -86,9 +86,9 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb
                     // connected, so an attribute selection adds no text when it is offline.
                     if (searchCriteria.SpecificSelection.SpecificAttributeConditionSearch != null && _Model.IsConnected)
                     {
-                        // The text is used as a format string with no arguments, so a brace in an
-                        // attribute name or value would make AppendFormat throw a FormatException.
-                        sb.AppendFormat(ConvertAttributeCondition(searchCriteria.SpecificSelection.SpecificAttributeConditionSearch, _Model.Configuration, _Model.Catalogs), Array.Empty<object>());
+                        // The text is appended as it is, so a brace in an attribute name or value
+                        // is written literally.
+                        sb.Append(ConvertAttributeCondition(searchCriteria.SpecificSelection.SpecificAttributeConditionSearch, _Model.Configuration, _Model.Catalogs));
                     }
 
                     break;
@@ -144,7 +144,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb
                         sb.Append(Environment.NewLine);
                     }
 
-                    sb.AppendFormat(ConvertAttributeCondition(condition, _Model.Configuration, _Model.Catalogs), Array.Empty<object>());
+                    sb.Append(ConvertAttributeCondition(condition, _Model.Configuration, _Model.Catalogs));
                 }
             }
             else
