@@ -746,16 +746,11 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.SystemVars
 
             if (planEntity != null)
             {
-                // Unlike the CAD position, this handles only the level and ignores
-                // dependentCharIndex. A null level keeps the resolved entity as it is.
-                if (level != null)
-                {
-                    // Parent() may point beyond the root. GetEntity can then return null, and
-                    // GetCadDirection is called on that result without a further null check.
-                    planEntity = _InspectionPlanService.GetEntity(planEntity.Path.Parent(level.Value));
-                }
+                // Like the CAD position, this handles the level and the dependentCharIndex.
+                // The lookup may return null, which leaves the result null.
+                planEntity = SharedSystemVarsOperations.EvaluateLevelParameters(_InspectionPlanService, planEntity, level, dependentCharIndex);
 
-                var direction = planEntity.GetCadDirection();
+                var direction = planEntity?.GetCadDirection();
                 if (direction != null)
                 {
                     // The direction value is written inside square brackets. A missing direction
