@@ -103,16 +103,16 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.SystemVars.Implementation.Kpi
                 return null;
             }
 
-            // This sums the in-range KPI values themselves, not their count. The result is their
-            // sum divided by the total count, so out-of-range values pull the result down. For
-            // example, {8, 2} with range [5, 10) gives 8 / 2 = 4.
+            // This counts the in-range KPI values. The result is that count divided by the total
+            // count, so it is the share of in-range values. For example, {8, 2} with range
+            // [5, 10) gives 1 / 2 = 0.5.
             double inRange = 0;
 
             foreach (double kpi in kpiValues)
             {
                 if (range.IsInRange(kpi))
                 {
-                    inRange += kpi;
+                    inRange += 1;
                 }
             }
 
