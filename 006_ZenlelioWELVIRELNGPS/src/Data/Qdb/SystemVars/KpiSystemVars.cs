@@ -390,10 +390,9 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.SystemVars
             var calculator = GetKpiCalculator(type, _SettingsService);
             var reducer = new CountingReducer(range);
             var workflow = new GroupedWorkflow<int?>(valuesProvider, calculator, reducer);
-            // Here the merging condition is that MeasurementsAreGrouped returns true, which is not
-            // the condition ComputeKpi uses. Compare the two before aligning counts with
+            // Groups are merged under the same condition ComputeKpi uses, so counts align with
             // contributions.
-            if (type == KpiType.GPI && index == null && MeasurementsAreGrouped(provider))
+            if (type == KpiType.GPI && index == null && !MeasurementsAreGrouped(provider))
             {
                 workflow.SetValueModificator(new GroupMergingValueModificator());
             }
