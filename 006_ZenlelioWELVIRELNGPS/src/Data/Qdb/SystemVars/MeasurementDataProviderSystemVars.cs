@@ -337,7 +337,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.SystemVars
                                     && entity.GetCharacteristicType() == WellKnownCatalogEntries.Characteristic.Type.Attributive)
                                 {
                                     Guid? measCatalogueUUID = entity.GetMeasurementValueCatalogUuid();
-                                    if (measCatalogueUUID != null)
+                                    if (measCatalogueUUID != null && attribute != null)
                                     {
                                         // Catalog entries are looked up by the measured value
                                         // truncated to Int16. A value outside the Int16 range
