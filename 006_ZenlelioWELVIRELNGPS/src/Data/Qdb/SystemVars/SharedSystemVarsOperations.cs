@@ -585,8 +585,8 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.SystemVars
                     break;
                 case "Qdb.ReferenceMeasurement.Value":
                     // This adds the configured definition as is. If the actual-value key is not
-                    // configured, the list receives a null entry.
-                    attributeDefinitions.Add(inspectionPlanService.Configuration.GetDefinition((ushort)AttributeKey.ActualValue));
+                    // configured, nothing is added.
+                    attributeDefinitions.AddRange(new[] { inspectionPlanService.Configuration.GetDefinition((ushort)AttributeKey.ActualValue) }.Where(d => d != null));
                     break;
             }
 
