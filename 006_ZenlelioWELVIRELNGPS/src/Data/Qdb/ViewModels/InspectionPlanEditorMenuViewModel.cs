@@ -224,6 +224,8 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.ViewModels
             // The selection is captured up front because the fetch runs on a worker thread.
             var paths = this.TreeView.SelectedPaths;
 
+            try
+            {
             await this.TaskManager.Run((n, ct) => Task.Run(() =>
             {
                 var ctw = new CancellationTokenWrapper(ct);
@@ -247,6 +249,11 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.ViewModels
                     this.Notifications.Error(ResourceHelper.Get(typeof(InspectionPlanEditorMenuViewModel), "OperationFailed") + "\n\n" + task.Exception?.Message, true);
                 }
             }, ct));
+            }
+            catch (OperationCanceledException)
+            {
+                // A cancelled fetch shows no error.
+            }
         }
         #endregion FetchAll command
 
