@@ -62,9 +62,9 @@ namespace Zenlelio.WELVIREL.NGPS.Data.RawData
 
 		private static PathInformation GetParentPartPath(PathInformation path)
 		{
-			// Characteristics are returned as they are, and every other entity is mapped to its
+			// Parts are returned as they are, and every other entity is mapped to its
 			// parent part path.
-			return path.Type != InspectionPlanEntity.Characteristic ? path.ParentPartPath : path;
+			return path.Type != InspectionPlanEntity.Part ? path.ParentPartPath : path;
 		}
 
 		private IEnumerable<IMeasurementView> GetMeasurements(IDataBindingSource dataBindingSource, DataSourceType dataSourceType)
@@ -354,6 +354,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.RawData
 				(RawData rawData, int sortIndex, GroupedMeasurement measurement)[] loadedRawDatas
 					= rawDataInformation.Where(i => !alreadyFetchedRawDataInformation.ContainsKey(i.Item1))
 					                    .Select(info => GetRawData(fetchedRawData, info))
+					                    .Where(r => r.rawData != null)
 					                    .ToArray();
 				foreach ((RawData rawData, int sortIndex, GroupedMeasurement measurement) in loadedRawDatas)
 				{
