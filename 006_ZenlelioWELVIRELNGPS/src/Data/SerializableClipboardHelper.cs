@@ -212,9 +212,8 @@ public static class SerializableClipboardHelper
         if (dataObject.GetDataPresent(Formats.Text))
         {
           // Text is split on every line break and tab, so a pasted table becomes one flat
-          // row-major array; a trailing line break or tab produces an empty entry that fails to
-          // parse and the whole read returns null.
-          var data = ((string)dataObject.GetData(Formats.Text)!).Split(new[] { "\r\n", "\r", "\n", "\t" }, StringSplitOptions.None);
+          // row-major array; trailing line breaks and tabs are dropped before splitting.
+          var data = ((string)dataObject.GetData(Formats.Text)!).TrimEnd('\r', '\n', '\t').Split(new[] { "\r\n", "\r", "\n", "\t" }, StringSplitOptions.None);
 
           // Text is parsed with the UI culture to mirror how Container.Add(double[], int) writes
           // it.
@@ -913,9 +912,8 @@ public static class SerializableClipboardHelper
 
     public void Add(double value)
     {
-      // Stores directly to the clipboard on its own, replacing the clipboard immediately and
-      // bypassing this container's collected data.
-      SerializableClipboardHelper.Store(new[] { value }, 1);
+      // Adds the value as a single-column array to this container's collected data.
+      Add(new[] { value }, 1);
     }
 
     public void Dispose()
