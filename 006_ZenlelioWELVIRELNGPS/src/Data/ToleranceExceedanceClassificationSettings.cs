@@ -59,7 +59,8 @@ namespace Zenlelio.WELVIREL.NGPS.Data
         /// <inheritdoc />
         public override bool Equals(object obj)
         {
-            return Equals(obj as ToleranceUsageClassificationSettings);
+            var other = obj as ToleranceExceedanceClassificationSettings;
+            return other != null && RangeLimits.SequenceEqual(other.RangeLimits);
         }
 
         /// <inheritdoc />
