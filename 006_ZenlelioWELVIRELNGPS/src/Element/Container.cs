@@ -313,6 +313,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element
             // existing container replaces its contents instead of adding to them.
             _LayoutManager.SetLayout((LayoutDefinition)null);
             Children.Clear();
+            _ElementDescription = null;
 
         }
 
