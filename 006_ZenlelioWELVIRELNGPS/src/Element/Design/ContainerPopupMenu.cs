@@ -80,6 +80,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Design
                 {
                     // Items are rebuilt for each selection so the check marks follow the current
                     // layouts.
+                    _LayoutParentBarItem.Visibility = System.Windows.Visibility.Visible;
                     _LayoutParentBarItem.Items.Clear();
                     var commonLayout = GetCommonLayout();
                     // The default layout always comes first, then a separator, then the rest,
