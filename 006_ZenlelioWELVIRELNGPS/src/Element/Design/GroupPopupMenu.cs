@@ -213,6 +213,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Design
 
             // Check for deletable elements
             var hasNoHandler = true;
+            this._ReleaseGroupBarItem.Visibility = this._CreateSingleGroupsBarItem.Visibility = this._CreateGroupBarItem.Visibility = Visibility.Visible;
             foreach (var elem in this.EditObjects)
             {
                 // One page part or non-deletable element hides all three grouping items and
