@@ -31,10 +31,10 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Design
 
       if (EditObject != null)
       {
+        _PinnedBarItem.Visibility = Visibility.Visible;
         if (EditObject is PagePart)
         {
-          // Page parts hide the entry. It is never made visible again, so the menu should not be
-          // reused for other selections.
+          // Page parts hide the entry; it is shown again for the next other selection.
           _PinnedBarItem.Visibility = Visibility.Collapsed;
         }
 

@@ -116,6 +116,8 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Design
                     _BringForwardToolStripMenuItem.IsEnabled = _SendBackwardToolStripMenuItem.IsEnabled = false;
             }
 
+            _BringToFrontBarItem.Visibility = _SendToBackBarItem.Visibility = _BringForwardToolStripMenuItem.Visibility = _SendBackwardToolStripMenuItem.Visibility = Visibility.Visible;
+
             // When a PagePart is located on the page, than prohibit Z-Reordering, because PageParts are always drawn at the front and can not overlayed
             foreach (Element item in EditObjects)
             {
