@@ -69,10 +69,9 @@ namespace Zenlelio.WELVIREL.NGPS.Element
             if ( elements == null || elements.Length == 0 )
                 return;
 
-            // The passed elements become a read-only list. After this, Add, Insert, Remove, Move
-            // and Clear on this collection fail on the inner list, so only the set-index path,
-            // which replaces items, can still change it.
-            ReadOnlyCollection<Element> copy = new List<Element>( elements ).AsReadOnly();
+            // The passed elements are copied into a new list, which stays modifiable through
+            // Add, Insert, Remove, Move, Clear and the set-index path.
+            List<Element> copy = new List<Element>( elements );
             _List = copy;
 
             // Every parent is set before any event fires, so handlers already see consistent
