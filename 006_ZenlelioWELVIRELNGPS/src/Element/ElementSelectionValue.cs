@@ -59,12 +59,14 @@ namespace Zenlelio.WELVIREL.NGPS.Element
             if (other.SortKey.HasValue)
             {
                 if (this.SortKey.HasValue)
-                    return other.SortKey.Value.CompareTo(this.SortKey.Value);
+                    return this.SortKey.Value.CompareTo(other.SortKey.Value);
             }
             // A value with a sort key sorts before one without; two values without keys fall back
             // to natural text order, so "Item 2" precedes "Item 10".
             if (other.SortKey.HasValue)
                 return 1;
+            if (this.SortKey.HasValue)
+                return -1;
             return StringLogicalComparer.Default.Compare(Text, other.Text);
         }
     }
