@@ -62,7 +62,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element
 
         // The delta must be taken before Transform.Size is set, because Height reads from
         // Transform. Its X is zero, so the content width stays the same.
-        var contentDelta = new Vector( 0, ( this.Height - value ).AsMm );
+        var contentDelta = new Vector( 0, ( value - this.Height ).AsMm );
         this.Transform.Size = new UnitSize( this.Transform.Size.Width, value );
         this.Page.Content.Transform.Size = new UnitSize( (Vector)this.Page.Content.Transform.Size.AsMm - contentDelta, PageUnit.Mm );
       }
