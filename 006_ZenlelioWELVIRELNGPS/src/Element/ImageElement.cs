@@ -169,7 +169,10 @@ namespace Zenlelio.WELVIREL.NGPS.Element
             }
             set
             {
-                this.Set(ref this._AutoRotation, value);
+                if (this.Set(ref this._AutoRotation, value))
+                {
+                    this._DestinationRect = null;
+                }
             }
         }
 
