@@ -111,7 +111,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Label
             }
             else if (subCategory != null)
             {
-                categories = this._SystemVarCollection.Where(v => !v.Internal && v.Category.Key == category.Key && v.SubCategory.Key == subCategory.Key)
+                categories = this._SystemVarCollection.Where(v => !v.Internal && v.Category.Key == category.Key && v.SubCategory?.Key == subCategory.Key)
                     .GroupBy(v => v.Category, v => v.SubCategory)
                     .OrderBy(v => v.Key);
             }
@@ -186,9 +186,11 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Label
         {
             base.EditObjectsChanged();
 
-            // The proposal submenu is neither cleared here nor removed from MenuItems. Only the
-            // variable submenu is reset.
+            // Both the proposal submenu and the variable submenu are reset, and the proposal
+            // submenu is taken out of MenuItems until it is rebuilt.
             _VariableBarItem.Items.Clear();
+            _ProposedVariableBarItem.Items.Clear();
+            MenuItems.Remove(_ProposedVariableBarItem);
             if (Label?.Page?.Report != null)
             {
                 _SampleValuePreviewElement = Label;
