@@ -322,11 +322,11 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Line
                     _TransformMatrix *= Element.Parent.GlobalRenderTransform.Value;
                 }
 
-                var matrix = Line.GlobalRenderTransform.Value;
+                var matrix = _TransformMatrix;
                 var pts = new List<Point>(Line.Edges.Count);
-                // The delta is added in element space before the global transform, which matches
+                // The edges are mapped with the moved transform, which matches
                 // how PerformModification shifts Transform.Location.
-                pts.AddRange(Line.Edges.Select(edge => matrix.Transform(edge._Location.AsMm + modification.Delta)));
+                pts.AddRange(Line.Edges.Select(edge => matrix.Transform(edge._Location.AsMm)));
                 dc.DrawGeometry(null, CreatePreviewPen(zoom), WpfTools.CreatePolygonGeometry(false, true, pts));
             }
         }
@@ -732,7 +732,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Line
             {
                 Line.Text.Anchor += ((LineTextModification) modification).AnchorDelta;
             }
-            else if (modification.Source is LineLabelElement)
+            else if (modification != null && modification.Source is LineLabelElement)
             {
                 Line.Text.ModificationHelper.PerformModification(modification, snapToGrid);
             }
