@@ -426,6 +426,14 @@ namespace Zenlelio.WELVIREL.NGPS.Element
       if (_Thumbnail != null && thumbnail != null && thumbnail.Length == _Thumbnail.Length && _Thumbnail.SequenceEqual(thumbnail))
         return;
 
+      // A multi-part parent has no buffer; its thumbnail is kept and written separately.
+      if (!HasSerializedMesh)
+      {
+        GetMeshModel().Thumbnail = thumbnail;
+        _Thumbnail = thumbnail?.ToArray(); // create local copy
+        return;
+      }
+
       using (ChunkedMemoryStream updatedStream = new ChunkedMemoryStream())
       {
         MeshModel file = GetMeshModel();
