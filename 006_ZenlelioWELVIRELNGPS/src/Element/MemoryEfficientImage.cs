@@ -397,6 +397,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element
 
 			// If we have a race condition here we don't care. Last one wins. Each one is valid.
 			Interlocked.Exchange( ref _ImageSource, new WeakThreadReference( imageSource ) );
+			_ImageSourceRenderOptions = renderOptions;
 
 			return imageSource;
 		}
@@ -517,6 +518,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element
 				}
 			}
 
+			stream.Position = 0;
 			return stream.DecompressBytes().ToStream();
 		}
 
