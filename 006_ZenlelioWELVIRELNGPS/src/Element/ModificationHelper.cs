@@ -265,7 +265,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element
       {
         //consinder element transformations
         locationDelta = new Vector(Element.Transform.MirrorH ? locationDelta.X * -1 : locationDelta.X, locationDelta.Y);
-        locationDelta = new Vector(Element.Transform.MirrorV ? locationDelta.X * -1 : locationDelta.X, locationDelta.Y);
+        locationDelta = new Vector(locationDelta.X, Element.Transform.MirrorV ? locationDelta.Y * -1 : locationDelta.Y);
 
         //calculate rotaion angle
         RotatableModificationPoint rotPoint = point as RotatableModificationPoint;
@@ -773,6 +773,10 @@ namespace Zenlelio.WELVIREL.NGPS.Element
             double lineLength = Math.Max(1, Math.Min(5, 10 / zoom));
 
             //when there is no explicit direction - all lines where very different to your perception while changing connection points
+            if (directionInPageSpace == null)
+            {
+              continue;
+            }
             dc.DrawLine(auraPen, point.AsMm, point.AsMm + directionInPageSpace.Value * lineLength);
           }
         }
