@@ -103,26 +103,26 @@ namespace Zenlelio.WELVIREL.NGPS.Element
                 string value44 = reader.GetAttribute("a44");
 
                 CultureInfo info = CultureInfo.InvariantCulture;
-                // German parsing is chosen only if all sixteen values contain a comma after their
+                // German parsing is chosen if any of the sixteen values contains a comma after its
                 // first character. Under the invariant culture a comma is a group separator, so
                 // "1,5" would parse to 15 rather than fail, and this check has to come before
                 // parsing. A missing attribute makes IndexOf throw here, which sends control to
                 // the catch block.
-                if ((value11.IndexOf(',') > 0) &&
-                    (value12.IndexOf(',') > 0) &&
-                    (value13.IndexOf(',') > 0) &&
-                    (value14.IndexOf(',') > 0) &&
-                    (value21.IndexOf(',') > 0) &&
-                    (value22.IndexOf(',') > 0) &&
-                    (value23.IndexOf(',') > 0) &&
-                    (value24.IndexOf(',') > 0) &&
-                    (value31.IndexOf(',') > 0) &&
-                    (value32.IndexOf(',') > 0) &&
-                    (value33.IndexOf(',') > 0) &&
-                    (value34.IndexOf(',') > 0) &&
-                    (value41.IndexOf(',') > 0) &&
-                    (value42.IndexOf(',') > 0) &&
-                    (value43.IndexOf(',') > 0) &&
+                if ((value11.IndexOf(',') > 0) ||
+                    (value12.IndexOf(',') > 0) ||
+                    (value13.IndexOf(',') > 0) ||
+                    (value14.IndexOf(',') > 0) ||
+                    (value21.IndexOf(',') > 0) ||
+                    (value22.IndexOf(',') > 0) ||
+                    (value23.IndexOf(',') > 0) ||
+                    (value24.IndexOf(',') > 0) ||
+                    (value31.IndexOf(',') > 0) ||
+                    (value32.IndexOf(',') > 0) ||
+                    (value33.IndexOf(',') > 0) ||
+                    (value34.IndexOf(',') > 0) ||
+                    (value41.IndexOf(',') > 0) ||
+                    (value42.IndexOf(',') > 0) ||
+                    (value43.IndexOf(',') > 0) ||
                     (value44.IndexOf(',') > 0))
                 {
                     // Under this culture "1,5" parses to 1.5.
