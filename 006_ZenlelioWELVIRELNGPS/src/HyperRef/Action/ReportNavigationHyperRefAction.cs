@@ -160,9 +160,9 @@ namespace Zenlelio.WELVIREL.NGPS.HyperRef.Action
                    ApplySearchCriteriaMode.GetHashCode() ^
                    NewMonitorInstance.GetHashCode() ^
                    (ReportPath != null ? ReportPath.GetHashCode() : 0) ^
-                   (PageFilterGroups != null ? PageFilterGroups.GetHashCode() : 0) ^
-                   (PageFilterNames != null ? PageFilterNames.GetHashCode() : 0) ^
-                   (PageFilterKeywords != null ? PageFilterKeywords.GetHashCode() : 0) ^
+                   GetFilterHashCode(PageFilterGroups) ^
+                   GetFilterHashCode(PageFilterNames) ^
+                   GetFilterHashCode(PageFilterKeywords) ^
                    UseMultiType.GetHashCode() ^
                    UseDataNames.GetHashCode() ^
                    UseInspectionPlanFilter.GetHashCode() ^
@@ -172,6 +172,19 @@ namespace Zenlelio.WELVIREL.NGPS.HyperRef.Action
         public override bool Equals(object obj)
         {
             return Equals(obj as ReportNavigationHyperRefAction);
+        }
+
+        private static int GetFilterHashCode(string[] values)
+        {
+            var hash = 0;
+            if (values == null)
+                return hash;
+            unchecked
+            {
+                foreach (var value in values)
+                    hash = hash * 31 + (value != null ? StringComparer.OrdinalIgnoreCase.GetHashCode(value) : 0);
+            }
+            return hash;
         }
 
         #endregion
