@@ -73,7 +73,7 @@ namespace Zenlelio.WELVIREL.NGPS.HyperRef.ViewModel
          {
             // Parent is remembered even while Interactive is on, so turning Interactive off can
             // restore it.
-            if (Set(ref _Parent, value))
+            if (Set(ref _Parent, value) && !_Interactive)
                _Action.Parent = value;
          }
       }
