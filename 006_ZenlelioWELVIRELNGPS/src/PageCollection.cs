@@ -392,9 +392,9 @@ namespace Zenlelio.WELVIREL.NGPS
 
                 // The PageFilter might return an empty collection
                 var viewPages = new ReadOnlyList<Page>(PageFilter.FilterPages(_AllPages, _FlaggedPages, false));
-                // The fallback condition checks the old view, not the new filter result. It
-                // applies when the previous view was empty, for example on the first build.
-                if (_ViewPages.Count == 0)
+                // The fallback condition checks the new filter result. It applies when the
+                // filter produced no pages.
+                if (viewPages.Count == 0)
                 {
                     viewPages = new ReadOnlyList<Page>(_AllPages.Where(p => !p.IsDisposed && !p.IsFollowingPage && p.Visible));
                 }
