@@ -252,7 +252,7 @@ namespace Zenlelio.WELVIREL.NGPS.Property.ViewModels
             bool returnValue = !HasDifferentValues;
             if (returnValue && performExecute)
             {
-                SerializableClipboardHelper.Store(Text);
+                SerializableClipboardHelper.Store(Model.Value);
             }
             return returnValue;
         }

@@ -85,7 +85,7 @@ namespace Zenlelio.WELVIREL.NGPS.Property.ViewModels
 
 			if ( result && performExecute )
 			{
-				SerializableClipboardHelper.Store( Text );
+				SerializableClipboardHelper.Store( Model.Value );
 			}
 
 			return result;
