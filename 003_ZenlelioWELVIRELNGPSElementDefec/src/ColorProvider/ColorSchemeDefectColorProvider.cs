@@ -193,16 +193,10 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Defect.ColorProvider
                     // result of 3 selects scheme entry 3.
                     index = Convert.ToInt32( objIndex );
                 }
-                catch (FormatException)
+                catch (Exception exception) when (exception is FormatException || exception is InvalidCastException)
                 {
-                    // A key that cannot be parsed as a number falls back to index 0; overflow
-                    // is not caught here.
-                    index = 0;
-                }
-                catch (InvalidCastException)
-                {
-                    // A key that cannot be converted to a number, such as a UUID, also falls
-                    // back to index 0.
+                    // A key that cannot be parsed or converted to a number, such as a UUID, falls
+                    // back to index 0; overflow is not caught here.
                     index = 0;
                 }
 
