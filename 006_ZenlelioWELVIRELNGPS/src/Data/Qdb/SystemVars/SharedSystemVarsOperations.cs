@@ -586,7 +586,11 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.SystemVars
                 case "Qdb.ReferenceMeasurement.Value":
                     // This adds the configured definition as is. If the actual-value key is not
                     // configured, nothing is added.
-                    attributeDefinitions.AddRange(new[] { inspectionPlanService.Configuration.GetDefinition((ushort)AttributeKey.ActualValue) }.Where(d => d != null));
+                    var actualValueDefinition = inspectionPlanService.Configuration.GetDefinition((ushort)AttributeKey.ActualValue);
+                    if (actualValueDefinition != null)
+                    {
+                        attributeDefinitions.Add(actualValueDefinition);
+                    }
                     break;
             }
 
