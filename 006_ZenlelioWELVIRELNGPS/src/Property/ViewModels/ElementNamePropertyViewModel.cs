@@ -118,6 +118,12 @@ namespace Zenlelio.WELVIREL.NGPS.Property.ViewModels
             _ReferencesTable.Clear();
             List<ILabelElement> labelElements = Model.GetWrappedObjects()
                                     .OfType<ILabelElement>().ToList();
+            if (labelElements.Count == 0)
+            {
+                ReferenceCount = 0;
+                IsValidNameDefined = false;
+                return;
+            }
 
             IEnumerable<IConnectedElementsProvider> labelParentElements = Zenlelio.WELVIREL.NGPS.Globals.ElementFinder
                                     .FindAll<Zenlelio.WELVIREL.NGPS.Element.Element>(((Zenlelio.WELVIREL.NGPS.Element.Element)labelElements.First()).Page, false).OfType<IConnectedElementsProvider>();
