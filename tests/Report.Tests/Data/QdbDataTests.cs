@@ -1,5 +1,7 @@
 using System;
+using System.IO;
 using System.Linq;
+using System.Text;
 using Xunit;
 using Zenlelio.WELVIREL.Globals.SystemExpressions;
 using Zenlelio.WELVIREL.Globals.SystemExpressions.Semantics.SystemVariables;
@@ -12,6 +14,7 @@ using Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementService;
 using InspectionPlanFilter = Zenlelio.WELVIREL.NGPS.Data.Qdb.InspectionPlan.Filter.Filter;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.SystemVars;
 using Zenlelio.WELVIREL.NGPS.SystemVariables;
+using Zenlelio.WELVIREL.NGPS.QdbExplorer.Weldetro;
 using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
 using Zenlelio.WELVIREL.PiWeb.Api.Common.Utilities;
 using Zenlelio.WELVIREL.PiWeb.Common.Components;
@@ -147,6 +150,23 @@ namespace Report.Tests.Data
 			var text = new QdbSelectionTypeConverter(service).ConvertToString(LastOf(4, OperatorIs(service, "{Anna}")));
 
 			Assert.EndsWith(" {Anna}", text);
+		}
+
+		[Fact]
+		public void TheTransferFileNamesAPartWithoutANameAttributeAfterItsPathEvenWhenACharacteristicSitsUnderTheRoot()
+		{
+			// Height sits directly under the root; Block has no name attribute (key 1002).
+			var plan = new InspectionPlanCollection(new InspectionPlanBase[]
+			{
+				new InspectionPlanCharacteristic { Uuid = Guid.NewGuid(), Path = PathInformation.Root + PathElement.Char("Height") },
+				new InspectionPlanPart { Uuid = Guid.NewGuid(), Path = Block },
+				new InspectionPlanCharacteristic { Uuid = Guid.NewGuid(), Path = Length },
+			});
+			var stream = new MemoryStream();
+
+			new WeldetroWriter(stream, new Configuration(), new Catalog[0]).WriteDFD(plan);
+
+			Assert.Contains("K1002/1 Block", Encoding.Default.GetString(stream.ToArray()));
 		}
 	}
 }

@@ -80,7 +80,7 @@ namespace Zenlelio.WELVIREL.NGPS.QdbExplorer.Weldetro
 				partNumberTable.Add(part.Path, partCounter);
 				string name = part.Path.Name;
 
-				if (partsWithRef)
+				if (partsWithRef && part.Path.IsRoot)
 				{
 					name = part.GetAttribute((ushort)1002)?.Value ?? "Root";
 				}
