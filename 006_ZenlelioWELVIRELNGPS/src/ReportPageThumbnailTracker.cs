@@ -53,6 +53,7 @@ namespace Zenlelio.WELVIREL.NGPS {
 		/// <param name="enable">if set to <c>true</c> [enable].</param>
 		public void SetEnabledInternal(bool enable) {
 			_IsEnabled = enable;
+			_Timer.Tag = enable;
 			_Timer.Stop();
 			if (enable)
 				_Timer.Start();
