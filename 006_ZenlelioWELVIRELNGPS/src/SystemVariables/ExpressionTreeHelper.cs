@@ -797,10 +797,18 @@ namespace Zenlelio.WELVIREL.NGPS.SystemVariables
 						_Offset = 0;
 						_Level = 0;
 
-						while (_Offset < _CaretOffset && FindBracketInMathArea(_OpenBracket, searchLevel))
+						while (_Offset < _CaretOffset)
 						{
-							result = _Offset;
-							_Offset++;
+							if (HandleNextMathArea(_OpenBracket, searchLevel))
+							{
+								result = _Offset;
+								_Offset++;
+								while (_Offset < _CaretOffset && FindBracketInMathArea(_OpenBracket, searchLevel))
+								{
+									result = _Offset;
+									_Offset++;
+								}
+							}
 						}
 
 						return result;

@@ -72,6 +72,12 @@ namespace Report.Tests.Core
 			Assert.Equal(new[] { "ReportName", "Creator" }, dependencies.Select(v => v.Name));
 		}
 
+		[Fact]
+		public void TheMatchingBracketOfAClosingBracketLiesInItsOwnMathArea()
+		{
+			Assert.Equal(9, ExpressionTreeHelper.FindMatchingBracket("${(1)} ${(2)}", 11));
+		}
+
 		/// <summary>
 		/// The variables of a report, as its constructor registers them.
 		/// </summary>
