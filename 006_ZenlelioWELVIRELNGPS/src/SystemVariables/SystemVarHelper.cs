@@ -151,6 +151,11 @@ namespace Zenlelio.WELVIREL.NGPS.SystemVariables
 
         static SystemVar[] ExtractSystemVariables( string expression, ISystemVarCollection systemVarCollection )
         {
+            return ExtractSystemVariables( expression, systemVarCollection, new HashSet<SystemVar>( SystemVarComparer.Instance ) );
+        }
+
+        static SystemVar[] ExtractSystemVariables( string expression, ISystemVarCollection systemVarCollection, HashSet<SystemVar> visited )
+        {
             if( systemVarCollection == null )
                 throw new ArgumentNullException( nameof( systemVarCollection ) );
 
@@ -163,13 +168,15 @@ namespace Zenlelio.WELVIREL.NGPS.SystemVariables
                     case UserDefinedSystemVar userdefinedVar:
                         // User-defined variables are expanded recursively into the variables their
                         // own expressions use, so the result lists only leaf variables. A
-                        // user-defined variable whose expression refers back to itself would
-                        // recurse without end.
-                        result.AddRange( ExtractSystemVariables( userdefinedVar.Expression, systemVarCollection ) );
+                        // user-defined variable that was already expanded is skipped, so an
+                        // expression that refers back to itself ends the recursion.
+                        if( visited.Add( userdefinedVar ) )
+                            result.AddRange( ExtractSystemVariables( userdefinedVar.Expression, systemVarCollection, visited ) );
                         break;
 
                     case UserdefinedWritableSystemVar userdefinedWritableSystemVar:
-                        result.AddRange( ExtractSystemVariables( userdefinedWritableSystemVar.Expression, systemVarCollection ) );
+                        if( visited.Add( userdefinedWritableSystemVar ) )
+                            result.AddRange( ExtractSystemVariables( userdefinedWritableSystemVar.Expression, systemVarCollection, visited ) );
                         break;
 
                     default:

@@ -73,6 +73,18 @@ namespace Report.Tests.Core
 		}
 
 		[Fact]
+		public void UserDefinedVariablesThatReferToEachOtherDependOnTheLeafVariablesTheyReach()
+		{
+			var checker = new UserDefinedSystemVar("Checker", "${Reviewer}");
+			var reviewer = new UserdefinedWritableSystemVar("Reviewer", SystemExpressionEngine.ThreadInstance.Parse("${Checker} ${Creator}", true), new string[0], "${Checker} ${Creator}");
+			var variables = new CompoundSystemVarCollection(ReportVariables(), new UserdefinedSystemVarsCollection { checker, reviewer });
+
+			var dependencies = SystemVarHelper.GetVariables(new DependentElement("checked by ${Checker}"), variables);
+
+			Assert.Equal(new[] { "Creator" }, dependencies.Select(v => v.Name));
+		}
+
+		[Fact]
 		public void TheMatchingBracketOfAClosingBracketLiesInItsOwnMathArea()
 		{
 			Assert.Equal(9, ExpressionTreeHelper.FindMatchingBracket("${(1)} ${(2)}", 11));
