@@ -79,9 +79,13 @@ namespace Zenlelio.WELVIREL.NGPS.SystemVariables.ViewModels
             // previous tree while the new one is built.
             Result = null;
 
+            var tree = _Tree;
             var builder = new TreeBuilder(Model, _UserData, _FormatInformation, rootOnly);
-            await Task.Run(() => builder.Run(_Tree));
-            Result = builder.Result;
+            await Task.Run(() => builder.Run(tree));
+            if (ReferenceEquals(_Tree, tree))
+            {
+                Result = builder.Result;
+            }
 
             IsRunning = false;
         }
