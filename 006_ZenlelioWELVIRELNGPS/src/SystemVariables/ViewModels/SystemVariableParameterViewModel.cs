@@ -43,7 +43,7 @@ namespace Zenlelio.WELVIREL.NGPS.SystemVariables.ViewModels
 			// Starts equal to the declared type so that TypedValue converts correctly before
 			// anyone overrides it.
 			CalculatedDataType = DataType;
-			DefaultValue = TypeTools.ValueToExpression( Model.GetDefaultValue(), CultureInfo.CurrentCulture );
+			DefaultValue = TypeTools.ValueToExpression( Model.GetDefaultValue(), CultureInfo.InvariantCulture );
 			// This reads IsOptional, so it must run after IsOptional is assigned above.
 			DescriptionHeader = CreateDescriptionHeader();
 
@@ -66,7 +66,7 @@ namespace Zenlelio.WELVIREL.NGPS.SystemVariables.ViewModels
 
 			if( Model.HasCustomDefaultValue )
 			{
-				Value = Model.GetDefaultLiteral( CultureInfo.CurrentCulture );
+				Value = Model.GetDefaultLiteral( CultureInfo.InvariantCulture );
 			}
 
 			// Without a custom default, Value stays null. The selection then matches an option

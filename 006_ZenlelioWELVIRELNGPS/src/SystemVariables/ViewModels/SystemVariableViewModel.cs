@@ -274,7 +274,7 @@ namespace Zenlelio.WELVIREL.NGPS.SystemVariables.ViewModels
 				var model = parameter.Model;
 				parameter.PropertyChanged -= this.ParameterOnPropertyChanged;
 				parameter.Value = model.HasCustomDefaultValue
-					? model.GetDefaultLiteral(CultureInfo.CurrentCulture)
+					? model.GetDefaultLiteral(CultureInfo.InvariantCulture)
 					: null;
 				parameter.CalculatedDataType = parameter.DataType;
 				// Only the first N parameters are shown as used, where N is the parameter count of
