@@ -114,11 +114,10 @@ namespace Zenlelio.WELVIREL.NGPS.SystemVariables.ViewModels
 			get { return mIsLiveUpdateEnabled; }
 			set
 			{
-				// Always detach first, so that repeated sets or a failed Set never subscribe the
-				// handler twice.
-				mEditor.PropertyChanged -= this.EditorOnPropertyChanged;
+				// Detach first on every change, so that the handler is never subscribed twice.
 				if (Set(ref mIsLiveUpdateEnabled, value))
 				{
+					mEditor.PropertyChanged -= this.EditorOnPropertyChanged;
 					if (value)
 					{
 						mEditor.PropertyChanged += this.EditorOnPropertyChanged;
