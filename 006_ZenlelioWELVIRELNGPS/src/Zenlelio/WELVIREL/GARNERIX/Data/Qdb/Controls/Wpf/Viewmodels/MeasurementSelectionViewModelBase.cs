@@ -185,8 +185,14 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.Viewmodels
 				if (_SelectedSearchStrategy == MeasurementSearchStrategy.ByAttribute)
 				{
 					// Returning to ByAttribute reloads or creates the single attribute condition.
-					// This works because Model.SearchStrategy has not yet been updated: Save runs
-					// below.
+					// Model.SearchStrategy is updated first because LoadFilterCondition reads it;
+					// Save runs below.
+					Model.SearchStrategy = _SelectedSearchStrategy;
+					if (Model.SpecificSelection == null)
+					{
+						Model.SpecificSelection = new SpecificSelectionCriteria();
+					}
+
 					LoadFilterCondition(Model);
 				}
 
@@ -343,11 +349,11 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.Viewmodels
 				_MeasurementTableViewModel.SelectedItemsChanged += MeasurementsTableDialog_SelectedMeasurementsOnChanged;
 			}
 
-			// The limiting flag is cleared while the dialog is open and restored only when the
+			// The limiting flag is set while the dialog is open and restored only when the
 			// result is not true. A confirmed selection goes through the selection-changed
-			// handler, so the flag stays false.
+			// handler, so the flag stays true.
 			var isLimitingSearchResultValue = _IsLimitingSearchResult;
-			_IsLimitingSearchResult = false;
+			_IsLimitingSearchResult = true;
 			Messenger.Send(new RequestViewMessage(this, _MeasurementTableViewModel, result =>
 			{
 				if (result != true)
@@ -443,9 +449,6 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.Viewmodels
 			CreateFilterConditionEditorViewModel();
 			LoadFilterConditionSettings();
 
-			// CreateFilterConditionEditorViewModel already subscribes this handler, so after a
-			// reload FilterConditionsModelOnChanged runs twice for each editor change.
-			FilterConditionEditorViewModel.Model.Changed += FilterConditionsModelOnChanged;
 			// Raising PropertyChanged with an empty name tells WPF bindings that every property
 			// may have changed, so the view refreshes after a reload without listing each
 			// property.
@@ -590,7 +593,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.Viewmodels
 		{
 			// The initial attribute key is applied only when the strategy is not ByAttribute and
 			// no condition has been saved, so a user's saved condition is never overwritten.
-			var isSpecificCriteriaConditionUndefined = Model.SearchStrategy != MeasurementSearchStrategy.ByAttribute && Model.SpecificSelection.SpecificAttributeConditionSearch == null;
+			var isSpecificCriteriaConditionUndefined = Model.SearchStrategy != MeasurementSearchStrategy.ByAttribute && Model.SpecificSelection?.SpecificAttributeConditionSearch == null;
 			if (!isSpecificCriteriaConditionUndefined)
 			{
 				return;
