@@ -98,7 +98,7 @@ namespace Zenlelio.WELVIREL.Globals
         {
             // An empty string counts as absent, the same as in the fallback lookup.
             // HasSpecificValue can therefore be true while this returns null.
-            if (_CultureValueMap.ContainsKey(culture) && !_CultureValueMap[culture].Equals(string.Empty))
+            if (_CultureValueMap.ContainsKey(culture) && !string.IsNullOrEmpty(_CultureValueMap[culture]))
             {
                 return _CultureValueMap[culture];
             }
@@ -124,7 +124,7 @@ namespace Zenlelio.WELVIREL.Globals
                     culture = CultureInfo.GetCultureInfo("en");
                 }
 
-                if (_CultureValueMap.ContainsKey(culture) && !_CultureValueMap[culture].Equals(string.Empty))
+                if (_CultureValueMap.ContainsKey(culture) && !string.IsNullOrEmpty(_CultureValueMap[culture]))
                 {
                     found = true;
                     return _CultureValueMap[culture];
