@@ -138,6 +138,22 @@ namespace Report.Tests.Core
 		}
 
 		[Fact]
+		public void Type3StudyWithoutSpreadIsNotAcceptableAgainstTheTotalVariation()
+		{
+			var configuration = new GageStudyConfiguration();
+			configuration.Type3StudyConfiguration.ReferenceFigure = ReferenceFigure.TotalVariation;
+			var identical = new StudyValues(Characteristic(10.0, 0.001))
+				.Add("P1", null, 10.0, 10.0).Add("P2", null, 10.0, 10.0).Add("P3", null, 10.0, 10.0);
+
+			var result = Calculate("Type3GageStudyCalculator", "Calculate_ARM", identical, configuration);
+			Check(result, configuration);
+
+			// R&R over a total variation of 0 is not a number, which no limit accepts
+			Assert.True(double.IsNaN(Get<double?>(result, "PercentRR").Value));
+			Assert.Equal("StudyResultNotAcceptable", Get<string>(result, "StudyResultText"));
+		}
+
+		[Fact]
 		public void StudiesRefuseTooFewOrUnevenValues()
 		{
 			var configuration = new GageStudyConfiguration();

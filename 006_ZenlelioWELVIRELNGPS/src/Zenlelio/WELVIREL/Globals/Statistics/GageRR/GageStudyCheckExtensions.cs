@@ -18,12 +18,12 @@ namespace Zenlelio.WELVIREL.Globals.Statistics.GageRR
 
             if (lowerIsBetter)
             {
-                // Written as negated comparisons so that NaN fails every test and ends as
+                // Written as inclusive comparisons so that NaN fails every test and ends as
                 // NotCapable. Example: limits 0.05 and 0.05, value 0.04 gives Capable, 0.06 gives
                 // NotCapable.
-                if (!(value > check.PartlyCapabilityLimit))
+                if (value <= check.PartlyCapabilityLimit)
                 {
-                    if (!(value > check.CapabilityLimit))
+                    if (value <= check.CapabilityLimit)
                     {
                         return GageStudyResult.Capable;
                     }
@@ -36,9 +36,9 @@ namespace Zenlelio.WELVIREL.Globals.Statistics.GageRR
 
             // Mirror case for higher-is-better values such as Cg: at or above a limit counts as
             // reaching it.
-            if (!(value < check.PartlyCapabilityLimit))
+            if (value >= check.PartlyCapabilityLimit)
             {
-                if (!(value < check.CapabilityLimit))
+                if (value >= check.CapabilityLimit)
                 {
                     return GageStudyResult.Capable;
                 }
