@@ -175,6 +175,12 @@ namespace Report.Tests.Core
 			var noPart = new StudyValues(Characteristic(10.0, 0.001)).Add("", null, 10.0, 10.1);
 			error = Assert.Throws<InvalidOperationException>(() => Calculate("Type3GageStudyCalculator", "Calculate_ANOVA", noPart, configuration));
 			Assert.Equal("Error_MissingPartIdentMeasurementAttribute", error.Message);
+
+			// measurements without a part identifier are not skipped by the range methods either
+			error = Assert.Throws<InvalidOperationException>(() => Calculate("Type3GageStudyCalculator", "Calculate_ARM", ThreeParts().Add(null, null, 13.0, 13.1), configuration));
+			Assert.Equal("Error_MissingPartIdentMeasurementAttribute", error.Message);
+			error = Assert.Throws<InvalidOperationException>(() => Calculate("Type2GageStudyCalculator", "Calculate_ARM", TwoAppraisersTwoParts().Add(null, "A", 12.0, 12.1), configuration));
+			Assert.Equal("Error_MissingPartIdentMeasurementAttribute", error.Message);
 		}
 
 		[Fact]

@@ -85,9 +85,8 @@ namespace Zenlelio.WELVIREL.Globals.Statistics.GageRR
 				double currentCount = 0;
 				int currentNumberOfParts = 0;
 				double currentSingleBars = 0;
-				// Groups with a null part key are skipped without an error; only keys whose text
-				// is empty raise the missing-attribute error.
-				foreach( var partGroup in appraiserGroup.GroupBy( m => m.GetMeasurementAttribute( partIdentKey, partEntity.Uuid ) ).Where( g => g.Key != null ) )
+				// A part key whose text is null or empty raises the missing-attribute error.
+				foreach( var partGroup in appraiserGroup.GroupBy( m => m.GetMeasurementAttribute( partIdentKey, partEntity.Uuid ) ) )
 				{
 					double maximumValue = double.MinValue;
 					double minimumValue = double.MaxValue;

@@ -54,8 +54,8 @@ namespace Zenlelio.WELVIREL.Globals.Statistics.GageRR
          int stlCount = 0;
 
          // Groups by the part identifier attribute read from the common parent part; measurements
-         // without that attribute (null key) are dropped here instead of raising an error.
-         foreach (System.Linq.IGrouping<object, IMeasurementView> stl in measurements.GroupBy(m => m.GetMeasurementAttribute(partIdentKey, partEntity.Uuid)).Where(g => g.Key != null))
+         // without that attribute (null key) raise the missing-identifier error below.
+         foreach (System.Linq.IGrouping<object, IMeasurementView> stl in measurements.GroupBy(m => m.GetMeasurementAttribute(partIdentKey, partEntity.Uuid)))
          {
             double measurementTempMin = double.MaxValue;
             double measurementTempMax = double.MinValue;
