@@ -234,7 +234,7 @@ namespace Zenlelio.WELVIREL.Globals
                 value /= 3600;
             }
 
-            value = adjustAngle ? Angle.AdjustAngle(Angle.Deg2Rad(value)) : Angle.Deg2Rad(value);
+            value = adjustAngle ? Angle.AdjustAngleRadiant(Angle.Deg2Rad(value)) : Angle.Deg2Rad(value);
 
             return value.ToString(DecimalPrecisionProvider.PrecisionToFormatString(DecimalPrecision, true), provider);
         }
