@@ -143,6 +143,8 @@ namespace Zenlelio.WELVIREL.Globals
           IsUpdateAvailable = false;
           Log.ErrorFormat("Error on checking for PiWeb update: {0}", ex.Message);
           _UpdateCheckPerformed = false;
+          _UpdateResult = null;
+          _ReleaseNotesResult = null;
         }
       }
     }
