@@ -19,5 +19,17 @@ namespace Report.Tests.Core
 			Assert.Null(value.GetSpecificValue(CultureInfo.GetCultureInfo("de")));
 			Assert.Equal("Diameter", value.GetValue(CultureInfo.GetCultureInfo("de-CH")));
 		}
+
+		[Fact]
+		public void AnglesAreShownInTheirOwnUnit()
+		{
+			// as CreateConverterForDegreeValues makes them for rotational line plots (it reads the
+			// global settings, which need WPF)
+			var degrees = new ValueRepresentationFormatter(MeasuringUnit.Degrees, UnitPrefix.None, MeasuringUnit.Degrees, UnitPrefix.None);
+			var radians = new ValueRepresentationFormatter(MeasuringUnit.Degrees, UnitPrefix.None, MeasuringUnit.Radians, UnitPrefix.None);
+
+			Assert.Equal("90.00 °", degrees.FormatValue(90, 2, true, false, CultureInfo.InvariantCulture));
+			Assert.Equal("1.57 rad", radians.FormatValue(90, 2, true, false, CultureInfo.InvariantCulture));
+		}
 	}
 }

@@ -48,7 +48,13 @@ namespace Zenlelio.WELVIREL.Globals
 			get
 			{
 				var unit = GetSiPrefixFromUnitPrefix(this.DestinationPrefix);
-				unit += DestinationMeasuringUnit == MeasuringUnit.Inch ? "inch" : "m";
+				unit += DestinationMeasuringUnit switch
+				{
+					MeasuringUnit.Inch => "inch",
+					MeasuringUnit.Degrees => "°",
+					MeasuringUnit.Radians => "rad",
+					_ => "m",
+				};
 				return unit;
 			}
 		}
