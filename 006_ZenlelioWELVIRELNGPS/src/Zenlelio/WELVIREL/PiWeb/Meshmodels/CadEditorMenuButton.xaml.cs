@@ -43,8 +43,8 @@ namespace Zenlelio.WELVIREL.PiWeb.Meshmodels {
         var containLocation = this.OptionsButton.TransformToScreen(new Point(this.OptionsButton.ActualWidth / 2, this.OptionsButton.ActualHeight / 2));
         var boxLocation = box.TransformToScreen(new Point(box.ActualWidth / 2, box.ActualHeight / 2));
         // Compares screen x of the two centres: a button left of the box's middle opens its menu
-        // to the left, otherwise to the right, including when the centres are equal.
-        this.OptionsContextMenu.Placement = containLocation.X < boxLocation.X ? PlacementMode.Left : PlacementMode.Right;
+        // to the right, otherwise to the left, including when the centres are equal.
+        this.OptionsContextMenu.Placement = containLocation.X < boxLocation.X ? PlacementMode.Right : PlacementMode.Left;
       } else {
         this.OptionsContextMenu.Placement = PlacementMode.Bottom;
       }
