@@ -649,6 +649,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Meshmodels {
       this.SetCadData( base.Model.CadData, base.Model.CadModelProperties );
       this.ApplyViewConfiguration();
       this.IsLoadingModel = false;
+      this._MeshModelRepository.CollectionChanged += this.MeshModelRepository_CollectionChanged;
     }
     /// <summary>Initializes the cad editor.</summary>
     public void Initialize() {
@@ -667,6 +668,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Meshmodels {
 
       this.ApplyViewConfiguration();
       this.IsLoadingModel = false;
+      this._MeshModelRepository.CollectionChanged += this.MeshModelRepository_CollectionChanged;
     }
 
     /// <summary>Applies the view configuration.</summary>
