@@ -204,16 +204,16 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.AttributeGrid
             // Configuration requires Catalogs too.
             if (attributeDefinition is CatalogAttributeDefinition catalogAttributeDefinition && AllowCatalogColumns && Configuration != null)
             {
-                var catapultCollection = Catalogs[catalogAttributeDefinition.Catalog];
+                var attributeCatalog = Catalogs[catalogAttributeDefinition.Catalog];
 
                 // A catalog that is not in the collection yields no column at all for this
                 // attribute.
-                if (catapultCollection == null)
+                if (attributeCatalog == null)
                     return null;
 
                 // Missing entries become an empty list further down, so the column always receives
                 // a list.
-                var catalog = catapultCollection.CatalogEntries?.Select(e => new EquatableCatalogEntryViewModel(e, Configuration));
+                var catalog = attributeCatalog.CatalogEntries?.Select(e => new EquatableCatalogEntryViewModel(e, Configuration));
                 var selectedItemBinding = new Binding
                 {
                     Path = new PropertyPath(viewModel.Path + "[(0)].ValueViewModel", attributeDefinition.Key),
@@ -222,7 +222,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.AttributeGrid
                     ConverterCulture = CultureInfo.CurrentUICulture
                 };
 
-                column = new CatalogAttributeColumn(catalogAttributeDefinition, catapultCollection, Configuration, catalog?.ToList() ?? new List<EquatableCatalogEntryViewModel>(), viewModel.Extractor)
+                column = new CatalogAttributeColumn(catalogAttributeDefinition, attributeCatalog, Configuration, catalog?.ToList() ?? new List<EquatableCatalogEntryViewModel>(), viewModel.Extractor)
                 {
                     SelectedItemBinding = selectedItemBinding
                 };
