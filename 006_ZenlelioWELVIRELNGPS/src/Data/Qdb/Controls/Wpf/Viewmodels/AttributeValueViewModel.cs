@@ -385,8 +385,8 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.Viewmodels
                 return typeof(CatalogEntry);
             }
 
-            var stringDefiniton = (AttributeDefinition)definition;
-            switch (stringDefiniton.Type)
+            var attributeDefinition = (AttributeDefinition)definition;
+            switch (attributeDefinition.Type)
             {
                 case AttributeType.AlphaNumeric:
                     return typeof(string);
