@@ -1183,8 +1183,8 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.Viewmodels
 			if( selectedMeasurementValueViewModels.IsNullOrEmpty() )
 				return;
 
-			var str = Messenger.ShowDialog( ResourceHelper.Get<QdbResources>( "AreYouSure" ), ResourceHelper.Format( typeof( QdbResources ), "AskDelMeasurementValues", selectedMeasurementValueViewModels.Count ), MessageBoxButton.YesNo, image: MessageBoxImage.Question, defaultResult: MessageBoxResult.No );
-			if( str != MessageBoxResult.Yes )
+			var result = Messenger.ShowDialog( ResourceHelper.Get<QdbResources>( "AreYouSure" ), ResourceHelper.Format( typeof( QdbResources ), "AskDelMeasurementValues", selectedMeasurementValueViewModels.Count ), MessageBoxButton.YesNo, image: MessageBoxImage.Question, defaultResult: MessageBoxResult.No );
+			if( result != MessageBoxResult.Yes )
 				return;
 
 			var characteristicComparer = new GenericPropertyEqualityComparer<DataCharacteristic, Guid>( c => c.Uuid );
