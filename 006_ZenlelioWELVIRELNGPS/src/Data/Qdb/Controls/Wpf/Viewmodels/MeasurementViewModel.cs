@@ -34,10 +34,10 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.Viewmodels
 				throw new ArgumentNullException(nameof(inspectionPlan));
 
 			// Part stays null when the inspection plan has no entry for the measurement's part.
-			var iPlan = inspectionPlan[model.PartUuid];
-			if (iPlan != null)
+			var part = inspectionPlan[model.PartUuid];
+			if (part != null)
 			{
-				Part = new PartViewModel(iPlan, inspectionPlan, isReadOnly: true);
+				Part = new PartViewModel(part, inspectionPlan, isReadOnly: true);
 			}
 			Refresh();
 		}
