@@ -1018,10 +1018,10 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.ViewModels
                         itemsToBeResolved.Remove(child);
                         var originalPath = child.Path;
                         child.Path = newPath + child.Path.RelativeTo(oldPath);
-                        if (copiedAcls.TryGetValue(originalPath, out var acl2))
+                        if (copiedAcls.TryGetValue(originalPath, out var childAcl))
                         {
                             copiedAcls.Remove(originalPath);
-                            copiedAcls.Add(child.Path, acl2);
+                            copiedAcls.Add(child.Path, childAcl);
                         }
 
                         child.Uuid = Guid.NewGuid();
