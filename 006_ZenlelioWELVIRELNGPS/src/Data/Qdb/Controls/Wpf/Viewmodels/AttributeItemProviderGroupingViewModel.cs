@@ -179,7 +179,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.Viewmodels
 
             public override string ToString()
             {
-               return ((object)this._Entry)?.ToString() ?? String.Empty;
+               return this._Entry?.ToString() ?? String.Empty;
             }
 
             #endregion
