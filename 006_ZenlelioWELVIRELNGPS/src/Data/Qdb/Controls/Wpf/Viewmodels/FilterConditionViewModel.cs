@@ -280,7 +280,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.Viewmodels
         /// </summary>
         public bool IsAms
         {
-            get { return (ConditionDescription) AmsPageDescription != null; }
+            get { return AmsPageDescription != null; }
         }
 
         public bool IsDate
