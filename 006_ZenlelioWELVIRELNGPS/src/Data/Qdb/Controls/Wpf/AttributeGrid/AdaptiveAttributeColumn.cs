@@ -230,9 +230,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.AttributeGrid
             var value  = item is IAttributeValueProviderViewModel view ? view[Attribute.Key] : null;
             // Catalog values copy their entry's text; anything else, or a catalog value with no
             // entry, uses the base copy.
-            var copyingCellClipboardContent = (value as CatalogAttributeValueViewModel)?.ValueViewModel?.Model.ToString() ?? base.OnCopyingCellClipboardContent(item);
-
-            return copyingCellClipboardContent;
+            return (value as CatalogAttributeValueViewModel)?.ValueViewModel?.Model.ToString() ?? base.OnCopyingCellClipboardContent(item);
         }
     }
 }

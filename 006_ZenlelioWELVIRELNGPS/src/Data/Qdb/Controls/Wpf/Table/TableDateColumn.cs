@@ -114,9 +114,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.Table
 			// The clipboard receives the raw cell context, not the formatted string from
 			// ValueExtractor.
 			var rowContext = RowContextExtractor(obj);
-			var cellContext = CellContextExtractor(rowContext);
-
-			return cellContext;
+			return CellContextExtractor(rowContext);
 		}
 	}
 }
