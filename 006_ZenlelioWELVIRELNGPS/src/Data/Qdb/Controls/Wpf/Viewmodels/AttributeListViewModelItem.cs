@@ -1,5 +1,6 @@
 using System;
 using Zenlelio.WELVIREL.NGPS.Resources;
+using Zenlelio.WELVIREL.PiWeb.Api.Common.Data;
 using Zenlelio.WELVIREL.PiWeb.Common.Localization;
 using Zenlelio.WELVIREL.PiWeb.Common.Util;
 using Zenlelio.WELVIREL.PiWeb.UI.Mvvm;
@@ -46,10 +47,10 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.Viewmodels
 			case 2113:
 				Definition.Description = ResourceHelper.Get<AttributeValueProviderEditorViewModel>("UpperTolerance");
 				break;
-			case 2110:
+			case WellKnownKeys.Characteristic.LowerSpecificationLimit:
 				Definition.Description = ResourceHelper.Get<AttributeValueProviderEditorViewModel>("LowerSpecificationLimit");
 				break;
-			case 2111:
+			case WellKnownKeys.Characteristic.UpperSpecificationLimit:
 				Definition.Description = ResourceHelper.Get<AttributeValueProviderEditorViewModel>("UpperSpecificationLimit");
 				break;
 			}
