@@ -17,11 +17,11 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.AttributeGrid
                 return Guid.Empty;
             }
 
-            Guid someGuid = Guid.Empty;
+            Guid parsedGuid = Guid.Empty;
 
-            if (Guid.TryParse(stringValue, out someGuid))
+            if (Guid.TryParse(stringValue, out parsedGuid))
             {
-                return someGuid;
+                return parsedGuid;
             }
 
             return Guid.Empty;
