@@ -1,5 +1,5 @@
 using System;
-using ChangedData = Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
+using Rest = Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
 using DataService = Zenlelio.WELVIREL.PiWeb.Api.DataService;
 
 namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.Viewmodels
@@ -14,36 +14,36 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.Viewmodels
 		/// </summary>
 		/// <param name="operation">The uiOperation filter enum.</param>
 		/// <returns>PiWeb API enum equivalent</returns>
-		public static ChangedData.Operation ConvertToOperation(this Operation operation)
+		public static Rest.Operation ConvertToOperation(this Operation operation)
 		{
 			switch (operation)
 			{
 				case Operation.Equal:
-					return ChangedData.Operation.Equal;
+					return Rest.Operation.Equal;
 				case Operation.NotEqual:
-					return ChangedData.Operation.NotEqual;
+					return Rest.Operation.NotEqual;
 				case Operation.GreaterThan:
 				// After and Before are date forms of the comparisons and map onto GreaterThan and
 				// LessThan, so converting back yields GreaterThan or LessThan, not the original.
 				case Operation.After:
-					return ChangedData.Operation.GreaterThan;
+					return Rest.Operation.GreaterThan;
 				case Operation.LessThan:
 				case Operation.Before:
-					return ChangedData.Operation.LessThan;
+					return Rest.Operation.LessThan;
 				case Operation.GreaterThanOrEqual:
-					return ChangedData.Operation.GreaterThanOrEqual;
+					return Rest.Operation.GreaterThanOrEqual;
 				case Operation.LessThanOrEqual:
-					return ChangedData.Operation.LessThanOrEqual;
+					return Rest.Operation.LessThanOrEqual;
 				case Operation.In:
-					return ChangedData.Operation.In;
+					return Rest.Operation.In;
 				case Operation.NotIn:
-					return ChangedData.Operation.NotIn;
+					return Rest.Operation.NotIn;
 				case Operation.Like:
-					return ChangedData.Operation.Like;
+					return Rest.Operation.Like;
 				// Any operator without an API equivalent, including IsEmpty and IsNotEmpty, falls
 				// back to Equal; those two travel separately through ConvertToSpecialOperation.
 				default:
-					return ChangedData.Operation.Equal;
+					return Rest.Operation.Equal;
 			}
 		}
 
@@ -53,7 +53,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.Viewmodels
 		/// <param name="operation">The PiWeb API enum.</param>
 		/// <param name="specialOperation">The special uiOperation</param>
 		/// <returns>uiOperation filter enum equivalent</returns>
-		public static Operation ConvertToOperation(this ChangedData.Operation operation, DataService.Rest.SpecialOperation specialOperation)
+		public static Operation ConvertToOperation(this Rest.Operation operation, DataService.Rest.SpecialOperation specialOperation)
 		{
 			// A special operation takes precedence over the plain operator, which is then ignored.
 			switch (specialOperation)
@@ -76,27 +76,27 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.Viewmodels
 		/// </summary>
 		/// <param name="operation">The PiWeb API enum.</param>
 		/// <returns>uiOperation filter enum equivalent</returns>
-		private static Operation ConvertToOperation(this ChangedData.Operation operation)
+		private static Operation ConvertToOperation(this Rest.Operation operation)
 		{
 			switch (operation)
 			{
-				case ChangedData.Operation.Equal:
+				case Rest.Operation.Equal:
 					return Operation.Equal;
-				case ChangedData.Operation.NotEqual:
+				case Rest.Operation.NotEqual:
 					return Operation.NotEqual;
-				case ChangedData.Operation.GreaterThan:
+				case Rest.Operation.GreaterThan:
 					return Operation.GreaterThan;
-				case ChangedData.Operation.LessThan:
+				case Rest.Operation.LessThan:
 					return Operation.LessThan;
-				case ChangedData.Operation.GreaterThanOrEqual:
+				case Rest.Operation.GreaterThanOrEqual:
 					return Operation.GreaterThanOrEqual;
-				case ChangedData.Operation.LessThanOrEqual:
+				case Rest.Operation.LessThanOrEqual:
 					return Operation.LessThanOrEqual;
-				case ChangedData.Operation.In:
+				case Rest.Operation.In:
 					return Operation.In;
-				case ChangedData.Operation.NotIn:
+				case Rest.Operation.NotIn:
 					return Operation.NotIn;
-				case ChangedData.Operation.Like:
+				case Rest.Operation.Like:
 					return Operation.Like;
 				// Unknown API operators fall back to Equal rather than throwing.
 				default:
