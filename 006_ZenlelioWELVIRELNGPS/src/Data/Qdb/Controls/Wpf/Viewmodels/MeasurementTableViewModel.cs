@@ -85,7 +85,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.Viewmodels
         {
             // Default upper bound for the result limit when the service cannot take a 32-bit
             // limit; it equals short.MaxValue.
-            MaxLastNValue = 32767;
+            MaxLastNValue = short.MaxValue;
 
             FeatureSwitch inspectionPlanFS = FeatureSwitch.Analyze( model.Connection, model.ServiceInformation );
             // Services that report 32-bit limit support lift the bound to int.MaxValue.
