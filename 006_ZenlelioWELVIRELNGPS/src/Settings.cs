@@ -234,8 +234,7 @@ namespace Zenlelio.WELVIREL.NGPS
         {
             if (_Dictionary.ContainsKey(key))
             {
-                var result = int.Parse(this[key], CultureInfo.InvariantCulture);
-                return result;
+                return int.Parse(this[key], CultureInfo.InvariantCulture);
             }
 
             return fallback;
@@ -245,8 +244,7 @@ namespace Zenlelio.WELVIREL.NGPS
         {
             // Only the exact text "True" reads as true; a missing key or any other text reads as
             // false.
-            var result = this[key] == bool.TrueString;
-            return result;
+            return this[key] == bool.TrueString;
         }
 
         protected UnitValue GetSettingAsUnitValue(string key)

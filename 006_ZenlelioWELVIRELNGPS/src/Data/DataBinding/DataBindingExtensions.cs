@@ -183,8 +183,7 @@ public static class DataBindingExtensions
         // Duplicate data names are removed so each selected entity is counted once.
         var dataNames = dataNameSource.DataBinding.CheckedDataNames.Distinct().ToArray();
         var referencedPageId = dataNameSource.DataBinding.ReferencedPage;
-        var result = new InheritedDataName(multiCharacteristicType, dataNames, referencedPageId);
-        return result;
+        return new InheritedDataName(multiCharacteristicType, dataNames, referencedPageId);
     }
 
     public static IDataBindingSource GetResultingDataNameSource(this IDataBindingSource dataBindingSource)

@@ -72,8 +72,7 @@ public class DataBundle : IEnumerable<MeasurementDataItem>
             {
                 // An unknown path gives a new empty array rather than null, so callers can
                 // enumerate the result directly.
-                IList<MeasurementDataItem> empty = new MeasurementDataItem[0];
-                return empty;
+                return new MeasurementDataItem[0];
             }
 
             return values;

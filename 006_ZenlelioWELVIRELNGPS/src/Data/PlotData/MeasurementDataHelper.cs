@@ -186,9 +186,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.PlotData
 		{
 			// A null list gives an empty sequence; null entries and values without a number are
 			// dropped.
-			var values = list?.Where(x => x != null && x.Value.HasValue).Select(x => x.Value.Value) ?? Enumerable.Empty<double>();
-
-			return values;
+			return list?.Where(x => x != null && x.Value.HasValue).Select(x => x.Value.Value) ?? Enumerable.Empty<double>();
 		}
 	}
 }

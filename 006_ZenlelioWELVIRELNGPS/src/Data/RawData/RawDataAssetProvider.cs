@@ -388,8 +388,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.RawData
 			                                           pullEntry.Options);
 			if (asset == null)
 				return EmptyPulledAssets;
-			IReadOnlyList<PulledAsset> pulledAssets = new[] {asset.Value};
-			return pulledAssets;
+			return new[] {asset.Value};
 		}
 
 		private void CheckForCachedRawData(IEnumerable<RawDataPullEntry> pullEntries,

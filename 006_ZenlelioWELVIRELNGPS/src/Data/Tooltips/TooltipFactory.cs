@@ -226,8 +226,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Tooltips
 		{
 			// Fixed spacing must stay visible, so it is never collapsible, whatever the collapsing
 			// of other lines.
-			var line = new TooltipLine(FixedSpacingLine) { IsCollapsible = false };
-			return line;
+			return new TooltipLine(FixedSpacingLine) { IsCollapsible = false };
 		}
 
 		/// <summary>
