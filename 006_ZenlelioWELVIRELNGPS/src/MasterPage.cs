@@ -126,7 +126,7 @@ namespace Zenlelio.WELVIREL.NGPS
       /// Data bindings on the master page resolve through the page that contains it, or have no
       /// parent when it is not rendering.
       /// </summary>
-      IDataBindingSource IDataBindingSource.Parent => ((MasterPage)(object)Page)._VirtualPage?.PageRoot;
+      IDataBindingSource IDataBindingSource.Parent => ((MasterPage)Page)._VirtualPage?.PageRoot;
     }
 
     class VirtualPage : IDisposable

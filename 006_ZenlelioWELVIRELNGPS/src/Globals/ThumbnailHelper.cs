@@ -297,7 +297,7 @@ namespace Zenlelio.WELVIREL.NGPS.Globals
 				dc.DrawImage(bitmap, new Rect(size));
 				dc.Pop();
 			}
-			return ((Drawing)drawingGroup).ToBitmap((int)adjusted.Width, (int)adjusted.Height, 96, 96);
+			return drawingGroup.ToBitmap((int)adjusted.Width, (int)adjusted.Height, 96, 96);
 		}
 
 		public static BitmapSource GetThumbnailWpf(string fileName, Size recommendedSize, ImageFitType fit = ImageFitType.FitAndCenter)
