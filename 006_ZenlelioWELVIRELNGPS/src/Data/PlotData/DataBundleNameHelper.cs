@@ -9,6 +9,7 @@ using Zenlelio.WELVIREL.NGPS.Element;
 using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
 using Zenlelio.WELVIREL.PiWeb.Common.Collections;
 using MeasurementSearchCriteria = Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementSearchCriteria;
+using WellKnownKeys = Zenlelio.WELVIREL.PiWeb.Api.Common.Data.WellKnownKeys;
 
 namespace Zenlelio.WELVIREL.NGPS.Data.PlotData;
 
@@ -111,11 +112,11 @@ public static class DataBundleNameHelper
     /// </summary>
     private static ushort GetGroupByKey(PlotData plotData)
     {
-        ushort groupByKey = 4; // Time
+        ushort groupByKey = WellKnownKeys.Measurement.Time;
 
         if (plotData.AggregationMeasurementsSettings.IsActive)
         {
-            groupByKey = 4;
+            groupByKey = WellKnownKeys.Measurement.Time;
         }
         else if (plotData.SearchCriteria.SearchStrategy == MeasurementSearchCriteria.MeasurementSearchStrategy.ByAttribute)
         {

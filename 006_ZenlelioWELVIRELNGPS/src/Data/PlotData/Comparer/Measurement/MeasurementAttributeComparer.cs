@@ -12,6 +12,7 @@ using Zenlelio.WELVIREL.PiWeb.Common.Strings;
 using Zenlelio.WELVIREL.PiWeb.InspectionPlan;
 using Zenlelio.WELVIREL.PiWeb.Serialization.Xml;
 using DataService = Zenlelio.WELVIREL.PiWeb.Api.DataService;
+using WellKnownKeys = Zenlelio.WELVIREL.PiWeb.Api.Common.Data.WellKnownKeys;
 
 namespace Zenlelio.WELVIREL.NGPS.Data.PlotData.Comparer.Measurement
 {
@@ -29,7 +30,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.PlotData.Comparer.Measurement
         {
             _InspectionPlanLookupService = inspectionPlanLookupService;
             // Default attribute key used until a deserialized or assigned key replaces it.
-            Key = 4;
+            Key = WellKnownKeys.Measurement.Time;
         }
 
         public int Key { get; set; }
