@@ -100,22 +100,22 @@ public static class StylingHelper
 	  bool success = false;
 
     // source might be a list connector (e.g. a list of fonts) - handle list entries independently
-    foreach (IPropertyConnector etherSource in ExtractConnectors(source))
+    foreach (IPropertyConnector sourceEntry in ExtractConnectors(source))
     {
-      var sourceDescriptors = DefaultPropertyParser.MakeEditorsFromProperties(etherSource);
+      var sourceDescriptors = DefaultPropertyParser.MakeEditorsFromProperties(sourceEntry);
 
       // we enable skipNameCheck only for non-List properties, that means properties with a single nested
       // property (e.g. a property called Shape that has a single nested property called Shape for backwards
       // compatibility). This is not strictly necessary, but since List properties and all their nested properties
       // are generated automatically through reflection they should not be able to differ in name and we can skip that
       // costly check.
-      IPropertyConnector etherTarget = (etherSource.Name != null && !skipNameCheck) ? FindNamedChild(target, etherSource.Name) : target;
+      IPropertyConnector targetEntry = (sourceEntry.Name != null && !skipNameCheck) ? FindNamedChild(target, sourceEntry.Name) : target;
 
-      if (etherTarget == null)
+      if (targetEntry == null)
         continue;
 
       // A target that is a list is styled entry by entry; null entries are skipped.
-      foreach (IPropertyConnector checkedTarget in etherTarget.ExtractConnectors().FilterNull())
+      foreach (IPropertyConnector checkedTarget in targetEntry.ExtractConnectors().FilterNull())
       {
         var targetDescriptors = DefaultPropertyParser.MakeEditorsFromProperties(checkedTarget);
         ISet<EditorDescriptorKey> unappliedDescriptors = new HashSet<EditorDescriptorKey>();
@@ -204,12 +204,12 @@ public static class StylingHelper
         return;
       }
 
-      foreach (IPropertyConnector etherSource in sourceDescriptor.Model.ExtractConnectors())
+      foreach (IPropertyConnector sourceEntry in sourceDescriptor.Model.ExtractConnectors())
       {
         // Each list entry is copied to the target child of the same name; a missing child gives
         // null and CopyValue then does nothing.
-        IPropertyConnector etherTarget = FindNamedChild(targetDescriptor.Model, etherSource.Name);
-        CopyValue(etherSource, etherTarget, cloningHandler);
+        IPropertyConnector targetEntry = FindNamedChild(targetDescriptor.Model, sourceEntry.Name);
+        CopyValue(sourceEntry, targetEntry, cloningHandler);
       }
     }
   }
