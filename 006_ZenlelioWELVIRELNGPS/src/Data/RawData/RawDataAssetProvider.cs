@@ -492,15 +492,15 @@ namespace Zenlelio.WELVIREL.NGPS.Data.RawData
 				// is called for them.
 				FetchAssets(page, requestDataMode, assetElements);
 
-				foreach (GeneratedPage generatedPageGeneratedPage in page.Report.PageGenerator.GetGeneratedPages(page))
+				foreach (GeneratedPage generatedChildPage in page.Report.PageGenerator.GetGeneratedPages(page))
 				{
-					if (generatedPageGeneratedPage.IsLoaded)
+					if (generatedChildPage.IsLoaded)
 					{
-						FetchAssets(generatedPageGeneratedPage, requestDataMode, assetElements);
+						FetchAssets(generatedChildPage, requestDataMode, assetElements);
 					}
 					else
 					{
-						NeedsUpdate[generatedPageGeneratedPage] = true;
+						NeedsUpdate[generatedChildPage] = true;
 					}
 				}
 			}
