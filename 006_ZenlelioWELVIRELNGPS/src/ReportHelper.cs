@@ -172,8 +172,8 @@ namespace Zenlelio.WELVIREL.NGPS {
 				// that entry is absent.
 				var attributesEntry = archive.GetEntry("ReportAttributes.xml");
 				if (attributesEntry != null) {
-					using (var stream2 = attributesEntry.Open()) {
-						return ReportAttributes.Deserialize(stream2);
+					using (var attributesStream = attributesEntry.Open()) {
+						return ReportAttributes.Deserialize(attributesStream);
 					}
 				}
 

@@ -298,10 +298,10 @@ public class TableColumnSettings
           return;
 
         using var fis = new FileStream(filepath, FileMode.Open, FileAccess.Read);
-        TableColumnSettings temp = SerializationHelper.GetObject<TableColumnSettings>(fis);
+        TableColumnSettings loadedSettings = SerializationHelper.GetObject<TableColumnSettings>(fis);
         // Goes through the Tables setter so the deserialised data replaces the current state the
         // same way as XML binding does.
-        Tables = temp.Tables;
+        Tables = loadedSettings.Tables;
       }
       catch (FileNotFoundException)
       {

@@ -18,9 +18,9 @@ public class RawDataInternList
     public void Intern(IEnumerable<Zenlelio.WELVIREL.PiWeb.Api.RawDataService.Rest.RawData> items)
     {
         // Null items are skipped before interning.
-        IEnumerable<InternableRawDataContent> items2 = from item in items.FilterNull()
+        IEnumerable<InternableRawDataContent> contents = from item in items.FilterNull()
                                                        select new InternableRawDataContent(item.Data, item.MD5);
-        _InternList.Intern(items2);
+        _InternList.Intern(contents);
     }
 
     public byte[] GetRawDataContent(Guid md5Checksum)

@@ -51,7 +51,7 @@ namespace Zenlelio.WELVIREL.NGPS.Globals.Scanner
       CultureInfo currentUICulture = CultureInfo.CurrentUICulture;
 
       // scan files in parallel to gain more performance
-      var tmp = directory.GetFiles("*.wtx").AsParallel()
+      var loadedTemplates = directory.GetFiles("*.wtx").AsParallel()
                          .Select(file =>
                          {
                            // set thread to correct culture
@@ -86,7 +86,7 @@ namespace Zenlelio.WELVIREL.NGPS.Globals.Scanner
 
       // AddRange runs on the calling thread after the parallel query, so the shared list is never
       // written from worker threads.
-      templates.AddRange(tmp);
+      templates.AddRange(loadedTemplates);
     }
 
     /// <include file="WorkTemplateScanner.ki.xmldoc" path="WorkTemplateScanner_protected_method_IsValidTemplate" />
