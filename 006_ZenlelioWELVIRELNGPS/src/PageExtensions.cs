@@ -136,10 +136,10 @@ namespace Zenlelio.WELVIREL.NGPS
 
 					// When the target entity exists, the new data name gets its path and Uuid; the
 					// old entity is kept only if the old path still resolves.
-					var newEntity = ( (IInspectionPlanLookupService)dataProvider.InspectionPlanService ).GetEntity( existingPath );
+					var newEntity = dataProvider.InspectionPlanService.GetEntity( existingPath );
 					if ( newEntity != null )
 					{
-						var oldEntity = ( (IInspectionPlanLookupService)dataProvider.InspectionPlanService ).GetEntity( existingDataName.Path );
+						var oldEntity = dataProvider.InspectionPlanService.GetEntity( existingDataName.Path );
 						replacements[ existingDataName.Path ] = new DataName( new SimpleInspectionPlanEntity( oldEntity != null ? existingDataName.Entity : newEntity, existingPath, newEntity.Uuid ) );
 					}
 					else

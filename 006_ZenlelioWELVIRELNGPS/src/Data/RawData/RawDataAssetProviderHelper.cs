@@ -46,7 +46,7 @@ public static class RawDataAssetProviderHelper
     {
         List<(Element.Element Element, Zenlelio.WELVIREL.Globals.SystemExpressions.Semantics.SystemVariables.SystemVar[] Variables)> result = new();
         IList<Element.Element> source = Globals.ElementFinder.FindAll(page, true);
-        IEnumerable<Element.Element> second = (page.UseMasterPage ? Globals.ElementFinder.FindAll((Page)page.Report.MasterPage, true) : Enumerable.Empty<Element.Element>());
+        IEnumerable<Element.Element> second = (page.UseMasterPage ? Globals.ElementFinder.FindAll(page.Report.MasterPage, true) : Enumerable.Empty<Element.Element>());
         using IEnumerator<Element.Element> enumerator = source.Union(second).GetEnumerator();
         while (enumerator.MoveNext())
         {
