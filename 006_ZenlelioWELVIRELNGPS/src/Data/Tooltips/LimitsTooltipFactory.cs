@@ -141,8 +141,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Tooltips
 		{
 			var tooltipValue = new LocalizableEnumConverter(typeof(ToleranceUsageMode)).ConvertToString(toleranceUsageMode);
 
-			var tooltipValue1 = new LiteralTooltipValue(tooltipValue, null);
-			return new TooltipLine(LimitUsageModeLine, LimitUsageModeLabel, tooltipValue1);
+			return new TooltipLine(LimitUsageModeLine, LimitUsageModeLabel, new LiteralTooltipValue(tooltipValue, null));
 		}
 
 		public static TooltipLine CreateLimitUsageValueLine(double? value, WellKnownToleranceLimits limitKey, IInspectionPlanEntity entity, ToleranceLimitsConfiguration limitsConfiguration)
