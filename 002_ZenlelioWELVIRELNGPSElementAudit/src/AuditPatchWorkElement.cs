@@ -1848,7 +1848,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Audit
 				data[column, row.Index] = GetMiniTableItemForValue(value, true, DecimalPlacesCount, FontValues, new ValueTooltipTag(value, bundle, null, rowGroup.Part));
 			}
 
-			// #48516 - check measurement point count as well - fill red, if it doesn't match
+			// check measurement point count as well - fill red, if it doesn't match
 			var smpCount = bundle.GetAttribute(6);
 			if (smpCount != null)
 			{
