@@ -1849,10 +1849,10 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Audit
 			}
 
 			// check measurement point count as well - fill red, if it doesn't match
-			var smpCount = bundle.GetAttribute(6);
-			if (smpCount != null)
+			var batchNumber = bundle.GetAttribute(6);
+			if (batchNumber != null)
 			{
-				var nominalMeasPoint = function.GetNominalMeasPointsFor(smpCount);
+				var nominalMeasPoint = function.GetNominalMeasPointsFor(batchNumber);
 				if (nominalMeasPoint.HasValue
 				    && value.ActualMeasPoints != nominalMeasPoint)
 				{
