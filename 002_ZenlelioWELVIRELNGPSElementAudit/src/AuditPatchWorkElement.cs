@@ -1947,9 +1947,9 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Audit
 			}
 
 			// Register bundle in function tag of title column
-			if (data[TitleColumnKey, row.Index]?.Tag is FunctionsTooltipTag tag2)
+			if (data[TitleColumnKey, row.Index]?.Tag is FunctionsTooltipTag functionTag)
 			{
-				tag2.AddBundle(bundle);
+				functionTag.AddBundle(bundle);
 			}
 		}
 
