@@ -1611,7 +1611,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Audit
 					// count values for this functions group and whether both are added weighted
 					// without calculating the weights
 					double groupCount = 0;
-					double groupAllCount = 0;
+					double groupRedCount = 0;
 
 					foreach (AuditValueCollection av in values)
 					{
@@ -1621,7 +1621,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Audit
 						{
 							if (value.Status == AuditValueStatus.Red)
 							{
-								groupAllCount++;
+								groupRedCount++;
 							}
 
 							groupCount++;
@@ -1634,7 +1634,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Audit
 						// values, in percent; each group then counts equally, regardless of how
 						// many values it has. Worked example: 1 red out of 4 values gives 25, and
 						// with a second group at 50 the average is 37.5.
-						all += (100.0 * (groupAllCount / groupCount));
+						all += (100.0 * (groupRedCount / groupCount));
 						groupCountAll++;
 					}
 				}
