@@ -1657,13 +1657,13 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Audit
 					// weight sum testwerts were outside of tolerance
 					double redWeightSum = 0.0;
 
-					foreach (AuditValue tw in av.Values)
+					foreach (AuditValue auditValue in av.Values)
 					{
 						// get the audit function, the measurement point name references to
-						AuditFunction af = buildPhase.GetAuditFunction(tw.AuditFunction);
+						AuditFunction af = buildPhase.GetAuditFunction(auditValue.AuditFunction);
 						if (af != null)
 						{
-							if (tw.Status == AuditValueStatus.Red)
+							if (auditValue.Status == AuditValueStatus.Red)
 							{
 								redWeightSum += af.Weight;
 							}
