@@ -108,9 +108,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Audit {
         }
 
         public List<String> GetFunctionGroups() {
-            var list = this.GetWeightedAuditFunctions().Select(func => func.Group).Distinct().ToList();
-
-            return list;
+            return this.GetWeightedAuditFunctions().Select(func => func.Group).Distinct().ToList();
         }
 
         public List<AuditFunction> GetAuditFunctionsByGroup(String group) {
@@ -200,8 +198,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Audit {
 
         public Int32 CompareTo(Object obj) {
             // Throws if the object is not an AuditBuildPhase, including null.
-            var dateCompare = this.StartTime.CompareTo(((AuditBuildPhase)obj).StartTime);
-            return dateCompare;
+            return this.StartTime.CompareTo(((AuditBuildPhase)obj).StartTime);
         }
 
         public void Serialize(IWritableNode node) {
