@@ -48,8 +48,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Defect
 
             // The tooltip's height follows its content; 320 and 480 are passed to ElementTooltip
             // as fixed size arguments.
-            var tooltip = new ElementTooltip( tooltipCollection, tooltipTitle, tooltipExtension, SizeToContent.Height, 320, 480 );
-            return tooltip;
+            return new ElementTooltip( tooltipCollection, tooltipTitle, tooltipExtension, SizeToContent.Height, 320, 480 );
         }
         #endregion
     }
