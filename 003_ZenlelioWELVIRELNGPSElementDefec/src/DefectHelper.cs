@@ -73,7 +73,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Defect
         {
             bool initialized = false;
             int xMinimum = 0;
-            int xMaximixum = 0;
+            int xMaximum = 0;
             int yMinimum = 0;
             int yMaximum = 0;
 
@@ -105,7 +105,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Defect
                         // Min and Max are taken for each corner pair, so the result does not
                         // depend on the projected max corner being the larger one.
                         xMinimum = Math.Min( x0, x1 );
-                        xMaximixum = Math.Max( x0, x1 );
+                        xMaximum = Math.Max( x0, x1 );
                         yMinimum = Math.Min( y0, y1 );
                         yMaximum = Math.Max( y0, y1 );
                     }
@@ -113,7 +113,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Defect
                     {
                         xMinimum = Math.Min( x1, Math.Min( xMinimum, x0 ) );
                         yMinimum = Math.Min( y1, Math.Min( yMinimum, y0 ) );
-                        xMaximixum = Math.Max( x1, Math.Max( xMaximixum, x0 ) );
+                        xMaximum = Math.Max( x1, Math.Max( xMaximum, x0 ) );
                         yMaximum = Math.Max( y1, Math.Max( yMaximum, y0 ) );
                     }
                 }
@@ -121,7 +121,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Defect
 
             // Adds a one-pixel margin on each side. Example: x from 10 to 20 gives X = 9 and Width
             // = 12.
-            return initialized ? new Int32Rect( xMinimum - 1, yMinimum - 1, xMaximixum - xMinimum + 2, yMaximum - yMinimum + 2 ) : Int32Rect.Empty;
+            return initialized ? new Int32Rect( xMinimum - 1, yMinimum - 1, xMaximum - xMinimum + 2, yMaximum - yMinimum + 2 ) : Int32Rect.Empty;
         }
 
         /// <summary>
