@@ -123,7 +123,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Defect.Controls
 			InvalidateVisual();
 		}
 
-		private Point ToP( Point3D p, double scale )
+		private Point ToPoint( Point3D p, double scale )
 		{
 			// Isometric projection of the unit cube, centred in the control: X runs down-left, Y
 			// down-right, Z straight up. With scale 40, (1,0,0) maps to about 34.6 left of and 20
@@ -138,10 +138,10 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Defect.Controls
 		{
 			// The 1.05 offset pushes each face off the cube so a gap separates it from its
 			// neighbours.
-			var p1 = ToP( new Point3D( 1.05, 0, 0 ), scale );
-			var p2 = ToP( new Point3D( 1.05, 0, 1 ), scale );
-			var p3 = ToP( new Point3D( 1.05, 1, 1 ), scale );
-			var p4 = ToP( new Point3D( 1.05, 1, 0 ), scale );
+			var p1 = ToPoint( new Point3D( 1.05, 0, 0 ), scale );
+			var p2 = ToPoint( new Point3D( 1.05, 0, 1 ), scale );
+			var p3 = ToPoint( new Point3D( 1.05, 1, 1 ), scale );
+			var p4 = ToPoint( new Point3D( 1.05, 1, 0 ), scale );
 
 			var streamGeometry = new StreamGeometry();
 			using ( var context = streamGeometry.Open() )
@@ -150,7 +150,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Defect.Controls
 				context.PolyLineTo( new[] { p2, p3, p4 }, false, false );
 			}
 
-			var textGeometry = CreateText( ToP( new Point3D( 1.05, 0.5, 0.5 ), scale ), Direction.X );
+			var textGeometry = CreateText( ToPoint( new Point3D( 1.05, 0.5, 0.5 ), scale ), Direction.X );
 
 			// Excluding the label cuts the letter out of the face, so the background shows through
 			// it.
@@ -159,10 +159,10 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Defect.Controls
 
 		private Geometry GetYPlane( double scale )
 		{
-			var p1 = ToP( new Point3D( 0, 1.05, 0 ), scale );
-			var p2 = ToP( new Point3D( 0, 1.05, 1 ), scale );
-			var p3 = ToP( new Point3D( 1, 1.05, 1 ), scale );
-			var p4 = ToP( new Point3D( 1, 1.05, 0 ), scale );
+			var p1 = ToPoint( new Point3D( 0, 1.05, 0 ), scale );
+			var p2 = ToPoint( new Point3D( 0, 1.05, 1 ), scale );
+			var p3 = ToPoint( new Point3D( 1, 1.05, 1 ), scale );
+			var p4 = ToPoint( new Point3D( 1, 1.05, 0 ), scale );
 
 			var streamGeometry = new StreamGeometry();
 			using ( var context = streamGeometry.Open() )
@@ -171,17 +171,17 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Defect.Controls
 				context.PolyLineTo( new[] { p2, p3, p4 }, false, false );
 			}
 
-			var textGeometry = CreateText( ToP( new Point3D( 0.5, 1.05, 0.5 ), scale ), Direction.Y );
+			var textGeometry = CreateText( ToPoint( new Point3D( 0.5, 1.05, 0.5 ), scale ), Direction.Y );
 
 			return new CombinedGeometry( GeometryCombineMode.Exclude, streamGeometry, textGeometry );
 		}
 
 		private Geometry GetZPlane( double scale )
 		{
-			var p1 = ToP( new Point3D( 0, 0, 1.05 ), scale );
-			var p2 = ToP( new Point3D( 0, 1, 1.05 ), scale );
-			var p3 = ToP( new Point3D( 1, 1, 1.05 ), scale );
-			var p4 = ToP( new Point3D( 1, 0, 1.05 ), scale );
+			var p1 = ToPoint( new Point3D( 0, 0, 1.05 ), scale );
+			var p2 = ToPoint( new Point3D( 0, 1, 1.05 ), scale );
+			var p3 = ToPoint( new Point3D( 1, 1, 1.05 ), scale );
+			var p4 = ToPoint( new Point3D( 1, 0, 1.05 ), scale );
 
 			var streamGeometry = new StreamGeometry();
 			using ( var context = streamGeometry.Open() )
@@ -190,7 +190,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Defect.Controls
 				context.PolyLineTo( new[] { p2, p3, p4 }, false, false );
 			}
 
-			var textGeometry = CreateText( ToP( new Point3D( 0.5, 0.5, 1.05 ), scale ), Direction.Z );
+			var textGeometry = CreateText( ToPoint( new Point3D( 0.5, 0.5, 1.05 ), scale ), Direction.Z );
 
 			return new CombinedGeometry( GeometryCombineMode.Exclude, streamGeometry, textGeometry );
 		}
