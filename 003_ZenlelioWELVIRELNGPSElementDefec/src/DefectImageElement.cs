@@ -1012,7 +1012,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Defect
 
 			// A null defect uuid matches any item, so when called with no defect the filter
 			// reduces to "is an image file".
-			if (measurementUuid != null && rawDataItem.MeasurementUuid != (Guid?)measurementUuid)
+			if (measurementUuid != null && rawDataItem.MeasurementUuid != measurementUuid)
 			{
 				// measurement uuid of raw data differs from measurement uuid of defect -> skip image
 				return false;
@@ -1021,7 +1021,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Defect
 			if (characteristicUuid != null)
 			{
 				// take image only if it belongs to the characteristic of the defect
-				return rawDataItem.InspectionUuid == (Guid?)characteristicUuid;
+				return rawDataItem.InspectionUuid == characteristicUuid;
 			}
 
 			return true;
