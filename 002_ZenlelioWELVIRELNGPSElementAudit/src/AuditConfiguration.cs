@@ -165,8 +165,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Audit
 
 			// Adds an empty configuration to the user data when none is stored, so a report always
 			// yields one; the cast throws if another type is stored under this key.
-			ISerializable isa = report.UserData.GetOrAdd("AuditConfiguration", key => new AuditConfiguration());
-			return (AuditConfiguration)isa;
+			return (AuditConfiguration)report.UserData.GetOrAdd("AuditConfiguration", key => new AuditConfiguration());
 		}
 
 		/// <summary>
