@@ -24,8 +24,8 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Defect
         /// </summary>
         public static Int32Rect GetDetailImageBounds( ICollection<DefectItem> defects, Direction direction, int horizontalResolution, int verticalResolution, int detailImageWidth, int detailImageHeight )
         {
-            double defectMinimumX = 0;
-            double defectMinimumY = 0;
+            double defectCenterX = 0;
+            double defectCenterY = 0;
             int defectCount = 0;
 
             Matrix3D projectionMatrix = direction.ToPermutation( ).ToMatrix( );
@@ -44,22 +44,22 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Defect
 
                 // Adds the defect's projected centre, which is its position plus half its size, in
                 // normalized 0..1 coordinates.
-                defectMinimumX += position.X + 0.5 * size.X;
-                defectMinimumY += position.Y + 0.5 * size.Y;
+                defectCenterX += position.X + 0.5 * size.X;
+                defectCenterY += position.Y + 0.5 * size.Y;
             }
 
             if ( defectCount > 0 )
             {
-                defectMinimumX /= defectCount;
-                defectMinimumY /= defectCount;
+                defectCenterX /= defectCount;
+                defectCenterY /= defectCount;
             }
 
             // Example: mean centre 0.5, resolution 1000, width 200 gives x1 = 400 and x2 = 600.
             // The start is clamped at 0 and the end at the resolution, so near the edges the
             // rectangle can be smaller than requested.
-            int x1 = ( int )Math.Max( 0, ( defectMinimumX * horizontalResolution ) - 0.5 * detailImageWidth );
+            int x1 = ( int )Math.Max( 0, ( defectCenterX * horizontalResolution ) - 0.5 * detailImageWidth );
             int x2 = Math.Min( x1 + detailImageWidth, horizontalResolution );
-            int y1 = ( int )Math.Max( 0, ( defectMinimumY * verticalResolution ) - 0.5 * detailImageHeight );
+            int y1 = ( int )Math.Max( 0, ( defectCenterY * verticalResolution ) - 0.5 * detailImageHeight );
             int y2 = Math.Min( y1 + detailImageHeight, verticalResolution );
 
             return new Int32Rect( x1, y1, x2 - x1, y2 - y1 );
