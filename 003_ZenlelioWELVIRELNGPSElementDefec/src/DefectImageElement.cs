@@ -730,17 +730,17 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Defect
 			// The defect centre is its position plus half its size, normalised against the plot
 			// size before projection onto the viewing plane.
 			var point = DefectHelper.Normalize(new Point3D(defect.Position.X + 0.5 * defect.Size.X, defect.Position.Y + 0.5 * defect.Size.Y, defect.Position.Z + 0.5 * defect.Size.Z), plotSize);
-			var point2 = DefectHelper.ProjectToPoint(matrix, point);
-			var point2D = new Point(point2.X * drawingSize.Width, point2.Y * drawingSize.Height);
+			var projectedPoint = DefectHelper.ProjectToPoint(matrix, point);
+			var point2D = new Point(projectedPoint.X * drawingSize.Width, projectedPoint.Y * drawingSize.Height);
 
-			// project to a point determined by the relative position in point2 and the size the destination rectangle
-			var globalPosition = new Point(destinationRect.X + point2.X * destinationRect.Width, destinationRect.Y + point2.Y * destinationRect.Height);
+			// project to a point determined by the relative position in projectedPoint and the size the destination rectangle
+			var globalPosition = new Point(destinationRect.X + projectedPoint.X * destinationRect.Width, destinationRect.Y + projectedPoint.Y * destinationRect.Height);
 
 			if (DefectImageType == DefectImageType.Volume)
 			{
 				// For volumes, Y is mirrored inside the destination to match the flipped render
 				// transform, keeping tooltip positions over the drawn markers.
-				globalPosition = new Point(destinationRect.X + point2.X * destinationRect.Width, destinationRect.Y + destinationRect.Height - point2.Y * destinationRect.Height);
+				globalPosition = new Point(destinationRect.X + projectedPoint.X * destinationRect.Width, destinationRect.Y + destinationRect.Height - projectedPoint.Y * destinationRect.Height);
 			}
 
 			var defectColor = GetDefectColor(defectItem);
