@@ -339,15 +339,15 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Defect
                 (float)nominalCoordinateSystem.Axis1.Z);
 
             // Assumes Axis1 is not a zero vector. A zero vector would make this factor infinite.
-            var length = 1 / System.Math.Sqrt(Zenlelio.DortaRa.SimpleX.Math.Dot(axis1, axis1));
+            var inverseLength = 1 / System.Math.Sqrt(Zenlelio.DortaRa.SimpleX.Math.Dot(axis1, axis1));
             switch (coordinate)
             {
                 case Coordinate.X:
-                    return size.X * length;
+                    return size.X * inverseLength;
                 case Coordinate.Y:
-                    return size.Y * length;
+                    return size.Y * inverseLength;
                 case Coordinate.Z:
-                    return size.Z * length;
+                    return size.Z * inverseLength;
                 default:
                     throw new ArgumentOutOfRangeException(ResourceHelper.Format<DefectVariables>("Var.CoordinateIndexOutOfRange", coordinate));
             }
