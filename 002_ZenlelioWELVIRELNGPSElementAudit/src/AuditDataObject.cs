@@ -295,12 +295,12 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Audit
         {
             var warning = new StringBuilder();
 
-            var invalidateBuildPhaseWarning = GetInvalidBuildPhaseWarning();
+            var invalidBuildPhaseWarning = GetInvalidBuildPhaseWarning();
             var outlierVersionWarning = GetOutlierVersionWarning();
 
-            if (!string.IsNullOrEmpty(invalidateBuildPhaseWarning))
+            if (!string.IsNullOrEmpty(invalidBuildPhaseWarning))
             {
-                warning.Append(invalidateBuildPhaseWarning);
+                warning.Append(invalidBuildPhaseWarning);
             }
             if (!string.IsNullOrEmpty(outlierVersionWarning))
             {
