@@ -446,8 +446,8 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Audit
                 propertyName = propertyName + "." + rowName;
             }
             string propertyDescription = additionalInfo.Description;
-            string propertKey = part != null ? part.ToStringWithEscaping() : null;
-            return GetCreateProperty(propertKey ?? "", propertyName, propertyDescription, out propertyList);
+            string propertyKey = part != null ? part.ToStringWithEscaping() : null;
+            return GetCreateProperty(propertyKey ?? "", propertyName, propertyDescription, out propertyList);
         }
 
         /// <summary>
