@@ -192,11 +192,11 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Audit {
 					value.MissingMeaspointStrategy = buildPhase?.MissingMeaspointStrategy ?? MissingMeaspointStrategy.Ignore;
 
 					if (outliers != null) {
-						var inspectionPlanEntry = entry.GetAttributeValue(4401);
+						var auditFunctionName = entry.GetAttributeValue(4401);
 						// With no build phase the outlier factor is 1.
-						value.Outlier = outliers.CountOutliers(buildPhase?.OutlierFactor ?? 1, new[] { inspectionPlanEntry });
-						value.RelativeOutlierFactor = outliers.CalculateRelativeOutlierFactor(new[] { inspectionPlanEntry });
-						value.AverageDeviationFactor = outliers.CalculateAverageDeviationFactor(new[] { inspectionPlanEntry });
+						value.Outlier = outliers.CountOutliers(buildPhase?.OutlierFactor ?? 1, new[] { auditFunctionName });
+						value.RelativeOutlierFactor = outliers.CalculateRelativeOutlierFactor(new[] { auditFunctionName });
+						value.AverageDeviationFactor = outliers.CalculateAverageDeviationFactor(new[] { auditFunctionName });
 					}
 				}
 
