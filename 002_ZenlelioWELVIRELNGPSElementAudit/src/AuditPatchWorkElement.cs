@@ -1345,18 +1345,18 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Audit
 
 			if (!SupplierMode)
 			{
-				IDictionary<string, InsertionOrderedSet<AuditFunction>> tmpFunctionGroups;
+				IDictionary<string, InsertionOrderedSet<AuditFunction>> functionGroups;
 				if (!useConfiguration)
 				{
-					tmpFunctionGroups = GetFunctionGroupsFromCurrentData();
+					functionGroups = GetFunctionGroupsFromCurrentData();
 				}
 				else
 				{
 					buildPhasesForDesign = CreateBuildPhaseListFromAuditConfiguration();
-					tmpFunctionGroups = GetFunctionGroupsFromBuildPhaseList(buildPhasesForDesign);
+					functionGroups = GetFunctionGroupsFromBuildPhaseList(buildPhasesForDesign);
 				}
 
-				tmpFunctionGroups?.ForEach(
+				functionGroups?.ForEach(
 					entry => rowGroups.Add(new PatchWorkRowGroup(entry.Key, entry.Value)));
 
 				// Function groups are ordered case-insensitively by key, independent of the order
