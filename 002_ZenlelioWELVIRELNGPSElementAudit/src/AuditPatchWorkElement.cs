@@ -1685,13 +1685,13 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Audit
 		{
 			var row = data.CreateRow(MiniTableDivider.Default, showGroupItems ? BoldDivider : MiniTableDivider.Default, true, GroupPrefix + rowGroup.Key);
 
-			var totelTitleStyle = new MiniTableStyle(FontTotalGroupAuditGrade, null, null, GroupTotalBackgroundColor, ContentAlignment.MiddleLeft);
+			var totalTitleStyle = new MiniTableStyle(FontTotalGroupAuditGrade, null, null, GroupTotalBackgroundColor, ContentAlignment.MiddleLeft);
 			var totalValueStyle = new MiniTableStyle(FontTotalGroupAuditGrade, null, null, GroupTotalBackgroundColor, ContentAlignment.MiddleCenter);
 
 			// Show name of group
 			data[TitleColumnKey, row] = rowGroup.IsPartGroup
-				? new MiniTableDataItem(rowGroup.Name, totelTitleStyle, new FunctionsTooltipTag(rowGroup.Functions.ToArray(), rowGroup.Part, rowGroup.Name))
-				: new MiniTableDataItem(rowGroup.Name + " " + ResourceHelper.Get<AuditResources>("GroupTotal_Suffix"), totelTitleStyle);
+				? new MiniTableDataItem(rowGroup.Name, totalTitleStyle, new FunctionsTooltipTag(rowGroup.Functions.ToArray(), rowGroup.Part, rowGroup.Name))
+				: new MiniTableDataItem(rowGroup.Name + " " + ResourceHelper.Get<AuditResources>("GroupTotal_Suffix"), totalTitleStyle);
 
 			data[WeightColumnKey, row] = new MiniTableDataItem(null, totalValueStyle);
 
