@@ -1147,16 +1147,16 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Audit
 				{
 					currentGenerateParams.Add(new BuildPhaseDataIndex(buildPhaseDataElement.BuildPhase, bundleCount - columns));
 
-					var newColumCount = columnsCount + columns;
-					if (newColumCount <= ColumnCount)
+					var newColumnCount = columnsCount + columns;
+					if (newColumnCount <= ColumnCount)
 					{
-						columnsCount = newColumCount;
+						columnsCount = newColumnCount;
 						columns = 0;
 					}
 					else
 					{
 						// Draw a new patch work element in generatedPage
-						columns = newColumCount - ColumnCount;
+						columns = newColumnCount - ColumnCount;
 						currentPage = GeneratePage(currentPage, currentGenerateParams, isFirstPage);
 						isFirstPage = false;
 						currentGenerateParams = new List<BuildPhaseDataIndex>();
