@@ -2071,9 +2071,9 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Audit
 					if (!_Footnotes.TryGetValue(f, out var converted))
 					{
 						// First, use the custom key values for the audit
-						if (SpecialFootnotes.TryGetValue(f, out var converted2))
+						if (SpecialFootnotes.TryGetValue(f, out var specialFootnote))
 						{
-							_Footnotes[f] = converted2;
+							_Footnotes[f] = specialFootnote;
 						}
 						else
 						{
