@@ -46,13 +46,13 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Audit
 	public class AuditTableElement : Element
 	{
 		private const string FunctionColumnKey = "Function";
-		private const string WeightColumKey = "Weight";
+		private const string WeightColumnKey = "Weight";
 		private const string MpCountColumnKey = "MpCount";
 		private const string MeasuredPointsCountColumnKey = "MeasuredPointsCount";
-		private const string OotCountColumKey = "OOTCount";
+		private const string OotCountColumnKey = "OOTCount";
 		private const string OutlierCountColumnKey = "OutlierCount";
 		private const string RelOutlierCountColumnKey = "RelOutlierCount";
-		private const string PctRelOutlierCountColumKey = "PctRelOutlierCount";
+		private const string PctRelOutlierCountColumnKey = "PctRelOutlierCount";
 		private const string PctTotalQzColumnKey = "PctTotalQZ";
 		private const string AuditValueColumnKey = "AuditValue";
 		private const string PlaceholderColumnKey = "Placeholder";
@@ -704,8 +704,8 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Audit
 			var functionColumn = data.CreateColumn( MiniTableColumnSizeBehavior.CommonSize, "", FunctionColumnKey, afterDivider: BoldDivider );
 			data[functionColumn, 0] = new MiniTableDataItem( ResourceHelper.Get<AuditResources>( FunctionColumnKey ), headerStyle );
 
-			var weightColumn = data.CreateColumn( MiniTableColumnSizeBehavior.CommonSize, "", WeightColumKey, _ShowWeightColumn );
-			data[weightColumn, 0] = new MiniTableDataItem( ResourceHelper.Get<AuditResources>( WeightColumKey ), headerStyle );
+			var weightColumn = data.CreateColumn( MiniTableColumnSizeBehavior.CommonSize, "", WeightColumnKey, _ShowWeightColumn );
+			data[weightColumn, 0] = new MiniTableDataItem( ResourceHelper.Get<AuditResources>( WeightColumnKey ), headerStyle );
 
 			var mpCountColumn = data.CreateColumn( MiniTableColumnSizeBehavior.CommonSize, "", MpCountColumnKey, ShowMPCountColumn );
 			// Spaces in this caption become line breaks, so the header stacks onto several lines
@@ -715,8 +715,8 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Audit
 			var measPointsColumn = data.CreateColumn( MiniTableColumnSizeBehavior.CommonSize, "", MeasuredPointsCountColumnKey );
 			data[measPointsColumn, 0] = new MiniTableDataItem( ResourceHelper.Get<AuditResources>( MeasuredPointsCountColumnKey ), headerStyle );
 
-			var ootCountColumn = data.CreateColumn( MiniTableColumnSizeBehavior.CommonSize, "", OotCountColumKey );
-			data[ootCountColumn, 0] = new MiniTableDataItem( ResourceHelper.Get<AuditResources>( OotCountColumKey ), headerStyle );
+			var ootCountColumn = data.CreateColumn( MiniTableColumnSizeBehavior.CommonSize, "", OotCountColumnKey );
+			data[ootCountColumn, 0] = new MiniTableDataItem( ResourceHelper.Get<AuditResources>( OotCountColumnKey ), headerStyle );
 
 			var outlierCountColumn = data.CreateColumn( MiniTableColumnSizeBehavior.CommonSize, "", OutlierCountColumnKey );
 			data[outlierCountColumn, 0] = new MiniTableDataItem( ResourceHelper.Get<AuditResources>( OutlierCountColumnKey ), headerStyle );
@@ -724,8 +724,8 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Audit
 			var relOutlierCountColumn = data.CreateColumn( MiniTableColumnSizeBehavior.CommonSize, "", RelOutlierCountColumnKey, ShowRelOutlierFactors );
 			data[relOutlierCountColumn, 0] = new MiniTableDataItem( ResourceHelper.Get<AuditResources>( RelOutlierCountColumnKey ), headerStyle );
 
-			var pctRelOutlierCountColumn = data.CreateColumn( MiniTableColumnSizeBehavior.CommonSize, "", PctRelOutlierCountColumKey, ShowRelOutlierFactors );
-			data[pctRelOutlierCountColumn, 0] = new MiniTableDataItem( ResourceHelper.Get<AuditResources>( PctRelOutlierCountColumKey ), headerStyle );
+			var pctRelOutlierCountColumn = data.CreateColumn( MiniTableColumnSizeBehavior.CommonSize, "", PctRelOutlierCountColumnKey, ShowRelOutlierFactors );
+			data[pctRelOutlierCountColumn, 0] = new MiniTableDataItem( ResourceHelper.Get<AuditResources>( PctRelOutlierCountColumnKey ), headerStyle );
 
 			// This fill column takes the remaining width and pushes the percent and grade columns
 			// to the right edge.
@@ -759,16 +759,16 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Audit
 					                                                     : CenteredStyle );
 			}
 
-			data[WeightColumKey, row] = new MiniTableDataItem( function.Weight.ToString( CultureInfo.CurrentUICulture ), CenteredStyle );
+			data[WeightColumnKey, row] = new MiniTableDataItem( function.Weight.ToString( CultureInfo.CurrentUICulture ), CenteredStyle );
 			data[MeasuredPointsCountColumnKey, row] = new MiniTableDataItem( auditValue.ActualMeasPoints.ToString( CultureInfo.CurrentUICulture ), CenteredStyle );
-			data[OotCountColumKey, row] = new MiniTableDataItem( auditValue.OutOfTolerance.ToString( CultureInfo.CurrentUICulture ), CenteredStyle );
+			data[OotCountColumnKey, row] = new MiniTableDataItem( auditValue.OutOfTolerance.ToString( CultureInfo.CurrentUICulture ), CenteredStyle );
 			data[OutlierCountColumnKey, row] = new MiniTableDataItem( auditValue.Outlier.ToString( CultureInfo.CurrentUICulture ), CenteredStyle );
 			// With no out-of-tolerance points both relative columns show zero. This also keeps the
 			// percentage below from dividing by zero.
 			data[RelOutlierCountColumnKey, row] = new MiniTableDataItem( auditValue.OutOfTolerance > 0 ? AuditValue.ConvertToString( auditValue.RelativeOutlierFactor, DecimalPlacesCount ) : "0", CenteredStyle );
 			// Share of out-of-tolerance points expressed as a percentage. Example: relative factor
 			// 1.5 with 3 out-of-tolerance points gives 1.5 * 100 / 3 = 50 %.
-			data[PctRelOutlierCountColumKey, row] = new MiniTableDataItem( auditValue.OutOfTolerance > 0 ? AuditValue.ConvertToString( ( auditValue.RelativeOutlierFactor * 100 ) / auditValue.OutOfTolerance, PercentDecimalPlacesCount ) + " %" : "0 %", CenteredStyle );
+			data[PctRelOutlierCountColumnKey, row] = new MiniTableDataItem( auditValue.OutOfTolerance > 0 ? AuditValue.ConvertToString( ( auditValue.RelativeOutlierFactor * 100 ) / auditValue.OutOfTolerance, PercentDecimalPlacesCount ) + " %" : "0 %", CenteredStyle );
 			if ( totalAuditValue != null )
 			{
 				// Weighted share of this function in the total sum. Example: value 2, weight 3 and
@@ -797,10 +797,10 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Audit
 			var summaryStyle = new MiniTableStyle( FontTotalGroupAuditGrade, horizontalAlignment: ContentAlignment.MiddleCenter );
 			data[MpCountColumnKey, row] = new MiniTableDataItem( value.NominalMeasPoints?.ToString( CultureInfo.CurrentUICulture ) ?? "-", summaryStyle );
 			data[MeasuredPointsCountColumnKey, row] = new MiniTableDataItem( value.ActualMeasPoints.ToString( CultureInfo.CurrentUICulture ), summaryStyle );
-			data[OotCountColumKey, row] = new MiniTableDataItem( value.OutOfTolerance.ToString( CultureInfo.CurrentUICulture ), summaryStyle );
+			data[OotCountColumnKey, row] = new MiniTableDataItem( value.OutOfTolerance.ToString( CultureInfo.CurrentUICulture ), summaryStyle );
 			data[OutlierCountColumnKey, row] = new MiniTableDataItem( value.Outlier.ToString( CultureInfo.CurrentUICulture ), summaryStyle );
 			data[RelOutlierCountColumnKey, row] = new MiniTableDataItem( value.OutOfTolerance > 0 ? AuditValue.ConvertToString( value.RelativeOutlierFactor, DecimalPlacesCount ) : "0", summaryStyle );
-			data[PctRelOutlierCountColumKey, row] = new MiniTableDataItem( value.OutOfTolerance > 0
+			data[PctRelOutlierCountColumnKey, row] = new MiniTableDataItem( value.OutOfTolerance > 0
 			                                                                   ? AuditValue.ConvertToString( value.RelativeOutlierFactor * 100 / value.OutOfTolerance, PercentDecimalPlacesCount ) + " %"
 			                                                                   : "0 %", summaryStyle );
 			if ( totalAuditValue != null )
@@ -836,10 +836,10 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Audit
 			}
 
 			data[MeasuredPointsCountColumnKey, row] = new MiniTableDataItem( totalAuditValue.ActualMeasPoints.ToString(), summaryStyle );
-			data[OotCountColumKey, row] = new MiniTableDataItem( totalAuditValue.OutOfTolerance.ToString(), summaryStyle );
+			data[OotCountColumnKey, row] = new MiniTableDataItem( totalAuditValue.OutOfTolerance.ToString(), summaryStyle );
 			data[OutlierCountColumnKey, row] = new MiniTableDataItem( totalAuditValue.Outlier.ToString(), summaryStyle );
 			data[RelOutlierCountColumnKey, row] = new MiniTableDataItem( AuditValue.ConvertToString( totalAuditValue.RelativeOutlierFactor, DecimalPlacesCount ), summaryStyle );
-			data[PctRelOutlierCountColumKey, row] = new MiniTableDataItem( totalAuditValue.OutOfTolerance > 0
+			data[PctRelOutlierCountColumnKey, row] = new MiniTableDataItem( totalAuditValue.OutOfTolerance > 0
 			                                                                   ? AuditValue.ConvertToString( ( totalAuditValue.RelativeOutlierFactor * 100 ) / totalAuditValue.OutOfTolerance, PercentDecimalPlacesCount ) + " %"
 			                                                                   : "0 %", summaryStyle );
 			// The total row always shows 100 % as its share.
