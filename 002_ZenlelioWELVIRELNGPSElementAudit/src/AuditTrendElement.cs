@@ -1392,7 +1392,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Audit
 					// 0.5 = 1.5 mm, so the arrow is 1.5 - 2 = -0.5 mm high. The result can be
 					// negative when the scale is dense.
 					double yDistanceFromLowerToUpperEndOfScale = GetPlotYPos(_YAxisBounds.LowerBound + 1);
-					double scaleHeight = -(double)yDistanceFromLowerToUpperEndOfScale * ScaleUnitY;
+					double scaleHeight = -yDistanceFromLowerToUpperEndOfScale * ScaleUnitY;
 					// This writes the public property on every draw, so in the automatic modes the
 					// stored height always reflects the last render. Only the Userdefined mode
 					// keeps the value the user entered.
