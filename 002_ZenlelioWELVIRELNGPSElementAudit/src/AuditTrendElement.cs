@@ -1802,7 +1802,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Audit
 			}
 
 			// Create TrendColumnData for each AudiBundleData in each AuditBuildPhaseData
-			foreach (AuditBuildPhaseData bpd in buildPhasesData)
+			foreach (AuditBuildPhaseData buildPhaseData in buildPhasesData)
 			{
 				// Exactly one separator column is placed between consecutive phases, never before
 				// the first phase or after the last one. Both the table columns and DrawPlotData
@@ -1813,27 +1813,27 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Audit
 					TrendColumns.Add(TrendColumnData.CreateSeparatorColumn());
 				}
 
-				AuditBuildPhase phase = bpd.BuildPhase;
+				AuditBuildPhase phase = buildPhaseData.BuildPhase;
 
 				// bundle before the current bundle
 				AuditBundleData? prevBundle = null;
 
 				// create new column for each bundle
 				int currentBundle = 0;
-				foreach (AuditBundleData bundle in bpd.Bundles)
+				foreach (AuditBundleData bundle in buildPhaseData.Bundles)
 				{
 					// calculate desired grade for that bundle
-					double desiredGrade = phase.DesiredStartGrade + (phase.DesiredEndGrade - phase.DesiredStartGrade) / Math.Max(1, bpd.Bundles.Count - 1) * currentBundle;
+					double desiredGrade = phase.DesiredStartGrade + (phase.DesiredEndGrade - phase.DesiredStartGrade) / Math.Max(1, buildPhaseData.Bundles.Count - 1) * currentBundle;
 
 					double? avgWithoutPrevBundle = null;
 
 					// Calc bundle average
 					var avg = CalcBundleAverage(bundle, prevBundle, !SupplierMode && UsePreviousBundleAverage, ref avgWithoutPrevBundle);
 
-					var info = new TrendColumnDataDescription(bpd, bundle, prevBundle, desiredGrade)
+					var info = new TrendColumnDataDescription(buildPhaseData, bundle, prevBundle, desiredGrade)
 					{
 						IsFirstBundle = (currentBundle == 0),
-						IsLastBundle = (currentBundle == (bpd.Bundles.Count - 1)),
+						IsLastBundle = (currentBundle == (buildPhaseData.Bundles.Count - 1)),
 						Average = avg,
 						AverageWithoutPrevBundle = avgWithoutPrevBundle,
 					};
