@@ -238,7 +238,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Audit.Tooltips
 		{
 			// The link only opens the window when its data carries details settings. Otherwise the
 			// click does nothing.
-			if ( !( ( hyperlinkData as AuditTooltipHyperlinkData )?.ExtendedData is AuditPatchWorkDetailsSettings settings ) )
+			if ( !( hyperlinkData?.ExtendedData is AuditPatchWorkDetailsSettings settings ) )
 			{
 				return;
 			}
