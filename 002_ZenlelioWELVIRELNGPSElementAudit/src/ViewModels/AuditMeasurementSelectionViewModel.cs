@@ -153,12 +153,10 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Audit.ViewModels
 					{
 						// The handler call is moved to a worker thread so the UI stays responsive
 						// while the task runner shows progress.
-						var result = Task.Run(() =>
+						return Task.Run(() =>
 						{
 							return this._MeasurementHandler.Invoke(criteria, false);
 						});
-
-						return result;
 					},
 					ResourceHelper.Get<AuditMeasurementSelectionViewModel>("Fetch")
 				);
