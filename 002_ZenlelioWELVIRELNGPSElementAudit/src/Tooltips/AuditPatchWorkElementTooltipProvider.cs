@@ -334,7 +334,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Audit.Tooltips
 
 		private PropertyEditorView CreatePropertyEditorView(AuditDataObject.AdditionalAuditProperties propertyList, Property property, Action propertyChanged = null)
 		{
-			var propertyEditor = new PropertyEditorView
+			return new PropertyEditorView
 			{
 				DataContext = new PropertyEditorViewModel( property, async p =>
 				{
@@ -342,7 +342,6 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Audit.Tooltips
 					propertyChanged?.Invoke();
 				} )
 			};
-			return propertyEditor;
 		}
 
 		public TooltipCollection CreateAuditValuesTooltipCollection(Configuration configuration, AuditDataObject auditDataObject, AuditBundleData bundleData, string groupName, bool groupFunctions, AuditFunctionSortType sortMode, int decimalPlaces = 2 )
