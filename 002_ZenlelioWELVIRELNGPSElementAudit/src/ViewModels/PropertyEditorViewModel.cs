@@ -101,10 +101,10 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Audit.ViewModels
 
 				// Despite the name, this holds seconds; a write that took 0.5 s waits another 1500
 				// ms, so the busy state always lasts at least two seconds.
-				double taskRequiredMs = (DateTime.Now - waitStarted).TotalSeconds;
-				if (taskRequiredMs < 2)
+				double taskRequiredSeconds = (DateTime.Now - waitStarted).TotalSeconds;
+				if (taskRequiredSeconds < 2)
 				{
-					await Task.Delay(2000 - ((int)(taskRequiredMs * 1000)));
+					await Task.Delay(2000 - ((int)(taskRequiredSeconds * 1000)));
 				}
 
 				IsShowingSuccess = true;
