@@ -7,6 +7,7 @@ using System.Threading.Tasks;
 using System.Windows.Controls;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.AttributeGrid;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.Viewmodels;
+using Zenlelio.WELVIREL.PiWeb.Api.Common.Data;
 using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
 using Zenlelio.WELVIREL.PiWeb.Common.Localization;
 using Zenlelio.WELVIREL.PiWeb.Common.ProgressNotification;
@@ -118,11 +119,11 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Audit.ViewModels
 			{
 				// Only attributes 6, 16 and 4 become columns; attribute 4 gets a fixed 120 pixel
 				// width and the other two share the remaining width equally.
-				if (attributeDefinition.Key == 6 || attributeDefinition.Key == 16 || attributeDefinition.Key == 4)
+				if (attributeDefinition.Key == 6 || attributeDefinition.Key == 16 || attributeDefinition.Key == WellKnownKeys.Measurement.Time)
 				{
 					columns.Add(new AttributeColumnViewModel(attributeDefinition, ".", true, null, null, null, null)
 					{
-						Width = attributeDefinition.Key == 4 ? new DataGridLength(120, DataGridLengthUnitType.Pixel) : new DataGridLength(1, DataGridLengthUnitType.Star)
+						Width = attributeDefinition.Key == WellKnownKeys.Measurement.Time ? new DataGridLength(120, DataGridLengthUnitType.Pixel) : new DataGridLength(1, DataGridLengthUnitType.Star)
 					});
 				}
 			}
@@ -146,7 +147,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Audit.ViewModels
 
 				// Sorts by attribute 4 descending, which is also the narrow column shown above,
 				// giving the newest-first list.
-				criteria.OrderBy = new Order[] { new Order(4, OrderDirection.Descending, Entity.Measurement) };
+				criteria.OrderBy = new Order[] { new Order(WellKnownKeys.Measurement.Time, OrderDirection.Descending, Entity.Measurement) };
 
 				SimpleMeasurement[] simpleMeasurements = await this._TaskRunner.RunWithoutCancellation(
 					notifier =>
