@@ -8,7 +8,7 @@ using static Report.Tests.Audit.AuditData;
 
 namespace Report.Tests.Audit
 {
-	/// <summary>Issue 9: the audit configuration written and read back as the report and the audit grade management do.</summary>
+	/// <summary>The audit configuration written and read back as the report and the audit grade management do.</summary>
 	public class AuditConfigurationTests
 	{
 		private static readonly string DataFolder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Audit", "Data");

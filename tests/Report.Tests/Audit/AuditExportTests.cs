@@ -14,7 +14,7 @@ using static Report.Tests.Audit.AuditData;
 
 namespace Report.Tests.Audit
 {
-	/// <summary>Issue 18: the audit grades Excel export of the audit wizard, read back from the file it writes.</summary>
+	/// <summary>The audit grades Excel export of the audit wizard, read back from the file it writes.</summary>
 	public class AuditExportTests
 	{
 		/// <summary>

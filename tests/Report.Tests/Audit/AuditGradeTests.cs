@@ -11,7 +11,7 @@ using static Report.Tests.Audit.AuditData;
 
 namespace Report.Tests.Audit
 {
-	/// <summary>Issue 9: the audit grades, computed as the audit elements compute them, from the audit measurements of Audits.xml.</summary>
+	/// <summary>The audit grades, computed as the audit elements compute them, from the audit measurements of Audits.xml.</summary>
 	public class AuditGradeTests
 	{
 		private static AuditValueCollection[] Grades(AuditConfiguration configuration)

@@ -30,7 +30,7 @@ using static Report.Tests.Data.MeasurementData;
 
 namespace Report.Tests.Data
 {
-	/// <summary>Issue 6: the plot data of a bound characteristic, its plot data filters and the raw data of a measurement.</summary>
+	/// <summary>The plot data of a bound characteristic, its plot data filters and the raw data of a measurement.</summary>
 	public class DataProviderTests
 	{
 		/// <summary>The report's measurement statistic variables, as the quality database system variables publish them.</summary>

@@ -25,7 +25,7 @@ using static Report.Tests.Data.MeasurementData;
 
 namespace Report.Tests.Data
 {
-	/// <summary>Issue 4: the inspection plan, the measurement search and the system variables of the quality database.</summary>
+	/// <summary>The inspection plan, the measurement search and the system variables of the quality database.</summary>
 	public class QdbDataTests
 	{
 		private static AttributeConditionDescription OperatorIs(DataProviderInspectionPlanService service, string name) =>

@@ -5,7 +5,7 @@ using Zenlelio.WELVIREL.Globals;
 
 namespace Report.Tests.Data
 {
-	/// <summary>Issue 25: the update check, against the update service's stand-in that offers no newer version.</summary>
+	/// <summary>The update check, against the update service's stand-in that offers no newer version.</summary>
 	public class UpdateCheckTests
 	{
 		[Fact]

@@ -14,7 +14,7 @@ using static Report.Tests.Formplot.FormplotFiles;
 
 namespace Report.Tests.Formplot
 {
-	/// <summary>Issue 11: form plot files read into plot items by the part's provider.</summary>
+	/// <summary>Form plot files read into plot items by the part's provider.</summary>
 	public class FormplotProviderTests
 	{
 		private static readonly Guid Shaft = new Guid("6f0d2d5e-0b1a-4f43-9a52-5a1b2c3d4e01");

@@ -9,7 +9,7 @@ using Zenlelio.WELVIREL.PiWeb.Api.RawDataService.Rest;
 namespace Report.Tests.Formplot
 {
 	/// <summary>
-	/// Issue 11: the form plot system variable (Qdb.Property), as the expression stand-in describes and samples it, and the
+	/// The form plot system variable (Qdb.Property), as the expression stand-in describes and samples it, and the
 	/// raw data its plots are fetched from. Its value needs the element that it is evaluated for and that element's page
 	/// (WPF at run time): FormplotFileSystemVars.GetPropertyValue takes the first of the element's plots that has the
 	/// property, which is followed through the code only.

@@ -11,7 +11,7 @@ using static Report.Tests.Formplot.FormplotFiles;
 namespace Report.Tests.Formplot
 {
 	/// <summary>
-	/// Issue 11: the points and tolerances of read plots, computed as the line plot element computes them for drawing
+	/// The points and tolerances of read plots, computed as the line plot element computes them for drawing
 	/// (its plot data, <see cref="MultiLineplotData"/>) and as every plot takes them from its points
 	/// (<see cref="PointExtensions"/>). The drawn points themselves are WPF 3D points (PresentationCore) and are
 	/// followed through the code only.
