@@ -9,7 +9,7 @@ namespace Zenlelio.WELVIREL.PiWeb.QdbImage
 		Skip,
 		/// <summary>Stops the backup.</summary>
 		Abort,
-		/// <summary>Tries the item again. (added by qdb6 for the restore of the Qdb data provider)</summary>
+		/// <summary>Tries the item again. (for the restore of the Qdb data provider)</summary>
 		Retry,
 		/// <summary>Another name for <see cref="Skip"/>.</summary>
 		Ignore = Skip

@@ -241,7 +241,7 @@ namespace Zenlelio.WELVIREL.PiWeb.QdbImage
 		/// <paramref name="partPaths"/> is given, only the parts at those paths (relative to the archive's root) with
 		/// everything below them. Stops between items once <paramref name="e"/> is cancelled. An item that fails goes
 		/// to <paramref name="errorHandler"/>: Retry tries it again, Abort (or no handler) stops, anything else leaves it
-		/// out. At the end the model fetches what was written. (added by qdb6 for the Qdb data provider)
+		/// out. At the end the model fetches what was written. (for the Qdb data provider)
 		/// </summary>
 		public void Restore( AbstractInspectionPlanModel model, string fileName, PathInformation targetPath, PathInformation[] partPaths, CancelEventArgs e, Func<Exception, ErrorOption> errorHandler )
 		{

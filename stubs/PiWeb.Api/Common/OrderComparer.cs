@@ -1,5 +1,5 @@
 // Stand-in for the data-service client library: compares sort orders of measurement queries by their attribute,
-// direction and entity (added by qdb6 for MeasurementSearchCriteriaComparer).
+// direction and entity (for MeasurementSearchCriteriaComparer).
 using System.Collections.Generic;
 using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
 

@@ -10,7 +10,7 @@ namespace Common
 	{
 		/// <summary>
 		/// True when the attribute is meant to be shown to users: it is defined and has a description
-		/// (attributes without a name are kept for internal use). (added by data6 for the attribute tooltips)
+		/// (attributes without a name are kept for internal use). (for the attribute tooltips)
 		/// </summary>
 		public static bool IsVisible( this AbstractAttributeDefinition definition )
 		{
@@ -40,7 +40,7 @@ namespace Common
 
 		/// <summary>
 		/// True when the configuration defines the measurement attributes of aggregated measurements (the aggregation
-		/// interval and the aggregation time). (added by qdbui6 for the aggregation settings)
+		/// interval and the aggregation time). (for the aggregation settings)
 		/// </summary>
 		public static bool IsMeasurementAggregationSupported( Configuration configuration )
 		{
@@ -50,7 +50,7 @@ namespace Common
 
 		/// <summary>
 		/// True when the aggregation interval attribute is a catalog attribute whose catalog holds an entry for every
-		/// aggregation interval. (added by qdbui6 for the aggregation settings)
+		/// aggregation interval. (for the aggregation settings)
 		/// </summary>
 		public static bool CheckAggregationIntervalCatalog( Configuration configuration, CatalogCollection catalogs )
 		{

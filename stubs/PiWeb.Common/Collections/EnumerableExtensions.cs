@@ -123,8 +123,8 @@ namespace Zenlelio.WELVIREL.PiWeb.Common.Collections
 		}
 
 		/// <summary>
-		/// The items with distinct keys: the first item of each key, in the order of the sequence (added by interactive
-		/// for the mesh model merge; parts 002, 004 and 006 call it too).
+		/// The items with distinct keys: the first item of each key, in the order of the sequence
+		/// (for the mesh model merge; parts 002, 004 and 006 call it too).
 		/// </summary>
 		public static IEnumerable<T> Distinct<T, TKey>(this IEnumerable<T> items, Func<T, TKey> keySelector)
 		{

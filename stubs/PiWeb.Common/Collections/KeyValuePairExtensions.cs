@@ -1,6 +1,6 @@
 // Stand-in for the outside class Zenlelio.WELVIREL.PiWeb.Common.Collections.KeyValuePairExtensions: lets callers on
 // .NET Framework 4.8 (whose KeyValuePair has no Deconstruct) write foreach (var (key, value) in dictionary).
-// (added by data6 for the deconstructing loops over dictionaries in part 006; owner may extend)
+// (for the deconstructing loops over dictionaries in part 006)
 using System.Collections.Generic;
 
 namespace Zenlelio.WELVIREL.PiWeb.Common.Collections

@@ -1,4 +1,4 @@
-// Stand-in for the outside enum Common.WellKnownControlChartInterval (added by inspection for the control chart coverage intervals; owner may extend): the coverage intervals of control charts with a fixed meaning.
+// Stand-in for the outside enum Common.WellKnownControlChartInterval (for the control chart coverage intervals): the coverage intervals of control charts with a fixed meaning.
 namespace Common
 {
 	public enum WellKnownControlChartInterval

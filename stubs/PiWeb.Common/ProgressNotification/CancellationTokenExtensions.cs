@@ -1,5 +1,5 @@
 // Stand-in for the outside common library: a cancellation token seen as CancelEventArgs, for code that polls e.Cancel
-// (added by qdb6 for DataProviderTaskManager; owner may extend).
+// (for DataProviderTaskManager).
 using System.ComponentModel;
 using System.Threading;
 

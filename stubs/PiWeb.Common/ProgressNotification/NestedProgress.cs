@@ -1,5 +1,5 @@
 // Stand-in for the outside class Zenlelio.WELVIREL.PiWeb.Common.ProgressNotification.NestedProgress: reports the
-// progress of a part of a task as progress of the whole (added by interactive for the CAD deviation analysis merge; owner may extend).
+// progress of a part of a task as progress of the whole (for the CAD deviation analysis merge).
 using System;
 
 namespace Zenlelio.WELVIREL.PiWeb.Common.ProgressNotification

@@ -1,5 +1,5 @@
 // Stand-in for the outside class Zenlelio.WELVIREL.PiWeb.Common.ProgressNotification.ProgressNotifierAdapter: passes a
-// progress (0 to 1) on to a notifier (added by interactive for the CAD deviation analysis view model; owner may extend).
+// progress (0 to 1) on to a notifier (for the CAD deviation analysis view model).
 using System;
 
 namespace Zenlelio.WELVIREL.PiWeb.Common.ProgressNotification

@@ -1,5 +1,5 @@
 // Stand-in for the outside common library: the name of a member of a type, checked against the type
-// (added by qdb6 for SearchCriteriaDescription; owner may extend).
+// (for SearchCriteriaDescription).
 using System;
 using System.Reflection;
 

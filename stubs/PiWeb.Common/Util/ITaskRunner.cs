@@ -1,5 +1,5 @@
-// Stand-in for the outside interface Zenlelio.WELVIREL.PiWeb.Common.Util.ITaskRunner (added by ui for the task
-// manager of the UI stand-in; owner may extend): runs tasks that report their progress to a notifier.
+// Stand-in for the outside interface Zenlelio.WELVIREL.PiWeb.Common.Util.ITaskRunner (for the task
+// manager of the UI stand-in): runs tasks that report their progress to a notifier.
 using System;
 using System.Threading;
 using System.Threading.Tasks;

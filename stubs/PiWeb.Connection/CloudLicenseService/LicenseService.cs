@@ -1,4 +1,4 @@
-// Stand-in for the connection library's cloud licence service (added by ui6 for LicensingServiceClientViewModel). Plain
+// Stand-in for the connection library's cloud licence service (for LicensingServiceClientViewModel). Plain
 // stand-in: there is no licence server here, so reserving a licence always fails and the program stays unlicensed.
 using System;
 using System.Threading.Tasks;

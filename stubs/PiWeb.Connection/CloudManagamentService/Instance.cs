@@ -1,5 +1,5 @@
 // Stand-in for the connection library's cloud management service: a cloud instance (a server) of a subscription
-// (added by ui6 for the cloud licensing view models).
+// (for the cloud licensing view models).
 namespace CloudManagamentService
 {
 	public class Instance

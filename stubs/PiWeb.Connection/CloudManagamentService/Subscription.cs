@@ -1,5 +1,5 @@
 // Stand-in for the connection library's cloud management service: a subscription of the signed-in user, with its
-// state and the user's access to it (added by ui6 for the cloud licensing view models).
+// state and the user's access to it (for the cloud licensing view models).
 using System;
 
 namespace CloudManagamentService

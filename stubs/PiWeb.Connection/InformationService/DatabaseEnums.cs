@@ -1,5 +1,5 @@
 // Stand-in for the connection library's information service: the modes that a database reports about itself
-// (added by qdbui6 for DatabaseInformationViewModel).
+// (for DatabaseInformationViewModel).
 namespace InformationService
 {
 	public enum SecurityMode

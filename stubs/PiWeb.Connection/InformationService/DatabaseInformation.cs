@@ -1,10 +1,10 @@
 // Stand-in for the connection library's information service: the database behind a server
-// (added by core6 for ServerInformation.DatabaseInformation; owner may extend).
+// (for ServerInformation.DatabaseInformation).
 namespace InformationService
 {
 	public class DatabaseInformation
 	{
-		/// <summary>The kind of database (added by qdbui6 for DatabaseInformationViewModel, as are the members below).</summary>
+		/// <summary>The kind of database (for DatabaseInformationViewModel, as are the members below).</summary>
 		public string Type { get; set; }
 
 		/// <summary>The database file, for a database that is a file.</summary>

@@ -1,5 +1,5 @@
 // Stand-in for the connection library's information service: figures about the contents of a database
-// (added by qdbui6 for DatabaseStatisticsViewModel).
+// (for DatabaseStatisticsViewModel).
 using System;
 
 namespace InformationService

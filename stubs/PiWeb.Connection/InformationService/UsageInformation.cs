@@ -1,5 +1,5 @@
 // Stand-in for the connection library's information service: how much a database holds; the sizes are in kilobytes
-// (added by qdbui6 for UsageInformationViewModel).
+// (for UsageInformationViewModel).
 namespace InformationService
 {
 	public class UsageInformation

@@ -7,7 +7,7 @@ namespace UpdateService
 
 		public long Size { get; set; }
 
-		/// <summary>The size in whole megabytes, rounded up (added by ui6 for the update dialogs).</summary>
+		/// <summary>The size in whole megabytes, rounded up (for the update dialogs).</summary>
 		public int SizeInMB => (int)( ( Size + 1024 * 1024 - 1 ) / ( 1024 * 1024 ) );
 	}
 }

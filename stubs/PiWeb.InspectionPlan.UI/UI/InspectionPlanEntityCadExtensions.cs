@@ -42,7 +42,7 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan
 			return values == null ? (Vector3D?)null : new Vector3D( values[ 0 ], values[ 1 ], values[ 2 ] );
 		}
 
-		/// <summary>The position on the drawing, two numbers in the attribute <see cref="DrawingTargetKey"/> (a key chosen by this stand-in). (added by qdb6 for the CAD data provider)</summary>
+		/// <summary>The position on the drawing, two numbers in the attribute <see cref="DrawingTargetKey"/> (a key chosen by this stand-in). (for the CAD data provider)</summary>
 		public static System.Windows.Point? GetDrawingTarget( this IInspectionPlanEntity entity )
 		{
 			var values = GetNumbers( entity, DrawingTargetKey );

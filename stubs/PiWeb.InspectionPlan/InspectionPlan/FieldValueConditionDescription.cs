@@ -1,6 +1,6 @@
 // Stand-in for the outside inspection plan library: search conditions on a named field of one value kind (yes/no,
 // date, number, state, text, any), which write themselves as an element named after their class
-// (added by qdb6 for the search criteria of the Qdb data provider; owner may extend).
+// (for the search criteria of the Qdb data provider).
 using System;
 using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
 using Zenlelio.WELVIREL.PiWeb.Serialization.Xml;

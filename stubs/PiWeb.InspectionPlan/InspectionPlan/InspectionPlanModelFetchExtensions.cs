@@ -1,5 +1,5 @@
 // Stand-in for the outside inspection plan library: the other forms in which callers ask a model to fetch entities
-// (added by qdbui6 for the measurement value editor and the inspection plan editor menu).
+// (for the measurement value editor and the inspection plan editor menu).
 using System.ComponentModel;
 using Zenlelio.WELVIREL.PiWeb.Api.Common.Client;
 using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;

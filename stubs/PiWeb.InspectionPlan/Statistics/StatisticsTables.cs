@@ -1,5 +1,5 @@
 // Stand-in for the outside statistics library: statistical tables, computed instead of looked up
-// (added by core6 for the type 2 gage study; owner may extend).
+// (for the type 2 gage study).
 using System;
 
 namespace Zenlelio.WELVIREL.PiWeb.Statistics

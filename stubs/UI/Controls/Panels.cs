@@ -36,7 +36,7 @@ namespace Zenlelio.WELVIREL.PiWeb.UI.Controls
 
 	public class SearchTextBox : TextBox
 	{
-		/// <summary>Raised when the search text changed (added by qdbui6, as are the members below).</summary>
+		/// <summary>Raised when the search text changed.</summary>
 		public event RoutedEventHandler Search;
 
 		/// <summary>The box that the search text is typed into; the stand-in is that box itself.</summary>

@@ -1,5 +1,5 @@
 // Stand-in for the outside class Zenlelio.WELVIREL.PiWeb.UI.Mvvm.ValueViewModel<T>: a view model that holds one value
-// (added by ui6 for ControlChartCoverageIntervalConfigurationViewModel).
+// (for ControlChartCoverageIntervalConfigurationViewModel).
 namespace Zenlelio.WELVIREL.PiWeb.UI.Mvvm
 {
 	public class ValueViewModel<T> : ViewModelBase

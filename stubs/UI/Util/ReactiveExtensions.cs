@@ -41,7 +41,7 @@ namespace Zenlelio.WELVIREL.PiWeb.UI.Util
 
 		/// <summary>
 		/// Yields the new value of the property that <paramref name="property"/> names (e.g. <c>() => Name</c>) each time
-		/// the source raises PropertyChanged for it (or for all properties). (added by qdbui6 for the measurement tables)
+		/// the source raises PropertyChanged for it (or for all properties). (for the measurement tables)
 		/// </summary>
 		public static IObservable<T> ObserveProperty<TSource, T>(this TSource source, Expression<Func<T>> property)
 			where TSource : INotifyPropertyChanged

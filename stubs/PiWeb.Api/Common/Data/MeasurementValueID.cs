@@ -1,4 +1,4 @@
-// Stand-in for the data-service client library: named measurement attribute keys (added by qdbui6 for the CMM inline
+// Stand-in for the data-service client library: named measurement attribute keys (for the CMM inline
 // export). The measurement time is the well-known key 4; the other numbers are this stand-in's own, which a database
 // file for the stand-in uses for these attributes.
 namespace Zenlelio.WELVIREL.PiWeb.Api.Common.Data

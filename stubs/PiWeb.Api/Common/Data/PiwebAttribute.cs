@@ -1,5 +1,5 @@
-// Stand-in for the data-service client library: named attribute keys that a measurement may carry (added by p002 for
-// the outlier report's file names; owner may extend). The characteristic name uses the stand-in's key of
+// Stand-in for the data-service client library: named attribute keys that a measurement may carry (for
+// the outlier report's file names). The characteristic name uses the stand-in's key of
 // MetaAttributes; the part id's number is this stand-in's own.
 using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
 

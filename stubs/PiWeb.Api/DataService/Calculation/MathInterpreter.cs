@@ -3,7 +3,7 @@
 // {/absolute/path}), the operators + - * / ^, brackets and the functions abs, sqrt, exp, ln, log10, sin, cos, tan,
 // asin, acos, atan, atan2, pow, min, max and round. Parse builds the tree; GetResult evaluates it with the values the
 // caller gives for the characteristics (null where a value is missing, or the result is no finite number).
-// (added by qdb6 for the measurement service and the system variables of the Qdb data provider)
+// (for the measurement service and the system variables of the Qdb data provider)
 using System;
 using System.Collections.Generic;
 using System.Globalization;

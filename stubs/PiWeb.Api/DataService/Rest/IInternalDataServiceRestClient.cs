@@ -20,16 +20,16 @@ namespace Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest
 		/// <summary>The characteristics of the part at <paramref name="partPath"/>, down to <paramref name="depth"/> characteristic levels (1 if null).</summary>
 		Task<IEnumerable<InspectionPlanCharacteristic>> GetCharacteristics( PathInformation partPath = null, ushort? depth = null, AttributeSelector requestedCharacteristicAttributes = null, bool withHistory = false, CancellationToken cancellationToken = default );
 
-		/// <summary>Adds parts to the inspection plan (added by inspection for the writable inspection plan model).</summary>
+		/// <summary>Adds parts to the inspection plan (for the writable inspection plan model).</summary>
 		Task CreateParts( InspectionPlanPart[] parts, CancellationToken cancellationToken = default );
 
-		/// <summary>Changes the path, comment and attributes of parts (added by inspection for the writable inspection plan model).</summary>
+		/// <summary>Changes the path, comment and attributes of parts (for the writable inspection plan model).</summary>
 		Task UpdateParts( InspectionPlanPart[] parts, CancellationToken cancellationToken = default );
 
-		/// <summary>Adds characteristics to the inspection plan (added by inspection for the writable inspection plan model).</summary>
+		/// <summary>Adds characteristics to the inspection plan (for the writable inspection plan model).</summary>
 		Task CreateCharacteristics( InspectionPlanCharacteristic[] characteristics, CancellationToken cancellationToken = default );
 
-		/// <summary>Changes the path, comment and attributes of characteristics (added by inspection for the writable inspection plan model).</summary>
+		/// <summary>Changes the path, comment and attributes of characteristics (for the writable inspection plan model).</summary>
 		Task UpdateCharacteristics( InspectionPlanCharacteristic[] characteristics, CancellationToken cancellationToken = default );
 
 		Task<IEnumerable<SimpleMeasurement>> GetMeasurements( PathInformation partPath = null, MeasurementFilterAttributes filter = null, CancellationToken cancellationToken = default );

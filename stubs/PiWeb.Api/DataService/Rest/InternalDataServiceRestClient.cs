@@ -94,7 +94,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest
 			} ).ToArray();
 		}
 
-		// CreateParts, UpdateParts, CreateCharacteristics and UpdateCharacteristics added by inspection for the writable inspection plan model.
+		// CreateParts, UpdateParts, CreateCharacteristics and UpdateCharacteristics are for the writable inspection plan model.
 		public Task CreateParts( InspectionPlanPart[] parts, CancellationToken cancellationToken = default ) => Run( () => Create( parts ), cancellationToken );
 
 		public Task UpdateParts( InspectionPlanPart[] parts, CancellationToken cancellationToken = default ) => Run( () => Update( parts ), cancellationToken );

@@ -60,7 +60,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest
 		/// <summary>The text that path patterns ("/part/*/char") are matched against.</summary>
 		public static string PrepareForPathGlobbing( this PathInformation path ) => path.ToString();
 
-		/// <summary>The paths without repeats and without those below another of the paths. (added by qdbui6 for pasting in the inspection plan editor)</summary>
+		/// <summary>The paths without repeats and without those below another of the paths. (for pasting in the inspection plan editor)</summary>
 		public static IEnumerable<PathInformation> RemoveChildPathsAndDoublePaths( this IEnumerable<PathInformation> paths )
 		{
 			var distinct = paths.Where( p => p != null ).Distinct().ToList();

@@ -1,6 +1,6 @@
 // Stand-in for the raw-data client library: reads the uuid pair "measurement uuid|characteristic uuid" that addresses
 // the raw data of a value (see RawDataTargetEntity.CreateForValue).
-// (added by data6 for the raw data asset providers; owner may extend)
+// (for the raw data asset providers)
 using System;
 
 namespace Zenlelio.WELVIREL.PiWeb.Api.RawDataService.Rest

@@ -1,5 +1,5 @@
 // Stand-in for the raw-data client library: the measurement and the characteristic that a value's raw data belongs to.
-// (added by data6 for the raw data asset providers; owner may extend)
+// (for the raw data asset providers)
 using System;
 
 namespace Zenlelio.WELVIREL.PiWeb.Api.RawDataService.Rest

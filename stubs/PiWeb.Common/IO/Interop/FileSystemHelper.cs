@@ -1,5 +1,5 @@
 // Stand-in for the outside common library: where a file path points to, on this machine or on a network share
-// (added by qdb6 for DatabaseConnectionExtensions; owner may extend).
+// (for DatabaseConnectionExtensions).
 using System;
 using System.IO;
 

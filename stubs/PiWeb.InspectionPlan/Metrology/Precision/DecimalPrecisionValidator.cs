@@ -1,5 +1,5 @@
 // Stand-in for the outside metrology library: keeps a number of decimals within what values can be shown with
-// (added by core6 for UnitConverter and LabelElement; owner may extend).
+// (for UnitConverter and LabelElement).
 using System;
 
 namespace Zenlelio.WELVIREL.PiWeb.Metrology.Precision

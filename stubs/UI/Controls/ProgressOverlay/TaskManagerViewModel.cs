@@ -50,7 +50,7 @@ namespace Zenlelio.WELVIREL.PiWeb.UI.Controls.ProgressOverlay
 
 		/// <summary>
 		/// Runs the function with a caption and an optional second line under it; <paramref name="canCancel"/> tells
-		/// whether the overlay offers to cancel it. (added by data6 for the page reference search of the tooltips)
+		/// whether the overlay offers to cancel it. (for the page reference search of the tooltips)
 		/// </summary>
 		public Task Run(Func<Notifier, CancellationToken, Task> function, string caption, string subCaption, bool canCancel)
 		{
