@@ -5,6 +5,7 @@ using System.Reflection;
 using System.Runtime.ExceptionServices;
 using Xunit;
 using Zenlelio.WELVIREL.Globals.Statistics.GageRR;
+using Zenlelio.WELVIREL.PiWeb.Api.Common.Data;
 using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
 using Zenlelio.WELVIREL.PiWeb.InspectionPlan;
 using Zenlelio.WELVIREL.PiWeb.Serialization.Xml;
@@ -259,7 +260,7 @@ namespace Report.Tests.Core
 		/// </summary>
 		private static IInspectionPlanEntity Characteristic(double master, double resolution, params (ushort Key, double Value)[] more)
 		{
-			var attributes = new Dictionary<ushort, object> { [2110] = master - 0.05, [2111] = master + 0.05, [2073] = master, [2404] = resolution };
+			var attributes = new Dictionary<ushort, object> { [WellKnownKeys.Characteristic.LowerSpecificationLimit] = master - 0.05, [WellKnownKeys.Characteristic.UpperSpecificationLimit] = master + 0.05, [2073] = master, [2404] = resolution };
 			foreach (var (key, value) in more)
 				attributes[key] = value;
 			var path = new PathInformation(PathElement.Part("Gage"), PathElement.Char("Diameter"));
