@@ -15,6 +15,7 @@ using InspectionPlanFilter = Zenlelio.WELVIREL.NGPS.Data.Qdb.InspectionPlan.Filt
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.SystemVars;
 using Zenlelio.WELVIREL.NGPS.SystemVariables;
 using Zenlelio.WELVIREL.NGPS.QdbExplorer.Weldetro;
+using Zenlelio.WELVIREL.PiWeb.Api.Common.Data;
 using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
 using Zenlelio.WELVIREL.PiWeb.Api.Common.Utilities;
 using Zenlelio.WELVIREL.PiWeb.Common.Components;
@@ -132,14 +133,14 @@ namespace Report.Tests.Data
 		{
 			var width = Connect().GetEntity(Width);
 			// Attribute 21003 holds the mean of an aggregated measurement.
-			var value = new MeasurementValue(Guid.NewGuid(), width, new[] { new AttributeValue(1, 5.2), new AttributeValue(21003, 5.1) });
+			var value = new MeasurementValue(Guid.NewGuid(), width, new[] { new AttributeValue(WellKnownKeys.Value.MeasuredValue, 5.2), new AttributeValue(21003, 5.1) });
 			var measurement = new Measurement(value.MeasurementUuid, Guid.NewGuid(), new[] { value });
 			var grouped = new GroupedMeasurement(measurement, new[] { width }, false);
 
 			grouped.SetAggregatedMeasuredValue(AggregatedValueSelectionType.Mean);
 
 			Assert.Equal(5.1, grouped[width.Uuid].Value);
-			Assert.Equal(5.2, measurement[width.Uuid].GetDouble(1));
+			Assert.Equal(5.2, measurement[width.Uuid].GetDouble(WellKnownKeys.Value.MeasuredValue));
 		}
 
 		[Fact]
