@@ -890,7 +890,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element
                     _Log.ErrorFormat(CultureInfo.InvariantCulture, "Exception during Render: {0}, {1}, {2}\n{3}", ex.Message, ex.GetType().FullName, ex.TargetSite, ex.StackTrace);
                 }
 
-                /* Direction-1.31, Gets ugly but we do not want to get fancy here
+                /* Gets ugly but we do not want to get fancy here
                  *
                  * Render an alternative content and place hold rectangle if the element was not initialized, e.g.
                  * has no SystemExpressions
@@ -1775,7 +1775,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element
                 Page.OnChildChanged(this, new PropertyChangedEventArgs("{deserialization}"));
             }
 
-            // Direction-3.13, Part of Fix for SELRITRA-21332, add back missing connection points.
+            // Add back missing connection points.
 
             if (!ConnectionPoints.Contains(DefaultConnectionPoint.Top.Id))
             {

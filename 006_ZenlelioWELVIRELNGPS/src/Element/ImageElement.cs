@@ -1010,7 +1010,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element
             propertyDescriptors[ "ImageSourceType"].EditorProperties.Position = 1;
             propertyDescriptors.Remove( "Image");
 
-            // '5.0 RTM : | #QDBDESK-4110 | Image Element does not allow changing type | PropertyGrid UI now allows changing type for the expression editor and command editor'
+            // Image Element does not allow changing type; PropertyGrid UI now allows changing type for the expression editor and command editor
             if (this.GetType() != typeof(ImageElement))
             {
                 propertyDescriptors.Remove("ImageSourceType");
