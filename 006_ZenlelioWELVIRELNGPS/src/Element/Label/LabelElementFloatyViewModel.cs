@@ -354,7 +354,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Label
         {
             foreach (LabelElement label in elements.OfType<LabelElement>())
             {
-                ((ILabelElement)label).Changed += (_, __) => RaisePropertyChanged(nameof(OnModelChanged));
+                label.Changed += (_, __) => RaisePropertyChanged(nameof(OnModelChanged));
             }
 
             _SelectedFont = Fonts.Select(f => f.Typeface.FontFamily).FirstOrDefault();

@@ -682,7 +682,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Line
         /// </summary>
         public override int GetHashCode()
         {
-            return (int) CapType.GetHashCode()
+            return CapType.GetHashCode()
                                   ^ ((Filled ? 2 : 4).GetHashCode() ^ Width.GetHashCode()) ^ Height.GetHashCode() ;
         }
 

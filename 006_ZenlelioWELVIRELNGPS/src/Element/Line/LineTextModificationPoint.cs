@@ -73,7 +73,7 @@ public class LineTextModificationPoint : DefaultModificationPoint
     /// <summary>
     /// Gibt das assoziierte <see cref="LineLabelElement"/> zurück.
     /// </summary>
-    private LineLabelElement LineLabel => (LineLabelElement)(object)Element;
+    private LineLabelElement LineLabel => (LineLabelElement)Element;
 
     /// <summary>
     /// Gibt die assoziierte <see cref="LineElement"/> zurück.
