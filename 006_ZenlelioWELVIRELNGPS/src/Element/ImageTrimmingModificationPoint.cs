@@ -79,8 +79,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element
 
 				// Relative positions 0, 0.5 and 1 place each handle at the middle of its edge of
 				// the local bounds.
-				var position = new UnitPoint( elementBounds.Left + ( elementBounds.Width * relativePosition.X ), elementBounds.Top + ( elementBounds.Height * relativePosition.Y ), PageUnit.Mm );
-				return position;
+				return new UnitPoint( elementBounds.Left + ( elementBounds.Width * relativePosition.X ), elementBounds.Top + ( elementBounds.Height * relativePosition.Y ), PageUnit.Mm );
 			}
 		}
 
