@@ -97,10 +97,10 @@ public class DateLabelDataFormatter : LabelDataFormatter
         
     public override bool Equals(object obj)
     {
-        var foo = obj as DateLabelDataFormatter;
+        var other = obj as DateLabelDataFormatter;
         // FormatInfo is compared by reference, so formatters created under different cultures are
         // never equal.
-        return foo != null && foo.DateFormat == DateFormat && (foo.FormatInfo == FormatInfo) && base.Equals(foo);
+        return other != null && other.DateFormat == DateFormat && (other.FormatInfo == FormatInfo) && base.Equals(other);
     }
 
     public override int GetHashCode()

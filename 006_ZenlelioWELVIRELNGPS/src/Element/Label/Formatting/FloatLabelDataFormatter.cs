@@ -136,10 +136,10 @@ public class FloatLabelDataFormatter : LabelDataFormatter
 
     public override bool Equals(object obj)
     {
-        var foo = obj as FloatLabelDataFormatter;
+        var other = obj as FloatLabelDataFormatter;
         // Compares the stored format string, not the FormatString property, so the global
         // precision does not affect equality.
-        return foo != null && foo._FormatString == _FormatString && foo.UseSettings == UseSettings && base.Equals(foo);
+        return other != null && other._FormatString == _FormatString && other.UseSettings == UseSettings && base.Equals(other);
     }
 
     public override int GetHashCode()

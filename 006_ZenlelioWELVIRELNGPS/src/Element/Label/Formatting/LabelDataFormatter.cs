@@ -125,14 +125,14 @@ public abstract class LabelDataFormatter : IDisplayTextFormater, ISerializable
 
     public override bool Equals(object obj)
     {
-        var foo = obj as LabelDataFormatter;
-        if (foo == null || foo.GetType() != GetType() || _Conditions.Count != foo._Conditions.Count)
+        var other = obj as LabelDataFormatter;
+        if (other == null || other.GetType() != GetType() || _Conditions.Count != other._Conditions.Count)
         {
             return false;
         }
         for (var pos = 0; pos < _Conditions.Count; pos++)
         {
-            if (!_Conditions[pos].Equals(foo._Conditions[pos]))
+            if (!_Conditions[pos].Equals(other._Conditions[pos]))
             {
                 return false;
             }
