@@ -82,28 +82,28 @@ public class ConditionTargetFormat : ISerializable, IPropertyAdjust
 		}
 		// Only values that differ from the constructor defaults are written, so a default format
 		// saves no "Label" node at all.
-		bool num = ResultingFont != FontStyle.DefaultFontStyle;
-		bool flag = ResultingBackground != Zenlelio.WELVIREL.NGPS.Element.Element.DefaultBackgroundBrush;
-		bool flag2 = !new PictureBackgroundStyle().Equals(ResultingBackgroundStyle);
-		if (num || flag || flag2)
+		bool hasCustomFont = ResultingFont != FontStyle.DefaultFontStyle;
+		bool hasCustomBackground = ResultingBackground != Zenlelio.WELVIREL.NGPS.Element.Element.DefaultBackgroundBrush;
+		bool hasCustomBackgroundStyle = !new PictureBackgroundStyle().Equals(ResultingBackgroundStyle);
+		if (hasCustomFont || hasCustomBackground || hasCustomBackgroundStyle)
 		{
 			node.PushNode("Label");
 			// The type info is written so the "Label" node has the same shape as a saved label
 			// element.
 			node.WriteTypeInfo(typeof(LabelElement));
-			if (flag)
+			if (hasCustomBackground)
 			{
 				node.PushNode("BackgroundBrush");
 				ResultingBackground.Serialize(node);
 				node.PopNode();
 			}
-			if (num)
+			if (hasCustomFont)
 			{
 				node.PushNode("FontRes");
 				node.WriteResource(ResultingFont);
 				node.PopNode();
 			}
-			if (flag2)
+			if (hasCustomBackgroundStyle)
 			{
 				node.PushNode("BackgroundStyle");
 				node.WriteTypeInfo(ResultingBackgroundStyle);
