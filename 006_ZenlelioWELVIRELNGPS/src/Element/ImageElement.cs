@@ -1555,11 +1555,11 @@ namespace Zenlelio.WELVIREL.NGPS.Element
         {
             // The given location and size are treated as the trimmed element rectangle; untrimming
             // yields the full image rectangle that UV coordinates refer to.
-            var unditouchedRect = new Rect(location.AsMm, size.AsMm);
-            var dstLocation = UntrimRectangle(unditouchedRect, TrimmingRect).Location;
-            var dstSize = UntrimRectangle(unditouchedRect, TrimmingRect).Size;
+            var trimmedRect = new Rect(location.AsMm, size.AsMm);
+            var dstLocation = UntrimRectangle(trimmedRect, TrimmingRect).Location;
+            var dstSize = UntrimRectangle(trimmedRect, TrimmingRect).Size;
 
-            return SelritraTransform(position, unditouchedRect.Location, dstLocation, dstSize, false);
+            return SelritraTransform(position, trimmedRect.Location, dstLocation, dstSize, false);
         }
 
         /// <summary>Calculates a new selritra conversion for the given direction in this element.</summary>

@@ -597,7 +597,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Label
 		{
 			var content = Value;
 			var definingVariable = false;
-			var desineTimeAndRendering = false;
+			var showFormulaError = false;
 
 			if (DesignMode)
 			{
@@ -605,7 +605,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Label
 				// not when printing.
 				if ((HasError || HasCircularReference) && renderOptions != ReportRenderOptions.Printer)
 				{
-					desineTimeAndRendering = true;
+					showFormulaError = true;
 					content = Text;
 				}
 				else if (!_CalculatedData.HasData || (_CalculatedData.Value is IEnumerable enumerable && enumerable.IsEmpty()) || (_CalculatedData.Value is string && string.IsNullOrWhiteSpace((string) _CalculatedData.Value)))
@@ -633,7 +633,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Label
 			var pos = new Vector(0.5 * borderWidth + Padding.Left.AsMm, 0.5 * borderWidth + Padding.Top.AsMm);
 
 			var font = Font;
-			if (desineTimeAndRendering)
+			if (showFormulaError)
 				font = new FontStyle(Brushes.Red, Font.Typeface, Font.Size);
 			else if (definingVariable)
 				font = new FontStyle(Brushes.LightGray, Font.Typeface, Font.Size);
