@@ -569,30 +569,30 @@ namespace Zenlelio.WELVIREL.NGPS.Element
 		/// </summary>
 		private Vector CheckAspectRatio(Vector t)
 		{
-			double n2w = this.Element.Transform.Size.AsMm.Width + t.X;
-			double n2h = this.Element.Transform.Size.AsMm.Height + t.Y;
+			double newWidth = this.Element.Transform.Size.AsMm.Width + t.X;
+			double newHeight = this.Element.Transform.Size.AsMm.Height + t.Y;
 
 			if (this.Element.ModificationHelper.PreserveAspectRatio)
 			{
-				if (this.Element.Transform.Size.AsMm.Height > 0 && n2h > 0)
+				if (this.Element.Transform.Size.AsMm.Height > 0 && newHeight > 0)
 				{
 					double refRatio = this.Element.Transform.Size.Width / this.Element.Transform.Size.Height;
 
 					// With ratio 2 and a new size 10 x 4, the height becomes 5; with 6 x 4 the
 					// width becomes 8.
-					if (n2w / n2h > refRatio)
+					if (newWidth / newHeight > refRatio)
 					{
-						n2h = n2w / refRatio;
+						newHeight = newWidth / refRatio;
 					}
 					else
 					{
-						n2w = n2h * refRatio;
+						newWidth = newHeight * refRatio;
 					}
 				}
 			}
 
 
-			return new Vector(n2w - this.Element.Transform.Size.AsMm.Width, n2h - this.Element.Transform.Size.AsMm.Height);
+			return new Vector(newWidth - this.Element.Transform.Size.AsMm.Width, newHeight - this.Element.Transform.Size.AsMm.Height);
 		}
 
 		#endregion

@@ -275,8 +275,8 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Design
 						// "..." nested inside that one.
 						if ( pgCount % 20 == 0 )
 						{
-							MenuItem tsb = new MenuItem { Header = "..." };
-							pg.Insert(0, new Separator()); pg.Insert(0, tsb); pg = tsb.Items;
+							MenuItem overflowMenuItem = new MenuItem { Header = "..." };
+							pg.Insert(0, new Separator()); pg.Insert(0, overflowMenuItem); pg = overflowMenuItem.Items;
 						}
 						MenuItem itm = new MenuItem();
 						string header = pgCount.ToString();

@@ -95,8 +95,8 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Label.Conditions
 	        try
 	        {
 	            // An element without a page passes null system information to the engine.
-	            var sv = element.Page?.Report.SystemInformation;
-	            var value = SystemExpressionEngine.ThreadInstance.ParseAndEval(sv, new PiWebSystemVarUserData(element), expression, out _);
+	            var systemInformation = element.Page?.Report.SystemInformation;
+	            var value = SystemExpressionEngine.ThreadInstance.ParseAndEval(systemInformation, new PiWebSystemVarUserData(element), expression, out _);
 	            result = value != null ? Convert.ToDouble(value, CultureInfo.InvariantCulture) : (double?)null;
 	        }
 	        catch (Exception)
