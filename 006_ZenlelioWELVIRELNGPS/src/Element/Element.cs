@@ -354,9 +354,9 @@ namespace Zenlelio.WELVIREL.NGPS.Element
             {
                 var rotationAngle = 0d;
 
-                for (Element tmp = this; tmp != null; tmp = tmp.Parent)
+                for (Element element = this; element != null; element = element.Parent)
                 {
-                    rotationAngle += tmp.Transform.RotationAngle;
+                    rotationAngle += element.Transform.RotationAngle;
                 }
 
                 return Angle.AdjustAngle(rotationAngle);

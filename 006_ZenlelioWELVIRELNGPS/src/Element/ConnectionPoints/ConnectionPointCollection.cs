@@ -665,14 +665,14 @@ namespace Zenlelio.WELVIREL.NGPS.Element.ConnectionPoints
 
         private static Point CalculateLocation(ImageElement image, UnitPoint globalLocation)
         {
-            var tmp = image.Global2Element(globalLocation, false);
+            var localLocation = image.Global2Element(globalLocation, false);
             // The offset between the visible area and the element origin is subtracted, so the
             // relative value is stored against the visible area's size and not the element's size.
-            tmp -= image.SelritraLocation - image.Transform.Location;
+            localLocation -= image.SelritraLocation - image.Transform.Location;
 
             // For example, 25 mm into a 50 mm wide area stores X as 0.5. A zero area width or
             // height gives a non-finite value.
-            return new Point(tmp.X / image.SelritraSize.Width, tmp.Y / image.SelritraSize.Height);
+            return new Point(localLocation.X / image.SelritraSize.Width, localLocation.Y / image.SelritraSize.Height);
         } 
 
         #endregion
