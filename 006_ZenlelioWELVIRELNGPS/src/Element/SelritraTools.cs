@@ -12,8 +12,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element
 	/// <summary>
 	/// Writes images of CAD scenes that carry their SELRITRA description: the model-to-view matrix
 	/// and the CAD information, as the PNG text entry "Description" that MemoryEfficientImage reads
-	/// back. (written by data6 for AssetRepository; the overloads ImageElement and the image in-place
-	/// editor call are for the Element helper to add)
+	/// back.
 	/// </summary>
 	public static class SelritraTools
 	{
