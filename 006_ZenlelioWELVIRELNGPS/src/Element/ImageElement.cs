@@ -933,7 +933,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element
             }
 
             if( KeepAspectRatio)
-                elementRect = AdjustRectangle( elementRect, trimmedRatio, rotationApplied); // Bug J-0-2897
+                elementRect = AdjustRectangle( elementRect, trimmedRatio, rotationApplied);
 
             return elementRect;
         }
@@ -1131,7 +1131,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element
                     _TrimmingRect = node.ReadStringElement().ParseRect();
                     break;
 
-                case "SelritraMirror": // Bug J-0-2927
+                case "SelritraMirror":
                     mirroredImage = true;
                     // Records that the image pixels themselves must be flipped in
                     // EndDeserialization, in addition to setting the transform mirror.
