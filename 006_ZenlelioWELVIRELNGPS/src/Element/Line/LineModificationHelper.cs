@@ -499,7 +499,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Line
                 bool foundEdge = false;
                 foreach (Edge e in edges)
                 {
-                    pts.Add((UnitPoint) e.Location);
+                    pts.Add(e.Location);
                 }
 
                 // If we are going to calculate further rotational angles we need
