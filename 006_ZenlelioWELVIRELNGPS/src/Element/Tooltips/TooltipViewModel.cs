@@ -169,11 +169,11 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Tooltips
 
 			// This works out to EditMode = edit mode or all items filtered. Example: outside edit
 			// mode with all 3 items filtered, every item gets EditMode true.
-			bool oneItemIsFiltered = IsEditModeEnabled || Items.Any(e => !e.IsFiltered);
+			bool editModeOrAnyItemUnfiltered = IsEditModeEnabled || Items.Any(e => !e.IsFiltered);
 			foreach (TooltipItemViewModel item in Items)
 			{
 				item.IsFilterCheckBoxVisible = IsEditModeEnabled;
-				item.EditMode = !oneItemIsFiltered || IsEditModeEnabled;
+				item.EditMode = !editModeOrAnyItemUnfiltered || IsEditModeEnabled;
 			}
 
 			Update();
