@@ -415,11 +415,11 @@ public class FourierplotElement : BarplotElementBase<FourierPlot, FourierPoint, 
         if (string.IsNullOrEmpty(this.Ordinate))
             return;
         FormattedText ordVariable = this.AxisTextFont.CreateFormattedText(ResolveSystemVariable(this.Ordinate), Size.Empty);
-        Point ordpont = !this.YAxisLogarithmic 
+        Point ordinatePoint = !this.YAxisLogarithmic 
             ? g3.TransformToPaper(FormplotHelper.PerformErrorScaling(new DirPoint<FourierPoint, EmptyGeometry>(new Point3D(yAxisEnd.X, startY, 0.0), new Vector3D(0.0, endY - startY, 0.0)), this.Scaling)) 
             : g3.TransformToPaper(new Point3D(yAxisEnd.X, startY, 0) + new Vector3D(0, endY - startY, 0));
-        ordpont = new Point(ordpont.X + 1.0 + ordVariable.Width / 2.0, ordpont.Y - 2.0 - ordVariable.Height);
-        dc.DrawText(ordVariable, ordpont);
+        ordinatePoint = new Point(ordinatePoint.X + 1.0 + ordVariable.Width / 2.0, ordinatePoint.Y - 2.0 - ordVariable.Height);
+        dc.DrawText(ordVariable, ordinatePoint);
     }
 
     private void LabelingXAxis(ThreeDGraphics g3, DrawingContext dc, Point3D origin, Point3D xAxisEnd, double endX, double startX, double startY, Pen pen)
