@@ -67,7 +67,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots.RuntimeModifiers.ViewModels
 						return;
 					}
 
-					// more than one different formplots used, but maybe multiple results of one formplot see FV-3201
+					// more than one different formplots used, but maybe multiple results of one formplot
 					// result name is not used in the group statement, because it is not acceptable to users
 
 					// only add group description, if multiple names
