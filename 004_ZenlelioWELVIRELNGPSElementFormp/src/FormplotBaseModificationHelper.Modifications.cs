@@ -78,13 +78,12 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
 					if ( cm.Source.ID != Element.ID )
 						break;
 
-					var mod = cm;
 					// Delta and location are fractions of the element size; the sum is clamped to
 					// 0..1 so the preview never leaves the element. Example: location 0.9 plus
 					// delta 0.3 clamps to 1, which is the right or bottom edge.
 					var cs = new Point(
-						Plot.Transform.Size.AsMm.Width * Math.Max( 0, Math.Min( 1, mod.Delta.X + Plot.CoordinateSystemLocation.X ) ),
-						Plot.Transform.Size.AsMm.Height * Math.Max( 0, Math.Min( 1, mod.Delta.Y + Plot.CoordinateSystemLocation.Y ) ) );
+						Plot.Transform.Size.AsMm.Width * Math.Max( 0, Math.Min( 1, cm.Delta.X + Plot.CoordinateSystemLocation.X ) ),
+						Plot.Transform.Size.AsMm.Height * Math.Max( 0, Math.Min( 1, cm.Delta.Y + Plot.CoordinateSystemLocation.Y ) ) );
 					// Divided by zoom so the grip keeps the same on-screen size; at zoom 2 it is 1
 					// mm.
 					var gripSize = 2 / zoom;
@@ -131,27 +130,22 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
 					if ( cm.Source.ID != Element.ID )
 						break;
 
-					var mod = cm;
-
 					// The drop is stored unclamped here, unlike the preview, which clamps to 0..1.
-					Plot.CoordinateSystemLocation = new Point( Plot.CoordinateSystemLocation.X + mod.Delta.X, Plot.CoordinateSystemLocation.Y + mod.Delta.Y );
+					Plot.CoordinateSystemLocation = new Point( Plot.CoordinateSystemLocation.X + cm.Delta.X, Plot.CoordinateSystemLocation.Y + cm.Delta.Y );
 					break;
 				case FormplotScaleModification<TPlot, TPoint, TGeometry> sm:
 					if ( sm.Source.ID != Element.ID )
 						break;
 
-					var scaleModification = sm;
-
-					Plot.FormplotScale.ScaleLocation = new Point( Plot.FormplotScale.ScaleLocation.X + scaleModification.Delta.X, Plot.FormplotScale.ScaleLocation.Y + scaleModification.Delta.Y );
+					Plot.FormplotScale.ScaleLocation = new Point( Plot.FormplotScale.ScaleLocation.X + sm.Delta.X, Plot.FormplotScale.ScaleLocation.Y + sm.Delta.Y );
 					break;
 				case FormplotMiniTableModification<TPlot, TPoint, TGeometry> mtm:
 					if ( mtm.Source.ID != Element.ID )
 						break;
 
 					var miniTable = mtm.MiniTable;
-					var miniTableModification = mtm;
 
-					miniTable.Location = new Point( miniTable.Location.X + miniTableModification.Delta.X, miniTable.Location.Y + miniTableModification.Delta.Y );
+					miniTable.Location = new Point( miniTable.Location.X + mtm.Delta.X, miniTable.Location.Y + mtm.Delta.Y );
 					break;
 				default:
 					base.PerformModification( modification, snapToGrid );
@@ -171,23 +165,17 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
 			switch ( point )
 			{
 				case FormplotCoordinateSystemModificationPoint<TPlot, TPoint, TGeometry> csmp:
-					var csModifiationPoint = csmp;
-
 					// The drag delta in millimetres is divided by the element size to give a
 					// fraction of it. Example: 18 mm on a 180 mm wide element gives 0.1.
-					return new FormplotCoordinateSystemModification<TPlot, TPoint, TGeometry>( csModifiationPoint, context,
+					return new FormplotCoordinateSystemModification<TPlot, TPoint, TGeometry>( csmp, context,
 						new Point( locationDelta.X / Plot.Transform.Size.Width.AsMm, locationDelta.Y / Plot.Transform.Size.Height.AsMm ) );
 
 				case FormplotMiniTableModificationPoint<TPlot, TPoint, TGeometry> mmp:
-					var miniTableModifiationPoint = mmp;
-
-					return new FormplotMiniTableModification<TPlot, TPoint, TGeometry>( miniTableModifiationPoint, context,
+					return new FormplotMiniTableModification<TPlot, TPoint, TGeometry>( mmp, context,
 						new Point( locationDelta.X / Plot.Transform.Size.Width.AsMm, locationDelta.Y / Plot.Transform.Size.Height.AsMm ) );
 
 				case FormplotScaleModificationPoint<TPlot, TPoint, TGeometry> smp:
-					var scaleModifiationPoint = smp;
-
-					return new FormplotScaleModification<TPlot, TPoint, TGeometry>( scaleModifiationPoint, context,
+					return new FormplotScaleModification<TPlot, TPoint, TGeometry>( smp, context,
 						new Point( locationDelta.X / Plot.Transform.Size.Width.AsMm, locationDelta.Y / Plot.Transform.Size.Height.AsMm ) );
 
 				default:
