@@ -467,7 +467,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
       // The step 0.08975979010256552 is 2π / 70, matching NominalCircleResolution, so about 5.14
       // degrees per segment. Index 70 reaches 2π and closes each band back at its start. The
       // points are added as start/end pairs of consecutive chords.
-      for (int index = 1; index <= 70; ++index)
+      for (int index = 1; index <= NominalCircleResolution; ++index)
       {
         Point innerEnd = g3.TransformToPaper((Point3D) VectorTools.FromCylinder(this.NominalCircleRadius + innerOffset, 0.08975979010256552 * (double) index));
         Point outerEnd = g3.TransformToPaper((Point3D) VectorTools.FromCylinder(this.NominalCircleRadius + outerOffset, 0.08975979010256552 * (double) index));
@@ -493,7 +493,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
       List<Point> points = new List<Point>(71);
       // Seventy samples at 2π / 70 spacing, then angle 0 is appended again so the polyline closes.
       // That is why the list capacity is 71.
-      for (int index = 0; index < 70; ++index)
+      for (int index = 0; index < NominalCircleResolution; ++index)
         points.Add(g3.TransformToPaper((Point3D) VectorTools.FromCylinder(this.NominalCircleRadius, 0.08975979010256552 * (double) index)));
       points.Add(g3.TransformToPaper((Point3D) VectorTools.FromCylinder(this.NominalCircleRadius, 0.0)));
       dc.DrawGeometry((Brush) null, pen, WpfTools.CreatePolygonGeometry(false, true, (IEnumerable<Point>) points));
