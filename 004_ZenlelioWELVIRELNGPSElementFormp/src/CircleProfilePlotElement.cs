@@ -273,24 +273,24 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
       MiniTableColumn columnX = this.DataTable.TableData.CreateColumn(MiniTableColumnSizeBehavior.Percent, "x", (string) null, true, (MiniTableDivider) null, (MiniTableDivider) null);
       MiniTableColumn columnY = this.DataTable.TableData.CreateColumn(MiniTableColumnSizeBehavior.Percent, "y", (string) null, true, (MiniTableDivider) null, (MiniTableDivider) null);
       MiniTableColumn columnZ = this.DataTable.TableData.CreateColumn(MiniTableColumnSizeBehavior.Percent, "z", (string) null, true, (MiniTableDivider) null, (MiniTableDivider) null);
-      this.DataTable.TableData[unit, 0] = new MiniTableDataItem((object) UnitValue.DisplayUnitString, headerStyle);
-      this.DataTable.TableData[columnX, 0] = new MiniTableDataItem((object) "X", headerStyle);
-      this.DataTable.TableData[columnY, 0] = new MiniTableDataItem((object) "Y", headerStyle);
-      this.DataTable.TableData[columnZ, 0] = new MiniTableDataItem((object) "Z", headerStyle);
-      this.DataTable.TableData[unit, 1] = new MiniTableDataItem((object) ResourceHelper.Get(typeof (CircleprofileplotElement), "TouchingPoint1_Text"));
-      this.DataTable.TableData[unit, 2] = new MiniTableDataItem((object) ResourceHelper.Get(typeof (CircleprofileplotElement), "TouchingPoint2_Text"));
-      this.DataTable.TableData[unit, 3] = new MiniTableDataItem((object) ResourceHelper.Get(typeof (CircleprofileplotElement), "CenterPoint_Text"));
+      this.DataTable.TableData[unit, 0] = new MiniTableDataItem(UnitValue.DisplayUnitString, headerStyle);
+      this.DataTable.TableData[columnX, 0] = new MiniTableDataItem("X", headerStyle);
+      this.DataTable.TableData[columnY, 0] = new MiniTableDataItem("Y", headerStyle);
+      this.DataTable.TableData[columnZ, 0] = new MiniTableDataItem("Z", headerStyle);
+      this.DataTable.TableData[unit, 1] = new MiniTableDataItem(ResourceHelper.Get(typeof (CircleprofileplotElement), "TouchingPoint1_Text"));
+      this.DataTable.TableData[unit, 2] = new MiniTableDataItem(ResourceHelper.Get(typeof (CircleprofileplotElement), "TouchingPoint2_Text"));
+      this.DataTable.TableData[unit, 3] = new MiniTableDataItem(ResourceHelper.Get(typeof (CircleprofileplotElement), "CenterPoint_Text"));
       // The coordinate cells start as formatted zeros from a default vector. Real values are not
       // filled in this method.
-      this.DataTable.TableData[columnX, 1] = new MiniTableDataItem((object) FormatUnitOfLengthPlotValue(new Vector3D().X, false, -1, false), valueStyle);
-      this.DataTable.TableData[columnY, 1] = new MiniTableDataItem((object) FormatUnitOfLengthPlotValue(new Vector3D().Y, false, -1, false), valueStyle);
-      this.DataTable.TableData[columnZ, 1] = new MiniTableDataItem((object) FormatUnitOfLengthPlotValue(new Vector3D().Z, false, -1, false), valueStyle);
-      this.DataTable.TableData[columnX, 2] = new MiniTableDataItem((object) FormatUnitOfLengthPlotValue(new Vector3D().X, false, -1, false), valueStyle);
-      this.DataTable.TableData[columnY, 2] = new MiniTableDataItem((object) FormatUnitOfLengthPlotValue(new Vector3D().Y, false, -1, false), valueStyle);
-      this.DataTable.TableData[columnZ, 2] = new MiniTableDataItem((object) FormatUnitOfLengthPlotValue(new Vector3D().Z, false, -1, false), valueStyle);
-      this.DataTable.TableData[columnX, 3] = new MiniTableDataItem((object) FormatUnitOfLengthPlotValue(new Vector3D().X, false, -1, false), valueStyle);
-      this.DataTable.TableData[columnY, 3] = new MiniTableDataItem((object) FormatUnitOfLengthPlotValue(new Vector3D().Y, false, -1, false), valueStyle);
-      this.DataTable.TableData[columnZ, 3] = new MiniTableDataItem((object) FormatUnitOfLengthPlotValue(new Vector3D().Z, false, -1, false), valueStyle);
+      this.DataTable.TableData[columnX, 1] = new MiniTableDataItem(FormatUnitOfLengthPlotValue(new Vector3D().X, false, -1, false), valueStyle);
+      this.DataTable.TableData[columnY, 1] = new MiniTableDataItem(FormatUnitOfLengthPlotValue(new Vector3D().Y, false, -1, false), valueStyle);
+      this.DataTable.TableData[columnZ, 1] = new MiniTableDataItem(FormatUnitOfLengthPlotValue(new Vector3D().Z, false, -1, false), valueStyle);
+      this.DataTable.TableData[columnX, 2] = new MiniTableDataItem(FormatUnitOfLengthPlotValue(new Vector3D().X, false, -1, false), valueStyle);
+      this.DataTable.TableData[columnY, 2] = new MiniTableDataItem(FormatUnitOfLengthPlotValue(new Vector3D().Y, false, -1, false), valueStyle);
+      this.DataTable.TableData[columnZ, 2] = new MiniTableDataItem(FormatUnitOfLengthPlotValue(new Vector3D().Z, false, -1, false), valueStyle);
+      this.DataTable.TableData[columnX, 3] = new MiniTableDataItem(FormatUnitOfLengthPlotValue(new Vector3D().X, false, -1, false), valueStyle);
+      this.DataTable.TableData[columnY, 3] = new MiniTableDataItem(FormatUnitOfLengthPlotValue(new Vector3D().Y, false, -1, false), valueStyle);
+      this.DataTable.TableData[columnZ, 3] = new MiniTableDataItem(FormatUnitOfLengthPlotValue(new Vector3D().Z, false, -1, false), valueStyle);
     }
 
     protected override void InitializePenMagazine()
@@ -333,7 +333,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
     protected override DirLine<CircleInProfilePoint, CircleInProfileGeometry>[] CreateBaseGrid()
     {
       List<DirLine<CircleInProfilePoint, CircleInProfileGeometry>> result = new List<DirLine<CircleInProfilePoint, CircleInProfileGeometry>>();
-      this.CreateBaseGrid((ICollection<DirLine<CircleInProfilePoint, CircleInProfileGeometry>>) result);
+      this.CreateBaseGrid(result);
       return result.ToArray();
     }
 
@@ -435,7 +435,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
         // 0° rather than 360°.
         double angle = Math.Abs(angleStep * (double) index % 360.0);
         Point point = g3.TransformToPaper(FormplotHelper.PerformErrorScaling<CircleInProfilePoint, CircleInProfileGeometry>(this.GetCurrentGridSegmentEndPoint(angle), this.Scaling));
-        StringBuilder text = new StringBuilder(Math.Round(angle, 2).ToString((IFormatProvider) CultureInfo.InvariantCulture)).Append("°");
+        StringBuilder text = new StringBuilder(Math.Round(angle, 2).ToString(CultureInfo.InvariantCulture)).Append("°");
         FormattedText formattedText = this.AxisTextFont.CreateFormattedText(text.ToString());
         formattedText.TextAlignment = TextAlignment.Center;
         // The label is pushed outward along the spoke by one text height plus one unit. The upward
@@ -480,8 +480,8 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
       }
       if (!innerPoints.IsMultiple<Point>())
         return;
-      dc.DrawGeometry((Brush) null, this.PenMagazine.GetPen(TolerancesPen), WpfTools.CreatePolygonGeometry(false, true, (IEnumerable<Point>) innerPoints));
-      dc.DrawGeometry((Brush) null, this.PenMagazine.GetPen(TolerancesPen), WpfTools.CreatePolygonGeometry(false, true, (IEnumerable<Point>) outerPoints));
+      dc.DrawGeometry((Brush) null, this.PenMagazine.GetPen(TolerancesPen), WpfTools.CreatePolygonGeometry(false, true, innerPoints));
+      dc.DrawGeometry((Brush) null, this.PenMagazine.GetPen(TolerancesPen), WpfTools.CreatePolygonGeometry(false, true, outerPoints));
     }
 
     protected override void DrawNominalValue(
@@ -496,7 +496,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
       for (int index = 0; index < NominalCircleResolution; ++index)
         points.Add(g3.TransformToPaper((Point3D) VectorTools.FromCylinder(this.NominalCircleRadius, 0.08975979010256552 * (double) index)));
       points.Add(g3.TransformToPaper((Point3D) VectorTools.FromCylinder(this.NominalCircleRadius, 0.0)));
-      dc.DrawGeometry((Brush) null, pen, WpfTools.CreatePolygonGeometry(false, true, (IEnumerable<Point>) points));
+      dc.DrawGeometry((Brush) null, pen, WpfTools.CreatePolygonGeometry(false, true, points));
       // Guides and markers are drawn here, right after the nominal circle, so they share its
       // layering.
       this.DrawGuidesAndMarkers(g3, dc);
@@ -515,7 +515,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
       this.DrawConnectionLines(g3, dc, this.Scaling, this.CachedPlotPoints);
       // The second curve is drawn only when it is enabled and its scaling differs from
       // ErrorScaling by object.Equals. Otherwise it would lie exactly on the first curve.
-      if (this.DrawSecondCurve && !object.Equals((object) this.SecondErrorScaling, (object) this.ErrorScaling))
+      if (this.DrawSecondCurve && !object.Equals(this.SecondErrorScaling, this.ErrorScaling))
         this.DrawConnectionLines(g3, dc, this.SecondScaling, this.CachedPlotPoints);
       dc.Pop();
     }
@@ -537,7 +537,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
         if (plotPoint == DirPoint<CircleInProfilePoint, CircleInProfileGeometry>.Empty)
         {
           if (paperPoints.IsMultiple<Point>())
-            dc.DrawGeometry((Brush) null, pen, WpfTools.CreatePolygonGeometry(false, true, (IEnumerable<Point>) paperPoints));
+            dc.DrawGeometry((Brush) null, pen, WpfTools.CreatePolygonGeometry(false, true, paperPoints));
           paperPoints.Clear();
         }
         else
@@ -548,7 +548,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
       }
       if (!paperPoints.IsMultiple<Point>())
         return;
-      dc.DrawGeometry((Brush) null, pen, WpfTools.CreatePolygonGeometry(false, true, (IEnumerable<Point>) paperPoints));
+      dc.DrawGeometry((Brush) null, pen, WpfTools.CreatePolygonGeometry(false, true, paperPoints));
     }
 
     private void DrawExtremePoint(
@@ -560,7 +560,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
       Peak peak = new Peak(PeakType.Circle, false);
       // Extreme point markers use a fixed red pen that is not part of the pen magazine, so they
       // cannot be restyled in the property editor.
-      Pen pen = new Pen((Brush) Brushes.Red, 0.1);
+      Pen pen = new Pen(Brushes.Red, 0.1);
       Point paperPostion1 = g3.TransformToPaper(FormplotHelper.PerformErrorScaling(position, direction, this.Scaling));
       peak.DrawPeak(pen, dc, paperPostion1);
       if (!this.DrawSecondCurve)
@@ -671,10 +671,10 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
       // Quaternion constructor takes degrees. A missing limit becomes 0, which draws that guide
       // along the point direction.
       double upperAngle = 57.29577951308232 * tolerance.Upper.GetValueOrDefault();
-      Matrix3D upperRotation = new RotateTransform3D((Rotation3D) new QuaternionRotation3D(new Quaternion(upperAxis, upperAngle))).Value;
+      Matrix3D upperRotation = new RotateTransform3D(new QuaternionRotation3D(new Quaternion(upperAxis, upperAngle))).Value;
       Vector3D lowerAxis = VectorTools.AxisZ;
       double lowerAngle = 57.29577951308232 * tolerance.Lower.GetValueOrDefault();
-      Matrix3D lowerRotation = new RotateTransform3D((Rotation3D) new QuaternionRotation3D(new Quaternion(lowerAxis, lowerAngle))).Value;
+      Matrix3D lowerRotation = new RotateTransform3D(new QuaternionRotation3D(new Quaternion(lowerAxis, lowerAngle))).Value;
       Vector3D upperDirection = upperRotation.Transform(scaledPoint);
       Vector3D lowerDirection = lowerRotation.Transform(scaledPoint);
       upperDirection.Normalize();
@@ -777,7 +777,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
       propertyDescriptors.Add(new PropertyDescriptor("DummyExtremePoints_Group")
       {
         Category = WellKnownCategories.General,
-        EditorProperties = (EditorPropertyAttribute) new CompositeEditorPropertyAttribute(new string[1]
+        EditorProperties = new CompositeEditorPropertyAttribute(new string[1]
         {
           "ShowExtremePoints"
         })
@@ -791,7 +791,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
         Name = ResourceHelper.Get<CircleprofileplotElement>("Prop.ContactPoint_Group"),
         Description = ResourceHelper.Get<CircleprofileplotElement>("ContactPoint_Group"),
         Category = WellKnownCategories.General,
-        EditorProperties = (EditorPropertyAttribute) new CompositeEditorPropertyAttribute(new string[3]
+        EditorProperties = new CompositeEditorPropertyAttribute(new string[3]
         {
           "PenMagazine.TouchingNominalpointGuidePen",
           "PenMagazine.TouchingpointGuidePen",
@@ -808,7 +808,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
         Name = ResourceHelper.Get<CircleprofileplotElement>("Prop.Contact_Group"),
         Description = ResourceHelper.Get<CircleprofileplotElement>("Contact_Group"),
         Category = WellKnownCategories.General,
-        EditorProperties = (EditorPropertyAttribute) new CompositeEditorPropertyAttribute(new string[2]
+        EditorProperties = new CompositeEditorPropertyAttribute(new string[2]
         {
           "PenMagazine.TouchingGuidePen",
           "PenMagazine.TouchingParallelGuidePen"
@@ -824,7 +824,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
         Name = ResourceHelper.Get<FormplotBase>("Prop.ConnectionLine_Group"),
         Description = ResourceHelper.Get<FormplotBase>(ConnectionLineGroup),
         Category = WellKnownCategories.General,
-        EditorProperties = (EditorPropertyAttribute) new CompositeEditorPropertyAttribute(new string[1]
+        EditorProperties = new CompositeEditorPropertyAttribute(new string[1]
         {
           "PenMagazine.ConnectionLinePen"
         })
@@ -844,7 +844,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
         Name = ResourceHelper.Get<CircleprofileplotElement>("Prop.DrawSecondCurve"),
         Description = ResourceHelper.Get<CircleprofileplotElement>("DrawSecondCurve"),
         Category = WellKnownCategories.General,
-        EditorProperties = (EditorPropertyAttribute) new CompositeEditorPropertyAttribute(new string[2]
+        EditorProperties = new CompositeEditorPropertyAttribute(new string[2]
         {
           "DrawSecondCurve",
           "SecondErrorScaling"
@@ -862,7 +862,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
         Name = ResourceHelper.Get<CircleprofileplotElement>("Prop.CircleprofileplotBaseGrid_Group"),
         Description = ResourceHelper.Get<CircleprofileplotElement>("CircleprofileplotBaseGrid_Group"),
         Category = WellKnownCategories.Appearance,
-        EditorProperties = (EditorPropertyAttribute) new CompositeEditorPropertyAttribute(new string[4]
+        EditorProperties = new CompositeEditorPropertyAttribute(new string[4]
         {
           "BaseGridVisible",
           "GridSegmentCount",
