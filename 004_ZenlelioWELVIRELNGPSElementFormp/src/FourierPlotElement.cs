@@ -325,11 +325,11 @@ public class FourierplotElement : BarplotElementBase<FourierPlot, FourierPoint, 
             endPaperPoint = new Point(endPaperPoint.X + 2.0, endPaperPoint.Y);
             Pen ePen = this.PenMagazine.GetPen(AxisPen);
             dc.DrawLine(ePen, point, endPaperPoint);
-            Point calc = !this.YAxisLogarithmic 
+            Point yAxisEndPaperPoint = !this.YAxisLogarithmic 
                 ? g3.TransformToPaper(FormplotHelper.PerformErrorScaling(new DirPoint<FourierPoint, EmptyGeometry>(new Point3D(endYPoint.X, startY, 0.0), new Vector3D(0.0, endY - startY, 0.0)), this.Scaling)) 
                 : g3.TransformToPaper(new Point3D(endYPoint.X, startY, 0.0) + new Vector3D(0.0, endY - startY, 0.0));
             // The 2 mm overshoot lets the vertical axis extend above the top value.
-            endPaperPoint = new Point(calc.X, calc.Y - 2.0); 
+            endPaperPoint = new Point(yAxisEndPaperPoint.X, yAxisEndPaperPoint.Y - 2.0); 
             dc.DrawLine(ePen, point, endPaperPoint);
         }
 
@@ -362,13 +362,13 @@ public class FourierplotElement : BarplotElementBase<FourierPlot, FourierPoint, 
         {
             Vector vector1 = g3.TransformVector((Vector3D)origin);
             Vector vector = g3.TransformVector((Vector3D)FormplotHelper.PerformErrorScaling(new DirPoint<FourierPoint, EmptyGeometry>(new Point3D(yAxisEnd.X, startY, 0.0), new Vector3D(0.0, endY - startY, 0.0)), this.Scaling));
-            double poinsWidth = (vector1 - vector).Length;
+            double paperAxisLength = (vector1 - vector).Length;
             double allHZ = endY - startY;
             if (allHZ.IsGreaterThan(0.0))
             {
                 // The tick step aims at one label about every 20 paper units along the axis,
                 // rounded to a neat value. distPow carries the decimal precision for the labels.
-                double distH = PlotBaseHelper.RoundValueToNearest(allHZ * 20.0 / poinsWidth, out int distPow);
+                double distH = PlotBaseHelper.RoundValueToNearest(allHZ * 20.0 / paperAxisLength, out int distPow);
                 if (!unitFactor.IsEqualTo(1.0))
                     distPow -= (int)Math.Floor(Math.Log10(unitFactor));
 
@@ -386,13 +386,13 @@ public class FourierplotElement : BarplotElementBase<FourierPlot, FourierPoint, 
         {
             Vector vector1 = g3.TransformVector((Vector3D)origin);
             Vector vector = g3.TransformVector(new Vector3D(yAxisEnd.X, startY, 0) + new Vector3D(0, endY - startY, 0));
-            double poinsWidth = (vector1 - vector).Length;
+            double paperAxisLength = (vector1 - vector).Length;
             double allHZ = endY - startY;
             if (allHZ.IsGreaterThan(0.0))
             {
                 // On the log axis, ticks are placed in decade units. Each label shows 10 raised to
                 // the tick value.
-                double distH = PlotBaseHelper.RoundValue(allHZ * 20.0 / poinsWidth);
+                double distH = PlotBaseHelper.RoundValue(allHZ * 20.0 / paperAxisLength);
                 for (double z = startY; z.IsLessThan(endY); z += distH)
                 {
                     DirPoint<FourierPoint, EmptyGeometry> axisPoint = new(new Point3D(startX, startY, 0.0) - this.HalfWidth, new Vector3D(0, z - startY, 0.0));
@@ -407,9 +407,9 @@ public class FourierplotElement : BarplotElementBase<FourierPlot, FourierPoint, 
         if (unitFactor > 1.0)
         {
             FormattedText formattedText = this.AxisTextFont.CreateFormattedText(nameOfUnitString, Size.Empty);
-            Point yVariablePen = g3.TransformToPaper(FormplotHelper.PerformErrorScaling(new DirPoint<FourierPoint, EmptyGeometry>(new Point3D(yAxisEnd.X, startY, 0.0), new Vector3D(0.0, endY - startY, 0.0)), this.Scaling));
-            yVariablePen = new Point(yVariablePen.X - 1.5 - 1.0 - formattedText.Width / 2, yVariablePen.Y - 2.0 - formattedText.Height);
-            dc.DrawText(formattedText, yVariablePen);
+            Point unitTextPoint = g3.TransformToPaper(FormplotHelper.PerformErrorScaling(new DirPoint<FourierPoint, EmptyGeometry>(new Point3D(yAxisEnd.X, startY, 0.0), new Vector3D(0.0, endY - startY, 0.0)), this.Scaling));
+            unitTextPoint = new Point(unitTextPoint.X - 1.5 - 1.0 - formattedText.Width / 2, unitTextPoint.Y - 2.0 - formattedText.Height);
+            dc.DrawText(formattedText, unitTextPoint);
         }
 
         if (string.IsNullOrEmpty(this.Ordinate))
@@ -426,7 +426,7 @@ public class FourierplotElement : BarplotElementBase<FourierPlot, FourierPoint, 
     {
         Vector vector1 = g3.TransformVector((Vector3D)origin);
         Vector vector = g3.TransformVector((Vector3D)xAxisEnd);
-        double poinsWidth = (vector1 - vector).Length;
+        double paperAxisLength = (vector1 - vector).Length;
         // The 1 is added so that a single harmonic still gives a positive length and at least one
         // tick.
         double axislength = endX - startX + 1.0;
@@ -434,7 +434,7 @@ public class FourierplotElement : BarplotElementBase<FourierPlot, FourierPoint, 
         if (axislength.IsLessThanOrEqualTo(0d))
             return;
 
-        double distXH = PlotBaseHelper.RoundValue(axislength * 20.0 / poinsWidth);
+        double distXH = PlotBaseHelper.RoundValue(axislength * 20.0 / paperAxisLength);
         double startIntX = Math.Ceiling(startX / distXH) * distXH;
         for (double num = startIntX; num.IsLessThanOrEqualTo(endX); num += distXH)
         {
