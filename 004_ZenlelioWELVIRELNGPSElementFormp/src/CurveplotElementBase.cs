@@ -1204,7 +1204,7 @@ public abstract partial class CurveplotElementBase<TPlot, TPoint, TGeometry> : G
         var pen = PenMagazine.GetPen(AuxiliaryLinesPen);
 
         //the coordinates from which the helper grid lines should not start
-        var currentLetTopValueBeforeTransform =
+        var currentLeftTopValueBeforeTransform =
             new Point3D(ProjectionRect.Left + (ProjectionRect.Width / ProjectionRectDimensionCorrectionFactor),
                 xAxisYCoordinate + OffsetYDirection, 0).ScalePoint(BaryCentre);
         var currentRightTopValueBeforeTransform =
@@ -1213,8 +1213,8 @@ public abstract partial class CurveplotElementBase<TPlot, TPoint, TGeometry> : G
 
         if (reverseX)
         {
-            (currentLetTopValueBeforeTransform, currentRightTopValueBeforeTransform) = (
-                currentRightTopValueBeforeTransform, currentLetTopValueBeforeTransform);
+            (currentLeftTopValueBeforeTransform, currentRightTopValueBeforeTransform) = (
+                currentRightTopValueBeforeTransform, currentLeftTopValueBeforeTransform);
         }
 
         // With the origin location, the grid lines start at the projected Y axis instead of the
@@ -1225,9 +1225,9 @@ public abstract partial class CurveplotElementBase<TPlot, TPoint, TGeometry> : G
             if (!reverseX)
             {
                 if (new Point3D(0.0, xAxisYCoordinate, 0).ScalePoint(BaryCentre, 1.0, yScaling, 1.0).X.IsLessThan(
-                        currentLetTopValueBeforeTransform.X, 1e-12))
+                        currentLeftTopValueBeforeTransform.X, 1e-12))
                 {
-                    currentLetTopValueBeforeTransform.X = new Point3D(0.0, xAxisYCoordinate, 0)
+                    currentLeftTopValueBeforeTransform.X = new Point3D(0.0, xAxisYCoordinate, 0)
                         .ScalePoint(BaryCentre, 1.0, yScaling, 1.0)
                         .X;
                 }
@@ -1236,17 +1236,17 @@ public abstract partial class CurveplotElementBase<TPlot, TPoint, TGeometry> : G
             if (reverseX)
             {
                 if (new Point3D(0.0, xAxisYCoordinate, 0).ScalePoint(BaryCentre, 1.0, yScaling, 1.0)
-                    .X.IsGreaterThan(currentLetTopValueBeforeTransform.X, 1e-12))
+                    .X.IsGreaterThan(currentLeftTopValueBeforeTransform.X, 1e-12))
                 {
-                    currentLetTopValueBeforeTransform.X = new Point3D(0.0, xAxisYCoordinate, 0)
+                    currentLeftTopValueBeforeTransform.X = new Point3D(0.0, xAxisYCoordinate, 0)
                         .ScalePoint(BaryCentre, 1.0, yScaling, 1.0)
                         .X;
                 }
             }
 
-            if (currentLetTopValueBeforeTransform.Y.IsLessThan(firstPoint.Y, 1e-12))
+            if (currentLeftTopValueBeforeTransform.Y.IsLessThan(firstPoint.Y, 1e-12))
             {
-                firstPoint.Y = currentLetTopValueBeforeTransform.Y;
+                firstPoint.Y = currentLeftTopValueBeforeTransform.Y;
             }
 
             if (currentRightTopValueBeforeTransform.Y.IsGreaterThan(lastPoint.Y, 1e-12))
@@ -1277,7 +1277,7 @@ public abstract partial class CurveplotElementBase<TPlot, TPoint, TGeometry> : G
                             firstPoint.Y, 1e-12))
                     {
                         var startPoint = g3.TransformToPaper(
-                            new Point3D(currentLetTopValueBeforeTransform.X,
+                            new Point3D(currentLeftTopValueBeforeTransform.X,
                                 firstYAxisStroke + (counter * HelperGridlineDistance), 0)
                                 .ScalePoint(BaryCentre, 1.0, yScaling, 1.0));
 
@@ -1307,7 +1307,7 @@ public abstract partial class CurveplotElementBase<TPlot, TPoint, TGeometry> : G
                             (counter * HelperGridlineDistance)).IsLessThan(lastPoint.Y, 1e-12))
                     {
                         var startPoint3D = g3.TransformToPaper(
-                            new Point3D(currentLetTopValueBeforeTransform.X,
+                            new Point3D(currentLeftTopValueBeforeTransform.X,
                                     firstYAxisStroke -
                                     (counter * HelperGridlineDistance), 0)
                                 .ScalePoint(BaryCentre, 1.0, yScaling, 1.0));
@@ -1609,15 +1609,15 @@ public abstract partial class CurveplotElementBase<TPlot, TPoint, TGeometry> : G
         // multiplied by 20 and divided by the axis length in screen units, then rounded to a
         // readable value. For example, a height of 4, scaling 2, and a 100-unit axis give 4 / 2 *
         // 20 / 100 = 0.4 before rounding.
-        var ideaUnitValue =
+        var idealUnitValue =
             PlotBaseHelper.RoundValueToNearest(Math.Abs(ProjectionRect.Height) / yScaling * ProjectionRectDimensionCorrectionFactor / distanceInScreenPixel, out precision);
 
         // In inch mode the step is rounded in inches and then converted back to millimetres. That
         // way the tick labels land on round inch values, with 25.4 millimetres to the inch.
         if (GlobalSettings.Settings.UnitOfLengths == TypeOfMeasureUnit.LengthAsInch)
         {
-            ideaUnitValue =
-                PlotBaseHelper.RoundValueToNearest(ideaUnitValue / 25.4,
+            idealUnitValue =
+                PlotBaseHelper.RoundValueToNearest(idealUnitValue / 25.4,
                     out precision) * 25.4;
         }
 
@@ -1645,8 +1645,8 @@ public abstract partial class CurveplotElementBase<TPlot, TPoint, TGeometry> : G
             // The first tick is rounded up and the last tick is rounded down, so both fall inside
             // the span. For example, a span of 0.13..0.87 with step 0.25 gives ticks at 0.25 and
             // 0.75.
-            firstYAxisStroke = Math.Ceiling(first.Y / ideaUnitValue) * ideaUnitValue;
-            lastYAxisStroke = Math.Floor(last.Y / ideaUnitValue) * ideaUnitValue;
+            firstYAxisStroke = Math.Ceiling(first.Y / idealUnitValue) * idealUnitValue;
+            lastYAxisStroke = Math.Floor(last.Y / idealUnitValue) * idealUnitValue;
 
             if (!firstYAxisStroke.IsEqualTo(lastYAxisStroke, 1e-12))
             {
@@ -1654,7 +1654,7 @@ public abstract partial class CurveplotElementBase<TPlot, TPoint, TGeometry> : G
                 continue;
             }
 
-            ideaUnitValue = PlotBaseHelper.RoundValueToNearest(ideaUnitValue * 0.5, out additionalPrecision);
+            idealUnitValue = PlotBaseHelper.RoundValueToNearest(idealUnitValue * 0.5, out additionalPrecision);
         } while (onlyOneValueInGrid);
 
         // Halving the step may need more decimal places than the first rounding did. The larger of
@@ -1664,7 +1664,7 @@ public abstract partial class CurveplotElementBase<TPlot, TPoint, TGeometry> : G
             precision = additionalPrecision;
         }
 
-        return ideaUnitValue;
+        return idealUnitValue;
     }
 
     private double CalculateIdealXAxisScaleDistance(Point xAxisStart, Point xAxisEnd, double xScaling, double xAxisYCoordinate,
@@ -1680,13 +1680,13 @@ public abstract partial class CurveplotElementBase<TPlot, TPoint, TGeometry> : G
 
         // This mirrors the Y axis: the visible width divided by the x scaling, multiplied by 20
         // and divided by the axis length in screen units, rounded to a readable step.
-        var ideaUnitValue =
+        var idealUnitValue =
             PlotBaseHelper.RoundValueToNearest(Math.Abs(ProjectionRect.Width) / xScaling * ProjectionRectDimensionCorrectionFactor / distanceInScreenPixel, out precision);
 
         if (GlobalSettings.Settings.UnitOfLengths == TypeOfMeasureUnit.LengthAsInch)
         {
-            ideaUnitValue =
-                PlotBaseHelper.RoundValueToNearest(ideaUnitValue / 25.4,
+            idealUnitValue =
+                PlotBaseHelper.RoundValueToNearest(idealUnitValue / 25.4,
                     out precision) * 25.4;
         }
 
@@ -1709,8 +1709,8 @@ public abstract partial class CurveplotElementBase<TPlot, TPoint, TGeometry> : G
         do
         {
             // Ticks are rounded inward to whole multiples of the step, the same as on the Y axis.
-            firstXAxisStroke = Math.Ceiling(first.X / ideaUnitValue) * ideaUnitValue;
-            lastXAxisStroke = Math.Floor(last.X / ideaUnitValue) * ideaUnitValue;
+            firstXAxisStroke = Math.Ceiling(first.X / idealUnitValue) * idealUnitValue;
+            lastXAxisStroke = Math.Floor(last.X / idealUnitValue) * idealUnitValue;
 
             if (!firstXAxisStroke.IsEqualTo(lastXAxisStroke, 1e-12))
             {
@@ -1719,7 +1719,7 @@ public abstract partial class CurveplotElementBase<TPlot, TPoint, TGeometry> : G
             }
 
             // The step is halved until at least two distinct ticks fit on the axis.
-            ideaUnitValue = PlotBaseHelper.RoundValueToNearest(ideaUnitValue * 0.5, out additionalPrecision);
+            idealUnitValue = PlotBaseHelper.RoundValueToNearest(idealUnitValue * 0.5, out additionalPrecision);
         } while (onlyOneValueInGrid);
 
         if (additionalPrecision > precision)
@@ -1727,7 +1727,7 @@ public abstract partial class CurveplotElementBase<TPlot, TPoint, TGeometry> : G
             precision = additionalPrecision;
         }
 
-        return ideaUnitValue;
+        return idealUnitValue;
     }
 
     private Point DrawCoordinateAxes(ThreeDGraphics g3, DrawingContext dc,
