@@ -175,8 +175,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.InteractiveElements.InteractiveSelritra
             builder.PushApplyTransform( translation );
             builder.PushApplyTransform( rotation );
 
-            var tmp = GeometryResourceBuilder.AttachColors( circle, new[] { Enumerable.Repeat( c, ( int ) n ).ToArray() } );
-            builder.Add( tmp );
+            builder.Add( GeometryResourceBuilder.AttachColors( circle, new[] { Enumerable.Repeat( c, ( int ) n ).ToArray() } ) );
 
             builder.PopTransform();
             builder.PopTransform();
