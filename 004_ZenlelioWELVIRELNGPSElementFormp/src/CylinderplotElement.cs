@@ -1184,10 +1184,10 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
 					if (p.EditorProperties is CompositeEditorPropertyAttribute cp)
 					{
 						// Add skip angle after connection line.
-						var temp = cp.Properties.ToList();
+						var propertyNames = cp.Properties.ToList();
 						// SkipAngle is added at the end of the connection-line group's editor.
-						temp.Add("SkipAngle");
-						p.EditorProperties = new CompositeEditorPropertyAttribute(temp.ToArray());
+						propertyNames.Add("SkipAngle");
+						p.EditorProperties = new CompositeEditorPropertyAttribute(propertyNames.ToArray());
 					}
 				});
 
