@@ -91,12 +91,12 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
 			}
 
 			CharacteristicBase legacyFormplot = null;
-			using( var iesStream = new MemoryStream( buffer ) )
+			using( var legacyFormplotStream = new MemoryStream( buffer ) )
 			{
 				string rootElementName;
 
 				// This reader only peeks at the root element name, so it gets its own stream. That
-				// leaves iesStream at position zero for GetObject. XmlResolver is null so no
+				// leaves legacyFormplotStream at position zero for GetObject. XmlResolver is null so no
 				// external resources are fetched while reading.
 				using( var reader = new XmlTextReader( new MemoryStream( buffer ) ) { XmlResolver = null } )
 				{
@@ -109,11 +109,11 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
 				switch( rootElementName )
 				{
 					case "Characteristic":
-						legacyFormplot = iesStream.GetObject<Characteristic>();
+						legacyFormplot = legacyFormplotStream.GetObject<Characteristic>();
 						break;
 
 					case "MultiCharacteristic":
-						legacyFormplot = iesStream.GetObject<MultiCharacteristic>();
+						legacyFormplot = legacyFormplotStream.GetObject<MultiCharacteristic>();
 						break;
 				}
 			}
