@@ -31,9 +31,8 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots.Tooltips
 			double height = GetAdjustedDirPointHeight(value);
 
 			// The group holds the angle line first, then the scaled height line.
-			ITooltipEntry position = new TooltipGroup("Position",
+			return new TooltipGroup("Position",
 			                                          FormPlotTooltipFactory.CreateAngleLine<CylinderplotElement>(value.Value?.Angle), FormPlotTooltipFactory.CreateHeightLine<CylinderplotElement>(height));
-			return position;
 		}
 
 		protected override ITooltipEntry CreateDirection(DirPoint<CylinderPoint, CylinderGeometry> value)

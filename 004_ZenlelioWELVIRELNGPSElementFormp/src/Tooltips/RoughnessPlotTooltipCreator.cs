@@ -52,8 +52,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots.Tooltips
 			};
 			var xValue = new NumericTooltipValue(value.Position.X, positionXValueFormatter);
 			var xValueText = new LiteralTooltipValue(xValue.Content + _XAxisUnitText);
-			var abbottValue = TooltipFactory.CreateLine<RoughnessplotElement>(xValueText, "XAxis", ResourceHelper.Get<RoughnessplotElement>("AbbottXAxis"));
-			return abbottValue;
+			return TooltipFactory.CreateLine<RoughnessplotElement>(xValueText, "XAxis", ResourceHelper.Get<RoughnessplotElement>("AbbottXAxis"));
 		}
 
 		/// <inheritdoc />
