@@ -1120,13 +1120,13 @@ public abstract partial class CurveplotElementBase<TPlot, TPoint, TGeometry> : G
         var transformationMatrix = CreatePlotPointTransformationMatrix();
         // The scale factors are permuted like the coordinates, so X holds the scaling of the axis
         // shown horizontally.
-        Vector3D THarray = transformationMatrix.Transform(new Vector3D(XAxisScaling, YAxisScaling, ZAxisScaling));
+        Vector3D permutedScaling = transformationMatrix.Transform(new Vector3D(XAxisScaling, YAxisScaling, ZAxisScaling));
         // The labels depend on CalculatedProjectionPlane. They must be updated before the axis
         // labels are drawn.
         DetermineAxisLabelByProjectionPlane();
 
-        var xScaling = THarray.X;
-        var yScaling = THarray.Y;
+        var xScaling = permutedScaling.X;
+        var yScaling = permutedScaling.Y;
 
         var step = CalculateIdealXAxisScaleDistance(xAxisStart, xAxisEnd, xScaling, axisData.XAxisYCoordinate, out var first,
             out var last, out var firstXAxisStroke, out var lastXAxisStroke, out var precision);
