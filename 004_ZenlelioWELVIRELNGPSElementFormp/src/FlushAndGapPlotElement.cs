@@ -1040,7 +1040,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
 			                                      CultureInfo.CurrentCulture,
 			                                      null as DisplayTextFormatEnvironment);
 
-			var unformatedFormattedText = FlushAndGapLabelFontStyle.CreateFormattedText(textLabel, Size.Empty, false, false, System.Drawing.ContentAlignment.TopCenter);
+			var formattedLabelText = FlushAndGapLabelFontStyle.CreateFormattedText(textLabel, Size.Empty, false, false, System.Drawing.ContentAlignment.TopCenter);
 
 			var referencePointPaper = g3.TransformToPaper(referencePoint.Position);
 			var measurePointPaper = g3.TransformToPaper(measurePoint.Position);
@@ -1048,14 +1048,14 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
 			// A flush label sits halfway between the fourth argument and the intersection. A gap
 			// label sits halfway between the fifth argument and the intersection.
 			var labelPosition = pointType == FlushGapPointType.Flush ? referencePointPaper + 0.5 * (intersectionPointPaper - referencePointPaper) : measurePointPaper + 0.5 * (intersectionPointPaper - measurePointPaper);
-			var width = unformatedFormattedText.Width + 1;
-			var height = unformatedFormattedText.Height + 1;
+			var width = formattedLabelText.Width + 1;
+			var height = formattedLabelText.Height + 1;
 			var pen = GetConnectionLinePen(pointType);
 			// The background box is one paper unit larger than the text in each direction and is
 			// filled with the connection line's brush. The text's own brush must therefore
 			// contrast with it. The default font brush is white.
 			dc.DrawRoundedRectangle(pen.Brush, (Pen)null, new Rect(labelPosition.X - 0.5 * width, labelPosition.Y - 0.5 * height, width, height), 0.5, 0.5);
-			dc.DrawText(unformatedFormattedText, new Point(labelPosition.X, labelPosition.Y - 0.5 * unformatedFormattedText.Height));
+			dc.DrawText(formattedLabelText, new Point(labelPosition.X, labelPosition.Y - 0.5 * formattedLabelText.Height));
 		}
 
 		/// <summary>
