@@ -183,11 +183,11 @@ public class FourierplotElement : BarplotElementBase<FourierPlot, FourierPoint, 
                     if (point == null) 
                         continue;
 
-                    var rect = new Point3D(point.Harmonic, 0, 0);
+                    var harmonicPosition = new Point3D(point.Harmonic, 0, 0);
                     Vector3D up = new(0, 1, 0);
-                    Point3D end = rect + (point.Amplitude * up);
-                    left = left.HasValue ? Math.Min(left.Value, rect.X) : rect.X;
-                    right = right.HasValue ? Math.Max(right.Value, rect.X) : rect.X;
+                    Point3D end = harmonicPosition + (point.Amplitude * up);
+                    left = left.HasValue ? Math.Min(left.Value, harmonicPosition.X) : harmonicPosition.X;
+                    right = right.HasValue ? Math.Max(right.Value, harmonicPosition.X) : harmonicPosition.X;
                     // On a log axis, non-positive amplitudes are left out of the minimum because
                     // their logarithm is undefined. They still count toward the maximum.
                     if (!this.YAxisLogarithmic || end.Y.IsGreaterThan(0.0))
@@ -266,12 +266,12 @@ public class FourierplotElement : BarplotElementBase<FourierPlot, FourierPoint, 
                     break;
                 }
 
-                Point3D rect = new(datum.Harmonic, 0, 0);
+                Point3D harmonicPosition = new(datum.Harmonic, 0, 0);
                 // Bar length is measured from the floor, so the bar tip lands at log10(amplitude).
                 // For example, an amplitude of 0.01 with _LogMin -3 gives a length of 1 from -3,
                 // so the tip is at -2.
                 double value = this.YAxisLogarithmic ? Math.Log10(datum.Amplitude) - this._LogMin : datum.Amplitude;
-                DirPoint<FourierPoint, EmptyGeometry> point = new(rect + logPositionOffset, up * value, datum, value, GetToleranceUsage(datum, datum.Amplitude), this.GetDirPointType(datum, datum.Amplitude));
+                DirPoint<FourierPoint, EmptyGeometry> point = new(harmonicPosition + logPositionOffset, up * value, datum, value, GetToleranceUsage(datum, datum.Amplitude), this.GetDirPointType(datum, datum.Amplitude));
 
                 result.Add(point);
             }
@@ -481,15 +481,15 @@ public class FourierplotElement : BarplotElementBase<FourierPlot, FourierPoint, 
                 double? upper = point.GetTolerance()?.Upper;
                 // A point without an upper tolerance takes the value 0.
                 double value = upper ?? 0;
-                Point3D rect = new(point.Harmonic, 0, 0);
+                Point3D harmonicPosition = new(point.Harmonic, 0, 0);
                 double delta = this.YAxisLogarithmic 
                     ? Math.Log10(value * warnLevel) - this._LogMin 
                     : value * warnLevel;
-                this.AddToleranceLines(criticalLines, g3, up, logPositionOffset, rect, delta);
+                this.AddToleranceLines(criticalLines, g3, up, logPositionOffset, harmonicPosition, delta);
                 delta = this.YAxisLogarithmic 
                     ? Math.Log10(value) - this._LogMin 
                     : value;
-                this.AddToleranceLines(normalLines, g3, up, logPositionOffset, rect, delta);
+                this.AddToleranceLines(normalLines, g3, up, logPositionOffset, harmonicPosition, delta);
             }
         }
 
@@ -520,10 +520,10 @@ public class FourierplotElement : BarplotElementBase<FourierPlot, FourierPoint, 
             double suppressionOffset = this.YAxisLogarithmic
                 ? Math.Log10(this.SuppressionLevel) - this._LogMin
                 : this.SuppressionLevel;
-            Point3D rect = new(point.Harmonic, 0, 0);
+            Point3D harmonicPosition = new(point.Harmonic, 0, 0);
             if (firstPoint == DirPoint<FourierPoint, EmptyGeometry>.Empty)
-                firstPoint = new DirPoint<FourierPoint, EmptyGeometry>(rect + logPositionOffset - this.HalfWidth, up * suppressionOffset);
-            secondPoint = new DirPoint<FourierPoint, EmptyGeometry>(rect + logPositionOffset + this.HalfWidth, up * suppressionOffset);
+                firstPoint = new DirPoint<FourierPoint, EmptyGeometry>(harmonicPosition + logPositionOffset - this.HalfWidth, up * suppressionOffset);
+            secondPoint = new DirPoint<FourierPoint, EmptyGeometry>(harmonicPosition + logPositionOffset + this.HalfWidth, up * suppressionOffset);
         }
 
         if (firstPoint == DirPoint<FourierPoint, EmptyGeometry>.Empty || secondPoint == DirPoint<FourierPoint, EmptyGeometry>.Empty)
