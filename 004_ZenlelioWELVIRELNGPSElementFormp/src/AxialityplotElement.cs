@@ -623,9 +623,9 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
             if (!pointsList.IsMultiple())
                 return;
 
-            var pointList = new StreamGeometry();
+            var lineGeometry = new StreamGeometry();
 
-            using (StreamGeometryContext sgc = pointList.Open())
+            using (StreamGeometryContext sgc = lineGeometry.Open())
             {
                 // The figure starts at the first line's start point. Each line then moves to its
                 // start without stroking and strokes to its end, so lines that don't touch are not
@@ -641,8 +641,8 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
 
             // The geometry is frozen before it is handed to the drawing context, so it can no
             // longer be changed.
-            pointList.Freeze();
-            dc.DrawGeometry(null, pen, pointList);
+            lineGeometry.Freeze();
+            dc.DrawGeometry(null, pen, lineGeometry);
         }
 
         /// <summary>
