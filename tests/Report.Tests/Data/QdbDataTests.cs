@@ -14,7 +14,7 @@ using Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementService;
 using InspectionPlanFilter = Zenlelio.WELVIREL.NGPS.Data.Qdb.InspectionPlan.Filter.Filter;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.SystemVars;
 using Zenlelio.WELVIREL.NGPS.SystemVariables;
-using Zenlelio.WELVIREL.NGPS.QdbExplorer.Weldetro;
+using Zenlelio.WELVIREL.NGPS.QdbExplorer.Dfq;
 using Zenlelio.WELVIREL.PiWeb.Api.Common.Data;
 using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
 using Zenlelio.WELVIREL.PiWeb.Api.Common.Utilities;
@@ -165,7 +165,7 @@ namespace Report.Tests.Data
 			});
 			var stream = new MemoryStream();
 
-			new WeldetroWriter(stream, new Configuration(), new Catalog[0]).WriteDFD(plan);
+			new DfqWriter(stream, new Configuration(), new Catalog[0]).WriteDFD(plan);
 
 			Assert.Contains("K1002/1 Block", Encoding.Default.GetString(stream.ToArray()));
 		}

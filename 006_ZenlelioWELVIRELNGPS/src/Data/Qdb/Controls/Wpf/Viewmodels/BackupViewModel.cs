@@ -6,7 +6,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Xml;
-using Zenlelio.WELVIREL.NGPS.QdbExplorer.Weldetro;
+using Zenlelio.WELVIREL.NGPS.QdbExplorer.Dfq;
 using Zenlelio.WELVIREL.PiWeb.Api.Common.Client;
 using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
 using Zenlelio.WELVIREL.PiWeb.Common;
@@ -358,7 +358,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Controls.Wpf.Viewmodels
 #pragma warning disable CS0612 // Type or member is obsolete
 									DfqContent dfqContent = await DfqContent.Create(service.DataServiceRest, _PartsToBackup, await GetMeasurementUuidsForDfqAsync(service));
 #pragma warning restore CS0612 // Type or member is obsolete
-									WeldetroWriter.WriteDFQ(_Options.FileName, dfqContent);
+									DfqWriter.WriteDFQ(_Options.FileName, dfqContent);
 									break;
 							}
 						}

@@ -3,20 +3,20 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
-using Zenlelio.WELVIREL.NGPS.QdbExplorer.Weldetro;
+using Zenlelio.WELVIREL.NGPS.QdbExplorer.Dfq;
 using Zenlelio.WELVIREL.PiWeb.Api.Common.Data;
 using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
 using Attribute=Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest.Attribute;
 using System.Globalization;
 
-namespace Zenlelio.WELVIREL.NGPS.QdbExplorer.Weldetro
+namespace Zenlelio.WELVIREL.NGPS.QdbExplorer.Dfq
 {
 	/// <summary>
 	/// Writes the description (.dfd) and value (.dfx) parts of the ASCII transfer format to one
 	/// stream; WriteDFD must run before WriteDFX because it returns the characteristic numbers the
 	/// value lines refer to.
 	/// </summary>
-	public class WeldetroWriter : IDisposable
+	public class DfqWriter : IDisposable
 	{
 		private readonly Configuration _Configuration;
 		private readonly IEnumerable<Catalog> _Catalogues;
@@ -32,9 +32,9 @@ namespace Zenlelio.WELVIREL.NGPS.QdbExplorer.Weldetro
 		private readonly PathDepthComparer _PathComparer = new PathDepthComparer();
 		private StreamWriter _ASCIIWriter;
 
-		public WeldetroWriter(string fileName, Configuration configuration, IEnumerable<Catalog> catalogues) : this(File.Create(fileName), configuration, catalogues) { }
+		public DfqWriter(string fileName, Configuration configuration, IEnumerable<Catalog> catalogues) : this(File.Create(fileName), configuration, catalogues) { }
 
-		public WeldetroWriter(Stream stream, Configuration configuration, IEnumerable<Catalog> catalogues)
+		public DfqWriter(Stream stream, Configuration configuration, IEnumerable<Catalog> catalogues)
 		{
 			this._Configuration = configuration;
 			this._Catalogues = catalogues;
@@ -357,7 +357,7 @@ namespace Zenlelio.WELVIREL.NGPS.QdbExplorer.Weldetro
 		/// </summary>
 		public static void WriteDFQ(Stream stream, DfqContent content)
 		{
-			WeldetroWriter writer = new WeldetroWriter(stream, content.Configuration, content.Catalogs);
+			DfqWriter writer = new DfqWriter(stream, content.Configuration, content.Catalogs);
 			var catalogueToIdTable = writer.WriteDFD(content.InspectionPlans);
 			writer.WriteDFX(content.InspectionPlans, content.Measurements, catalogueToIdTable);
 		}

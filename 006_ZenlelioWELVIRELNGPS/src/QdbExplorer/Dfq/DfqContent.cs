@@ -4,7 +4,7 @@ using System.Threading.Tasks;
 using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
 using DataService = Zenlelio.WELVIREL.PiWeb.Api.DataService;
 
-namespace Zenlelio.WELVIREL.NGPS.QdbExplorer.Weldetro
+namespace Zenlelio.WELVIREL.NGPS.QdbExplorer.Dfq
 {
     /// <summary>
     /// Holds everything a transfer-file export needs. Build it with Create, since the constructor
