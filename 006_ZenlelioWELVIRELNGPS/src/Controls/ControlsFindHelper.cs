@@ -304,7 +304,7 @@ namespace Zenlelio.WELVIREL.NGPS.Controls
                                 IEnumerable<Element.Element> results = ElementFinder.FindAll(page, true);
                                 results = results.Where(IsExplorable);
 
-                                // PiWeb issue 21512, search with Reverse is better suited since the lower elements in the report are the last elements in list
+                                // Search with Reverse is better suited since the lower elements in the report are the last elements in list
                                 foreach (MatchingItem matchingItem in results.Reverse().Select(matchingAction))
                                 {
                                     if (matchingItem != null)

@@ -159,7 +159,7 @@ namespace Zenlelio.WELVIREL.Globals.Statistics.GageRR
          double sumSquared = 0.0;
          double sumOfSquaresSum = 0.0;
 
-        // AIANAL-1690 - split the measurements in buckets, each for a specific part
+        // Split the measurements in buckets, each for a specific part
         foreach (System.Linq.IGrouping<string, IMeasurementView> stl in measurements.GroupBy(m => System.Convert.ToString(m.GetMeasurementAttribute(partIdentKey, partEntity.Uuid))))
         {
             if (string.IsNullOrEmpty(stl.Key))
