@@ -39,11 +39,11 @@ namespace Zenlelio.WELVIREL.NGPS.SystemVariables
                     var args = new object[0];
                     if (node.ChildCount > 1)
                     {
-                        var psev = new ParameterLiteralsExtractionVisitor();
-                        psev.Run((CommonAcceptingNode)node.GetChild(1));
-                        if (psev.ParameterLiterals?.Count > 0)
+                        var extractionVisitor = new ParameterLiteralsExtractionVisitor();
+                        extractionVisitor.Run((CommonAcceptingNode)node.GetChild(1));
+                        if (extractionVisitor.ParameterLiterals?.Count > 0)
                         {
-                            args = psev.ParameterLiterals.ToArray();
+                            args = extractionVisitor.ParameterLiterals.ToArray();
                             Length = GetVariableWithArgumentsLength(node);
                         }
                     }
