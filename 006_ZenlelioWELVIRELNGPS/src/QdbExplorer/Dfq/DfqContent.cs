@@ -41,8 +41,8 @@ namespace Zenlelio.WELVIREL.NGPS.QdbExplorer.Dfq
             // rather than the given paths, so each part found below a requested path is queried on
             // its own.
             var partPathes = parts.Select(p => p.Path).ToArray();
-            Configuration configuration = await ((DataService.Rest.IInternalDataServiceRestClient)dataService).GetConfiguration().ConfigureAwait(false);
-            Catalog[] catalogs = await ((DataService.Rest.IInternalDataServiceRestClient)dataService).GetAllCatalogs().ConfigureAwait(false);
+            Configuration configuration = await dataService.GetConfiguration().ConfigureAwait(false);
+            Catalog[] catalogs = await dataService.GetAllCatalogs().ConfigureAwait(false);
             var characteristics = (await FetchAllCharacteristics(dataService, partPathes).ConfigureAwait(false)).ToArray();
             // With non-empty measurementUuids, measurements are fetched by UUID alone, so they may
             // belong to parts outside partPaths; otherwise every measurement under the resolved
@@ -61,7 +61,7 @@ namespace Zenlelio.WELVIREL.NGPS.QdbExplorer.Dfq
             {
                 // As with parts, ushort.MaxValue asks for characteristics at every depth below the
                 // part.
-                var partResult = await ((DataService.Rest.IInternalDataServiceRestClient)dataService).GetCharacteristics(partPath, ushort.MaxValue, null, false).ConfigureAwait(false);
+                var partResult = await dataService.GetCharacteristics(partPath, ushort.MaxValue, null, false).ConfigureAwait(false);
                 result.AddRange(partResult);
             }
 
@@ -77,14 +77,14 @@ namespace Zenlelio.WELVIREL.NGPS.QdbExplorer.Dfq
             if (measurementUuids != null && measurementUuids.Any())
             {
                 var filter = new MeasurementValueFilterAttributes { MeasurementUuids = measurementUuids };
-                return (await ((DataService.Rest.IInternalDataServiceRestClient)dataService).GetMeasurementValues(null, filter).ConfigureAwait(false)).ToArray();
+                return (await dataService.GetMeasurementValues(null, filter).ConfigureAwait(false)).ToArray();
             }
 
             var result = new List<DataMeasurement>();
             foreach (PathInformation partPath in partPaths)
             {
                 var partResult =
-                    await ((DataService.Rest.IInternalDataServiceRestClient)dataService).GetMeasurementValues(partPath, null).ConfigureAwait(false);
+                    await dataService.GetMeasurementValues(partPath, null).ConfigureAwait(false);
                 result.AddRange(partResult);
             }
 
