@@ -336,7 +336,7 @@ namespace Zenlelio.WELVIREL.NGPS.QdbExplorer.Dfq
 
 								// Key 4 is replaced by the measurement time in local time, with
 								// milliseconds removed, e.g. 12:30:15.750 becomes 12:30:15.
-								if (ma.Key == (ushort)4)
+								if (ma.Key == WellKnownKeys.Measurement.Time)
 								{
 									var time = measurement.TimeOrMinDate.ToLocalTime();
 									var timeRoundSeconds = time.AddMilliseconds(-1 * time.TimeOfDay.Milliseconds);
