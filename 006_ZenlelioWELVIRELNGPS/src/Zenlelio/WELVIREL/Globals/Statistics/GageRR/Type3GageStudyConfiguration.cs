@@ -78,7 +78,7 @@ namespace Zenlelio.WELVIREL.Globals.Statistics.GageRR
 
          if (ReferenceFigure == ReferenceFigure.ProcessVariation)
          {
-            double? val = ch.GetNumber((ushort)ProcessVariationAttributeKey);
+            double? val = ch.GetNumber(ProcessVariationAttributeKey);
             // The process variation attribute is scaled by ProcessVariationFactor, e.g. 0.01 x 6.0
             // = 0.06.
             if (val != null)
