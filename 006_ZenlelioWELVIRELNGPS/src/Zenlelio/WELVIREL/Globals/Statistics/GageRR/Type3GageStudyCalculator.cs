@@ -51,11 +51,11 @@ namespace Zenlelio.WELVIREL.Globals.Statistics.GageRR
          ushort partIdentKey = configuration.PartIdentifierMeasurementAttributeKey;
          Type3GageStudyConfiguration type3StudyConfiguration = configuration.Type3StudyConfiguration;
          double rangeSum = 0.0;
-         int stlCount = 0;
+         int partCount = 0;
 
          // Groups by the part identifier attribute read from the common parent part; measurements
          // without that attribute (null key) raise the missing-identifier error below.
-         foreach (System.Linq.IGrouping<object, IMeasurementView> stl in measurements.GroupBy(m => m.GetMeasurementAttribute(partIdentKey, partEntity.Uuid)))
+         foreach (System.Linq.IGrouping<object, IMeasurementView> partGroup in measurements.GroupBy(m => m.GetMeasurementAttribute(partIdentKey, partEntity.Uuid)))
          {
             double measurementTempMin = double.MaxValue;
             double measurementTempMax = double.MinValue;
@@ -64,18 +64,18 @@ namespace Zenlelio.WELVIREL.Globals.Statistics.GageRR
 
             // A key that is non-null but prints as empty still counts as a missing part
             // identifier, and the error reports the time of the group's first measurement.
-            if (string.IsNullOrEmpty(stl.Key?.ToString()))
-               throw new System.InvalidOperationException(ResourceHelper.Format<GageRRSystemVars>("Error_MissingPartIdentMeasurementAttribute", stl.First().Measurements.First().Time, partIdentKey, _InspectionPlanService.Configuration?.GetName(partIdentKey)));
+            if (string.IsNullOrEmpty(partGroup.Key?.ToString()))
+               throw new System.InvalidOperationException(ResourceHelper.Format<GageRRSystemVars>("Error_MissingPartIdentMeasurementAttribute", partGroup.First().Measurements.First().Time, partIdentKey, _InspectionPlanService.Configuration?.GetName(partIdentKey)));
 
-            foreach (double nominalValue in stl.SelectMany(m => m[charUuid]).Where(v => v.Value.HasValue).Select(v => v.Value!.Value))
+            foreach (double nominalValue in partGroup.SelectMany(m => m[charUuid]).Where(v => v.Value.HasValue).Select(v => v.Value!.Value))
             {
                measurementTempMax = System.Math.Max(measurementTempMax, nominalValue);
                measurementTempMin = System.Math.Min(measurementTempMin, nominalValue);
 
-               if (!averagesPerPart.ContainsKey(stl.Key))
-                  averagesPerPart[stl.Key] = nominalValue;
+               if (!averagesPerPart.ContainsKey(partGroup.Key))
+                  averagesPerPart[partGroup.Key] = nominalValue;
                else
-                  averagesPerPart[stl.Key] += nominalValue;
+                  averagesPerPart[partGroup.Key] += nominalValue;
 
                measurementCount += 1;
                trialSum += 1;
@@ -86,23 +86,23 @@ namespace Zenlelio.WELVIREL.Globals.Statistics.GageRR
             if (!numberOfTrials.HasValue && trialSum > 0)
                numberOfTrials = trialSum;
             else if (trialSum == 0)
-               throw new System.InvalidOperationException(ResourceHelper.Format<GageRRSystemVars>("Error_ZeroTrialCountForPart", stl.Key));
+               throw new System.InvalidOperationException(ResourceHelper.Format<GageRRSystemVars>("Error_ZeroTrialCountForPart", partGroup.Key));
             else if (numberOfTrials != trialSum)
                throw new System.InvalidOperationException(ResourceHelper.Get<GageRRSystemVars>("Error_InvalidTrialCountForPart"));
 
-            stlCount += 1;
+            partCount += 1;
             rangeSum += measurementTempMax - measurementTempMin;
          }
 
          if (measurementCount == 0)
             throw new System.InvalidOperationException(ResourceHelper.Format<GageRRSystemVars>("Error_InvalidMeasurementCount", ">0", measurementCount));
 
-         // check if numberOfParts (stlCount) * numberOfTrials (trialCount) equals measurementCount
-         if (stlCount * numberOfTrials != measurementCount)
-            throw new System.InvalidOperationException(ResourceHelper.Format<GageRRSystemVars>("Error_InvalidMeasurementCount", stlCount * numberOfTrials, measurementCount));
+         // check if numberOfParts (partCount) * numberOfTrials (trialCount) equals measurementCount
+         if (partCount * numberOfTrials != measurementCount)
+            throw new System.InvalidOperationException(ResourceHelper.Format<GageRRSystemVars>("Error_InvalidMeasurementCount", partCount * numberOfTrials, measurementCount));
 
          // Mean range over parts, e.g. ranges 0.02, 0.04 and 0.03 over three parts give R = 0.03.
-         double R = rangeSum / stlCount;
+         double R = rangeSum / partCount;
 
          // Turns per-part sums into averages; numberOfTrials is non-null here because the
          // zero-count check above already rejected every case without a trial.
@@ -110,15 +110,15 @@ namespace Zenlelio.WELVIREL.Globals.Statistics.GageRR
 
          double multiplicator = configuration.SignificanceLevelFactor;
 
-         result.NumberOfParts = stlCount;
+         result.NumberOfParts = partCount;
          result.NumberOfTrials = numberOfTrials;
          result.NumberOfMeasurements = measurementCount;
          result.ReferenceLength = type3StudyConfiguration.GetReferenceLength(entity);
          result.Normalization = type3StudyConfiguration.ReferenceFigure == ReferenceFigure.TotalVariation ? Type3GageStudyResult.NormalizationMode.TotalVariation : Type3GageStudyResult.NormalizationMode.ReferenceLength;
-         // K1 comes from the range-method table for stlCount parts, one operator and
+         // K1 comes from the range-method table for partCount parts, one operator and
          // numberOfTrials trials, scaled by the significance factor. EV = R * K1.
-         result.K1 = multiplicator / GageRRARMFactorTable.GetCorrectionValueK1(stlCount, 1, numberOfTrials!.Value);
-         result.K3 = multiplicator / GageRRARMFactorTable.GetCorrectionValueK3(stlCount);
+         result.K1 = multiplicator / GageRRARMFactorTable.GetCorrectionValueK1(partCount, 1, numberOfTrials!.Value);
+         result.K3 = multiplicator / GageRRARMFactorTable.GetCorrectionValueK3(partCount);
 
          result.EV = R * result.K1;
          // Part variation is the spread of the part averages times K3; with a single part this
@@ -160,17 +160,17 @@ namespace Zenlelio.WELVIREL.Globals.Statistics.GageRR
          double sumOfSquaresSum = 0.0;
 
         // Split the measurements in buckets, each for a specific part
-        foreach (System.Linq.IGrouping<string, IMeasurementView> stl in measurements.GroupBy(m => System.Convert.ToString(m.GetMeasurementAttribute(partIdentKey, partEntity.Uuid))))
+        foreach (System.Linq.IGrouping<string, IMeasurementView> partGroup in measurements.GroupBy(m => System.Convert.ToString(m.GetMeasurementAttribute(partIdentKey, partEntity.Uuid))))
         {
-            if (string.IsNullOrEmpty(stl.Key))
+            if (string.IsNullOrEmpty(partGroup.Key))
             {
                 // Attribute 4 is read only to fill the error text.
-                var measurementDataString = stl.First().GetMeasurementAttribute(4, partEntity.Uuid);
+                var measurementDataString = partGroup.First().GetMeasurementAttribute(4, partEntity.Uuid);
                 throw new System.InvalidOperationException(ResourceHelper.Format<GageRRSystemVars>("Error_MissingPartIdentMeasurementAttribute", measurementDataString, partIdentKey, _InspectionPlanService.Configuration?.GetName(partIdentKey)));
             }
 
-            double[] valueArray = stl.SelectMany(m => m[charUuid]).Where(v => v.Value.HasValue).Select(v => v.Value!.Value).ToArray();
-            values.AddRange(stl.Key, valueArray);
+            double[] valueArray = partGroup.SelectMany(m => m[charUuid]).Where(v => v.Value.HasValue).Select(v => v.Value!.Value).ToArray();
+            values.AddRange(partGroup.Key, valueArray);
 
             double sumTemp = 0.0;
             foreach (double nominalValue in valueArray)
