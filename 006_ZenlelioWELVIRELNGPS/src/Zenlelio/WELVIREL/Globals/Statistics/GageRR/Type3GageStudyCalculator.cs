@@ -4,6 +4,7 @@ using System.Linq;
 using Zenlelio.WELVIREL.NGPS.Data.DataBinding;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.InspectionPlanService;
 using Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementService;
+using Zenlelio.WELVIREL.PiWeb.Api.Common.Data;
 using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
 using Zenlelio.WELVIREL.PiWeb.Common.Collections;
 using Zenlelio.WELVIREL.PiWeb.Common.Localization;
@@ -165,7 +166,7 @@ namespace Zenlelio.WELVIREL.Globals.Statistics.GageRR
             if (string.IsNullOrEmpty(partGroup.Key))
             {
                 // Attribute 4 is read only to fill the error text.
-                var measurementDataString = partGroup.First().GetMeasurementAttribute(4, partEntity.Uuid);
+                var measurementDataString = partGroup.First().GetMeasurementAttribute(WellKnownKeys.Measurement.Time, partEntity.Uuid);
                 throw new System.InvalidOperationException(ResourceHelper.Format<GageRRSystemVars>("Error_MissingPartIdentMeasurementAttribute", measurementDataString, partIdentKey, _InspectionPlanService.Configuration?.GetName(partIdentKey)));
             }
 
