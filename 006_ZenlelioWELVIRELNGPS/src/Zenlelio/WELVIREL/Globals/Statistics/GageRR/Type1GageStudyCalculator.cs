@@ -40,7 +40,7 @@ namespace Zenlelio.WELVIREL.Globals.Statistics.GageRR
             var tolerances = entity.GetTolerances();
 
             // Resolution (RE).
-            var rGage = entity.GetNumber(2404);
+            var rGage = entity.GetNumber(TypeSpecificGageStudyConfiguration.GageResolutionAttributeKey);
 
             // Resolution is the ratio of attribute 2404 to the tolerance width, e.g. 0.001 / 0.1 =
             // 0.01; it stays null without a tolerance width.
