@@ -228,10 +228,10 @@ namespace Zenlelio.WELVIREL.NGPS.HyperRef.Action
 			using (var viewmodel = new FlagMeasurementsViewModel())
 			{
 				var measurementCollection = measurementService.GetMeasurements(context.OwnerElement);
-				var transfereditMeasurements = Enumerable.Empty<SimpleMeasurement>();
+				var measurementsToEdit = Enumerable.Empty<SimpleMeasurement>();
 				if (measurementCollection != null && measurementCollection.Count > 0)
 				{
-					transfereditMeasurements = measurementCollection.ToSimpleMeasurements();
+					measurementsToEdit = measurementCollection.ToSimpleMeasurements();
 				}
 
 				// Measurements whose Uuid is among the store's new measurements are left out of
@@ -239,11 +239,11 @@ namespace Zenlelio.WELVIREL.NGPS.HyperRef.Action
 				var newMeasurements = _MeasurementStore.NewMeasurements.Select(m => m.Uuid).ToHashSet();
 				if (newMeasurements.Count > 0)
 				{
-					transfereditMeasurements = transfereditMeasurements.Where(m => !newMeasurements.Contains(m.Uuid));
+					measurementsToEdit = measurementsToEdit.Where(m => !newMeasurements.Contains(m.Uuid));
 				}
 
 				var requestHandler = LoginRequestHandlerFactory.CreateFromMessenger(context.Messenger);
-				viewmodel.Initialize(inspectionPlanService.InspectionPlanModel, settingsService, transfereditMeasurements.ToArray(), requestHandler);
+				viewmodel.Initialize(inspectionPlanService.InspectionPlanModel, settingsService, measurementsToEdit.ToArray(), requestHandler);
 
 				// A selection change highlights the matching shapes on the page; a data change
 				// re-renders the page.
