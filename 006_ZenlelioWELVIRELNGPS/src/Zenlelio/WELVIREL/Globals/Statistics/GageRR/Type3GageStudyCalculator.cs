@@ -187,9 +187,8 @@ namespace Zenlelio.WELVIREL.Globals.Statistics.GageRR
             measurementCount += valueArray.Length;
          }
 
-         // Square of the grand total. It is divided by N only in the formula below, despite the
-         // name.
-         double sumSquaredDivN = sum * sum;
+         // Square of the grand total. It is divided by N only in the formula below.
+         double grandTotalSquared = sum * sum;
 
          if (measurementCount == 0)
             throw new System.InvalidOperationException(ResourceHelper.Format<GageRRSystemVars>("Error_InvalidMeasurementCount", ">0", measurementCount));
@@ -207,7 +206,7 @@ namespace Zenlelio.WELVIREL.Globals.Statistics.GageRR
 
          // Between-part mean square: (Σ Ti²/r − T²/(p·r)) / (p − 1). A single part gives p − 1 = 0
          // and a non-finite result.
-         double MSTrial = (sumSquared / numberOfTrials - sumSquaredDivN / (numberOfParts * numberOfTrials)) / (numberOfParts - 1);
+         double MSTrial = (sumSquared / numberOfTrials - grandTotalSquared / (numberOfParts * numberOfTrials)) / (numberOfParts - 1);
 
          // Within-part (error) mean square: (Σx² − Σ Ti²/r) / (p·(r − 1)). One trial per part
          // divides by zero.
