@@ -814,16 +814,16 @@ namespace Zenlelio.WELVIREL.NGPS.Controls
             // applies, the viewport stays where it is (topView).
             var onBeforeTop = LessThan(topChild, topView) && LessThan(bottomChild, bottomView);
             var onBeforeBottom = GreaterThan(bottomChild, bottomView) && GreaterThan(topChild, topView);
-            // True when the child is larger than the viewport, even though the name suggests the
-            // opposite. The branches below rely on this exact meaning.
-            var fitsIntoViewPort = bottomChild - topChild > bottomView - topView;
+            // True when the child is larger than the viewport.
+            // The branches below rely on this exact meaning.
+            var exceedsViewPort = bottomChild - topChild > bottomView - topView;
 
-            if (onBeforeTop && !fitsIntoViewPort)
+            if (onBeforeTop && !exceedsViewPort)
             {
                 return topChild;
             }
 
-            if (onBeforeBottom && fitsIntoViewPort)
+            if (onBeforeBottom && exceedsViewPort)
             {
                 return topChild;
             }
