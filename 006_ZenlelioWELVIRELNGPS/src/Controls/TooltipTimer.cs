@@ -36,12 +36,12 @@ namespace Zenlelio.WELVIREL.NGPS.Controls
             _ShowDurationTimer.Start();
         }
 
-        public void Show(ToolTip tootip)
+        public void Show(ToolTip toolTip)
         {
             // Any pending or open tooltip is closed first, so only one is handled at a time and
             // the delay starts over.
             Hide();
-            _ToolTip = tootip;
+            _ToolTip = toolTip;
             _ShowDelayTimer.Start();
         }
 

@@ -39,7 +39,7 @@ namespace Zenlelio.WELVIREL.NGPS.HyperRef.Messages
 		/// The notifier and token go to the base class, which the messenger extension's SendAsync
 		/// awaits through Run after the synchronous Send.
 		/// </summary>
-		public FetchDataMessage(Notifier noitifier, CancellationToken cancelToken) : base(noitifier, cancelToken)
+		public FetchDataMessage(Notifier notifier, CancellationToken cancelToken) : base(notifier, cancelToken)
 		{ }
 		#endregion
 
