@@ -348,14 +348,14 @@ public class ControlChartEditorViewModel : ViewModelBase
 		foreach (ControlChartCoverageIntervalConfigurationViewModel availableCoverageInterval in _AvailableCoverageIntervals)
 		{
 			Common.WellKnownControlChartInterval wellKnownLimitKey = availableCoverageInterval.IntervalConfiguration.WellKnownLimitKey;
-			ushort? limitKey = GetLimitKey(availableCoverageInterval.IntervalConfiguration, IntervalLimitType.Lower);
-			ushort? limitKey2 = GetLimitKey(availableCoverageInterval.IntervalConfiguration, IntervalLimitType.Upper);
+			ushort? lowerLimitKey = GetLimitKey(availableCoverageInterval.IntervalConfiguration, IntervalLimitType.Lower);
+			ushort? upperLimitKey = GetLimitKey(availableCoverageInterval.IntervalConfiguration, IntervalLimitType.Upper);
 			// A limit column is added only when the interval has both a lower and an upper key.
-			if (limitKey.HasValue && limitKey2.HasValue)
+			if (lowerLimitKey.HasValue && upperLimitKey.HasValue)
 			{
-				AbstractAttributeDefinition definition2 = _InspectionPlan.Configuration.GetDefinition(limitKey.Value);
-				AbstractAttributeDefinition definition3 = _InspectionPlan.Configuration.GetDefinition(limitKey2.Value);
-				if (definition2 != null && definition3 != null)
+				AbstractAttributeDefinition lowerLimitDefinition = _InspectionPlan.Configuration.GetDefinition(lowerLimitKey.Value);
+				AbstractAttributeDefinition upperLimitDefinition = _InspectionPlan.Configuration.GetDefinition(upperLimitKey.Value);
+				if (lowerLimitDefinition != null && upperLimitDefinition != null)
 				{
 					// The template key is the interval name plus "Template", for example an
 					// interval named X looks up "XTemplate"; intervals with no matching template
@@ -376,8 +376,8 @@ public class ControlChartEditorViewModel : ViewModelBase
 				}
 				// Each call adds nothing when its attribute definition is missing from the plan
 				// configuration.
-				AddComputedLimitTableColumn(ref list, wellKnownLimitKey, definition2, IntervalLimitType.Lower);
-				AddComputedLimitTableColumn(ref list, wellKnownLimitKey, definition3, IntervalLimitType.Upper);
+				AddComputedLimitTableColumn(ref list, wellKnownLimitKey, lowerLimitDefinition, IntervalLimitType.Lower);
+				AddComputedLimitTableColumn(ref list, wellKnownLimitKey, upperLimitDefinition, IntervalLimitType.Upper);
 			}
 		}
 		Columns = list;
