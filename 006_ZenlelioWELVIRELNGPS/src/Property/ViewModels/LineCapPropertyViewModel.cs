@@ -43,8 +43,8 @@ namespace Zenlelio.WELVIREL.NGPS.Property.ViewModels
 
 		static LineCapPropertyViewModel()
 		{
-			List<Pair> list = new List<Pair>();
-			List<Pair> list2 = new List<Pair>();
+			List<Pair> pairs = new List<Pair>();
+			List<Pair> mirroredPairs = new List<Pair>();
 			// Filled variants come first, then unfilled; None is left out of the list.
 			foreach (LineCap item in new bool[2] { true, false }.SelectMany((bool filled) => from LineCapType lineCapType in Enum.GetValues(typeof(LineCapType))
 				where lineCapType != LineCapType.None
@@ -56,13 +56,13 @@ namespace Zenlelio.WELVIREL.NGPS.Property.ViewModels
 					Size = size
 				}))
 			{
-				list.Add(new Pair(item, MakeImage(item, mirrored: false)));
+				pairs.Add(new Pair(item, MakeImage(item, mirrored: false)));
 				// Both orientations are drawn up front so the constructor only has to choose an
 				// array.
-				list2.Add(new Pair(item, MakeImage(item, mirrored: true)));
+				mirroredPairs.Add(new Pair(item, MakeImage(item, mirrored: true)));
 			}
-			Pairs = list.ToArray();
-			MirroredPairs = list2.ToArray();
+			Pairs = pairs.ToArray();
+			MirroredPairs = mirroredPairs.ToArray();
 		}
 
 		public LineCapPropertyViewModel(IPropertyConnector<LineCap> model, IPropertyMetadata metadata = null)
