@@ -124,10 +124,10 @@ namespace Zenlelio.WELVIREL.NGPS.QdbExplorer.Dfq
 
 				_ASCIIWriter.Flush();
 				characteristics.Clear();
-				foreach (InspectionPlanCharacteristic tempChar in planCollection.Characteristics)
+				foreach (InspectionPlanCharacteristic characteristic in planCollection.Characteristics)
 				{
-					if (tempChar.Path.ParentPartPath == part.Path)
-						characteristics.Add(tempChar);
+					if (characteristic.Path.ParentPartPath == part.Path)
+						characteristics.Add(characteristic);
 				}
 				// Ordered by path text first and by depth second, so numbering is stable; WriteDFX
 				// sorts the same way.
