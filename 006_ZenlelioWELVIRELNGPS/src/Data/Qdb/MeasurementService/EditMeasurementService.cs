@@ -424,9 +424,9 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementService
 
 			// Attributes are copied only from a selected measurement of the same part; with none,
 			// the new measurement starts without attributes.
-			var initializeApilv9Attributes = initializeWithPreviousAttributes ? SelectedMeasurementUuids.Select(id => _MeasurementService[id]).Where(m => m != null && m.PartUuid == partUuid.Value).Select(m => m.Attributes).FirstOrDefault() : null;
+			var initialAttributes = initializeWithPreviousAttributes ? SelectedMeasurementUuids.Select(id => _MeasurementService[id]).Where(m => m != null && m.PartUuid == partUuid.Value).Select(m => m.Attributes).FirstOrDefault() : null;
 			var measurementUuid = Guid.NewGuid();
-			var measurement = new Measurement(measurementUuid, partUuid.Value, (MeasurementValue[])null, initializeApilv9Attributes) { Time = DateTime.Now };
+			var measurement = new Measurement(measurementUuid, partUuid.Value, (MeasurementValue[])null, initialAttributes) { Time = DateTime.Now };
 
 			// The handler is detached while the new measurement is added so the store change does
 			// not trigger Update with the empty selector and reset the selection before the new
