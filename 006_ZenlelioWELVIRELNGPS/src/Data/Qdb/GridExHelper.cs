@@ -41,7 +41,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb
 
 					// Column names are the attribute keys as text, so a duplicate key makes
 					// Columns.Add throw.
-					column = table.Columns.Add( ((AbstractAttributeDefinition) definition).Key.ToString(), type );
+					column = table.Columns.Add( definition.Key.ToString(), type );
 					// MaxLength is applied to alphanumeric attributes only, and only when a length
 					// is specified.
 					if ((definition.Type == AttributeType.AlphaNumeric) && definition.LengthSpecified) column.MaxLength = (int) definition.Length;

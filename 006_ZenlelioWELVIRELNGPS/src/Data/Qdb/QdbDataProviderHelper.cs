@@ -598,7 +598,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb
 				//can be called outside of the ui-thread with null for the servicecontext
 				ILoginRequestHandler loginRequestHandler = LoginRequestHandlerFactory.CreateWithoutContext();
 				WritableInspectionPlanModel inspectionPlanModel = new WritableInspectionPlanModel(qualityDatabaseFactory);
-				((AbstractInspectionPlanModel)inspectionPlanModel).Connect(databaseConnection, loginRequestHandler);
+				inspectionPlanModel.Connect(databaseConnection, loginRequestHandler);
 				if (e.Cancel) return;
 
 				//import dfm
@@ -610,7 +610,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb
 						qualityDatabase.DataServiceRest,
 						qualityDatabase.RawDataServiceRest,
 						notifier)
-						.Restore((AbstractInspectionPlanModel)inspectionPlanModel, qdbFile, PathInformation.Root, null, e, HandleQdbImportError);
+						.Restore(inspectionPlanModel, qdbFile, PathInformation.Root, null, e, HandleQdbImportError);
 				}
 				if (e.Cancel) return;
 			}
@@ -856,7 +856,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb
 					{
 						foreach (var dataName in dataNames)
 						{
-							var entity = ((IInspectionPlanLookupService)dataProvider.InspectionPlanService).GetEntity(dataName.Path);
+							var entity = dataProvider.InspectionPlanService.GetEntity(dataName.Path);
 							if (entity != null)
 							{
 								int? sortId = null;

@@ -141,7 +141,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.SystemVars
                 {
                     // Measurements whose part UUID is not found in the inspection plan are
                     // dropped.
-                    parts.UnionWith(measurementGroup.Select(m => ((IInspectionPlanLookupService)_InspectionPlanService).GetEntity(m.PartUUID)).FilterNull());
+                    parts.UnionWith(measurementGroup.Select(m => _InspectionPlanService.GetEntity(m.PartUUID)).FilterNull());
                 }
 
                 var result = new List<string>();

@@ -97,7 +97,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.SystemVars
 			{
 				// Counts the last-measurements setting of the page's resulting search criteria, or
 				// 0 if none is resolved.
-				return _SearchCriteriaManager.GetResultingSearchCriteria(SearchCriteriaSelector.Create(element.Page, (IDataBindingSource)element))?.LastMeasurements?.Count ?? 0;
+				return _SearchCriteriaManager.GetResultingSearchCriteria(SearchCriteriaSelector.Create(element.Page, element))?.LastMeasurements?.Count ?? 0;
 			}
 			return 0;
 		}

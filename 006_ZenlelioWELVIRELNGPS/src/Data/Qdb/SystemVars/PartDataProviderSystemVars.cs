@@ -296,7 +296,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.SystemVars
 				{
 					CategoryGroup = SystemVarOrderAttribute.Priority3000
 				}, GetSystemVariable,
-					(string)ResourceHelper.Get<DataProvider>("Qdb.Part.Parameter0"));
+					ResourceHelper.Get<DataProvider>("Qdb.Part.Parameter0"));
 				{
 					var parameterInfo = systemVarUsingAttributeKey.ParameterInfos[0];
 					// Leaving out the attribute key defaults it to the part name, so the call
