@@ -41,7 +41,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Dialogs
       CustomCharacteristicSortOrderViewModel newValue = e.NewValue as CustomCharacteristicSortOrderViewModel;
       if (newValue == null)
         return;
-      this.CadView.DataContext = (object) newValue.CadEditorViewModel;
+      this.CadView.DataContext = newValue.CadEditorViewModel;
     }
   }
 }

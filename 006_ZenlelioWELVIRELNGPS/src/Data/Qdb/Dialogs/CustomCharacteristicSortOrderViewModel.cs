@@ -64,7 +64,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Dialogs
       // Display texts are relative to the deepest path shared by all entries, so list rows show
       // only the differing tail.
       PathInformation commonParent = originalList.Select<IInspectionPlanEntity, PathInformation>((Func<IInspectionPlanEntity, PathInformation>) (e => e.Path)).FindCommonParentPart();
-      foreach (IInspectionPlanEntity entity in (IEnumerable<IInspectionPlanEntity>) originalList)
+      foreach (IInspectionPlanEntity entity in originalList)
         this.EntityViewModels.Add(new InspectionPlanEntityViewModel(entity, commonParent));
       this._MeshModelProvider = new RawDataMeshModelConnector(rawDataService);
       // The mesh model is loaded for the common parent part; this lookup result is dereferenced
@@ -78,7 +78,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Dialogs
       // Entities without a CAD location yield no point; with none left the 3D view and toggle stay
       // hidden or disabled.
       CadPoint[] array = originalList.SelectMany<IInspectionPlanEntity, CadPoint>((Func<IInspectionPlanEntity, IEnumerable<CadPoint>>) (e => this._InspectionPlanLookupService.ToCadPoint(e))).FilterNull<CadPoint>().ToArray<CadPoint>();
-      this._CadEditorViewModel.SetPoints((IEnumerable<CadPoint>) array);
+      this._CadEditorViewModel.SetPoints(array);
       this.HasCadPoints = array.Length != 0;
       // Picking in 3D starts off and is only enabled through Enable3dSelection.
       this._CadEditorViewModel.AllowPointSelection = false;
@@ -90,17 +90,17 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Dialogs
     /// Each access creates a new command, so CanExecute is evaluated afresh against the current
     /// selection.
     /// </summary>
-    public ICommand UpCommand => (ICommand) new RelayCommand(new Action(this.ExecuteUp), new Func<bool>(this.CanExecuteUpCommand));
+    public ICommand UpCommand => new RelayCommand(new Action(this.ExecuteUp), new Func<bool>(this.CanExecuteUpCommand));
 
-    public ICommand DownCommand => (ICommand) new RelayCommand(new Action(this.ExecuteDown), new Func<bool>(this.CanExecuteDownCommand));
+    public ICommand DownCommand => new RelayCommand(new Action(this.ExecuteDown), new Func<bool>(this.CanExecuteDownCommand));
 
-    public ICommand ListBoxSelectCommand => (ICommand) new RelayCommand(new Action(this.ExecuteListBoxSelect));
+    public ICommand ListBoxSelectCommand => new RelayCommand(new Action(this.ExecuteListBoxSelect));
 
     private void ExecuteListBoxSelect() => this.UpdateSelectedPoints();
 
-    public ICommand ApplyAndCloseCommand => (ICommand) new RelayCommand((Action) (() => this.Close(true)));
+    public ICommand ApplyAndCloseCommand => new RelayCommand((Action) (() => this.Close(true)));
 
-    public ICommand CloseCommand => (ICommand) new RelayCommand((Action) (() => this.Close(false)));
+    public ICommand CloseCommand => new RelayCommand((Action) (() => this.Close(false)));
 
     public bool HasEntities => this.EntityViewModels.Count > 0;
 
@@ -236,8 +236,8 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Dialogs
     {
       this._CadEditorViewModel.CadEditorViewModel.MeshModelExplorerViewModel.IsActive = false;
       this._CadEditorViewModel.SelectedPointsChanged -= new EventHandler(this.CadEditorSelectedPointsChanged);
-      ((Zenlelio.WELVIREL.PiWeb.UI.Mvvm.ViewModelBase) this._CadEditorViewModel).Cleanup();
-      this._CadEditorViewModel = (Zenlelio.WELVIREL.NGPS.Data.Qdb.Cad.RawDataCadEditorViewModel) null;
+      this._CadEditorViewModel.Cleanup();
+      this._CadEditorViewModel = null;
       base.Cleanup();
     }
 

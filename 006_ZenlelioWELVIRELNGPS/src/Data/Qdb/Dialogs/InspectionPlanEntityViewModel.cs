@@ -51,6 +51,6 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Dialogs
 
     public override int GetHashCode() => this.Entity.GetHashCode();
 
-    public override bool Equals(object obj) => obj is InspectionPlanEntityViewModel planEntityViewModel && object.Equals((object) planEntityViewModel.Entity, (object) this.Entity);
+    public override bool Equals(object obj) => obj is InspectionPlanEntityViewModel planEntityViewModel && object.Equals(planEntityViewModel.Entity, this.Entity);
   }
 }
