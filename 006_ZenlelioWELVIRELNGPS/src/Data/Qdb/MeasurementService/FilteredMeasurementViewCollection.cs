@@ -64,7 +64,7 @@ internal sealed class FilteredMeasurementViewCollection : IMeasurementViewCollec
     // input.
     if (searchCriteriaSelector == (SearchCriteriaSelector) null)
       return FilteredMeasurementViewCollection.EmptyMeasurementViews;
-    IMeasurementView[] array = ((IEnumerable<IMeasurementView>) collectionToFilter).ToArray<IMeasurementView>();
+    IMeasurementView[] array = collectionToFilter.ToArray<IMeasurementView>();
     if (array.Length == 0)
       return array;
     MeasurementRangeFilterEntry rangeFilter = filters.OfType<MeasurementRangeFilterEntry>().FirstOrDefault<MeasurementRangeFilterEntry>();
@@ -73,9 +73,9 @@ internal sealed class FilteredMeasurementViewCollection : IMeasurementViewCollec
     // smaller result.
     bool sortBeforeFiltering = rangeFilter != null && rangeFilter.RangeType == MeasurementRangeType.Measurements;
     if (comparer != null & sortBeforeFiltering)
-      Array.Sort<IMeasurementView>(array, (IComparer<IMeasurementView>) comparer);
+      Array.Sort<IMeasurementView>(array, comparer);
     DateTime? referenceEndDate = new DateTime?();
-    foreach (IPlotDataFilter filter in (IEnumerable<IPlotDataFilter>) filters)
+    foreach (IPlotDataFilter filter in filters)
     {
       if (filter is MeasurementRangeFilterEntry entry)
       {
@@ -95,7 +95,7 @@ internal sealed class FilteredMeasurementViewCollection : IMeasurementViewCollec
         array = FilteredMeasurementViewCollection.ApplyDefaultFilter(filter, array, inspectionPlanLookupService, searchCriteriaManager, searchCriteriaSelector, collectionToFilter.HasAggregatedMeasurements);
     }
     if (comparer != null && !sortBeforeFiltering)
-      Array.Sort<IMeasurementView>(array, (IComparer<IMeasurementView>) comparer);
+      Array.Sort<IMeasurementView>(array, comparer);
     return array;
   }
 
@@ -117,7 +117,7 @@ internal sealed class FilteredMeasurementViewCollection : IMeasurementViewCollec
       // The filter is evaluated across all groups in one operation and only the accepted ids are
       // kept, so each group can then be trimmed by a set lookup; null measurements are never
       // accepted.
-      IEnumerable<Guid> collection = ((IEnumerable<IMeasurementView>) views).SelectMany<IMeasurementView, GroupedMeasurement>((Func<IMeasurementView, IEnumerable<GroupedMeasurement>>) (v => v.Measurements)).Where<GroupedMeasurement>((Func<GroupedMeasurement, bool>) (meas => meas != null && measurementFilterChain.IsValid(meas))).Select<GroupedMeasurement, Guid>((Func<GroupedMeasurement, Guid>) (meas => meas.UUID));
+      IEnumerable<Guid> collection = views.SelectMany<IMeasurementView, GroupedMeasurement>((Func<IMeasurementView, IEnumerable<GroupedMeasurement>>) (v => v.Measurements)).Where<GroupedMeasurement>((Func<GroupedMeasurement, bool>) (meas => meas != null && measurementFilterChain.IsValid(meas))).Select<GroupedMeasurement, Guid>((Func<GroupedMeasurement, Guid>) (meas => meas.UUID));
       filteredMeasurementUuids.UnionWith(collection);
       measurementFilterChain.EndFilterOperation();
       SearchCriteriaDescription resultingSearchCriteria = searchCriteriaManager.GetResultingSearchCriteria(searchCriteriaSelector);
@@ -149,7 +149,7 @@ internal sealed class FilteredMeasurementViewCollection : IMeasurementViewCollec
       // date, so gaps in the time axis stay visible.
       if (array.Length != 0)
       {
-        measurementViewList.Add((IMeasurementView) new MeasurementView(inspectionPlanLookupService, view.MeasurementStore, view.GroupByValue, view.GroupingType, view.GroupByCategory, array, view.MeasurementNameKey));
+        measurementViewList.Add(new MeasurementView(inspectionPlanLookupService, view.MeasurementStore, view.GroupByValue, view.GroupingType, view.GroupByCategory, array, view.MeasurementNameKey));
       }
       else if (view.GroupByValue is DateTime dateTime && groupsByTimeSpan)
       {
@@ -163,11 +163,11 @@ internal sealed class FilteredMeasurementViewCollection : IMeasurementViewCollec
             Time = new DateTime?(dateTime)
           }, false);
           if (measurementRangeFilterEntry.IsValid(measurement))
-            measurementViewList.Add((IMeasurementView) new MeasurementView(inspectionPlanLookupService, view.MeasurementStore, (object) dateTime, view.GroupingType, view.GroupByCategory, new GroupedMeasurement[0], view.MeasurementNameKey));
+            measurementViewList.Add(new MeasurementView(inspectionPlanLookupService, view.MeasurementStore, (object) dateTime, view.GroupingType, view.GroupByCategory, new GroupedMeasurement[0], view.MeasurementNameKey));
           measurementRangeFilterEntry.EndFilterOperation();
         }
         else
-          measurementViewList.Add((IMeasurementView) new MeasurementView(inspectionPlanLookupService, view.MeasurementStore, (object) dateTime, view.GroupingType, view.GroupByCategory, new GroupedMeasurement[0], view.MeasurementNameKey));
+          measurementViewList.Add(new MeasurementView(inspectionPlanLookupService, view.MeasurementStore, (object) dateTime, view.GroupingType, view.GroupByCategory, new GroupedMeasurement[0], view.MeasurementNameKey));
       }
     }
     return measurementViewList.ToArray();
@@ -209,7 +209,7 @@ internal sealed class FilteredMeasurementViewCollection : IMeasurementViewCollec
   {
     get
     {
-      IMeasurementView filteredMeasurementView = (IMeasurementView) null;
+      IMeasurementView filteredMeasurementView = null;
       // Out-of-range indices return null instead of throwing.
       if (this._FilteredMeasurementViews.Length != 0 && index >= 0 && index < this._FilteredMeasurementViews.Length)
         filteredMeasurementView = this._FilteredMeasurementViews[index];
@@ -234,7 +234,7 @@ internal sealed class FilteredMeasurementViewCollection : IMeasurementViewCollec
 
   public Guid[] MeasurementUuids { get; }
 
-  public IEnumerable<GroupedMeasurement> Measurements => ((IEnumerable<IMeasurementView>) this._FilteredMeasurementViews).SelectMany<IMeasurementView, GroupedMeasurement>((Func<IMeasurementView, IEnumerable<GroupedMeasurement>>) (m => m.Measurements));
+  public IEnumerable<GroupedMeasurement> Measurements => this._FilteredMeasurementViews.SelectMany<IMeasurementView, GroupedMeasurement>((Func<IMeasurementView, IEnumerable<GroupedMeasurement>>) (m => m.Measurements));
 
   public IEnumerator<IMeasurementView> GetEnumerator()
   {

@@ -34,7 +34,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementService
       int num = 0 ^ this.Id.GetHashCode();
       foreach (IPlotDataFilter filterEntry in this.FilterEntries)
         num ^= filterEntry.GetHashCode();
-      return num ^ (this.Comparer != null ? ((object) this.Comparer).GetHashCode() : 0);
+      return num ^ (this.Comparer != null ? this.Comparer.GetHashCode() : 0);
     }
 
     public override bool Equals(object obj)
@@ -42,7 +42,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementService
       if (!(obj is FilteredViewTableKey filteredViewTableKey))
         return false;
       // Filters must match one by one in the same order; the comparer may be null on both sides.
-      return object.Equals((object) this.Id, (object) filteredViewTableKey.Id) && this.FilterEntries.SequenceEqual<IPlotDataFilter>((IEnumerable<IPlotDataFilter>) filteredViewTableKey.FilterEntries) && object.Equals((object) this.Comparer, (object) filteredViewTableKey.Comparer);
+      return object.Equals(this.Id, filteredViewTableKey.Id) && this.FilterEntries.SequenceEqual<IPlotDataFilter>(filteredViewTableKey.FilterEntries) && object.Equals(this.Comparer, filteredViewTableKey.Comparer);
     }
   }
 }
