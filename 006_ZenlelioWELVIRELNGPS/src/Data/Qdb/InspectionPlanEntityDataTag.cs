@@ -58,9 +58,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb
 		{
 			if (entity == null) return null;
 
-			var parentEntity = inspectionPlanLookupService.GetEntity( entity.Path.ParentPath );
-
-			return parentEntity;
+			return inspectionPlanLookupService.GetEntity( entity.Path.ParentPath );
 		}
 
 		#region Equals and hash code:

@@ -335,16 +335,12 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb
 
         public Acl GetAclForPart(Guid partUuid)
         {
-            var acl = _PartUuidAclDict.TryGetValue(partUuid, out var result) ? result : null;
-
-            return acl;
+            return _PartUuidAclDict.TryGetValue(partUuid, out var result) ? result : null;
         }
 
         public CatalogueAcl GetAclForCatalogue(Guid catalogUuid)
         {
-            var acl = _CatalogueAclDict.TryGetValue(catalogUuid, out var result) ? result : null;
-
-            return acl;
+            return _CatalogueAclDict.TryGetValue(catalogUuid, out var result) ? result : null;
         }
     }
 }

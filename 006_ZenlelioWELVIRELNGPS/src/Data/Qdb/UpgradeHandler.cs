@@ -119,8 +119,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb
                 bool Func() => AskForUpgrade(handle, msg);
                 // The dialog has to open on the control's UI thread, so calls from other threads
                 // are marshalled there with a blocking Invoke.
-                var retVal = (invokeRequiredControl != null && invokeRequiredControl.InvokeRequired) ? (bool)invokeRequiredControl.Invoke(new Func<bool>(Func), null) : Func();
-                return retVal;
+                return (invokeRequiredControl != null && invokeRequiredControl.InvokeRequired) ? (bool)invokeRequiredControl.Invoke(new Func<bool>(Func), null) : Func();
             };
             return huc;
         }
@@ -132,8 +131,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb
                 bool Func() => AskForUpgrade(window, msg);
                 // A call from outside the window's dispatcher thread is sent through that
                 // dispatcher.
-                var retVal = !window.Dispatcher.CheckAccess() ? (bool)window.Dispatcher.Invoke(new Func<bool>(Func), null) : Func();
-                return retVal;
+                return !window.Dispatcher.CheckAccess() ? (bool)window.Dispatcher.Invoke(new Func<bool>(Func), null) : Func();
             };
             return huc;
         }
@@ -144,8 +142,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb
             {
                 bool Func() => AskForUpgrade(messenger, msg);
                 // Runs on the calling thread; any thread handling is left to the messenger.
-                var retVal = Func();
-                return retVal;
+                return Func();
             };
             return huc;
         }

@@ -479,8 +479,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementSearchCriteria
     {
       // Uses the resulting criteria computed by _Ams, not the per-mode base properties of this
       // proxy.
-      MeasurementFilterAttributes result = _Ams.GetResultingSearchCriteria().ToMeasurementSearchCriteria( model, lastMeasurementTime );
-      return result;
+      return _Ams.GetResultingSearchCriteria().ToMeasurementSearchCriteria( model, lastMeasurementTime );
     }
   }
 }
