@@ -109,9 +109,9 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.SystemVars
                     attributeDefinitions.Add(new AttributeDefinition(8015, ResourceHelper.Get<QdbResources>("UpperWarningLimit"), AttributeType.AlphaNumeric, 0, true));
                 }
 
-                foreach (var myvar in attributeDefinitions)
+                foreach (var attributeDefinition in attributeDefinitions)
                 {
-                    result.Add(_InspectionPlanAttributeSystemVarCreator.CreateVariableForInspectionPlanAttribute(myvar, "Deprecated", "Qdb", "Characteristic"));
+                    result.Add(_InspectionPlanAttributeSystemVarCreator.CreateVariableForInspectionPlanAttribute(attributeDefinition, "Deprecated", "Qdb", "Characteristic"));
                 }
 
                 SystemVar characteristicSystemVar =
