@@ -164,9 +164,9 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb
 		{
 			if (connection.ConnectionType == DatabaseConnectionType.File)
 			{
-				if (!Uri.TryCreate( connection.DatabaseUrl, UriKind.RelativeOrAbsolute, out var htl )) return true;
+				if (!Uri.TryCreate( connection.DatabaseUrl, UriKind.RelativeOrAbsolute, out var databaseUri )) return true;
 
-				if (!System.IO.File.Exists( htl.LocalPath )) return true;
+				if (!System.IO.File.Exists( databaseUri.LocalPath )) return true;
 			}
 
 			return false;
