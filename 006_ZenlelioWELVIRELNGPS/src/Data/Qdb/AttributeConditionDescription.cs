@@ -89,8 +89,8 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb
 					switch (attrDef.Type)
 					{
 						case AttributeType.Integer:
-							var arr = XmlConvert.ToInt32(part);
-							value = arr.ToString();
+							var integerValue = XmlConvert.ToInt32(part);
+							value = integerValue.ToString();
 							break;
 
 						case AttributeType.Float:
