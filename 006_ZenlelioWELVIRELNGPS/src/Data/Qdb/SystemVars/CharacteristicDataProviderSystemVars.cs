@@ -102,11 +102,11 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.SystemVars
                 // The warning-limit definitions 8014/8015 are added only when the configuration
                 // defines neither key. If either one exists, the configured definitions are used
                 // as they are and no duplicates are registered.
-                if (attributeDefinitions.All(def => def.Key != 8014 &&
-                                                    def.Key != 8015))
+                if (attributeDefinitions.All(def => def.Key != MetaAttributes.Characteristic.WarningLimitLower &&
+                                                    def.Key != MetaAttributes.Characteristic.WarningLimitUpper))
                 {
-                    attributeDefinitions.Add(new AttributeDefinition(8014, ResourceHelper.Get<QdbResources>("LowerWarningLimit"), AttributeType.AlphaNumeric, 0, true));
-                    attributeDefinitions.Add(new AttributeDefinition(8015, ResourceHelper.Get<QdbResources>("UpperWarningLimit"), AttributeType.AlphaNumeric, 0, true));
+                    attributeDefinitions.Add(new AttributeDefinition(MetaAttributes.Characteristic.WarningLimitLower, ResourceHelper.Get<QdbResources>("LowerWarningLimit"), AttributeType.AlphaNumeric, 0, true));
+                    attributeDefinitions.Add(new AttributeDefinition(MetaAttributes.Characteristic.WarningLimitUpper, ResourceHelper.Get<QdbResources>("UpperWarningLimit"), AttributeType.AlphaNumeric, 0, true));
                 }
 
                 foreach (var attributeDefinition in attributeDefinitions)
