@@ -24,6 +24,7 @@ using Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementService;
 using Zenlelio.WELVIREL.NGPS.Element;
 using Zenlelio.WELVIREL.NGPS.Globals;
 using Zenlelio.WELVIREL.PiWeb.Api.Common.Client;
+using Zenlelio.WELVIREL.PiWeb.Api.Common.Data;
 using Zenlelio.WELVIREL.PiWeb.Api.DataService;
 using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
 using Zenlelio.WELVIREL.PiWeb.Common.Collections;
@@ -726,8 +727,8 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb
 					// nominal 10, tolerances 9.8 and 10.3 give 0, -0.2 and 0.3. A missing
 					// tolerance stays null.
 					return new SimpleInspectionPlanEntity(entity, entity.Parent) { [(ushort)2101] = 0
-																, [(ushort)2110] = tolerances.LowerTol - nominal
-																, [(ushort)2111] = tolerances.UpperTol - nominal
+																, [WellKnownKeys.Characteristic.LowerSpecificationLimit] = tolerances.LowerTol - nominal
+																, [WellKnownKeys.Characteristic.UpperSpecificationLimit] = tolerances.UpperTol - nominal
 																};
 				}
 			}
@@ -741,10 +742,10 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb
 					tolerances = new Common.Tolerance(settings.LowerReferenceTolerance, settings.UpperReferenceTolerance);
 				}
 				return new SimpleInspectionPlanEntity(entity, entity.Parent) { [(ushort)2101] = 0
-															, [(ushort)2110] = tolerances.LowerTol
-															, [(ushort)2111] = tolerances.UpperTol
-															, [(ushort)8014] = null
-															, [(ushort)8015] = null
+															, [WellKnownKeys.Characteristic.LowerSpecificationLimit] = tolerances.LowerTol
+															, [WellKnownKeys.Characteristic.UpperSpecificationLimit] = tolerances.UpperTol
+															, [WellKnownKeys.Characteristic.LowerWarningLimit] = null
+															, [WellKnownKeys.Characteristic.UpperWarningLimit] = null
 															};
 			}
 			return entity;
