@@ -764,10 +764,10 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb
 					DefaultTimeout = int.TryParse(node.ReadStringElement(), out var defaultTimeout) ? defaultTimeout : 0;
 					break;
 				case "DefaultTestTimeout":
-					DefaultTestTimeout = int.TryParse(node.ReadStringElement(), out var defaultTimeout2) ? defaultTimeout2 : 0;
+					DefaultTestTimeout = int.TryParse(node.ReadStringElement(), out var defaultTestTimeout) ? defaultTestTimeout : 0;
 					break;
 				case "DefaultPkiTestTimeout":
-					DefaultPkiTestTimeout = int.TryParse(node.ReadStringElement(), out var defaultTimeout3) ? defaultTimeout3 : 0;
+					DefaultPkiTestTimeout = int.TryParse(node.ReadStringElement(), out var defaultPkiTestTimeout) ? defaultPkiTestTimeout : 0;
 					break;
 				case "UsingRawDataRestInterface":
 					// Anything that does not parse as a boolean counts as true. Only a parsable
