@@ -278,13 +278,13 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.SystemVars
 				int result = 0;
 				// A limitType that is not a WellKnownToleranceLimits name counts every value as 0.
 				// It does not raise an error.
-				if (!Enum.TryParse<WellKnownToleranceLimits>(limitType, out var result2))
+				if (!Enum.TryParse<WellKnownToleranceLimits>(limitType, out var parsedLimitType))
 				{
 					return result;
 				}
 				ToleranceLimitsConfiguration toleranceLimitsConfiguration = _SettingsService.ToleranceLimitsConfiguration;
 				LimitProvider limitProvider = new LimitProvider(new InspectionPlanEntityAttributeValueProvider(value.Characteristic));
-				Tolerance limit = limitProvider.GetLimit(result2, toleranceLimitsConfiguration);
+				Tolerance limit = limitProvider.GetLimit(parsedLimitType, toleranceLimitsConfiguration);
 				result = (LimitAlgorithms.ValueIsOutOfLimit(value.Value.Value, limit) ? 1 : 0);
 				return result;
 			});
