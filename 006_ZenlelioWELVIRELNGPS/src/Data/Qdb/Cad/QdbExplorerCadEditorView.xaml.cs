@@ -186,7 +186,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Cad
 							// offset and the info-point alignment to follow that move.
 							if ((offset - position).Length.IsGreaterThan(2))
 							{
-								var transventedPoint = position;
+								var tooltipPosition = position;
 								// Moved up and left means there was no room to the right or below,
 								// so the anchor goes to the bottom-right corner and the tooltip is
 								// placed above and left of the point.
@@ -195,13 +195,13 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Cad
 									this._SelritraTooltipControl.InfoPointHorizontalAlignment = HorizontalAlignment.Right;
 									this._SelritraTooltipControl.InfoPointVerticalAlignment = VerticalAlignment.Bottom;
 									var newPoint = info.Point2D + new Vector(this._SelritraTooltipControl.LargeRadius + 2, this._SelritraTooltipControl.LargeRadius + 2);
-									transventedPoint = Globals.Globals.PixelToDip(this.SceneView.PointToScreen(newPoint));
+									tooltipPosition = Globals.Globals.PixelToDip(this.SceneView.PointToScreen(newPoint));
 								}
 								else if (offset.X.IsLessThan(this._Tooltip.HorizontalOffset))
 								{
 									this._SelritraTooltipControl.InfoPointHorizontalAlignment = HorizontalAlignment.Right;
 									var newPoint = info.Point2D + new Vector(this._SelritraTooltipControl.LargeRadius + 2, 0 - (this._SelritraTooltipControl.LargeRadius + 2));
-									transventedPoint = Globals.Globals.PixelToDip(this.SceneView.PointToScreen(newPoint));
+									tooltipPosition = Globals.Globals.PixelToDip(this.SceneView.PointToScreen(newPoint));
 								}
 								else if (offset.Y.IsLessThan(this._Tooltip.VerticalOffset))
 								{
@@ -209,10 +209,10 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.Cad
 									// Subtracting a vector with a negated Y moves the anchor left
 									// and down, which puts the tooltip below the point.
 									var newPoint = info.Point2D - new Vector(this._SelritraTooltipControl.LargeRadius + 2, 0 - (this._SelritraTooltipControl.LargeRadius + 2));
-									transventedPoint = Globals.Globals.PixelToDip(this.SceneView.PointToScreen(newPoint));
+									tooltipPosition = Globals.Globals.PixelToDip(this.SceneView.PointToScreen(newPoint));
 								}
-								this._Tooltip.HorizontalOffset = transventedPoint.X;
-								this._Tooltip.VerticalOffset = transventedPoint.Y;
+								this._Tooltip.HorizontalOffset = tooltipPosition.X;
+								this._Tooltip.VerticalOffset = tooltipPosition.Y;
 							}
 						}
 					}
