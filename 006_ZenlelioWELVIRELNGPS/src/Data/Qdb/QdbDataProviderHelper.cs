@@ -76,10 +76,10 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb
 			var values = new SortedDictionary<string, SampleValue>();
 			var pointEntitesValues = entities.Where(e => e.Type == InspectionPlanEntity.Point).Select(e => e[definition.Key]);
 			Catalog catalog = null;
-			var attributeDefinition = definition as CatalogAttributeDefinition;
-			if (attributeDefinition != null && catalogs != null && configuration != null)
+			var catalogAttributeDefinition = definition as CatalogAttributeDefinition;
+			if (catalogAttributeDefinition != null && catalogs != null && configuration != null)
 			{
-				catalog = catalogs[attributeDefinition.Catalog];
+				catalog = catalogs[catalogAttributeDefinition.Catalog];
 			}
 			foreach (var pointAttributeValue in pointEntitesValues)
 			{
@@ -105,10 +105,10 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb
 						}
 					}
 
-					var definition1 = definition as AttributeDefinition;
-					if (definition1 != null)
+					var attributeDefinition = definition as AttributeDefinition;
+					if (attributeDefinition != null)
 					{
-						switch (definition1.Type)
+						switch (attributeDefinition.Type)
 						{
 							case AttributeType.Int:
 								// XmlConvert reads the stored value in invariant form; a value
