@@ -62,7 +62,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.CategorySelectionService
                     dictionary.Add(entity.Path, value);
                 }
 
-                Category category = new Category(entity.Path, ((object)entity.Path).ToString(), value);
+                Category category = new Category(entity.Path, entity.Path.ToString(), value);
                 CreateIndexPairsForValues(separationCategories, measurement.Values, category);
             }
         }
