@@ -275,7 +275,6 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.SystemVars
             if (element == null)
                 return null;
 
-            object[] result = null;
             var key = ExtractAttributeKeyParameter(element);
             if (!key.HasValue)
                 return null;
@@ -299,9 +298,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.SystemVars
                 return catalog.CatalogEntries.Select(entry => new CatalogEntryDescription(entry, _InspectionPlanService.Configuration?.CatalogAttributes)).Cast<object>().ToArray();
             }
 
-            result = GetCatalogValueList(element);
-
-            return result;
+            return GetCatalogValueList(element);
         }
 
 
