@@ -230,12 +230,12 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementService
 			if (dataBindingSource == null)
 				return value;
 
-			var element = _DataBindingService.GetEntities(dataBindingSource, false).FirstOrDefault();
+			var characteristic = _DataBindingService.GetEntities(dataBindingSource, false).FirstOrDefault();
 			// Only attributive (AT) characteristics with a measurement value catalogue get the
 			// catalogue lookup; for any other characteristic the value is returned as given.
-			if (element != null && element.GetCharacteristicType() == WellKnownCatalogEntries.Characteristic.Type.AT)
+			if (characteristic != null && characteristic.GetCharacteristicType() == WellKnownCatalogEntries.Characteristic.Type.AT)
 			{
-				var catalogUuid = element.GetMeasurementValueCatalogUuid();
+				var catalogUuid = characteristic.GetMeasurementValueCatalogUuid();
 				if (catalogUuid != null)
 				{
 					var catalog = _InspectionPlanLookupService.Catalogs[catalogUuid.Value];
