@@ -896,9 +896,9 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementSearchCriteria
             if( !StyleMeasurementTask.IsNullOrEmpty() )
             {
                 node.PushNode( nameof( StyleMeasurementTask ) );
-                foreach( var partName in StyleMeasurementTask )
+                foreach( var styleMeasurementTask in StyleMeasurementTask )
                 {
-                    node.WriteStringElement( nameof( StyleMeasurementTask ), partName );
+                    node.WriteStringElement( nameof( StyleMeasurementTask ), styleMeasurementTask );
                 }
 
                 node.PopNode();
@@ -907,9 +907,9 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementSearchCriteria
             if( !ManufacturingArea.IsNullOrEmpty() )
             {
                 node.PushNode( nameof( ManufacturingArea ) );
-                foreach( var partName in ManufacturingArea )
+                foreach( var manufacturingArea in ManufacturingArea )
                 {
-                    node.WriteStringElement( nameof( ManufacturingArea ), partName );
+                    node.WriteStringElement( nameof( ManufacturingArea ), manufacturingArea );
                 }
 
                 node.PopNode();
@@ -918,9 +918,9 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementSearchCriteria
             if( !Operation.IsNullOrEmpty() )
             {
                 node.PushNode( nameof( Operation ) );
-                foreach( var partName in Operation )
+                foreach( var operation in Operation )
                 {
-                    node.WriteStringElement( nameof( Operation ), partName );
+                    node.WriteStringElement( nameof( Operation ), operation );
                 }
 
                 node.PopNode();
@@ -929,9 +929,9 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementSearchCriteria
             if( !OperationRevision.IsNullOrEmpty() )
             {
                 node.PushNode( nameof( OperationRevision ) );
-                foreach( var partName in OperationRevision )
+                foreach( var operationRevision in OperationRevision )
                 {
-                    node.WriteStringElement( nameof( OperationRevision ), partName );
+                    node.WriteStringElement( nameof( OperationRevision ), operationRevision );
                 }
 
                 node.PopNode();
@@ -940,9 +940,9 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementSearchCriteria
             if( !Permission.IsNullOrEmpty() )
             {
                 node.PushNode( nameof( Permission ) );
-                foreach( var partName in Permission )
+                foreach( var permission in Permission )
                 {
-                    node.WriteStringElement( nameof( Permission ), partName );
+                    node.WriteStringElement( nameof( Permission ), permission );
                 }
 
                 node.PopNode();
@@ -951,9 +951,9 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementSearchCriteria
             if( !ProcessingStatus.IsNullOrEmpty() )
             {
                 node.PushNode( nameof( ProcessingStatus ) );
-                foreach( var partName in ProcessingStatus )
+                foreach( var processingStatus in ProcessingStatus )
                 {
-                    node.WriteStringElement( nameof( ProcessingStatus ), partName );
+                    node.WriteStringElement( nameof( ProcessingStatus ), processingStatus );
                 }
 
                 node.PopNode();
@@ -962,9 +962,9 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementSearchCriteria
             if( !Tool.IsNullOrEmpty() )
             {
                 node.PushNode( nameof( Tool ) );
-                foreach( var partName in Tool )
+                foreach( var tool in Tool )
                 {
-                    node.WriteStringElement( nameof( Tool ), partName );
+                    node.WriteStringElement( nameof( Tool ), tool );
                 }
 
                 node.PopNode();
@@ -973,9 +973,9 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementSearchCriteria
             if( !Order2.IsNullOrEmpty() )
             {
                 node.PushNode( nameof( Order2 ) );
-                foreach( var partName in Order2 )
+                foreach( var order2 in Order2 )
                 {
-                    node.WriteStringElement( nameof( Order2 ), partName );
+                    node.WriteStringElement( nameof( Order2 ), order2 );
                 }
 
                 node.PopNode();
@@ -984,9 +984,9 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementSearchCriteria
             if( !Client.IsNullOrEmpty() )
             {
                 node.PushNode( nameof( Client ) );
-                foreach( var partName in Client )
+                foreach( var client in Client )
                 {
-                    node.WriteStringElement( nameof( Client ), partName );
+                    node.WriteStringElement( nameof( Client ), client );
                 }
 
                 node.PopNode();
@@ -995,9 +995,9 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementSearchCriteria
             if( !Department.IsNullOrEmpty() )
             {
                 node.PushNode( nameof( Department ) );
-                foreach( var partName in Department )
+                foreach( var department in Department )
                 {
-                    node.WriteStringElement( nameof( Department ), partName );
+                    node.WriteStringElement( nameof( Department ), department );
                 }
 
                 node.PopNode();
@@ -1006,9 +1006,9 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementSearchCriteria
             if( !Approver.IsNullOrEmpty() )
             {
                 node.PushNode( nameof( Approver ) );
-                foreach( var partName in Approver )
+                foreach( var approver in Approver )
                 {
-                    node.WriteStringElement( nameof( Approver ), partName );
+                    node.WriteStringElement( nameof( Approver ), approver );
                 }
 
                 node.PopNode();
@@ -1017,9 +1017,9 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementSearchCriteria
             if( !Model.IsNullOrEmpty() )
             {
                 node.PushNode( nameof( Model ) );
-                foreach( var partName in Model )
+                foreach( var model in Model )
                 {
-                    node.WriteStringElement( nameof( Model ), partName );
+                    node.WriteStringElement( nameof( Model ), model );
                 }
 
                 node.PopNode();
@@ -1028,9 +1028,9 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementSearchCriteria
             if( !PrimaryEntryPrint.IsNullOrEmpty() )
             {
                 node.PushNode( nameof( PrimaryEntryPrint ) );
-                foreach( var partName in PrimaryEntryPrint )
+                foreach( var primaryEntryPrint in PrimaryEntryPrint )
                 {
-                    node.WriteStringElement( nameof( PrimaryEntryPrint ), partName );
+                    node.WriteStringElement( nameof( PrimaryEntryPrint ), primaryEntryPrint );
                 }
 
                 node.PopNode();
@@ -1039,9 +1039,9 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementSearchCriteria
             if( !SecondaryEntryPrint.IsNullOrEmpty() )
             {
                 node.PushNode( nameof( SecondaryEntryPrint ) );
-                foreach( var partName in SecondaryEntryPrint )
+                foreach( var secondaryEntryPrint in SecondaryEntryPrint )
                 {
-                    node.WriteStringElement( nameof( SecondaryEntryPrint ), partName );
+                    node.WriteStringElement( nameof( SecondaryEntryPrint ), secondaryEntryPrint );
                 }
 
                 node.PopNode();
@@ -1050,9 +1050,9 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementSearchCriteria
             if( !PartColor.IsNullOrEmpty() )
             {
                 node.PushNode( nameof( PartColor ) );
-                foreach( var partName in PartColor )
+                foreach( var partColor in PartColor )
                 {
-                    node.WriteStringElement( nameof( PartColor ), partName );
+                    node.WriteStringElement( nameof( PartColor ), partColor );
                 }
 
                 node.PopNode();
@@ -1061,9 +1061,9 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementSearchCriteria
             if( !PartSurface.IsNullOrEmpty() )
             {
                 node.PushNode( nameof( PartSurface ) );
-                foreach( var partName in PartSurface )
+                foreach( var partSurface in PartSurface )
                 {
-                    node.WriteStringElement( nameof( PartSurface ), partName );
+                    node.WriteStringElement( nameof( PartSurface ), partSurface );
                 }
 
                 node.PopNode();
@@ -1072,9 +1072,9 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementSearchCriteria
             if( !AreaOfGage.IsNullOrEmpty() )
             {
                 node.PushNode( nameof( AreaOfGage ) );
-                foreach( var partName in AreaOfGage )
+                foreach( var areaOfGage in AreaOfGage )
                 {
-                    node.WriteStringElement( nameof( AreaOfGage ), partName );
+                    node.WriteStringElement( nameof( AreaOfGage ), areaOfGage );
                 }
 
                 node.PopNode();
@@ -1082,9 +1082,9 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementSearchCriteria
             if( !RawMaterialOrSupplier.IsNullOrEmpty() )
             {
                 node.PushNode( nameof( RawMaterialOrSupplier ) );
-                foreach( var partName in RawMaterialOrSupplier )
+                foreach( var rawMaterialOrSupplier in RawMaterialOrSupplier )
                 {
-                    node.WriteStringElement( nameof( RawMaterialOrSupplier ), partName );
+                    node.WriteStringElement( nameof( RawMaterialOrSupplier ), rawMaterialOrSupplier );
                 }
 
                 node.PopNode();
@@ -1093,9 +1093,9 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementSearchCriteria
             if( !SinceProcessingStep.IsNullOrEmpty() )
             {
                 node.PushNode( nameof( SinceProcessingStep ) );
-                foreach( var partName in SinceProcessingStep )
+                foreach( var sinceProcessingStep in SinceProcessingStep )
                 {
-                    node.WriteStringElement( nameof( SinceProcessingStep ), partName );
+                    node.WriteStringElement( nameof( SinceProcessingStep ), sinceProcessingStep );
                 }
 
                 node.PopNode();
@@ -1104,9 +1104,9 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementSearchCriteria
             if( !UntilProcessingStep.IsNullOrEmpty() )
             {
                 node.PushNode( nameof( UntilProcessingStep ) );
-                foreach( var partName in UntilProcessingStep )
+                foreach( var untilProcessingStep in UntilProcessingStep )
                 {
-                    node.WriteStringElement( nameof( UntilProcessingStep ), partName );
+                    node.WriteStringElement( nameof( UntilProcessingStep ), untilProcessingStep );
                 }
 
                 node.PopNode();
@@ -1115,9 +1115,9 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementSearchCriteria
             if( !SecondaryOperation.IsNullOrEmpty() )
             {
                 node.PushNode( nameof( SecondaryOperation ) );
-                foreach( var partName in SecondaryOperation )
+                foreach( var secondaryOperation in SecondaryOperation )
                 {
-                    node.WriteStringElement( nameof( SecondaryOperation ), partName );
+                    node.WriteStringElement( nameof( SecondaryOperation ), secondaryOperation );
                 }
 
                 node.PopNode();
@@ -1126,9 +1126,9 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementSearchCriteria
             if( !StyleMeasuringSystem.IsNullOrEmpty() )
             {
                 node.PushNode( nameof( StyleMeasuringSystem ) );
-                foreach( var partName in StyleMeasuringSystem )
+                foreach( var styleMeasuringSystem in StyleMeasuringSystem )
                 {
-                    node.WriteStringElement( nameof( StyleMeasuringSystem ), partName );
+                    node.WriteStringElement( nameof( StyleMeasuringSystem ), styleMeasuringSystem );
                 }
 
                 node.PopNode();
@@ -1137,9 +1137,9 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementSearchCriteria
             if( !StyleGage.IsNullOrEmpty() )
             {
                 node.PushNode( nameof( StyleGage ) );
-                foreach( var partName in StyleGage )
+                foreach( var styleGage in StyleGage )
                 {
-                    node.WriteStringElement( nameof( StyleGage ), partName );
+                    node.WriteStringElement( nameof( StyleGage ), styleGage );
                 }
 
                 node.PopNode();
@@ -1159,9 +1159,9 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementSearchCriteria
             if( !StyleFixture.IsNullOrEmpty() )
             {
                 node.PushNode( nameof( StyleFixture ) );
-                foreach( var partName in StyleFixture )
+                foreach( var styleFixture in StyleFixture )
                 {
-                    node.WriteStringElement( nameof( StyleFixture ), partName );
+                    node.WriteStringElement( nameof( StyleFixture ), styleFixture );
                 }
 
                 node.PopNode();
