@@ -278,9 +278,9 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.SystemVars
 			// GetAttributesFor adds it only when it is missing.
 			attDefinitions.Add(new AttributeDefinition(MetaAttributes.Part.PartName, ResourceHelper.Get(typeof(DataProvider), "PartName"),
 				AttributeType.AlphaNumeric, 200, true));
-			foreach (var all in attDefinitions)
+			foreach (var attributeDefinition in attDefinitions)
 			{
-				systemVarCollection.Add(_InspectionPlanAttributeSystemVarCreator.CreateVariableForInspectionPlanAttribute(all, new[] { "Deprecated", "Qdb", "Part" }));
+				systemVarCollection.Add(_InspectionPlanAttributeSystemVarCreator.CreateVariableForInspectionPlanAttribute(attributeDefinition, new[] { "Deprecated", "Qdb", "Part" }));
 			}
 
 			{
