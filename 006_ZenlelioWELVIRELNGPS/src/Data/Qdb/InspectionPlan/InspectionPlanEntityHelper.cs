@@ -29,34 +29,34 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.InspectionPlan
             {
                 // Children are grouped by tolerance, so each group prints its names followed by
                 // one shared tolerance. The groups are separated by a space.
-                foreach (var guids in inspectionPlanLookupService.GetChildren(entity.Path, true).Select(i => new { Entity = i, i.Path.Name, Tol = i.GetTolerances() }).GroupBy(g => g.Tol))
+                foreach (var toleranceGroup in inspectionPlanLookupService.GetChildren(entity.Path, true).Select(i => new { Entity = i, i.Path.Name, Tol = i.GetTolerances() }).GroupBy(g => g.Tol))
                 {
                     if (builder.Length > 0)
                     {
                         builder.Append(" ");
                     }
 
-                    foreach (var guid in guids)
+                    foreach (var child in toleranceGroup)
                     {
                         // A null filter keeps every child. Otherwise only direct matches
                         // contribute a name.
-                        if (filter is null || filter.IsDirectMatch(guid.Entity))
+                        if (filter is null || filter.IsDirectMatch(child.Entity))
                         {
                             // Only the text after the first dot is appended, so "A.12" adds "12".
                             // Names without a dot, or starting with one, add nothing.
-                            var index = guid.Name.IndexOf(".", System.StringComparison.Ordinal);
+                            var index = child.Name.IndexOf(".", System.StringComparison.Ordinal);
 
                             if (index > 0)
                             {
-                                builder.Append(guid.Name.Substring(index + 1));
+                                builder.Append(child.Name.Substring(index + 1));
                             }
                         }
                     }
 
                     // Unbounded tolerances add no text, so a group may contribute only names.
-                    if (!guids.Key.IsUnbounded)
+                    if (!toleranceGroup.Key.IsUnbounded)
                     {
-                        builder.Append(" ").Append(guids.Key.ToString(CultureInfo.CurrentCulture));
+                        builder.Append(" ").Append(toleranceGroup.Key.ToString(CultureInfo.CurrentCulture));
                     }
                 }
             }
