@@ -17,10 +17,10 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb
 		/// </summary>
 		public static void ImportMeasurements( IDataReader reader, Configuration configuration, out List<InspectionPlanBase> inpectionPlan, List<DataMeasurement> measurements )
 		{
-			var measurementPath = new InspectionPlanPart { Uuid = System.Guid.NewGuid() };
+			var rootPart = new InspectionPlanPart { Uuid = System.Guid.NewGuid() };
 
 			Dictionary<PathInformation, InspectionPlanBase> inspectionPlan = new Dictionary<PathInformation, InspectionPlanBase>();
-			inspectionPlan.Add( measurementPath.Path, measurementPath );
+			inspectionPlan.Add( rootPart.Path, rootPart );
 
 			List<DataMeasurement> newMeasurements = new List<DataMeasurement>();
 
@@ -86,7 +86,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb
 				var attributes = new List<Attribute>();
 				var characteristics = new List<DataCharacteristic>();
 
-				PathInformation partPath = measurementPath.Path;
+				PathInformation partPath = rootPart.Path;
 
 				if (partPathIndex >= 0)
 				{
@@ -94,7 +94,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb
 					{
 						// Part paths are relative to the generated root, e.g. "A/B" becomes
 						// root/A/B.
-						partPath = measurementPath.Path + PathHelper.String2PartPathInformation( partPathString );
+						partPath = rootPart.Path + PathHelper.String2PartPathInformation( partPathString );
 					}
 				}
 
