@@ -269,7 +269,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb
 			using (IQualityDatabase qdb = inspectionPlan.QualityDatabaseFactory.CreateQualityDatabase(inspectionPlan.Connection, loginRequestHandler))
 			{
 				var parts = new List<InspectionPlanBase>();
-				var items2 = new List<InspectionPlanBase>();
+				var fetchedItems = new List<InspectionPlanBase>();
 				ct.ThrowIfCancellationRequested();
 				foreach (PathInformation parent in topLevelParts)
 				{
@@ -277,7 +277,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb
 					// selected part is returned.
 					parts.AddRange(await qdb.DataServiceRest.GetParts(parent, null, UInt16.MaxValue, null, false, ct));
 				}
-				items2.AddRange(parts);
+				fetchedItems.AddRange(parts);
 				if (!copyOnlyParts)
 				{
 					// Fetches characteristics under each fetched part and under the parent part of
@@ -300,7 +300,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb
 						// of the originally selected top-level items.
 						if (item.Path.IsBelowAny(topLevelItems))
 						{
-							items2.Add(item);
+							fetchedItems.Add(item);
 						}
 						notifier.SetProgress();
 					}
@@ -308,7 +308,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb
 
 				// ToDictionary throws on a duplicate path, so the part and characteristic queries
 				// must not return the same path twice.
-				items = items2.ToDictionary(i => i.Path, i => new ItemMapping
+				items = fetchedItems.ToDictionary(i => i.Path, i => new ItemMapping
 				{
 					Name = i.Path.Name,
 					InspectionPlanBase = i
@@ -441,9 +441,9 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb
             var matchingChartConfigurationsList = matchingChartConfigurations as IList<ChartConfiguration> ?? matchingChartConfigurations.ToList();
 
             var configurationsList = matchingChartConfigurationsList.Select(configuration => {
-                bool isDefault1 = configuration.IsDefault();
-                var config = (isDefault1 ? new DefaultControlChartConfiguration(configuration) as ChartConfiguration : configuration);
-                var type = (isDefault1 ? ChartConfigurationType.GlobalDefault : ChartConfigurationType.Custom);
+                bool isDefault = configuration.IsDefault();
+                var config = (isDefault ? new DefaultControlChartConfiguration(configuration) as ChartConfiguration : configuration);
+                var type = (isDefault ? ChartConfigurationType.GlobalDefault : ChartConfigurationType.Custom);
                 
                 return new ChartConfigurationViewModel(config, type);
             }).ToList();
