@@ -139,7 +139,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.SystemVars
                 GetMeasurementValueSystemVariableValue,
                 ResourceHelper.Format<DataProvider>("Qdb.Value.Parameter0")) as EditableMeasurementSystemVar;
 
-            measurementVariable2.ParameterInfos[0].SetDefaultValue((ushort)1);
+            measurementVariable2.ParameterInfos[0].SetDefaultValue(MeasuredValueKey);
             measurementVariable2.ValueListHandler = (v, elem) => GetValueValueList(elem);
             measurementVariable2.ValueListType = ValueListType.NoValueList;
 
