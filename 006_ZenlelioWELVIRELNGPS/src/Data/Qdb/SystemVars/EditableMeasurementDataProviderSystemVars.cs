@@ -98,7 +98,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.SystemVars
             );
 
             // Qdb.EditableMeasurement.Measurement
-            var measurementVariable1 = ParameterSystemVarBuilder.BuildUnknown<int?>(
+            var measurementVariable = ParameterSystemVarBuilder.BuildUnknown<int?>(
                     new EditableMeasurementSystemVar(
                     _EditMeasurementService,
                     EditableMeasurementName,
@@ -115,16 +115,16 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.SystemVars
 
             // Without an argument, the measurement variable reads attribute key 4. The value
             // variable below defaults to key 1, which is the measured value.
-            measurementVariable1.ParameterInfos[0].SetDefaultValue((ushort)4);
-            measurementVariable1.ValueListType = ValueListType.NoValueList;
+            measurementVariable.ParameterInfos[0].SetDefaultValue((ushort)4);
+            measurementVariable.ValueListType = ValueListType.NoValueList;
             // The value list is only computed on demand from the bound element, since it depends
             // on the key argument. The type is set to NoValueList.
-            measurementVariable1.ValueListHandler = (v, elem) => GetCatalogValueList(elem);
+            measurementVariable.ValueListHandler = (v, elem) => GetCatalogValueList(elem);
 
-            sysVars.Add(measurementVariable1);
+            sysVars.Add(measurementVariable);
 
             // Qdb.EditableMeasurement.Value
-            var measurementVariable2 = ParameterSystemVarBuilder.BuildUnknown<int?>(
+            var measurementValueVariable = ParameterSystemVarBuilder.BuildUnknown<int?>(
                     new EditableMeasurementSystemVar(
                     _EditMeasurementService,
                     EditableMeasurementValueName,
@@ -139,11 +139,11 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.SystemVars
                 GetMeasurementValueSystemVariableValue,
                 ResourceHelper.Format<DataProvider>("Qdb.Value.Parameter0")) as EditableMeasurementSystemVar;
 
-            measurementVariable2.ParameterInfos[0].SetDefaultValue(MeasuredValueKey);
-            measurementVariable2.ValueListHandler = (v, elem) => GetValueValueList(elem);
-            measurementVariable2.ValueListType = ValueListType.NoValueList;
+            measurementValueVariable.ParameterInfos[0].SetDefaultValue(MeasuredValueKey);
+            measurementValueVariable.ValueListHandler = (v, elem) => GetValueValueList(elem);
+            measurementValueVariable.ValueListType = ValueListType.NoValueList;
 
-            sysVars.Add(measurementVariable2);
+            sysVars.Add(measurementValueVariable);
 
             return (new SystemVarCategory("EditableMeasurementSystemVarCategory", ResourceHelper.Get<EditMeasurementService>("EditableMeasurementSystemVarCategory")), sysVars);
         }
