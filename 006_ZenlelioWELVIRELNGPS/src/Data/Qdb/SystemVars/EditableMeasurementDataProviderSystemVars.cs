@@ -115,7 +115,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.SystemVars
 
             // Without an argument, the measurement variable reads attribute key 4. The value
             // variable below defaults to key 1, which is the measured value.
-            measurementVariable.ParameterInfos[0].SetDefaultValue((ushort)4);
+            measurementVariable.ParameterInfos[0].SetDefaultValue(WellKnownKeys.Measurement.Time);
             measurementVariable.ValueListType = ValueListType.NoValueList;
             // The value list is only computed on demand from the bound element, since it depends
             // on the key argument. The type is set to NoValueList.
