@@ -53,7 +53,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.SystemVars
                 var attributeVar = ParameterSystemVarBuilder.BuildUnknown(new DataProviderSystemVar("Qdb.SearchCriteriaAttribute", ReportingSystemVarCategories.DataProvider, ResourceHelper.Get<DataProvider>("Qdb.SearchCriteriaAttribute"), SystemVarMeasurementDataType.None, null, GetAttributeSystemVarDescription, GetAttributeSystemVarSamples) { CategoryGroup = SystemVarOrderAttribute.Priority3000 }, GetSearchCriteriaAttributeVariable, ResourceHelper.Format<DataProvider>("Qdb.SearchCriteriaAttribute.Parameter0"));
                 // The first parameter of the attribute variable defaults to key 4 when a report
                 // leaves it out; sample generation also starts from these defaults.
-                attributeVar.ParameterInfos[0].SetDefaultValue((ushort)4);
+                attributeVar.ParameterInfos[0].SetDefaultValue(MetaAttributes.Measurement.MeasTime);
                 vars.Add(attributeVar);
             }
 
