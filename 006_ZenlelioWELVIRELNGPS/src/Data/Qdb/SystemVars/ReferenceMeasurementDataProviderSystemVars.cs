@@ -61,12 +61,12 @@ public class ReferenceMeasurementDataProviderSystemVars
                                                                   GetReferenceMeasurementSystemVar, ResourceHelper.Get<DataProvider>("Qdb.Measurement.Parameter0"));
             // A default of 4 is set for the attribute key of the measurement variants, while the
             // value variants default to key 1, the only value key the resolver accepts.
-            functionReferenceMeasurementAttribute.ParameterInfos[0].SetDefaultValue((ushort)4);
+            functionReferenceMeasurementAttribute.ParameterInfos[0].SetDefaultValue(WellKnownKeys.Measurement.Time);
             variables.Add(functionReferenceMeasurementAttribute);
 
             functionReferenceMeasurementAttribute = ParameterSystemVarBuilder.BuildUnknown<int?, int?>(new DataProviderSystemVar("Qdb.ReferenceMeasurement.Measurement", ReportingSystemVarCategories.DataProvider, ResourceHelper.Get<DataProvider>("Qdb.Measurement"), SystemVarMeasurementDataType.Measurements, null, GetAttributeSystemVarDescription, GetAttributeSystemVarSamples, CanCreateSamples) { CategoryGroup = SystemVarOrderAttribute.Priority3000 },
                                                                   GetReferenceMeasurementSystemVar, ResourceHelper.Get<DataProvider>("Qdb.Measurement.Parameter0"), ResourceHelper.Get<LimitUsageSystemVars>("LimitUsage.Param.index.Descr"));
-            functionReferenceMeasurementAttribute.ParameterInfos[0].SetDefaultValue((ushort)4);
+            functionReferenceMeasurementAttribute.ParameterInfos[0].SetDefaultValue(WellKnownKeys.Measurement.Time);
             // Index default -1 selects the last entry through the negative-index rule in
             // GetMeasurementIndex.
             functionReferenceMeasurementAttribute.ParameterInfos[1].SetDefaultValue(-1);
@@ -76,24 +76,24 @@ public class ReferenceMeasurementDataProviderSystemVars
             // sample values are offered for it.
             functionReferenceMeasurementAttribute = ParameterSystemVarBuilder.BuildUnknown<int?, int?, int?>(new DataProviderSystemVar("Qdb.ReferenceMeasurement.Measurement", ReportingSystemVarCategories.DataProvider, ResourceHelper.Get<DataProvider>("Qdb.Measurement"), SystemVarMeasurementDataType.Measurements, null, GetAttributeSystemVarDescription, null, null) { CategoryGroup = SystemVarOrderAttribute.Priority3000 },
                                                                   GetReferenceMeasurementSystemVar, ResourceHelper.Get<DataProvider>("Qdb.Measurement.Parameter0"), ResourceHelper.Get<LimitUsageSystemVars>("LimitUsage.Param.index.Descr"), ResourceHelper.Get<DataProvider>("Qdb.CatalogeKey.ParameterDesc"));
-            functionReferenceMeasurementAttribute.ParameterInfos[0].SetDefaultValue((ushort)4);
+            functionReferenceMeasurementAttribute.ParameterInfos[0].SetDefaultValue(WellKnownKeys.Measurement.Time);
             functionReferenceMeasurementAttribute.ParameterInfos[1].SetDefaultValue(-1);
             variables.Add(functionReferenceMeasurementAttribute);
 
             functionReferenceMeasurementAttribute = ParameterSystemVarBuilder.BuildUnknown<int?>(new DataProviderSystemVar("Qdb.ReferenceMeasurement.Value", ReportingSystemVarCategories.DataProvider, ResourceHelper.Get<DataProvider>("Qdb.MeasurementValue"), SystemVarMeasurementDataType.MeasurementValues, null, GetAttributeSystemVarDescription, GetAttributeSystemVarSamples, CanCreateSamples) { CategoryGroup = SystemVarOrderAttribute.Priority3000 },
                                                                   GetReferenceMeasurementSystemVar, ResourceHelper.Get<DataProvider>("Qdb.Value.Parameter0"));
-            functionReferenceMeasurementAttribute.ParameterInfos[0].SetDefaultValue((ushort)1);
+            functionReferenceMeasurementAttribute.ParameterInfos[0].SetDefaultValue(WellKnownKeys.Value.MeasuredValue);
             variables.Add(functionReferenceMeasurementAttribute);
 
             functionReferenceMeasurementAttribute = ParameterSystemVarBuilder.BuildUnknown<int?, int?>(new DataProviderSystemVar("Qdb.ReferenceMeasurement.Value", ReportingSystemVarCategories.DataProvider, ResourceHelper.Get<DataProvider>("Qdb.MeasurementValue"), SystemVarMeasurementDataType.MeasurementValues, null, GetAttributeSystemVarDescription, GetAttributeSystemVarSamples, CanCreateSamples) { CategoryGroup = SystemVarOrderAttribute.Priority3000 },
                                                                   GetReferenceMeasurementSystemVar, ResourceHelper.Get<DataProvider>("Qdb.Value.Parameter0"), ResourceHelper.Get<LimitUsageSystemVars>("LimitUsage.Param.index.Descr"));
-            functionReferenceMeasurementAttribute.ParameterInfos[0].SetDefaultValue((ushort)1);
+            functionReferenceMeasurementAttribute.ParameterInfos[0].SetDefaultValue(WellKnownKeys.Value.MeasuredValue);
             functionReferenceMeasurementAttribute.ParameterInfos[1].SetDefaultValue(-1);
             variables.Add(functionReferenceMeasurementAttribute);
 
             functionReferenceMeasurementAttribute = ParameterSystemVarBuilder.BuildUnknown<int?, int?, int?>(new DataProviderSystemVar("Qdb.ReferenceMeasurement.Value", ReportingSystemVarCategories.DataProvider, ResourceHelper.Get<DataProvider>("Qdb.MeasurementValue"), SystemVarMeasurementDataType.MeasurementValues, null, GetAttributeSystemVarDescription, null, null) { CategoryGroup = SystemVarOrderAttribute.Priority3000 },
                                                                   GetReferenceMeasurementSystemVar, ResourceHelper.Format<DataProvider>("Qdb.Measurement.Parameter0"), ResourceHelper.Get<LimitUsageSystemVars>("LimitUsage.Param.index.Descr"), ResourceHelper.Get<DataProvider>("Qdb.CatalogeKey.ParameterDesc"));
-            functionReferenceMeasurementAttribute.ParameterInfos[0].SetDefaultValue((ushort)1);
+            functionReferenceMeasurementAttribute.ParameterInfos[0].SetDefaultValue(WellKnownKeys.Value.MeasuredValue);
             functionReferenceMeasurementAttribute.ParameterInfos[1].SetDefaultValue(-1);
             variables.Add(functionReferenceMeasurementAttribute);
         }
@@ -145,7 +145,7 @@ public class ReferenceMeasurementDataProviderSystemVars
 
             // Only attribute key 1 is served as a measured value here. Any other value key that is
             // not also a measurement key falls through and returns null.
-            if (_InspectionPlanService.Configuration.IsValueKey(attributeKey) && attributeKey == 1)
+            if (_InspectionPlanService.Configuration.IsValueKey(attributeKey) && attributeKey == WellKnownKeys.Value.MeasuredValue)
             {
                 return GetSystemVariableFromReferenceMeasurementValue(element, measurements, index);
             }
