@@ -63,7 +63,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.SystemVars
 
             // The attributive variable is registered only when the configuration defines value
             // attribute key 1. Without a configuration it is left out.
-            var measurementAttributes = _InspectionPlanService.Configuration?.ValueAttributes.FirstOrDefault(d => d.Key == 1);
+            var measurementAttributes = _InspectionPlanService.Configuration?.ValueAttributes.FirstOrDefault(d => d.Key == WellKnownKeys.Value.MeasuredValue);
             if (measurementAttributes != null)
             {
                 var measurementAttributiveValue = ParameterSystemVarBuilder.BuildUnknown<int?>(new NGPS.SystemVariables.DataProviderSystemVar("Qdb.Measurement.1.Attributive", Implementation.ReportingSystemVarCategories.DataProvider, ResourceHelper.Get<DataProvider>("Variable_AttributiveValue"), Implementation.SystemVarMeasurementDataType.MeasurementValues) { CategoryGroup = SystemVarOrderAttribute.Priority3000 }, (ParameterSystemVarCallbackHandler<object, int?>)GetAttributiveMeasurementValue, ResourceHelper.Get(typeof(LimitUsageSystemVars), "LimitUsage.Param.index.Descr"));
@@ -191,7 +191,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.SystemVars
 
             // Limit matching needs a numeric value, a bound entity and the measurement value
             // attribute (key 1). Anything else yields null rather than the raw value.
-            if (!value.HasValue || !(_DataBindingService.GetEntities(element, false).FirstOrDefault() is { } entity) || attributeDefinition.Key != 1)
+            if (!value.HasValue || !(_DataBindingService.GetEntities(element, false).FirstOrDefault() is { } entity) || attributeDefinition.Key != WellKnownKeys.Value.MeasuredValue)
             {
                 return null;
             }
@@ -333,7 +333,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.SystemVars
                                 // Only the measurement value attribute (key 1) of an attributive
                                 // characteristic is translated into its catalog entry. Other
                                 // attributes are returned raw.
-                                if (attributeKey == 1
+                                if (attributeKey == WellKnownKeys.Value.MeasuredValue
                                     && entity.GetCharacteristicType() == WellKnownCatalogEntries.Characteristic.Type.Attributive)
                                 {
                                     Guid? measCatalogueUUID = entity.GetMeasurementValueCatalogUuid();

@@ -174,7 +174,7 @@ public static class MeasurementValueHelper
 		{
 			// Key 1 on an appearance characteristic holds a catalog entry index rather than a
 			// plain value, so it is mapped through that characteristic's catalog.
-			if (attributeKey == 1 && entity.GetCharacteristicType() == WellKnownCatalogEntries.Characteristic.Type.Appearance)
+			if (attributeKey == WellKnownKeys.Value.MeasuredValue && entity.GetCharacteristicType() == WellKnownCatalogEntries.Characteristic.Type.Appearance)
 			{
 				Guid? catalogUuid = entity.GetMeasurementValueCatalogUuid();
 				// An appearance characteristic without a catalog UUID adds no values at all.
