@@ -157,7 +157,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.SystemVars
 
 				// Key 4 is the default key of this variable, so its sample is given the higher
 				// priority and listed ahead of the others.
-				if (attribute.Key == 4)
+				if (attribute.Key == MetaAttributes.Measurement.MeasTime)
 				{
 					defaultOrder = SystemVarOrderAttribute.Priority3000;
 				}

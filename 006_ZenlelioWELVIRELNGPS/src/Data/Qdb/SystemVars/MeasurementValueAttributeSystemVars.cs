@@ -231,7 +231,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.SystemVars
                 SystemVarOrderAttribute order = SystemVarOrderAttribute.Priority4000;
                 // Attribute key 1 gets Priority5000 instead of Priority4000, which sets it apart
                 // from the other attributes in the sample ordering.
-                if (attribute.Key == 1)
+                if (attribute.Key == MetaAttributes.Value.LocalValue)
                 {
                     order = SystemVarOrderAttribute.Priority5000;
                 }
