@@ -142,7 +142,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.SystemVars
 					GetAttributeDescription, ReportingSystemVarCategories.Localization, ResourceHelper.Get(typeof(DataProvider), "Localization.AttributeKey.Description"));
 				// The default parameter value is set as a ushort, although the variable's
 				// parameter type is int?.
-				attributeDescriptionSysVar.ParameterInfos[0].SetDefaultValue((ushort)4);
+				attributeDescriptionSysVar.ParameterInfos[0].SetDefaultValue(WellKnownKeys.Measurement.Time);
 				// It is published without an explicit subcategory, so it keeps the subcategory it
 				// already has or falls back to Global.
 				PublishSystemVar(attributeDescriptionSysVar);
