@@ -216,7 +216,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementService
 		{
 			// Only attribute key 1 is rewritten here; every other key and any call made before the
 			// configuration is loaded passes the value through unchanged.
-			if (key != 1 || _InspectionPlanLookupService.Configuration == null)
+			if (key != WellKnownKeys.Value.MeasuredValue || _InspectionPlanLookupService.Configuration == null)
 				return value;
 
 			var cEntryDescription = value as CatalogEntryDescription;

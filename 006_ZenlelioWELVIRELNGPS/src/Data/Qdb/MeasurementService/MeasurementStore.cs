@@ -284,7 +284,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementService
         if (_InspectionPlanService.GetEntity(ch.Uuid).IsCalculatedCharacteristic())
         {
           // Calculated characteristics are sent without their attribute keyed 1.
-          ch.Value.Attributes = ch.Value.Attributes.Where(att => att.Key != 1).ToArray();
+          ch.Value.Attributes = ch.Value.Attributes.Where(att => att.Key != MetaAttributes.Value.LocalValue).ToArray();
         }
       }
     }

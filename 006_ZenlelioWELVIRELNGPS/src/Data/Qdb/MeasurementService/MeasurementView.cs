@@ -126,7 +126,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementService
 
          // Key 1 is read from the measured value itself; every other key comes from the value's
          // attribute table.
-         if (key == 1)
+         if (key == MetaAttributes.Value.LocalValue)
             return measurementValue.Value;
 
          return measurementValue[key];

@@ -280,7 +280,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb.MeasurementService
             // Key 4 with a time span is the only case where empty time categories are added, so
             // every bucket between start and end shows up as a view even when no measurement falls
             // into it. Groups stay unfilled when the collection holds no measurements at all.
-            if (groups.Any() && groupByKey == 4 && groupByTimeSpan != null)
+            if (groups.Any() && groupByKey == MetaAttributes.Measurement.MeasTime && groupByTimeSpan != null)
             {
                 var (start, end) = this.GetStartEndDate(dateSearchCriteria);
                 if (start != null && end != null)
