@@ -25,7 +25,7 @@ namespace Zenlelio.WELVIREL.NGPS
 
 		/// <summary>
 		/// Calls <paramref name="action"/> at once when the caller is on the dispatcher's thread, else queues it there
-		/// without waiting (added by ui6 for TooltipManager, UpdateInfoViewModel and the inspection plan editor menu).
+		/// without waiting (for TooltipManager, UpdateInfoViewModel and the inspection plan editor menu).
 		/// </summary>
 		public static void CheckBeginInvokeOnUI(this Dispatcher dispatcher, Action action)
 		{

@@ -16,7 +16,7 @@ namespace Zenlelio.WELVIREL.NGPS.Properties
 		internal static byte[] RotateElement => CreateBlankIconFile(2);
 
 		// Text resources, named by the callers through nameof() for ResourceHelper lookups; no
-		// text of their own exists, so each gives its key (added by ui6 for the hyperlink editors).
+		// text of their own exists, so each gives its key (for the hyperlink editors).
 		internal static string InvalidPageNumber => nameof(InvalidPageNumber);
 		internal static string PageNumberTooLow => nameof(PageNumberTooLow);
 		internal static string PageNumberTooHigh => nameof(PageNumberTooHigh);

@@ -1,4 +1,4 @@
-// Stand-in for the outside class Zenlelio.WELVIREL.PiWeb.Common.IO.FileExtensionFilter (begun by ui for the file dialog
+// Stand-in for the outside class Zenlelio.WELVIREL.PiWeb.Common.IO.FileExtensionFilter (for the file dialog
 // messages): a file type filter of a file dialog, a description and its file patterns, with the filters used often.
 using System;
 using System.Collections.Generic;

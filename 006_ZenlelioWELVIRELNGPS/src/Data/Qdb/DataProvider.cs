@@ -158,7 +158,7 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb
 
 		/// <summary>
 		/// As above; with <paramref name="notifyErrors"/>, a failed connection is also reported to
-		/// <paramref name="notifier"/>, so the caller can offer to reconnect. (added by qdbui6 for
+		/// <paramref name="notifier"/>, so the caller can offer to reconnect. (for
 		/// DataProviderConnectionViewModel)
 		/// </summary>
 		public void Initialize(DatabaseConnection connection, Zenlelio.WELVIREL.PiWeb.Common.ProgressNotification.INotifier notifier, UpgradeRequiredCallback upgradeRequiredCallback, ILoginRequestHandler loginRequestHandler, bool notifyErrors)
