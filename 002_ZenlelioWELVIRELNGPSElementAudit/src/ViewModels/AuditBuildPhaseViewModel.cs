@@ -471,7 +471,9 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Audit.ViewModels
 
              // The new bundle spans the whole phase date range. It is added through the
              // collection, so the model list is synced by the CollectionChanged handler.
-             AuditBundles.Add(new AuditBundleViewModel(AuditBundle.CreateCustomBundle(name, Model.StartTime, this.Model.EndTime)));
+             var vm = new AuditBundleViewModel(AuditBundle.CreateCustomBundle(name, Model.StartTime, this.Model.EndTime));
+             ChangeTracker.Attach(vm);
+             AuditBundles.Add(vm);
          }
 
          void ExecuteDeleteAuditBundle(AuditBundleViewModel entry)
