@@ -413,7 +413,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Audit.ViewModels
 
         /// <summary>
         /// Writes the snapshot back by function name. A function added or renamed since the copy
-        /// has no entry, and the indexer throws KeyNotFoundException.
+        /// has no entry and keeps its value.
         /// </summary>
         void ExecutePasteGroupColumnCommand(string key)
         {
@@ -421,6 +421,11 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Audit.ViewModels
             {
                 foreach (var function in AuditFunctions)
                 {
+                    if (!_CopyPasteList.Value.Value.ContainsKey(function.Name))
+                    {
+                        continue;
+                    }
+
                     switch (key)
                     {
                         case "Group": function.Group = (string) _CopyPasteList.Value.Value[function.Name]; break;
