@@ -323,7 +323,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots.Lineplot
 
       /// <summary>
       /// Maps a relative position along the line to a coordinate on the projection axis: Position
-      /// 0.5, Length 20, offset 3 gives 13, negated when the line points against the axis.
+      /// 0.5, Length 20, offset 3 gives 13, or -7 when the line points against the axis.
       /// </summary>
       private double GetPosition(LinePoint point, ProjectionAxis axis, LineGeometry geometry)
       {
@@ -351,7 +351,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots.Lineplot
             coordDirection = 1;
          }
 
-         return coordDirection * (point.Position * geometry.Length + offset);
+         return offset + coordDirection * point.Position * geometry.Length;
       }
 
       /// <summary>

@@ -19,10 +19,13 @@ namespace Report.Tests.Formplot
 	public class LineplotDataTests
 	{
 		/// <summary>A straightness plot of 20 mm along X from X = 10, read back through the provider as the element gets it.</summary>
-		private static FormplotItem<StraightnessPlot, LinePoint, LineGeometry> ReadLine(Tolerance tolerance, params LinePoint[] points)
+		private static FormplotItem<StraightnessPlot, LinePoint, LineGeometry> ReadLine(Tolerance tolerance, params LinePoint[] points) =>
+			ReadLine(new Vector(1, 0, 0), tolerance, points);
+
+		private static FormplotItem<StraightnessPlot, LinePoint, LineGeometry> ReadLine(Vector direction, Tolerance tolerance, params LinePoint[] points)
 		{
 			var plot = new StraightnessPlot { Tolerance = tolerance, ProjectionAxis = ProjectionAxis.XAxis };
-			plot.Actual = new LineGeometry { Position = new Vector(10, 0, 0), Length = 20 };
+			plot.Actual = new LineGeometry { Position = new Vector(10, 0, 0), Direction = direction, Length = 20 };
 			plot.Segments.Add(new Segment<LinePoint, LineGeometry>("Line", SegmentTypes.Line, points));
 			return (FormplotItem<StraightnessPlot, LinePoint, LineGeometry>)CreateProvider().Convert(PartAttachment(Write(plot), "Line.pltx")).Single();
 		}
@@ -46,6 +49,15 @@ namespace Report.Tests.Formplot
 			data.SetPointFilter((int)PointState.Outlier);
 			Assert.Equal(0.08, data.MaxY);
 			Assert.Equal(0.05, data.SubLineplots.Single().GetUnambiguousGlobalTolerance().Upper);
+		}
+
+		[Fact]
+		public void ALineAgainstTheProjectionAxisRunsBackFromItsStart()
+		{
+			var item = ReadLine(new Vector(-1, 0, 0), new Tolerance(-0.05, 0.05), new LinePoint(0, 0.02), new LinePoint(1, -0.01));
+
+			// X: 10 - position * 20, from the start at X = 10 back to X = -10.
+			Assert.Equal(new Rect(-10, -0.05, 20, 0.1), PlotData(true, item).PlotArea);
 		}
 
 		[Fact]
