@@ -115,7 +115,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots.Property.ViewModels
             nameof(PointState.Duplicate),
             nameof(PointState.IgnoreGroove1),
             nameof(PointState.IgnoreGroove2),
-            nameof(PointState.TiltedForce),
+            nameof(PointState.PotentialOutlier),
             nameof(PointState.AirScanning),
             nameof(PointState.Gap)
         };
