@@ -272,8 +272,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots
 			// after this method runs again.
 			DeviationValueFormatter = ValueRepresentationFormatter.CreateConverterForMillimeterValues( true );
 
-			// Metric settings give decimal millimetres; other settings give a sequential-fraction
-			// unit with the micrometre prefix.
+			// Metric settings give millimetres; inch settings give micro-inches.
 			DeviationValueFormatter.DestinationMeasuringUnit =
 				GlobalSettings.Settings.UnitOfLengths == TypeOfMeasureUnit.LengthAsMm ? MeasuringUnit.Meter : MeasuringUnit.Inch;
 
