@@ -31,7 +31,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Formplots.Scale {
             var tmpLength = (minimumScaleDistance.IsGreaterThan(target) ? subDistance : distance) / plotUnitLength;
 
             var rounded = PlotBaseHelper.RoundValueToNearest(scaleRenderer.PrintUnit == PageUnit.Mm ? tmpLength : tmpLength / 25.4);
-            // Standard units were rounded in inch, so the result is brought back to millimetres
+            // Inch lengths were rounded in inch, so the result is brought back to millimetres
             // before scaling.
             if(PageUnit.Inch == scaleRenderer.PrintUnit) rounded *= 25.4;
 
