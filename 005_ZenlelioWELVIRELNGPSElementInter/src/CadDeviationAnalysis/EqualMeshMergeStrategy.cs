@@ -9,13 +9,12 @@ namespace Zenlelio.WELVIREL.NGPS.Element.InteractiveElements.CadDeviationAnalysi
 
   internal class EqualMeshMergeStrategy : IMeshModelMergeStrategy {
     /// <summary>
-    /// Only models that carry deviation data must have exactly one part, and at least one such
-    /// model is needed.
+    /// Every model must have exactly one part, and at least one model must carry deviation data.
     /// </summary>
     private static void VerifyCanMerge(MeshModelMetadata[] meshModelMetadata) {
       MeshModelMetadata[] meshModelsWithDeviation = meshModelMetadata.Where(m => m.MeshValueEntries.Any(e => e.IsDeviation)).ToArray();
 
-      if (meshModelsWithDeviation.Any(m => m.PartCount > 1)) {
+      if (meshModelMetadata.Any(m => m.PartCount > 1)) {
         throw new NotSupportedException("Cannot merge meshModels with multiple parts per model.");
       }
 

@@ -52,6 +52,12 @@ namespace Report.Tests.Interactive
 		}
 
 		[Fact]
+		public void ACadModelOfSeveralPartsOnTheMeasuredTriangulationIsMergedByHeuristics()
+		{
+			Assert.Equal("heuristic", ChosenMerge(Model(Triangulation), Model(Triangulation, deviation: false, parts: 2)));
+		}
+
+		[Fact]
 		public void AHeuristicMergeTakesTheMeasuredDeviationsAndLeavesOutACadModelOfSeveralParts()
 		{
 			var deviations = new MeshValueList(new MeshValue[0], new MeshValueEntry(MeshValueEntry.DeviationDataType, "deviation.dat", null, "mm"));
