@@ -224,9 +224,9 @@ namespace Zenlelio.WELVIREL.NGPS.Element.InteractiveElements
 		{
 			base.DoUpdateData();
 
-			// The value is refreshed here only when a hyperlink target is set; otherwise it is
-			// evaluated lazily through Value.
-			if (HyperRef.Length > 0)
+			// The value is refreshed here when a hyperlink target or a caption is set, as the
+			// caption formula may use the data; otherwise it is evaluated lazily through Value.
+			if (HyperRef.Length > 0 || !string.IsNullOrEmpty(Text))
 			{
 				UpdateValue();
 			}
