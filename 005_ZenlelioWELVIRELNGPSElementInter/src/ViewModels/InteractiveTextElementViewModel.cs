@@ -585,6 +585,13 @@ namespace Zenlelio.WELVIREL.NGPS.Element.InteractiveElements.ViewModels
                     }
                 }
 
+                // In Select mode the field is cleared first, so that an unchanged text is matched
+                // against the new list too.
+                if (Mode == TextElementMode.Select)
+                {
+                    _Text = null;
+                }
+
                 Text = text;
             }
             else
