@@ -578,6 +578,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.InteractiveElements.CadDeviationAnalysi
 			node.WriteEnumElement("DataSource", DataSource);
 			node.WriteBooleanElement("FetchMultipleCadFiles", _FetchMultipleCadFiles);
 			node.WriteStringElement("RawDataName", RawDataName);
+			node.WriteDoubleElement("DefaultTolerance", _DefaultTolerance);
 
 			// The configuration is written into its own child node, so Deserialize receives that
 			// node under the name "CadEditorConfiguration".
@@ -627,6 +628,9 @@ namespace Zenlelio.WELVIREL.NGPS.Element.InteractiveElements.CadDeviationAnalysi
 					// Unlike the property setter, this assigns the stored value without mapping an
 					// empty string to "*".
 					_RawDataName = node.ReadStringElement();
+					return true;
+				case "DefaultTolerance":
+					_DefaultTolerance = node.ReadDoubleElement();
 					return true;
 				case "CadEditorConfiguration":
 					_CadEditorConfiguration = SerializationHelpers.Deserialize<CadEditorConfiguration>(node);
