@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.Serialization;
 using System.Text;
 using System.Threading.Tasks;
@@ -109,6 +110,17 @@ namespace Report.Tests.Data
 			// In design mode an element that ignores its binding has none.
 			var ignoring = new BoundElement(new DataBinding(), parent) { DesignMode = true, IgnoreDataBindingInDesignMode = true };
 			Assert.Empty(ignoring.GetResultingDataNames().DataNames);
+		}
+
+		[Fact]
+		public void AReplacedBindingKeepsItsDataNamesInDesignModeWhenTheElementDoesNotIgnoreIt()
+		{
+			// As the statistics of the runtime modifier wrap an element with the binding of its hyperlink.
+			var element = new BoundElement(new DataBinding()) { DesignMode = true };
+			var wrapper = (IDataBindingSource)Activator.CreateInstance(typeof(DataBinding).Assembly.GetType("Zenlelio.WELVIREL.NGPS.Element.RuntimeModifiers.ViewModels.DataBindingSourceWrapper", true),
+				BindingFlags.Instance | BindingFlags.NonPublic, null, new object[] { element, new DataBinding(Width) }, null);
+
+			Assert.Equal(Width, Assert.Single(wrapper.GetResultingDataNames().DataNames).Path);
 		}
 
 		[Fact]

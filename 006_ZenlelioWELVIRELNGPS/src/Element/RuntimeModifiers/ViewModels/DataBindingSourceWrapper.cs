@@ -19,10 +19,7 @@ namespace Zenlelio.WELVIREL.NGPS.Element.RuntimeModifiers.ViewModels
 		}
 
 		public Boolean DesignMode => _DataBindingSource.DesignMode;
-		/// <summary>
-		/// Delegates to DesignMode, not to IgnoreDataBindingInDesignMode of the wrapped source.
-		/// </summary>
-		public Boolean IgnoreDataBindingInDesignMode => _DataBindingSource.DesignMode;
+		public Boolean IgnoreDataBindingInDesignMode => _DataBindingSource.IgnoreDataBindingInDesignMode;
 		public DataBinding DataBinding { get; }
 		public IDataBindingSource Parent => _DataBindingSource.Parent;
 		public PageID? PageID => _DataBindingSource.PageID;
