@@ -38,8 +38,9 @@ namespace Zenlelio.WELVIREL.NGPS.Controls.ViewModels
         {
             var attributes = model.Attributes;
 
+            AdditionalInformation = new ObservableCollection<AdditionalInformationViewModel>();
             // With null attributes every field keeps its default and AdditionalInformation stays
-            // null, so Value would fail when it enumerates it.
+            // empty.
             if (attributes != null)
             {
                 _VariableDisplayName = attributes.DisplayName;
@@ -61,7 +62,6 @@ namespace Zenlelio.WELVIREL.NGPS.Controls.ViewModels
 
                 _AutoPageChange = attributes.AutoPageChange;
 
-                AdditionalInformation = new ObservableCollection<AdditionalInformationViewModel>();
                 // Each entry is copied into a new AdditionalInformation, so editing the view
                 // models does not touch the model's dictionary before save.
                 foreach (var item in attributes.AdditionalInformation)
