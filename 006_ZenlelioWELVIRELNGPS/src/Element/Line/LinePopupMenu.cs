@@ -272,9 +272,10 @@ namespace Zenlelio.WELVIREL.NGPS.Element.Line
         /// <returns>Der bestimmte Index.</returns>
         private static int GetIndex(LineElement line, int index, Edge edge)
         {
-            // Starts from the first segment's distance, so a later segment wins only if it is
-            // strictly closer. If none is closer, the passed index is returned unchanged.
-            var mindist = MathHelper.DistancePoint2BoundedLine(line.Edges[0].Location.AsMm, line.Edges[1].Location.AsMm, edge.Location.AsMm);
+            // Starts from the distance of the segment that ends at the passed index, so a later
+            // segment wins only if it is strictly closer. If none is closer, the passed index is
+            // returned unchanged.
+            var mindist = MathHelper.DistancePoint2BoundedLine(line.Edges[index - 1].Location.AsMm, line.Edges[index].Location.AsMm, edge.Location.AsMm);
             for (var i = index; i < line.Edges.Count - 1; i++)
             {
                 var dist = MathHelper.DistancePoint2BoundedLine(line.Edges[i].Location.AsMm, line.Edges[i + 1].Location.AsMm, edge.Location.AsMm);
