@@ -48,6 +48,16 @@ namespace Report.Tests.Data
 		}
 
 		[Fact]
+		public void ASelectedCharacteristicBringsAllItsSubCharacteristicsOnceThePlanIsFetched()
+		{
+			var model = Connect().BaseModel;
+			var flatness = new PathInformation(PathElement.Part("Plate"), PathElement.Char("Flatness"));
+			model.FetchAll();
+
+			Assert.Equal(new[] { "Corner", "Flatness", "Zone" }, new[] { flatness }.GetSelectedCharacteristicsWithChildren(model).Select(p => p.Name).OrderBy(n => n));
+		}
+
+		[Fact]
 		public void SearchKeepsThePartsMeasurementsThatMatchTheFilterNewestFirstUpToTheLimit()
 		{
 			var service = Connect();

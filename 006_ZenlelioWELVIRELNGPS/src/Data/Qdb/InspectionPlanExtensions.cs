@@ -104,9 +104,9 @@ namespace Zenlelio.WELVIREL.NGPS.Data.Qdb
 			foreach (IInspectionPlanEntity child in model.GetChildren(path).Where(p => p.IsCharacteristic()))
 			{
 				characteristics.Add(child);
-				// Recurses only when the children state is Unknown, so characteristics whose
-				// children are already known to exist or be absent are not expanded further.
-				if (model.HasChildren(child.Path) == InspectionPlanEntityChildrenState.Unknown)
+				// Recurses unless the characteristic is known to have no children, so children that
+				// exist or are not fetched yet are expanded further.
+				if (model.HasChildren(child.Path) != InspectionPlanEntityChildrenState.NoChildren)
 				{
 					AddChildren(model, characteristics, child.Path);
 				}
