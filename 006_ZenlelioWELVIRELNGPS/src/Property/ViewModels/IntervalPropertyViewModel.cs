@@ -27,10 +27,9 @@ namespace Zenlelio.WELVIREL.NGPS.Property.ViewModels
 
 		private static void SetValue(IPropertyConnector<Interval> propertyConnector, string name, double value)
         {
-            // Intervals are replaced whole: editing one bound keeps the other bound of the current
-            // value, e.g. setting the lower bound to 2 on [0, 5] gives [2, 5].
-            var interval = propertyConnector.Value;
-            propertyConnector.Value = name == nameof(Interval.LowerBound) ? new Interval(value, interval.UpperBound) : new Interval(interval.LowerBound, value);
+            // Intervals are replaced whole: editing one bound keeps the other bound of each current
+            // value, e.g. setting the lower bound to 2 on [0, 5] and [1, 8] gives [2, 5] and [2, 8].
+            propertyConnector.Values = propertyConnector.Values.Select(interval => name == nameof(Interval.LowerBound) ? new Interval(value, interval.UpperBound) : new Interval(interval.LowerBound, value));
 		}
 
 		public static IPropertyConnector ToNumericCollectionConnector(IPropertyConnector<Interval> propertyConnector)
