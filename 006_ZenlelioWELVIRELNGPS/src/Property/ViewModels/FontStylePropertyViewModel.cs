@@ -282,10 +282,8 @@ namespace Zenlelio.WELVIREL.NGPS.Property.ViewModels
 
         protected override void CommandsRequested(IList<CommandInfo> commands)
         {
-            commands.Add(new CommandInfo(CommandInfo.Rules.All, CanCopy));
-            // Paste is limited to a single selection, while copy applies to all rules and is
-            // further limited by CanCopy.
-            commands.Add(new CommandInfo(CommandInfo.Rules.SingleSelection, CanPaste));
+            commands.Add(new CommandInfo(CommandInfo.Rules.Copy, CanCopy));
+            commands.Add(new CommandInfo(CommandInfo.Rules.Paste, CanPaste));
         }
 
         protected override bool FilteringRequested(string filter)
